@@ -1,0 +1,11 @@
+using System;
+
+namespace Dratanor.ConnectionManager.SecretServer.Exceptions
+{
+    public class OperationCanceledByRefreshException : OperationCanceledException
+    {
+        public OperationCanceledByRefreshException()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using MvvmCross.Plugin.Messenger;
+
+namespace Dratanor.ConnectionManager.SecretServer.Messages
+{
+    public class SecretServerNetworkErrorMessage : MvxMessage
+    {
+        public SecretServerNetworkErrorMessage(object sender, string repositoryId)
+            : base(sender)
+        {
+            RepositoryId = repositoryId;
+        }
+
+        public string RepositoryId { get; private set; }
+    }
+}

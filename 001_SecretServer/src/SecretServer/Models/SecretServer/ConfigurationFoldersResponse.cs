@@ -1,0 +1,6 @@
+namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
+{
+
+    using System = global::System;
+
+}

@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.CodeDom.Compiler;
+using System.Collections.Concurrent;
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+
+#nullable enable
+namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
+
+[GeneratedCode("NJsonSchema", "10.5.2.0 (Newtonsoft.Json v11.0.0.0)")]
+public class EventPipelineFilterMapUpdateModel
+{
+  [JsonProperty("eventPipelineFilterId", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+  public UpdateFieldValueOfInt32? EventPipelineFilterId { get; set; }
+
+  [JsonProperty("eventPipelineFilterMapId", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+  public UpdateFieldValueOfOptionalInt32? EventPipelineFilterMapId { get; set; }
+
+  [JsonProperty("eventPipelineFilterName", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+  public UpdateFieldValueOfString? EventPipelineFilterName { get; set; }
+
+  [JsonProperty("settings", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+  public UpdateFieldValueOfSettingUpdateModelOf? Settings { get; set; }
+
+  [JsonProperty("sortOrder", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+  public UpdateFieldValueOfInt32? SortOrder { get; set; }
+}

@@ -1,0 +1,576 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Interfaces.Repository;
+using Dratanor.ConnectionManager.SecretServer;
+using Dratanor.ConnectionManager.SecretServer.Constants;
+using Dratanor.ConnectionManager.SecretServer.Exceptions;
+using DryIoc;
+using MvvmCross.ViewModels;
+using Dratanor.ConnectionManager.Common.Constants.Exceptions;
+using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
+using Dratanor.ConnectionManager.SecretServer.Exceptions.Session;
+using Microsoft.Extensions.Logging;
+using Dratanor.ConnectionManager.SecretServer.Messages;
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+    public partial class SessionManager : ISessionManager
+    {
+        private void MergeSecretData(ISecretSession secretSession, Secret localSecret, Secret liveSecret)
+        {
+            secretSession.Secret = localSecret;
+            secretSession.ComputerName = GetComputerName(localSecret);
+
+            switch (localSecret.Type)
+            {
+                case SecretType.Rdp:
+                    {
+                        var newSecret = localSecret as RdpSecret;
+
+                        switch (liveSecret.Type)
+                        {
+                            case SecretType.Rdp:
+                                {
+                                    var fullRdpSecret = liveSecret as RdpSecret;
+
+                                    newSecret.UserName = fullRdpSecret.UserName;
+                                    newSecret.Password = fullRdpSecret.Password;
+                                    newSecret.Domain = fullRdpSecret.Domain;
+
+                                    newSecret.UseSshProxy = fullRdpSecret.UseSshProxy;
+                                    newSecret.SshProxyHost = fullRdpSecret.SshProxyHost;
+                                    newSecret.SshProxyPassword = fullRdpSecret.SshProxyPassword;
+                                    newSecret.SshProxyPort = fullRdpSecret.SshProxyPort;
+                                    newSecret.SshProxyUserName = fullRdpSecret.SshProxyUserName;
+                                    newSecret.SshPublicKeyFingerPrint = fullRdpSecret.SshPublicKeyFingerPrint;
+                                    newSecret.IsRdpProxy = fullRdpSecret.IsRdpProxy;
+
+                                    if (!newSecret.IsRdpProxy)
+                                    {
+                                        if (fullRdpSecret.ComputerName != newSecret.ComputerName)
+                                        {
+                                            if (IsRdpProxy(fullRdpSecret))
+                                            {
+                                                newSecret.IsRdpProxy = true;
+                                            }
+                                        }
+                                    }
+
+                                    if (newSecret.IsRdpProxy)
+                                    {
+                                        newSecret.ComputerName = fullRdpSecret.ComputerName;
+                                        newSecret.Port = fullRdpSecret.Port;
+                                    }
+                                }
+                                break;
+                            case SecretType.Ssh:
+                                {
+                                    var fullSshSecret = liveSecret as SshSecret;
+
+                                    newSecret.UserName = fullSshSecret.UserName;
+                                    newSecret.Password = fullSshSecret.Password;
+                                }
+                                break;
+                            default:
+                                {
+                                    // Should never happen
+                                    throw new NotSupportedException();
+                                }
+                        }
+                    }
+                    break;
+                case SecretType.Ssh:
+                    {
+                        var newSecret = localSecret as SshSecret;
+
+                        switch (liveSecret.Type)
+                        {
+                            case SecretType.Rdp:
+                                {
+                                    var fullRdpSecret = liveSecret as RdpSecret;
+
+                                    newSecret.UserName = fullRdpSecret.UserName;
+                                    newSecret.Password = fullRdpSecret.Password;
+                                }
+                                break;
+                            case SecretType.Ssh:
+                                {
+                                    var fullSshSecret = liveSecret as SshSecret;
+
+                                    newSecret.UserName = fullSshSecret.UserName;
+                                    newSecret.Password = fullSshSecret.Password;
+                                    newSecret.Passphrase = fullSshSecret.Passphrase;
+                                    newSecret.PrivateKeyBuffer = fullSshSecret.PrivateKeyBuffer;
+                                    newSecret.PrivateKeyFile = fullSshSecret.PrivateKeyFile;
+
+                                    if (fullSshSecret.IsSshProxy)
+                                    {
+                                        newSecret.ComputerName = fullSshSecret.ComputerName;
+                                        newSecret.Port = fullSshSecret.Port;
+                                        newSecret.IsSshProxy = true;
+                                    }
+                                }
+                                break;
+                            default:
+                                {
+                                    // Should never happen
+                                    throw new NotSupportedException();
+                                }
+                        }
+                    }
+                    break;
+                default:
+                    {
+                        // Should never happen
+                        throw new NotSupportedException();
+                    }
+            }
+        }
+
+        private bool IsRdpProxy(RdpSecret fullRdpSecret)
+        {
+            if (string.IsNullOrEmpty(fullRdpSecret.ComputerName))
+            {
+                return false;
+            }
+
+            if (string.IsNullOrEmpty(fullRdpSecret.UserName) ||
+                string.IsNullOrEmpty(fullRdpSecret.Domain))
+            {
+                return false;
+            }
+
+            if (Guid.TryParse(fullRdpSecret.UserName, out var uIdStr))
+            {
+                if (Guid.TryParse(fullRdpSecret.Domain, out var domainStr))
+                {
+                    return !fullRdpSecret.Domain.Contains("-");
+                }
+            }
+
+            return false;
+        }
+
+        private static bool IsRemoteProxyError(AccessSecretError accessSecretError)
+        {
+            switch (accessSecretError)
+            {
+                case AccessSecretError.RestrictedAccessToRdpWebProxy:
+                case AccessSecretError.RdpWebProxyAuthenticationRequired:
+                case AccessSecretError.MissingRdpWebProxyCredentials:
+                case AccessSecretError.InvalidRdpWebProxyCredentials:
+                case AccessSecretError.InvalidRdpWebProxyCertificate:
+                    return true;
+            }
+
+            return false;
+        }
+
+        private async Task<ISessionViewModel> CreateSession(SecretServerSecret liveEditedSecret, string cancelToken)
+        {
+            await cff56764b2d0ef9a23ea2aeeeef045b40.WaitAsync();
+            try
+            {
+                var secretSession = await c14ef810fc98178e41f69f7479d39fe04.GetSessionById(liveEditedSecret.SecretSessionId);
+
+                if (secretSession.SecretType != liveEditedSecret.Type)
+                {
+                    secretSession = await c14ef810fc98178e41f69f7479d39fe04.OpenSession(liveEditedSecret);
+                }
+                else
+                {
+                    secretSession = await UpdateSession(secretSession, liveEditedSecret);
+                }
+
+                var firstProtocol = new SessionProtocol(secretSession.SecretType);
+
+                var sessionVM = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISessionViewModel>(liveEditedSecret.Type.ToString());
+                await sessionVM.Init(secretSession, firstProtocol, cancelToken);
+
+                c444db2db2595a6576bf0de01ea350899[secretSession.Id] = sessionVM;
+                await sessionVM.Open();
+
+                // Init secondaries protocols
+                if (secretSession.SessionProtocols != null)
+                {
+                    foreach (var protocol in secretSession.SessionProtocols)
+                    {
+                        if (protocol.SecretType.HasValue)
+                        {
+                            await sessionVM.AddSecondaryProtocol(new SessionProtocol(protocol.SecretType.Value));
+                        }
+                    }
+                }
+
+                if (secretSession.IsLauncher)
+                {
+                    var logger = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ILoggerFactory>();
+                    var subSecretSession = await CreateSubSession(GetSubSecretMessage(secretSession));
+                    var subSessionVm = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISessionViewModel>(secretSession.SecretType.ToString());
+                    subSessionVm.SetLogger(logger.CreateLogger($"SubSession Session {subSecretSession.Id}"));
+                    await subSessionVm.Init(subSecretSession, null, cancelToken);
+                    c444db2db2595a6576bf0de01ea350899[subSecretSession.Id] = subSessionVm;
+                    sessionVM.AddSubSession(subSessionVm);
+                }
+
+                return sessionVM;
+            }
+            finally
+            {
+                cff56764b2d0ef9a23ea2aeeeef045b40.Release();
+            }
+        }
+
+        private async Task<bool> CreateSession(RecentSecret recentSecret, string cancelToken)
+        {
+            var repository = c27062a40e871cdab7625cc3f257e89d2.GetRepository(recentSecret.RepositoryId);
+            var secretAdapter = GetSecretRepositoryAdapter(repository.Id);
+            var liveEditedSecret = (SecretServerSecret)await secretAdapter.GetSecret(recentSecret.SecretId);
+
+            await CreateSession(liveEditedSecret, cancelToken);
+            return true;
+        }
+
+        private ISecretRepositoryAdapter GetSecretRepositoryAdapter(string repositoryId)
+        {
+            var repository = c27062a40e871cdab7625cc3f257e89d2.GetRepository(repositoryId);
+            var secretAdapter = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISecretRepositoryAdapter>(repository.Type.ToString());
+            secretAdapter.Connect(repository);
+            ce5754c14e944618e9e6362387dd38eba[repository.Id] = secretAdapter;
+            return secretAdapter;
+        }
+
+        private async Task CloseSession(ISessionViewModel session)
+        {
+            if (session.State == SessionState.Closed)
+            {
+                return;
+            }
+
+            await session.Close();
+
+            c444db2db2595a6576bf0de01ea350899.TryRemove(session.SecretSession.Id, out var _);
+
+            if (!session.IsPrimary)
+            {
+                return;
+            }
+
+            if (session.AreQueuedSessionsToReopen)
+            {
+                if (!c444db2db2595a6576bf0de01ea350899.Values.Any(s => s.IsPrimary &&
+                                               s.SecretSession.Id != session.SecretSession.Id &&
+                                               session.SecretSession.SecretId == s.SecretSession.SecretId))
+                {
+                    await CreateSession(session.NextSecret, CancellationToken.None.ToString());
+                }
+            }
+        }
+
+        private string GenerateSecretSessionId()
+        {
+            return Guid.NewGuid().ToString();
+        }
+
+        #region ISessionManager impl
+
+        public List<ISessionViewModel> GetSessions()
+        {
+            return c444db2db2595a6576bf0de01ea350899.Values.ToList();
+        }
+
+        public bool TryGetSession(string sessionId, out ISessionViewModel session)
+        {
+            return c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out session);
+        }
+
+        public async Task UpdateSessionClientConnected(string sessionId)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                var localConfirmedSecret = session.Secret;
+
+                if (localConfirmedSecret is RdpSecret)
+                {
+                    var localConfirmedRdpSecret = (RdpSecret)localConfirmedSecret;
+
+                    if (localConfirmedRdpSecret.IsReblur || localConfirmedRdpSecret.UseReblur)
+                    {
+                        var reblurSecretSession = await c14ef810fc98178e41f69f7479d39fe04.CreateReblurSession(localConfirmedRdpSecret);
+                        var reblurSessionVM = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISessionViewModel>(SecretType.Rdp.ToString());
+                        await reblurSessionVM.Init(reblurSecretSession, null, CancellationToken.None.ToString());
+
+                        c444db2db2595a6576bf0de01ea350899[reblurSecretSession.Id] = reblurSessionVM;
+                        session.AddSubSession(reblurSessionVM);
+                        await reblurSessionVM.Open();
+                    }
+                }
+            }
+        }
+
+        public async Task OpenSession(string sessionId)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                await session.Open();
+            }
+        }
+
+        public async Task LockSessionToUserInterraction()
+        {
+            await cff56764b2d0ef9a23ea2aeeeef045b40.WaitAsync();
+        }
+
+        public void ReleaseSessionToUserInterraction()
+        {
+            cff56764b2d0ef9a23ea2aeeeef045b40.Release();
+        }
+
+        public async Task<TResult> SessionToUserInterraction<TViewModel, TParameter, TResult>(string sessionId, TParameter param) where TViewModel : IMvxViewModelResult<TResult> where TResult : class
+        {
+            await cff56764b2d0ef9a23ea2aeeeef045b40.WaitAsync();
+            try
+            {
+                var result = await c444db2db2595a6576bf0de01ea350899[sessionId].SessionToUserInterraction<TViewModel, TParameter, TResult>(param);
+                return result;
+            }
+            finally
+            {
+                cff56764b2d0ef9a23ea2aeeeef045b40.Release();
+            }
+        }
+
+
+        private async void OnWarningSessionMessage(WarningSecretServerSessionMessage warningMessage)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(warningMessage.SessionId, out var session))
+            {
+                if (session.ProcessingWarningInProgress == false &&
+                    session.SecretSession.WarningMessageType == warningMessage.WarningMessageType)
+                {
+                    session.OnSessionEndingInformed();
+                    if (session.IsPrimary)
+                    {
+                        await session.ReleaseSessionsToReopen();
+                    }
+
+                    session.ProcessingWarningInProgress = true;
+                }
+            }
+        }
+
+        private async void OnInactivitySessionMessage(InactivitySecretServerSessionMessage inactivityMessage)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(inactivityMessage.SessionId, out var session))
+            {
+                if (session.ProcessingWarningInProgress == false &&
+                    session.SecretSession.WarningMessageType == inactivityMessage.WarningMessageType)
+                {
+                    session.OnSessionEndingInformed();
+                    if (session.IsPrimary)
+                    {
+                        await session.ReleaseSessionsToReopen();
+                    }
+
+                    session.ProcessingWarningInProgress = true;
+                }
+            }
+        }
+
+        private async void OnEndSessionMessage(EndSecretServerSessionMessage endMessage)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(endMessage.SessionId, out var session))
+            {
+                session.OnSessionEndingInformed();
+
+                var secretSession = await c14ef810fc98178e41f69f7479d39fe04.CloseSession(endMessage);
+                
+                await ClosePrimarySession(endMessage.SessionId,
+                                          endMessage,
+                                          secretSession,
+                                          !string.IsNullOrWhiteSpace(endMessage.SessionLimitNotificationType));
+            }
+        }
+
+        private async Task ClosePrimarySession(string sessionId, EndSecretServerSessionMessage endMessage, ISecretSession secretSession, bool canRescheduleReopen = true)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                if (!session.IsPrimary)
+                {
+                    return;
+                }
+
+                if (secretSession.ErrorCode != AccessSecretError.NoError)
+                {
+                    if (session.Protocol == SecretType.Rdp &&
+                        IsRemoteProxyError(secretSession.ErrorCode))
+                    {
+                        var repository = c27062a40e871cdab7625cc3f257e89d2.GetRepository(secretSession.Secret.RepositoryId);
+                        var secretAdapter = GetSecretRepositoryAdapter(repository.Id);
+                        var errorSecret = (SecretServerSecret)await secretAdapter.GetSecret(secretSession.Secret.Id);
+                        errorSecret.UseSshProxy = false;
+                        errorSecret.SshProxyHost = string.Empty;
+                        errorSecret.SshProxyUserName = string.Empty;
+                        errorSecret.SshProxyPassword = string.Empty;
+                        errorSecret.SshProxyPort = 0;
+
+                        errorSecret.UseRdpProxy = false;
+                        errorSecret.RdpProxyHost = string.Empty;
+                        errorSecret.RdpProxyUserName = string.Empty;
+                        errorSecret.RdpProxyPassword = string.Empty;
+                        errorSecret.RdpProxyPort = 0;
+
+                        errorSecret.ConfirmedSecret = null;
+
+                        await c27062a40e871cdab7625cc3f257e89d2.UpdateSecret(errorSecret);
+
+                        await CreateSession(repository.Id, secretSession.Secret.Id, CancellationToken.None.ToString());
+                    }
+                }
+
+                await session.ReleaseSessionsToReopen(canRescheduleReopen);
+                await CloseSession(session);
+            }
+        }
+
+        private Task<ISecretSession> CreateSubSession(ProtocolHandlerLauncherSecret launcherSecret)
+        {
+            return c14ef810fc98178e41f69f7479d39fe04.OpenSession(launcherSecret);
+        }
+
+        public async void OnGetAccessTokenSessionMessage(RetrieveForControlSecretServerSessionMessage message)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(message.SessionId, out var session))
+            {
+                await session.SetAccessToken(message);
+            }
+        }
+
+        public async Task CloseSession(string sessionId)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                await CloseSession(session);
+            }
+        }
+
+        public async Task StopSessionRecording(string sessionId)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                await session.StopFileRecording();
+            }
+        }
+
+        public async Task EndSecretServerSession(string sessionId)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                await session.EndSecretServerSession();
+            }
+        }
+
+        public async Task CloseAllSessions()
+        {
+            var copy = new List<ISessionViewModel>(c444db2db2595a6576bf0de01ea350899.Values);
+            foreach (var session in copy)
+            {
+                try
+                {
+                    await session.EndSecretServerSession();
+                    await session.Close();
+                }
+                catch (Exception e)
+                {
+                    if (e is SecretSessionException exception && exception.ErrorType == SessionErrorType.NotFound)
+                    {
+                        await session.Close();
+                    }
+                }
+            }
+
+            c444db2db2595a6576bf0de01ea350899 = new ConcurrentDictionary<string, ISessionViewModel>();
+        }
+
+        public async Task CloseSessions(string repositoryId)
+        {
+            var sessions = c444db2db2595a6576bf0de01ea350899.Values.Where(s => s.IsPrimary && s.SecretSession != null && s.SecretSession.RepositoryId == repositoryId).ToList();
+
+            foreach (var session in sessions)
+            {
+                try
+                {
+                    var subSessions = c444db2db2595a6576bf0de01ea350899.Values.Where(s => s.IsSecondary && s.SecretSession != null &&
+                                                         s.SecretSession.RepositoryId == repositoryId &&
+                                                         s.SecretSession.SubSecretId == session.SecretSession.SecretId).ToList();
+
+                    if (subSessions.Any())
+                    {
+                        await session.CloseSubSessions(subSessions);
+                        foreach (var subSession in subSessions)
+                        {
+                            await subSession.EndSecretServerSession();
+                            await subSession.Close();
+                        }
+                    }
+    
+                    await session.EndSecretServerSession();
+                    await session.Close();
+                }
+                catch (Exception e)
+                {
+                    if (e is SecretSessionException exception && exception.ErrorType == SessionErrorType.NotFound)
+                    {
+                        await session.Close();
+                    }
+                }
+            }
+        }
+
+        public async Task RecreateSession(string sessionId)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                var localSecret = session.Secret;
+
+                await CloseSession(session);
+
+                if (localSecret is SecretServerSecret secretServerSecret)
+                {
+                    secretServerSecret.ConfirmedSecret = null;
+                    await CreateSession(secretServerSecret, CancellationToken.None.ToString());
+                }
+            }
+        }
+
+        private async Task UpdateSession(string cancelToken, ISessionViewModel session, Secret localSecret)
+        {
+            if (session.Secret != localSecret)
+            {
+                await session.UpdateSession(localSecret, cancelToken);
+            }
+        }
+
+        private bool IsLauncherConnectorRunning(string sessionId)
+        {
+            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            {
+                if (session is ISecretSessionViewModel secretSessionViewModel && secretSessionViewModel.IsHybridSession)
+                {
+                    return secretSessionViewModel.SecretSession?.Launcher?.IsSessionConnector == true;
+                }
+            }
+
+            return false;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,110 @@
+using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Extensions.EnumExtensions;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.SecureStrings;
+using Dratanor.ConnectionManager.Common.Security;
+using Dratanor.ConnectionManager.Constants;
+using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
+using Dratanor.ConnectionManager.Core.Extenstions;
+using Dratanor.ConnectionManager.Core.Managers;
+using Dratanor.ConnectionManager.Core.Mappers;
+using Dratanor.ConnectionManager.Core.Messages;
+using Dratanor.ConnectionManager.Core.QuickSearchHandlers;
+using Dratanor.ConnectionManager.Core.Repositories;
+using Dratanor.ConnectionManager.Core.Sections;
+using Dratanor.ConnectionManager.Core.Session;
+using Dratanor.ConnectionManager.Core.Utils;
+using Dratanor.ConnectionManager.ExternalStorage;
+using Dratanor.ConnectionManager.LocalStorage;
+using Dratanor.ConnectionManager.LocalStorage.Entities;
+using Dratanor.ConnectionManager.LocalStorage.Messages;
+using Dratanor.ConnectionManager.SecretServer;
+using Dratanor.ConnectionManager.SecretServer.Api.v1.SecretServer;
+using Dratanor.ConnectionManager.SecretServer.Exceptions;
+using Dratanor.ConnectionManager.SecretServer.Messages;
+using Dratanor.ConnectionManager.Validators;
+using Dratanor.ConnectionManager.TransportProtocols;
+using DryIoc;
+using FluentValidation.Results;
+using Microsoft.Extensions.Logging;
+using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
+using Rebex.Net;
+using System;
+using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using SSConstants = Dratanor.ConnectionManager.Constants.Constants;
+using Error = Dratanor.ConnectionManager.SecretServer.Constants.SecretServerConstants.Error;
+using Label = Dratanor.ConnectionManager.Resources.Label;
+using Constants = Dratanor.ConnectionManager.Common.Constants.Constants;
+using Dratanor.ConnectionManager.WebPasswords.Common.Enums;
+using Dratanor.ConnectionManager.WebPasswords.Common.WebRequestManagers;
+using Version = Dratanor.ConnectionManager.Common.Models.Version;
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+    internal partial class ConfigurationManager : IConfigurationManager
+    {
+        #region Events handlers
+
+        /// <summary>
+        /// Handles the access token will expire message.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        private async void OnAccessTokenWillExpireMessage(SecretServerAccessTokenWillExpireMessage message)
+        {
+            NotificationRequest notificationRequest = new NotificationRequest(Label.Message_Connection_BeforeAccessExpire_Title, message.RepositoryName, Label.Message_Connection_BeforeAccessExpire_Body, null, Label.Button_Ok, null, null, NotifyDialogIcon.Warning);
+            notificationRequest.AnotherArgument = message.Time.ToString();
+            await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(notificationRequest);
+        }
+
+        /// <summary>
+        /// Handles the message that repository lost connection.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        private async void OnRepositoryDisconnectedMessage(RepositoryDisconnectedMessage message)
+        {
+            try
+            {
+                SecretRepository currentDatabase = DefaultRepositoryManager.GetRepository(message.RepositoryId);
+
+                currentDatabase.IsLocked = true;
+                SecretRepository database = DefaultRepositoryManager.UpdateRepository(currentDatabase);
+
+                using (var resource = await AppWaitState.CreateWaitState(_applicationViewModel))
+                {
+                    _messenger.Publish(new RepositoryLockedMessage(this, message.RepositoryId));
+                }
+
+                if (!string.IsNullOrWhiteSpace(message.DisconnectReason))
+                {
+                    NotificationRequest notificationRequest = new NotificationRequest(Label.Message_Repository_Disconnect_Title, currentDatabase.Name, Label.Message_Repository_Disconnect_Body, null, Label.Button_Ok);
+                    await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(notificationRequest);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, Label.Message_Repository_Disconnect_Failed_Title);
+                await _dialogService.ShowErrorMessageToUser(ex.Message);
+            }
+        }
+
+        #endregion
+
+        #region Private methods
+
+        /// <summary>
+        /// Configures the secret server services.
+        /// </summary>
+        private async Task ConfigureSecretServerServicesAsync()
+        {
+            using (var resource = await AppWaitState.CreateWaitState(_applicationViewModel).ConfigureAwait(false))
+            {
+                await ConfigureWebProxySettingsAsync(true, false);
+            }
+        }
+        #endregion
+    }
+}

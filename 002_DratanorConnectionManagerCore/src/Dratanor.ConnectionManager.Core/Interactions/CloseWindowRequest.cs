@@ -1,0 +1,6 @@
+namespace Dratanor.ConnectionManager.Core.Interactions;
+
+public class CloseWindowRequest
+{
+    public bool IsMainWindow { get; set; }
+}

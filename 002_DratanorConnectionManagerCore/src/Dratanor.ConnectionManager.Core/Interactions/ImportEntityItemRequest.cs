@@ -1,0 +1,6 @@
+namespace Dratanor.ConnectionManager.Core.Interactions;
+
+public class ImportEntityItemRequest
+{
+    public string FilePath { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Dratanor.ConnectionManager.Core.Interactions;
+
+public class ResetNavigationCheckedButtonsRequest
+{
+}

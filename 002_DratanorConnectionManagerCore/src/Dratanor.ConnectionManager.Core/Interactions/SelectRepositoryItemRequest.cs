@@ -1,0 +1,6 @@
+namespace Dratanor.ConnectionManager.Core.Interactions;
+
+public class SelectRepositoryItemRequest
+{
+    public string RepositoryId { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Dratanor.ConnectionManager.Core.Interactions;
+
+public class TakeScreenshotRequest
+{
+    public object Screenshot { get; set; }
+}

@@ -1,0 +1,89 @@
+using System.Runtime.ExceptionServices;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Core.Messages;
+using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
+using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
+using Microsoft.Extensions.Logging;
+using MvvmCross.ViewModels;
+
+namespace Dratanor.ConnectionManager.Core.Managers;
+
+/// <summary>
+/// Default implementation of <see cref="ISessionManager" />
+/// </summary>
+public partial class SessionManager : ISessionManager
+{
+    /// <inheritdoc />
+    public async Task Recreate(string sessionId)
+    {
+        _logger.LogDebug("[Recreate] Session '{SessionId}' called.", sessionId);
+        if (!Sessions.TryGetValue(sessionId, out var session))
+        {
+            _logger.LogDebug("[Recreate] Session '{SessionId}' not found.", sessionId);
+            return;
+        }
+
+        var scope = await _AppStateManager.ActivateAppWaitState();
+        session.IsReconnecting = true;
+        Exception? closeSessionException = null;
+        try
+        {
+            try
+            {
+                await _NavigationService.Navigate(new ActiveSessionViewModel { SessionId = session.SessionId });
+                await session.CloseSession();
+                _logger.LogDebug("[Recreate] Session '{SessionId}' closed.", sessionId);
+
+                if (session is ISecretSessionViewModel secretSessionViewModel)
+                {
+                    await CloseSecretSession(secretSessionViewModel.SecretSession);
+                    _logger.LogDebug("[Recreate] Session '{SessionId}' is secret session.", sessionId);
+                    if (secretSessionViewModel.IsHybridSession)
+                    {
+                        _logger.LogDebug("[Recreate] Session '{SessionId}' is hybrid session.", sessionId);
+                        // we have to create a new secret session then recreate the session
+                        var newSession = await CreateSecretSessionAsync(
+                            session.SourceSecret,
+                            sessionId,
+                            session.ProxySiteId);
+                        await secretSessionViewModel.RecreateSession(newSession);
+                    }
+                    else
+                    {
+                        var reconnectedSession = await ResolveSecretSession(
+                            ((ISessionViewModel)secretSessionViewModel).Secret as SecretServerSecret,
+                            secretSessionViewModel.SecretSession.Launcher,
+                            secretSessionViewModel.SecretSession.PromptFieldValue,
+                            secretSessionViewModel.SecretSession.SiteId);
+
+                        // the resolved session does not get the original session id
+                        reconnectedSession.SessionId = sessionId;
+                        _logger.LogDebug("[Recreate] Session '{SessionId}' Recreated session with id '{OldSecretServerSessionId} : {OldSessionId}'", sessionId, secretSessionViewModel.SecretSession.SecretServerSessionId, secretSessionViewModel.SecretSession.SessionId);
+                        await secretSessionViewModel.RecreateSession(reconnectedSession);
+                    }
+                }
+                else
+                {
+                    await session.RecreateSession();
+                }
+            }
+            catch
+            {
+                await _NavigationService.Close(session as MvxViewModel);
+                _Messenger.Publish(new SessionManagerSessionClosedMessage(this, session.SessionId, session.Group?.Id, ""), false);
+            }
+        }
+        catch (Exception x)
+        {
+            // Cache this exception and throw after the RestoreAppState
+            closeSessionException = x;
+        }
+
+        session.IsReconnecting = false;
+        await _AppStateManager.RestoreAppState(scope);
+
+        // Bubble up error after the restore app
+        if (closeSessionException != null)
+            ExceptionDispatchInfo.Capture(closeSessionException).Throw();
+    }
+}

@@ -1,0 +1,108 @@
+using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
+using Dratanor.ConnectionManager.Core.Messages;
+using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
+using Dratanor.ConnectionManager.WebPasswords.Common.Models.Settings;
+using Microsoft.Extensions.Logging;
+using MvvmCross.Navigation;
+using Rebex.Networking;
+using Rebex.SshShell;
+#pragma warning disable CS0618 // Type or member is obsolete
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+    using System.Diagnostics.CodeAnalysis;
+    using Common.Constants;
+    using Common.Models;
+    using Common.Models.Actions;
+    using Common.Security;
+    using Common.Utilities;
+    using DryIoc;
+    using LocalStorage.Interfaces;
+    using SecretServer;
+    using SecretServer.Constants;
+    using SecretServer.DataProviders.Models;
+    using SecretServer.Healtcheck;
+    using SecretServer.Interfaces;
+    using SecretServer.Messages;
+    using SecretServer.WebPasswords;
+    using WebPasswords.Common.Gateway;
+    using WebPasswords.Common.Interaction;
+    using WebPasswords.Common.Models;
+    using ViewModels.Navigation;
+    using IDialogResult = Dialogs.Interactions.IDialogResult;
+    using IDialogService = Interactions.IDialogService;
+    using SessionOptions = Models.Actions.SessionOptions;
+
+    public partial class SessionManager : ISessionManager
+    {
+        public async void WarningSecretServerSessionMessageReceived(WarningSecretServerSessionMessage message)
+        {
+            await this._semaphore.WaitAsync();
+            var ss = default(IWaitStateScope);
+
+            try
+            {
+                if (this.LoadedViewModels.TryGetValue(message.Session.SessionId, out var vm))
+                {
+                    ss = await this._appStateManager.ActivateAppWaitState();
+
+                    ////bring the session to the front
+                    await this._navigationService.Navigate(new ActiveSessionViewModel { SessionId = vm.SessionId });
+
+                    ////tell the user that the session is about to expire
+                    await this._navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest("ss.session-expiry-title", message.Message, null, null, "ok") { Tag = message.Session.SessionId });
+                }
+            }
+            finally
+            {
+                await this._appStateManager.RestoreAppState(ss);
+
+                ////release
+                this._semaphore.Release();
+            }
+        }
+
+        private async Task UpdateSecretLauncherDetailsHealthCheck(SecretServerSecret secret,  SecretLauncher newLauncher)
+        {
+            var repo = this._secretRepositories.GetRepository(secret.SecretRepositoryId) as SecretServerRepository;
+            if(repo!.IsLocked)
+                throw new InvalidOperationException("can't get healthcheck for a locked repository");
+
+            using var scope = this._container.OpenScope();
+            
+            var secretApiProvider = scope.Resolve<ISecretServerDataProvider>();
+            await secretApiProvider.Connect(repo);
+            await secretApiProvider.UpdateSecretLauncherDetails(secret!.Id, newLauncher);
+        }
+
+        public async Task CloseConnection(string sessionId)
+        {
+            if (this.LoadedViewModels.TryGetValue(sessionId, out var vm) && vm is ISecretSessionViewModel ssVM)
+            {
+                try
+                {
+
+                    ////stop recording
+                    await this._secretAuditProvider.StopSessionRecording(ssVM.SecretSession).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    this._logger.LogError("Failed to stop session recording", ex);
+                }
+            }
+        }
+
+        public async Task ConnectToSessionPage(string sessionId)
+        {
+            if (this.LoadedViewModels.TryGetValue(sessionId, out var vm))
+            {
+                ////update the session status and try an take a screenshot of the current screen for the audit log
+                if (vm is ISecretSessionViewModel ssVM)
+                    await this._secretAuditProvider.UpdateSessionClientConnected(ssVM.SecretSession, ssVM).ConfigureAwait(false);
+
+                this._messenger.Publish(new SessionManagerSessionConnectedMessage(this, sessionId, vm.Group?.Id));
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using MvvmCross.Plugin.Messenger;
+using System;
+
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+    internal class WaitStateScope : IWaitStateScope
+    {
+        public WaitStateScope()
+        {
+            Id = Guid.NewGuid().ToString();
+        }
+
+        public string Id { get; private set; }
+        public bool IsInWaitState { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using MvvmCross.Plugin.Messenger;
+
+namespace Dratanor.ConnectionManager.Core.Messages;
+
+public class ConnectionDeletionConfirmedByUserMessage : MvxMessage
+{
+    public ConnectionDeletionConfirmedByUserMessage(object sender, string repositoryId) : base(sender)
+    {
+        RepositoryId = repositoryId;
+    }
+
+    public string RepositoryId { get; private set; }
+}

@@ -1,0 +1,16 @@
+using MvvmCross.Plugin.Messenger;
+
+namespace Dratanor.ConnectionManager.Core.Messages;
+
+public class RecentSecretDeletedMessage : MvxMessage
+{
+    public RecentSecretDeletedMessage(object sender, string repositoryId, string secretId) : base(sender)
+    {
+        SecretId = secretId;
+        RepositoryId = repositoryId;
+    }
+
+    public string RepositoryId { get; private set; }
+
+    public string SecretId { get; private set; }
+}

@@ -1,0 +1,14 @@
+using MvvmCross.Plugin.Messenger;
+
+namespace Dratanor.ConnectionManager.Core.Messages
+{
+    public class RepositoryUnlockingStartedMessage : MvxMessage
+    {
+        public RepositoryUnlockingStartedMessage(object sender, string repositoryId) : base(sender)
+        {
+            RepositoryId = repositoryId;
+        }
+
+        public string RepositoryId { get; private set; }
+    }
+}

@@ -1,0 +1,121 @@
+using System.Diagnostics;
+using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Models.LocalSettings;
+using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
+using Dratanor.ConnectionManager.Core.Translations;
+using Dratanor.ConnectionManager.Core.Utils;
+using Dratanor.ConnectionManager.LocalStorage.Repositories;
+using Dratanor.ConnectionManager.SecretServer.Messages;
+using Dratanor.ConnectionManager.WebPasswords.Common.Constants;
+using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
+using WebPasswords.Common.Messages;
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+    internal partial class ConfigurationManager : IConfigurationManager
+    {
+        public async Task InitAllSecretServersEncryption()
+        {
+            ConfigureEventHandlers();
+            
+            //Load all the configured Secret Servers and add to memory
+            foreach (var secretServer in _webPasswordRepositoryManager.GetRepositories(SecretRepositoryType.SecretServer).OfType<SecretServerRepository>().ToArray())
+            {
+                _configurationStatesManager.Add(secretServer);
+            }
+
+            await _localSettingsManager.SwitchToUnencrypted().ConfigureAwait(false);
+            _appContext.ApplicationMode = ApplicationMode.Primary;
+
+            await _mvxNavigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Body, Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Title));
+        }
+
+        public async Task ConfigureLockedModeAsync()
+        {
+            if (_appContext.IsAppInLockedMode)
+            {
+                await UnlockConfiguration();
+                if (!IsConfigurationUnlocked) return;
+            }
+
+            //Create a first time Secret Server if needed
+            if (!_webPasswordRepositoryManager.GetRepositories(SecretRepositoryType.SecretServer).Any())
+            {
+                if (!await CreateSecretServer())
+                {
+                    return;
+                }
+            }
+
+            while (true)
+            {
+                var result = await _mvxNavigationService.Navigate<ConfigurationSecretServersDialogViewModel, DummyRequest, ConfigurationSecretServerResponse>(new DummyRequest());
+                if (result?.OpenCreateSecretServerDialog == true)
+                {
+                    await CreateSecretServer();
+                }
+                else if (result?.OpenEditSecretServerDialog == true)
+                {
+                    await EditSecretServer(result.RepositoryId);
+                }
+                else
+                {
+                    break;
+                }
+            }
+        }
+
+        public async Task ConfirmUserSettings()
+        {
+            if (!_localSettingsManager.AreSettingsLoaded && _appContext.IsAppInLockedMode)
+            {
+                await UnlockConfiguration();
+                if (!IsConfigurationUnlocked) return;
+            }
+
+            UserSettings userSettings = null!;
+
+            using (await AppWaitState.CreateWaitState(_waitStateSource))
+            {
+                userSettings = _settingsService.UserSettings;
+            }
+
+            var request = new GlobalUserSettingsDialogRequest()
+            {
+                UserSettings = userSettings
+            };
+            var result = await _mvxNavigationService.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(request);
+        }
+
+        private async void ConfigureRepositoryDisconnected(RepositoryDisconnectedMessage message)
+        {
+            var repositoryId = message.RepositoryId;
+            var (_, item) = _webPasswordRepositoryManager.FindRepositoryById(SecretRepositoryType.SecretServer, repositoryId, true);
+            var localSecretServerUser = item as SecretServerUser ?? throw new UnreachableException();
+
+            var result = await _mvxNavigationService
+                .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new(
+                    string.Format(Strings.ConfigurationSecretServer_OnSecretServerDisconnectedMessage_Body,
+                        localSecretServerUser.SecretServerName,
+                        localSecretServerUser.UserName),
+                    string.Format(Strings.ConfigurationSecretServer_OnSecretServerDisconnectedMessage_Title, localSecretServerUser.SecretServerName)));
+
+            using var appWaitState = await AppWaitState.CreateWaitState(_waitStateSource);
+            if (result.Result != DialogResultCode.Ok) return;
+
+            var wasDataProtectApiEncryptedFileUsed = _appContext.Configuration.LocalStorageType == LocalStorageType.DataProtectionApiAccount;
+            if (wasDataProtectApiEncryptedFileUsed)
+            {
+                await SwitchBackToUnencryptedLocalStorage();
+                return;
+            }
+
+            //else launch login process again to connect to the Secret server
+            var (repository, _) = _webPasswordRepositoryManager.FindRepositoryById(SecretRepositoryType.SecretServer, repositoryId, true);
+            await EditSecretServer(repository.Identifier);
+        }
+    }
+}

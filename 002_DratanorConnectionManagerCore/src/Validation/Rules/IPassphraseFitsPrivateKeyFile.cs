@@ -1,0 +1,9 @@
+namespace Dratanor.ConnectionManager.Core.Validation.Rules
+{
+    using Dratanor.ConnectionManager.SecureStrings;
+
+    public interface IPassphraseFitsPrivateKeyFile
+    {
+        bool Validate(string filePath, SecStr passphrase);
+    }
+}

@@ -1,0 +1,9 @@
+using MvvmCross.Commands;
+
+namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
+{
+    public interface ICloseDialog
+    {
+        IMvxCommand CloseDialogCommand { get; }
+    }
+}

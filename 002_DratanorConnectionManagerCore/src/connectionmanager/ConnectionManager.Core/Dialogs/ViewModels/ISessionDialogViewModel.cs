@@ -1,0 +1,7 @@
+namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
+{
+    public interface ISessionDialogViewModel
+    {
+        string Tag { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Dratanor.ConnectionManager.Core.ExternalLauncher
+{
+    public interface IDomainValidationManager
+    {
+        Task<bool> CheckIsDomainAllowed(string url);
+    }
+}

@@ -1,0 +1,22 @@
+using System.Threading.Tasks;
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+    public interface IConfigurationManager
+    {
+        Task Start();
+        Task UnlockConfiguration();
+        bool IsConfigurationUnlocked { get; }
+        Task ActivateExternalLauncherConfiguration();
+        Task<bool> TryCopyAppFiles(string source, string destination);
+        Task ProcessConfiguration();
+        Task UnlockRepository(string id);
+        Task ProcessGlobalSettings();
+        Task DeleteSecretServer(string id);
+        Task SelectUserDataLocation();
+        Task SelectApplicationMode();
+        Task DisableEncryptedMode();
+        Task EnableEncryptedMode();
+        Task LoadUserSettings();
+    }
+}

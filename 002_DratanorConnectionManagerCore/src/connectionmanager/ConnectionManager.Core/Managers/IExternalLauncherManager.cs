@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+    public interface IExternalLauncherManager
+    {
+        Task Start();
+
+        Task Stop();
+
+        void ProcessProtocolUrl(Dictionary<string, string> parameters);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+	public interface ISecretCommonOperationsManager
+	{
+		void CreateRdpSecret();
+		void CreateSshSecret();
+	}
+}

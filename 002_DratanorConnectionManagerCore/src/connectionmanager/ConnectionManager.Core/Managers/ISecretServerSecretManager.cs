@@ -1,0 +1,31 @@
+using System.Threading.Tasks;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.SecretServer.Constants;
+using Dratanor.ConnectionManager.SecretServer.Models;
+using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
+
+namespace Dratanor.ConnectionManager.Core.Managers
+{
+	public interface ISecretServerSecretManager
+	{
+		Task<SecretData> AccessSecret(SecretServerSecret secret);
+
+		Task ChallengeMfaSecret(SecretServerSecret secret);
+
+		Task<SecretData> UnlockSecret(SecretServerSecret secret, AccessSecretError accessSecretError);
+
+		Task<SecretData> CancelSecretAccessRequest(SecretServerSecret secret);
+
+		Task<SecretServerSecret> AccessSecretWizard(SecretServerSecret secret, bool isHybrid = false);
+
+		Task CheckinSecret(SecretServerSecret secret);
+
+		Task<SecretCheckOutExtensionResponse> ExtendCheckoutSecret(SecretServerSecret secret);
+
+		void StopWatchingCheckoutTimer();
+
+		Task<SecretData> RequestAccessWithBulkData(SecretServerSecret secret);
+
+		Task<SecretData> UnlockSecretWithBulkData(SecretServerSecret secret, AccessSecretError accessSecretError);
+	}
+}

@@ -1,0 +1,12 @@
+using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
+
+namespace Dratanor.ConnectionManager.Core.ViewModels
+{
+    public abstract class TabViewModelWithoutRequestBase :
+        TabViewModelBase<DummyRequest>
+    {
+        protected TabViewModelWithoutRequestBase()
+        {
+        }
+    }
+}

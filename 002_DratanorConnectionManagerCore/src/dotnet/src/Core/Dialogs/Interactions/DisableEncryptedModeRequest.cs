@@ -1,0 +1,8 @@
+#nullable enable
+namespace Dratanor.ConnectionManager.Core.Dialogs.Interactions
+{
+    public sealed class DisableEncryptedModeRequest
+    {
+        public bool IsRequestedByUser { get; set; }
+    }
+}

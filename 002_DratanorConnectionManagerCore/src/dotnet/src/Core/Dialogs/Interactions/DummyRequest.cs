@@ -1,0 +1,6 @@
+namespace Dratanor.ConnectionManager.Core.Dialogs.Interactions
+{
+    public sealed class DummyRequest
+    {
+    }
+}

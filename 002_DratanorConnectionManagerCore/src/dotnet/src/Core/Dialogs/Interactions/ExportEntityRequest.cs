@@ -1,0 +1,9 @@
+#nullable enable
+
+namespace Dratanor.ConnectionManager.Core.Dialogs.Interactions
+{
+    public class ExportEntityRequest
+    {
+        public string? EntityName { get; set; }
+    }
+}

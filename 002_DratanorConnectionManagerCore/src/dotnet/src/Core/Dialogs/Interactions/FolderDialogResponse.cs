@@ -1,0 +1,13 @@
+#nullable enable
+
+using System.Collections.Generic;
+using Dratanor.ConnectionManager.Common.Models;
+
+namespace Dratanor.ConnectionManager.Core.Dialogs.Interactions
+{
+    public class FolderDialogResponse : DialogResultResponse
+    {
+        public List<SecretFolder>? Folders { get; set; }
+        public SecretFolder? Folder { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+#nullable enable
+namespace Dratanor.ConnectionManager.Core.Dialogs.Interactions
+{
+    public class LoginLocalStorageDialogResponse : DialogResultResponse
+    {
+        public bool NeedCreateLocalStorage { get; set; }
+    }
+}

@@ -1,0 +1,119 @@
+using Dratanor.ConnectionManager.Common.Messages;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Models.Security;
+using Dratanor.ConnectionManager.Core.Exceptions;
+using Dratanor.ConnectionManager.Core.Messages;
+using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
+using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
+using Dratanor.ConnectionManager.SecretServer;
+using Dratanor.ConnectionManager.SecretServer.Constants;
+using Dratanor.ConnectionManager.SecretServer.Exceptions;
+using Dratanor.ConnectionManager.SecretServer.Messages;
+using Microsoft.Extensions.Logging;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+
+namespace Dratanor.ConnectionManager.Core.Managers;
+
+public partial class SessionManager : ISessionManager
+{
+    public async Task<ISecretSession> StartSessionForSecret(Secret secretRepositoryEntity, int? proxySiteId,
+        string sessionId)
+    {
+        var secret = await GetLocalSecretRepository(secretRepositoryEntity.SecretRepositoryId).GetSecret(secretRepositoryEntity.Id);
+
+        var localSecret = secret as LocalSecret;
+        localSecret.ProxySiteId = proxySiteId;
+
+        var credentials = secretRepositoryEntity.Credentials as SecretServerCredentials;
+        
+        if (string.IsNullOrEmpty(credentials.SecretRepositoryId))
+        {
+            throw new SecretServerEntityNotFoundException();
+        }
+        
+        var requestSecret = new SecretServerSecret
+        {
+            SecretRepositoryId = credentials.SecretRepositoryId,
+            Name = credentials.SecretName,
+            Id = credentials.SecretId,
+            BulkOpenContext = secretRepositoryEntity.BulkOpenContext,
+        };
+
+        var bulkOpenContinue = false;
+        
+        if (secretRepositoryEntity.IsBulkOpen)
+        {
+            var accessSecretData = await _secretServerService.AccessSecret(requestSecret).ConfigureAwait(false);
+
+            if (accessSecretData.AccessSecretError != AccessSecretError.None)
+            { throw new SecretAccessDeniedException(); }
+
+            bulkOpenContinue = true;
+        }
+        
+        if (!bulkOpenContinue) 
+        {
+            requestSecret = await _secretServerService.AccessSecretWizard(requestSecret, false).ConfigureAwait(false);
+        }
+
+        var session = await StartSession(localSecret, requestSecret, true).ConfigureAwait(false);
+
+        session.SessionId = sessionId;
+        return session;
+    }
+    
+    public async Task CloseActiveSession(ISessionViewModel viewModel)
+    {
+        await _navigationService.Close(viewModel as MvxViewModel);
+
+        try
+        {
+            await viewModel.CloseSession();
+
+            if (viewModel is ISecretSessionViewModel secretSessionViewModel) 
+            {
+                await StopSecretSession(secretSessionViewModel.SecretSession);
+            }
+        }
+        catch (Exception exception)
+        {
+            _logger.LogError(Localization.Localization.SessionManagerErrorClosingSession,  exception);
+        }
+
+        _messenger.Publish(new SessionManagerSessionClosedMessage(this, viewModel.SessionId, viewModel.Group?.Id));
+    }
+
+    private async void RepositoryRemovedMessageHandler(RepositoryDeletedMessage message)
+    {
+        await CloseSessions(message.RepositoryId).ConfigureAwait(false);
+    }
+    
+    private async void RepositoryLockedMessageHandler(RepositoryLockedMessage message)
+    {
+        await CloseSessions(message.RepositoryId).ConfigureAwait(false);
+    }
+
+    public async Task<TResult> NavigateForResult<TViewModel, TParameter, TResult>(string sessionId, TParameter parameter)
+        where TViewModel : IMvxViewModelResult<TResult>
+        where TResult : class
+    {
+        try
+        {
+            await _activeProtocolSemaphore.WaitAsync().ConfigureAwait(false);
+
+            if (_sessionViewModels.TryGetValue(sessionId, out var viewModel))
+            {
+                await _navigationService.Navigate(new ActiveSessionViewModel { SessionId = viewModel.SessionId })
+                    .ConfigureAwait(false);
+            }
+
+            return await _navigationService.Navigate<TParameter, TResult>(typeof(TViewModel), parameter)
+                .ConfigureAwait(false);
+        }
+        finally
+        {
+            _activeProtocolSemaphore.Release();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Xml.Serialization;
+
+namespace Dratanor.ConnectionManager.ExternalStorage.Models.RdcMan
+{
+    [XmlRoot(ElementName = "logonCredentials")]
+    public class LogonCredentials
+    {
+        [XmlElement(ElementName = "profileName")]
+        public ProfileName? ProfileName { get; set; }
+
+        [XmlElement(ElementName = "userName")]
+        public string? UserName { get; set; }
+
+        [XmlElement(ElementName = "password")]
+        public string? Password { get; set; }
+
+        [XmlElement(ElementName = "domain")]
+        public string? Domain { get; set; }
+
+        [XmlAttribute(AttributeName = "inherit")]
+        public string? Inherit { get; set; }
+    }
+}

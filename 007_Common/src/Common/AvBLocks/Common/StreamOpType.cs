@@ -1,0 +1,10 @@
+namespace Zendedex.Video.AVBlocks.Common
+{
+    public enum StreamOpType
+    {
+        Write,
+        Seek,
+        Flush,
+        SetLength
+    }
+}

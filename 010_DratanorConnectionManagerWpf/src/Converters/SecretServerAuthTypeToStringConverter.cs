@@ -1,0 +1,6 @@
+namespace Dratanor.ConnectionManager.Wpf.Converters
+{
+    public class SecretServerAuthTypeToStringConverter : EnumToLocalizedStringConverter<Common.Constants.SecretServerAuthType>
+    {
+    }
+}

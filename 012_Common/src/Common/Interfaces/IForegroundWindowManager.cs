@@ -1,0 +1,7 @@
+namespace Dratanor.ConnectionManager.Common.Interfaces
+{
+    public interface IForegroundWindowManager
+    {
+        void SetForegroundMainWindow();
+    }
+}

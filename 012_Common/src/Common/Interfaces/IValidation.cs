@@ -1,0 +1,9 @@
+using FluentValidation.Results;
+
+namespace Dratanor.ConnectionManager.Common.Interfaces
+{
+    public interface IValidation
+    {
+        ValidationResult Validate<T>(T instance);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratanor.ConnectionManager.Common.Models.Groups
+{
+    public enum SecretGroupType
+    {
+        SshGroup
+    }
+}

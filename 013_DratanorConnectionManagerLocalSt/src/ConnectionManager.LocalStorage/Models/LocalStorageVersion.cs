@@ -1,0 +1,7 @@
+namespace Dratanor.ConnectionManager.LocalStorage.Models
+{
+    internal static class LocalStorageVersion
+    {
+        public const string CurrentVersion = "3.3";
+    }
+}

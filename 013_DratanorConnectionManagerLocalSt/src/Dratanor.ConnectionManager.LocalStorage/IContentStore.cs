@@ -1,0 +1,11 @@
+using FileStorageContent = Dratanor.ConnectionManager.LocalStorage.Models.Content;
+
+namespace LocalStorageServices
+{
+    internal interface IContentStore
+    {
+        void SaveContent(FileStorageContent content, string fileName);
+        FileStorageContent LoadContent(string fileName);
+        bool HasFileMagicNumber(string fileName);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dratanor.ConnectionManager.WebPasswords.Common
+{
+    public enum MessageTypes
+    {
+        DataTransfer,
+        CloseChannel,
+        GetExtenson
+    }
+}
