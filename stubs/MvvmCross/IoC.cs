@@ -54,8 +54,12 @@ namespace MvvmCross.Exceptions
         {
         }
     }
+}
 
-    public class MvxIoCResolveException : MvxException
+namespace MvvmCross
+{
+    /// <summary>In namespace MvvmCross, where the project's only caller (with just <c>using MvvmCross;</c>) looks for it.</summary>
+    public class MvxIoCResolveException : Exceptions.MvxException
     {
         public MvxIoCResolveException(string message)
             : base(message)
