@@ -1,12 +1,13 @@
 // Stand-in for MvvmCross (core, application start): MvxApplication with RegisterCustomAppStart, MvxAppStart
 // (ApplicationStartup, then NavigateToFirstViewModel) and a platform-neutral MvxSetup that creates the IoC
-// provider, registers the messenger, view model loader and navigation service, then runs the application's
-// Initialize and InitializeLastChance. The platform layer derives its setup from MvxSetup.
+// provider, registers logging (MvxLogHost.Default), the messenger, view model loader and navigation service, then
+// runs the application's Initialize and InitializeLastChance. The platform layer derives its setup from MvxSetup.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using MvvmCross.IoC;
+using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
@@ -71,6 +72,15 @@ namespace MvvmCross.ViewModels
     }
 }
 
+namespace MvvmCross.Logging
+{
+    public static class MvxLogHost
+    {
+        /// <summary>The general logger, made by MvxSetup from the log factory it creates.</summary>
+        public static ILogger Default { get; set; }
+    }
+}
+
 namespace MvvmCross.Core
 {
     public abstract class MvxSetup
@@ -89,13 +99,14 @@ namespace MvvmCross.Core
             var iocProvider = CreateIocProvider();
             iocProvider.RegisterSingleton<IMvxIoCProvider>(iocProvider);
 
+            var logProvider = CreateLogProvider();
+            if (logProvider != null)
+                iocProvider.RegisterSingleton<ILoggerProvider>(logProvider);
             var logFactory = CreateLogFactory();
             if (logFactory != null)
             {
-                var logProvider = CreateLogProvider();
-                if (logProvider != null)
-                    logFactory.AddProvider(logProvider);
                 iocProvider.RegisterSingleton<ILoggerFactory>(logFactory);
+                MvxLogHost.Default = logFactory.CreateLogger("Default");
             }
 
             iocProvider.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());

@@ -97,7 +97,10 @@ namespace MvvmCross.Commands
         void ICommand.Execute(object parameter) => Execute(ToParameter<T>(parameter));
     }
 
-    /// <summary>Runs a Task-returning action; unless concurrent runs are allowed, CanExecute is false while it runs.</summary>
+    /// <summary>
+    /// Runs a Task-returning action; unless concurrent runs are allowed, CanExecute is false while it runs.
+    /// Execute starts the action without waiting for it; ExecuteAsync can be awaited.
+    /// </summary>
     public abstract class MvxAsyncCommandBase : MvxCommandBase
     {
         private readonly bool _allowConcurrentExecutions;
@@ -148,7 +151,7 @@ namespace MvvmCross.Commands
                 await Run(_execute);
         }
 
-        public async void Execute() => await ExecuteAsync();
+        public void Execute() => _ = ExecuteAsync();
 
         public void Execute(object parameter) => Execute();
     }
@@ -177,7 +180,7 @@ namespace MvvmCross.Commands
                 await Run(() => _execute(parameter));
         }
 
-        public async void Execute(T parameter) => await ExecuteAsync(parameter);
+        public void Execute(T parameter) => _ = ExecuteAsync(parameter);
 
         public void Execute() => Execute(default(T));
 

@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross (Messenger plugin): IMvxMessenger and its hub. A published message goes to each live
 // subscriber of its type until that subscriber unsubscribes. A weak subscription lives as long as its token is
-// referenced; the main-thread variant delivers synchronously on the publishing thread.
+// referenced; the main-thread variant delivers synchronously on the publishing thread and, like a dispatcher,
+// keeps a failing subscriber's exception from the publisher.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,11 +71,23 @@ namespace MvvmCross.Plugin.Messenger
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
             where TMessage : MvxMessage
         {
+            return Add(deliveryAction, reference, tag, false);
+        }
+
+        public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
+            where TMessage : MvxMessage
+        {
+            return Add(deliveryAction, reference, tag, true);
+        }
+
+        private MvxSubscriptionToken Add<TMessage>(Action<TMessage> deliveryAction, MvxReference reference, string tag, bool maskExceptions)
+            where TMessage : MvxMessage
+        {
             if (deliveryAction == null)
                 throw new ArgumentNullException(nameof(deliveryAction));
 
             var id = Guid.NewGuid();
-            var subscription = new Subscription(deliveryAction, reference, tag);
+            var subscription = new Subscription(deliveryAction, reference, tag, maskExceptions);
             lock (_sync)
             {
                 if (!_subscriptions.TryGetValue(typeof(TMessage), out var ofType))
@@ -82,12 +95,6 @@ namespace MvvmCross.Plugin.Messenger
                 ofType[id] = subscription;
             }
             return new MvxSubscriptionToken(id, () => Unsubscribe(typeof(TMessage), id), deliveryAction);
-        }
-
-        public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
-            where TMessage : MvxMessage
-        {
-            return Subscribe(deliveryAction, reference, tag);
         }
 
         public void Unsubscribe<TMessage>(MvxSubscriptionToken subscriptionToken)
@@ -104,20 +111,25 @@ namespace MvvmCross.Plugin.Messenger
             if (message == null)
                 throw new ArgumentNullException(nameof(message));
 
-            foreach (var action in LiveActions(typeof(TMessage)))
+            foreach (var subscription in LiveSubscriptions(typeof(TMessage)))
             {
-                var deliver = (Action<TMessage>)action;
+                var action = (Action<TMessage>)subscription.Action;
+                if (action == null)
+                    continue;
+                Action deliver = subscription.MaskExceptions
+                    ? () => { try { action(message); } catch (Exception) { } }
+                    : () => action(message);
                 if (async)
-                    System.Threading.Tasks.Task.Run(() => deliver(message));
+                    System.Threading.Tasks.Task.Run(deliver);
                 else
-                    deliver(message);
+                    deliver();
             }
         }
 
         public bool HasSubscriptionsFor<TMessage>()
             where TMessage : MvxMessage
         {
-            return LiveActions(typeof(TMessage)).Count > 0;
+            return LiveSubscriptions(typeof(TMessage)).Count > 0;
         }
 
         private void Unsubscribe(Type messageType, Guid id)
@@ -127,16 +139,16 @@ namespace MvvmCross.Plugin.Messenger
                     ofType.Remove(id);
         }
 
-        private List<Delegate> LiveActions(Type messageType)
+        private List<Subscription> LiveSubscriptions(Type messageType)
         {
             lock (_sync)
             {
                 if (!_subscriptions.TryGetValue(messageType, out var ofType))
-                    return new List<Delegate>();
+                    return new List<Subscription>();
 
                 foreach (var dead in ofType.Where(s => s.Value.Action == null).Select(s => s.Key).ToList())
                     ofType.Remove(dead);
-                return ofType.Values.Select(s => s.Action).Where(a => a != null).ToList();
+                return ofType.Values.ToList();
             }
         }
 
@@ -145,8 +157,9 @@ namespace MvvmCross.Plugin.Messenger
             private readonly Delegate _strong;
             private readonly WeakReference<Delegate> _weak;
 
-            public Subscription(Delegate action, MvxReference reference, string tag)
+            public Subscription(Delegate action, MvxReference reference, string tag, bool maskExceptions)
             {
+                MaskExceptions = maskExceptions;
                 if (reference == MvxReference.Strong)
                     _strong = action;
                 else
@@ -155,6 +168,8 @@ namespace MvvmCross.Plugin.Messenger
             }
 
             public string Tag { get; }
+
+            public bool MaskExceptions { get; }
 
             public Delegate Action => _strong ?? (_weak.TryGetTarget(out var action) ? action : null);
         }

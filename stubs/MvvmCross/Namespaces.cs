@@ -1,10 +1,5 @@
 // Stand-in for MvvmCross: namespaces that the project's files name in using lines without calling anything in them.
 // Each holds one internal marker so that the using line binds.
-namespace MvvmCross.Logging
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace MvvmCross.Views
 {
     internal static class NamespaceMarker { }
