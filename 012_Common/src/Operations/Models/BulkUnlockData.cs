@@ -1,4 +1,3 @@
-using Dratanor.ConnectionManager.Common.ServerSettings.Models;
 using System;
 using System.Security;
 

@@ -1,3 +1,4 @@
+using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Models.Security;
 using Dratanor.ConnectionManager.SecureStrings;
 using Newtonsoft.Json;

@@ -1,0 +1,9 @@
+namespace Dratanor.ConnectionManager.Common.Constants
+{
+    public enum ColumnDisplayType
+    {
+        TEXT,
+        PASSWORD,
+        LINK
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dratanor.ConnectionManager.Common.Constants
+{
+    public enum SecretRepositoryType
+    {
+        Local,
+        SecretServer
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace Dratanor.ConnectionManager.Common.Exceptions
+{
+    /// <summary>
+    /// Base of every exception the Connection Manager raises itself.
+    /// </summary>
+    public class ConnectionManagerException : Exception
+    {
+        public ConnectionManagerException()
+        {
+        }
+
+        public ConnectionManagerException(string message) : base(message)
+        {
+        }
+
+        public ConnectionManagerException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+
+    public class FailedToConnectSessionException : ConnectionManagerException
+    {
+        public FailedToConnectSessionException(string message) : base(message)
+        {
+        }
+    }
+
+    public class TimeoutException : ConnectionManagerException
+    {
+        public TimeoutException(string message) : base(message)
+        {
+        }
+    }
+}
