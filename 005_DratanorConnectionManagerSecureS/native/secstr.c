@@ -53,6 +53,14 @@ static void secstr_init_key(void)
     secstr_key_ready = 1;
 }
 
+#if !defined(_WIN32)
+/* make the key when the library is loaded, before any thread can use it */
+__attribute__((constructor)) static void secstr_load(void)
+{
+    secstr_init_key();
+}
+#endif
+
 SECSTR_API void secstr_clear(void *buffer, int len)
 {
     volatile unsigned char *p = (volatile unsigned char *)buffer;
