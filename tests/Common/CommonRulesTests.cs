@@ -80,3 +80,39 @@ namespace Dratanor.ConnectionManager.Tests.Common
         }
     }
 }
+
+namespace Dratanor.ConnectionManager.Tests.Common
+{
+    using Dratanor.ConnectionManager.Common.Constants;
+    using Dratanor.ConnectionManager.Common.Utils;
+    using Dratanor.ConnectionManager.SecureStrings;
+    using Xunit;
+
+    public class ConverterExtensionsTests
+    {
+        [Fact]
+        public void ImportedTextConvertsToThePropertyType()
+        {
+            Assert.True("TRUE ".Convert(typeof(bool), false, out var flag));
+            Assert.Equal(true, flag);
+            Assert.True("0".Convert(typeof(bool), false, out flag));
+            Assert.Equal(false, flag);
+            Assert.True("2".Convert(typeof(AudioResources), false, out var audio));
+            Assert.Equal(2, audio);
+            Assert.False("9".Convert(typeof(AudioResources), false, out _));
+            Assert.True("hunter2".Convert(typeof(SecStr), false, out var password));
+            Assert.Equal("hunter2", ((SecStr)password).GetPlainText());
+            Assert.True("1".Convert(typeof(AudioResources), true, out var readable));
+            Assert.Equal("Close", readable);
+        }
+
+        [Fact]
+        public void AnySecretTypeIsResolvedFromItsName()
+        {
+            Assert.Equal(SecretType.Rdp, SecretType.Any.Convert("rdp"));
+            Assert.Equal(SecretType.Ssh, SecretType.Any.Convert("ssh"));
+            Assert.Equal(SecretType.Any, SecretType.Any.Convert("telnet"));
+            Assert.Equal(SecretType.Web, SecretType.Web.Convert("rdp"));
+        }
+    }
+}
