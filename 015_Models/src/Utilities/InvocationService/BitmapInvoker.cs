@@ -75,7 +75,7 @@ namespace Zendedex.ImageDifference
                     _receiveEvent.Set();
                 }
             }
-            catch ( ThreadAbortException )
+            catch ( ThreadInterruptedException )
             {
             }
         }
@@ -178,7 +178,7 @@ namespace Zendedex.ImageDifference
 
         public void Dispose()
         {
-            _syncThread.Abort();
+            _syncThread.Interrupt();
         }
     }
 }
