@@ -1,27 +1,20 @@
 // Stand-in for PrimoSoftware.AVBlocks.Library (commercial codec library): start, stop and licence state.
-// The stand-in knows no vendor key, so it reports no licence whatever text it is given.
+// The stand-in knows no vendor key: it takes the licence text and still reports no licence.
 namespace PrimoSoftware.AVBlocks
 {
     public static class Library
     {
-        private static bool initialized;
-        private static string licenseText;
-
         public static bool Initialize()
         {
-            initialized = true;
             return true;
         }
 
         public static void Shutdown()
         {
-            initialized = false;
-            licenseText = null;
         }
 
         public static void SetLicense(string license)
         {
-            licenseText = license;
         }
 
         public static bool IsLicensed(string product, string feature)
