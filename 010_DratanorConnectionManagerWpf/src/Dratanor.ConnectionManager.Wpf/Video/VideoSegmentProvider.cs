@@ -44,7 +44,7 @@ namespace Dratanor.ConnectionManager.Wpf.Video
         private byte[] lastScreenshotJpeg;
         private int videoWidth;
         private int videoHeight;
-        private int lastFrameNumber = -1;
+        private bool disposed;
 
         public VideoSegmentProvider(ILoggerFactory loggerFactory)
         {
@@ -72,14 +72,9 @@ namespace Dratanor.ConnectionManager.Wpf.Video
 
             var imageDifferential = lastFrame == null ? 100 : ImageManipulation.CalculateDifference(lastFrame, frame);
 
-            // frames are numbered by the time elapsed; two screenshots in one interval keep the later one out
+            // frames are numbered by the time elapsed, so a skipped interval leaves a gap in the video
             var frameNumber = (int)(elapsedMs / FrameIntervalMilliseconds);
-            if (frameNumber > lastFrameNumber)
-            {
-                invoker.Invoke(frame, writeable => encoder.AddFrame(writeable, frameNumber));
-                lastFrameNumber = frameNumber;
-            }
-
+            invoker.Invoke(frame, writeable => encoder.AddFrame(writeable, frameNumber));
             encoder.Flush();
 
             if (!ReferenceEquals(frame, lastFrame))
@@ -111,6 +106,13 @@ namespace Dratanor.ConnectionManager.Wpf.Video
 
         public void Dispose()
         {
+            // disposed by the background work when the recording stops, then again with the session scope
+            if (disposed)
+            {
+                return;
+            }
+
+            disposed = true;
             encoder?.Dispose();
             encoder = null;
             lastFrame = null;
