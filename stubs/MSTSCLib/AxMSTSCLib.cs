@@ -137,7 +137,7 @@ namespace AxMSTSCLib
         public bool AcceleratorPassthrough { get; set; }
         public uint BandwidthDetection { get; set; }
         public int BitmapPeristence { get; set; }
-        public uint ClientProtocolSpec { get; set; }
+        public ClientSpec ClientProtocolSpec { get; set; }
         public int Compress { get; set; }
         public bool EnableCredSspSupport { get; set; }
         public bool NegotiateSecurityLayer { get; set; }

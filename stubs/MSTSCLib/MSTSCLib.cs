@@ -10,6 +10,13 @@ namespace MSTSCLib
         controlCloseWaitForEvents = 1
     }
 
+    public enum ClientSpec
+    {
+        FullMode = 0,
+        ThinClientMode = 1,
+        SmallCacheMode = 2
+    }
+
     [ComImport, Guid("C1E6743A-41C1-4A74-832A-0DD06C1C7A0E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IMsTscNonScriptable
     {

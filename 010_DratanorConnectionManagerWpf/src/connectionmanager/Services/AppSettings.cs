@@ -1,6 +1,6 @@
 using Dratanor.ConnectionManager.Common;
 using Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.Common.Helpers;
+using Dratanor.ConnectionManager.Common.Utils;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Wpf.Models;
 using Dratanor.ConnectionManager.Wpf.Utills;
