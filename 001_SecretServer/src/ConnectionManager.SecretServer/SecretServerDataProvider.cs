@@ -3,7 +3,6 @@ using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.SecretServer.Connections;
-using Dratanor.ConnectionManager.SecretServer.Cqrs;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
 using Microsoft.Extensions.Logging;

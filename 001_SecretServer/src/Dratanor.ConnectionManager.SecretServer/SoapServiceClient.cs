@@ -12,7 +12,6 @@ using Dratanor.ConnectionManager.Common.Network;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using System.Net.Http.Headers;
 using Dratanor.ConnectionManager.SecretServer.Models.SoapService;
-using Dratanor.ConnectionManager.SecretServer.Models.SoapService.Session;
 using System.Xml.Serialization;
 
 namespace Dratanor.ConnectionManager.SecretServer

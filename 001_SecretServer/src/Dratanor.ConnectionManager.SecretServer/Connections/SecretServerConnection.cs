@@ -9,7 +9,6 @@ using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Utils;
 using Dratanor.ConnectionManager.SecretServer.Clients;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
-using Dratanor.ConnectionManager.SecretServer.Interfaces;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
 using Dratanor.ConnectionManager.SecureStrings;
 using MvvmCross.Plugin.Messenger;

@@ -7,7 +7,6 @@ using Dratanor.ConnectionManager.Common.Exceptions;
 using Dratanor.ConnectionManager.Common.Helpers;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.SecretServer.Services.Providers.SecretServer.Api.Responses;
 using Dratanor.ConnectionManager.SecretServer.Models;
 
 namespace Dratanor.ConnectionManager.SecretServer

@@ -1,4 +1,3 @@
-using System = global::System;
 
 namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
 {

@@ -1,7 +1,5 @@
 using Dratanor.ConnectionManager.Common.Extensions;
-using Dratanor.ConnectionManager.SecretServer.Extensions;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
-using Dratanor.ConnectionManager.SecretServer.Models.Settings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;

@@ -18,11 +18,9 @@ using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Authentication;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using ApiResponse = Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ApiResponse;
-using AuthenticationResponse = Dratanor.ConnectionManager.SecretServer.Models.SecretServer.AuthenticationResponse;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using System.Diagnostics.CodeAnalysis;
 using Dratanor.ConnectionManager.SecretServer.Rest.Models;
-using Dratanor.ConnectionManager.SecretServer.Rest.Models.TicketSystem;
 using Dratanor.ConnectionManager.SecretServer.Settings;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer.Result;
 

@@ -8,7 +8,6 @@ using AutoMapper;
 using Microsoft.Extensions.Logging;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Utils;
-using Dratanor.ConnectionManager.SecretServer.AutoMapper.Converters;
 using Dratanor.ConnectionManager.SecretServer.Models.Cache;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
 using SecretTemplate = Dratanor.ConnectionManager.SecretServer.Models.SecretTemplate;

@@ -7,7 +7,6 @@ using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
-using Dratanor.ConnectionManager.SecretServer.Interfaces;
 using Dratanor.ConnectionManager.SecretServer.Launchers;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
