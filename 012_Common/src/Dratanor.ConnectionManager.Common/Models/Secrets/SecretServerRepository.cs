@@ -84,6 +84,12 @@ namespace Dratanor.ConnectionManager.Common.Models
             return true;
         }
 
+        /// <summary>The separator of the folder paths of a Secret Server repository.</summary>
+        public string GetPathSeparator()
+        {
+            return "/";
+        }
+
         public string GetVaultLoginUrl()
         {
             if (!string.IsNullOrEmpty(LoginPage))
