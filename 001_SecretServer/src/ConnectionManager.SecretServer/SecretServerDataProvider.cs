@@ -45,7 +45,7 @@ internal class SecretServerDataProvider(Func<IAccessSecretServerAlgorythm> clien
         var result = await accessSecretServer.ExecuteRequest(() => accessSecretServer.Client.GetSecret(secretId)).ConfigureAwait(false);
         var data = result.Item1 == null ? mapper.Map<SecretData>(result.Item2) : mapper.Map<SecretData>(result.Item1);
 
-        if (data.AccessSecretError == SecretAccessError.None)
+        if (data.AccessSecretError == Constants.AccessSecretError.None)
         {
             data.IsCheckedOutByMe = result.Item1.CheckOutEnabled == true && result.Item1.CheckedOut == true && $"{result.Item1.CheckOutUserId}" == GetCurrentUser().Id;
 
@@ -162,7 +162,7 @@ internal class SecretServerDataProvider(Func<IAccessSecretServerAlgorythm> clien
 
         var result = await accessSecretServer.ExecuteRequest(() => accessSecretServer.Client.GetRestrictedSecret(restrictSecret.SecretId, request));
         var data = result.Item1 == null ? mapper.Map<SecretData>(result.Item2) : mapper.Map<SecretData>(result.Item1);
-        if (data.AccessSecretError == SecretAccessError.None)
+        if (data.AccessSecretError == Constants.AccessSecretError.None)
         {
             data.IsCheckedOutByMe = result.Item1.CheckOutEnabled == true && result.Item1.CheckedOut == true && $"{result.Item1.CheckOutUserId}" == GetCurrentUser().Id;
 

@@ -77,25 +77,25 @@ namespace Dratanor.ConnectionManager.SecretServer
                 case "mstsc":
                 case "launcher-rdp-a":
                 case "launcher-rdp-b":
-                    return SecretType.RDP;
+                    return SecretType.Rdp;
                 case "putty":
-                    return SecretType.SSH;
+                    return SecretType.Ssh;
                 case "launcher-app-a":
                 case "launcher-app-b":
-                    return SecretType.Application;
+                    return SecretType.ExternalApplication;
                 case "launcher-web":
-                    return SecretType.WebPassword;
+                    return SecretType.Web;
             }
 
             //Check type id
             switch (typeId)
             {
                 case 1:
-                    return SecretType.RDP;
+                    return SecretType.Rdp;
                 case 2:
-                    return SecretType.SSH;
+                    return SecretType.Ssh;
                 case 3:
-                    return SecretType.WebPassword;
+                    return SecretType.Web;
                 default:
                     return SecretType.Other;
             }

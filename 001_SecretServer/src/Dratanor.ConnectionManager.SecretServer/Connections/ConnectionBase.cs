@@ -5,7 +5,6 @@ using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Interfaces.Security;
 using Dratanor.ConnectionManager.Common.Messages;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.Logs;
 using Dratanor.ConnectionManager.SecretServer.Clients;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;

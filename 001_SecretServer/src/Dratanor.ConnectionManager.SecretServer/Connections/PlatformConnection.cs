@@ -91,7 +91,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
             // Let's see what authentication type has repo
             switch (secretServerRepository.AuthType)
             {
-                case SecretServerAuthType.BrowserAuth:
+                case SecretServerAuthType.Browser:
                 case SecretServerAuthType.BrowserDeviceCode:
                     tokenResponse = await CreateAccessTokenForPlatformExternal(cancelTaskCompletionSource).ConfigureAwait(false);
                     break;

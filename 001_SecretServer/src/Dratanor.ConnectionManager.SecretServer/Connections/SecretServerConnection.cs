@@ -44,7 +44,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
         protected override async Task<TokenResponse> RefreshTokenOnServer(SecretServerRepository secretServerRepository, TaskCompletionSource<CancelationReasonEnum> cancelTaskCompletionSource)
         {
             using var busy = new BusyHelper<SecretServerConnection>(this);
-            var refreshTokenResponse = await ssAuthClient.CreateAccessTokenUsingRefreshToken(refreshToken).ConfigureAwait(false);
+            var refreshTokenResponse = await ssAuthClient.CreateAccessTokenUsingRefreshToken(RefreshToken).ConfigureAwait(false);
             return refreshTokenResponse;
         }
 
@@ -53,12 +53,13 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
             TokenResponse tokenResponse = null;
             switch (secretServerRepository.AuthType)
             {
-                case SecretServerAuthType.Basic:
+                case SecretServerAuthType.Local:
+                case SecretServerAuthType.Windows:
                     SetHttpClientForCreateTokenRequest(secretServerRepository, false);
                     tokenResponse = await CreateAccessToken(secretServerRepository);
                     SetHttpClientForCreateTokenRequest(secretServerRepository, true);
                     break;
-                case SecretServerAuthType.SecretServerBrowserAuth:
+                case SecretServerAuthType.Browser:
                 case SecretServerAuthType.LogonServiceBrowserAuth:
                     ssAuthClient.CreateHttpClient(url, TimeSpan.FromMinutes(5), BypassHttpsErrors, SecretServerAuthClient.HttpHeaderUserAgent, HttpHeaderDuoAuth, HttpHeaderValueDuoPhoneCall, false);
                     tokenResponse = await CreateAccessTokenExternal(secretServerRepository, cancelTaskCompletionSource);
@@ -66,7 +67,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
                 default:
                     throw new NotSupportedException();
             }
-            secretServerClient.CreateHttpClient(url, TimeSpan.FromSeconds(30), BypassHttpsErrors, SecretServerClient.HttpHeaderValueJson, null, null, true);
+            secretServerClient.CreateHttpClient(url, TimeSpan.FromSeconds(30), BypassHttpsErrors, Clients.SecretServerClient.HttpHeaderValueJson, null, null, true);
             return tokenResponse;
         }
 

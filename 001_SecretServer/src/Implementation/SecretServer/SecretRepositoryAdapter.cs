@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Dratanor.ConnectionManager.Common.Exceptions;
-using Dratanor.ConnectionManager.Common.Helpers;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.SecretServer.Models;

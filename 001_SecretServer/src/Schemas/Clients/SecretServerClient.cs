@@ -256,12 +256,12 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
                 var settingsResponse = new ConnectionManagerSettingsResponse
                 {
-                    DesktopStart = desktopStartSettingResponse.Value,
-                    DesktopClientType = desktopClientTypeSettingResponse.Value,
-                    TunnelEnabled = tunnelEnabledSettingResponse.Value,
-                    IsShowPassword = isShowPasswordsSettingResponse.Value,
-                    LicenceIsValid = licenceIsValidSettingResponse.Value,
-                    ExperimentalBorderTheme = experimentalBorderThemeSettingResponse.Value,
+                    DesktopStart = desktopStartSettingResponse.SettingValue,
+                    DesktopClientType = desktopClientTypeSettingResponse.SettingValue,
+                    TunnelEnabled = tunnelEnabledSettingResponse.SettingValue,
+                    IsShowPassword = isShowPasswordsSettingResponse.SettingValue,
+                    LicenceIsValid = licenceIsValidSettingResponse.SettingValue,
+                    ExperimentalBorderTheme = experimentalBorderThemeSettingResponse.SettingValue,
                     TenantDomainPath = tenantDomainPathResponse
                 };
                 return settingsResponse;

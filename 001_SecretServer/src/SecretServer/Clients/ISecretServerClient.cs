@@ -14,7 +14,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
         Task<LicenseResponse> GetLicense();
 
-        Task<IEnumerable<FolderSummary>> GetFolders(string parentFolder);
+        Task<IEnumerable<FolderSummary>> GetFolders(string parentFolder = null);
 
         Task<IEnumerable<FolderSummary>> GetFoldersPage(string parentFolder, GetEntitiesRequest request);
 

@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Dratanor.ConnectionManager.SecretServer.Authentication;
+
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer.Result;
 using Dratanor.ConnectionManager.SecretServer.Settings;

@@ -12,7 +12,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 {
     internal interface ISecretClientBase : IDisposable
     {
-        void CreateHttpClient(Uri url, TimeSpan timeout, bool bypassHttpsErrors, string acceptHeader, string requestHeaderName = null, string requestHeaderVal = null, bool connection = false);
+        void CreateHttpClient(Uri url, TimeSpan timeout, bool bypassHttpsErrors, string acceptHeader = "application/json", string requestHeaderName = null, string requestHeaderVal = null, bool connection = false);
         void SetAccessToken(string accessToken);
     }
 
@@ -157,7 +157,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
                 : cleaned.Substring(0, MaxErrorTextLength) + "...";
         }
 
-        public void CreateHttpClient(Uri url, TimeSpan timeout, bool bypassHttpsErrors, string acceptHeader, string requestHeaderName = null, string requestHeaderVal = null, bool connection = false)
+        public void CreateHttpClient(Uri url, TimeSpan timeout, bool bypassHttpsErrors, string acceptHeader = "application/json", string requestHeaderName = null, string requestHeaderVal = null, bool connection = false)
         {
             HttpClient?.Dispose();
 

@@ -16,5 +16,6 @@ namespace Dratanor.ConnectionManager.SecretServer.Constants
         SecretAccessMfaRequired,	// = 11,
         SecretInactive,			// = 12,
         UnknownErrorCode,		// = 13
+        SecretCheckoutPending,
     }
 }

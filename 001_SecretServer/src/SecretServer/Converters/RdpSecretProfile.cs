@@ -59,7 +59,7 @@ internal class RdpSecretProfile : Profile
         // Check for custom width and height and calculate the workComputerDesktopWidth and workComputerDesktopHeight
         // if its > 0 Set the user setting to selected Custom Size
         if (launcherArguments.ScreenMode && launcherArguments.DesktopWidth > 0 && launcherArguments.DesktopHeight > 0)
-            return DesktopSize.CustomSize;
+            return DesktopSize.Custom;
 
         var userSettingsProvider = Mvx.IoCProvider!.GetSingleton<IUserSettingsProvider>();
         return userSettingsProvider.UserSettings.RdpSettings.DesktopSize;
@@ -70,7 +70,7 @@ internal class RdpSecretProfile : Profile
         var generalSettings = Mvx.IoCProvider!.GetSingleton<IUserSettingsProvider>().UserSettings;
         secret.Audio = generalSettings.RdpSettings.Audio;
         secret.ColorDepth = generalSettings.RdpSettings.ColorDepth;
-        secret.AutoExpand = secret.DesktopSize != DesktopSize.CustomSize && generalSettings.RdpSettings.AutoExpand;
+        secret.AutoExpand = secret.DesktopSize != DesktopSize.Custom && generalSettings.RdpSettings.AutoExpand;
         secret.ShortcutsMode = generalSettings.RdpSettings.ShortcutsMode;
         secret.RemapMacShortcutsToWindows = generalSettings.RdpSettings.RemapMacShortcutsToWindows;
         secret.SharedLocalDrives = generalSettings.RdpSettings.SharedLocalDrives;

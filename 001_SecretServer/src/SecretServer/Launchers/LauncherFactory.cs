@@ -28,9 +28,9 @@ namespace Dratanor.ConnectionManager.SecretServer.Launchers
         {
             switch (type)
             {
-                case SecretType.RDP:
+                case SecretType.Rdp:
                     return new LauncherRdp(secret, repository, mapper, scope, appSettings, promptFieldValue, siteId);
-                case SecretType.SSH:
+                case SecretType.Ssh:
                     return new LauncherSsh(secret, repository, mapper, scope, appSettings, promptFieldValue, siteId);
                 case SecretType.ExternalApplication:
                     return new LauncherExternal(secret, repository, mapper, scope, appSettings);

@@ -195,7 +195,7 @@ internal class SecretServerConnectionManager : ISecretServerConnectionManager
                 }
                 else
                 {
-                    result = VaultType.SecretServer;
+                    result = VaultType.SecretServerOnPrem;
                 }
 
                 flag = true;

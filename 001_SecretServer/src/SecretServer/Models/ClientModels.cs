@@ -57,3 +57,52 @@ namespace Dratanor.ConnectionManager.SecretServer
     {
     }
 }
+
+namespace Dratanor.ConnectionManager.SecretServer.Models
+{
+    using System.Collections.Generic;
+    using Dratanor.ConnectionManager.Common.Models;
+    using Dratanor.ConnectionManager.SecretServer.Constants;
+
+    /// <summary>A secret read from the server: its fields and launchers, or the reason it cannot be read.</summary>
+    public class SecretData
+    {
+        public AccessSecretError AccessSecretError { get; set; }
+        public string ErrorMessage { get; set; }
+        public string SecretName { get; set; }
+        public List<SecretProperty> Properties { get; set; } = new List<SecretProperty>();
+        public List<SecretLauncher> Launchers { get; set; } = new List<SecretLauncher>();
+        public bool IsCheckedOutByMe { get; set; }
+        public bool? IsActive { get; set; }
+        public int? CheckOutIntervalMinutes { get; set; }
+        public int? CheckOutMinutesRemaining { get; set; }
+        public string CheckedOutUserDisplayName { get; set; }
+        public int? RemainingTimeWarningMinuteMarker { get; set; }
+        public bool? ExtendCheckOutAvailable { get; set; }
+    }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer
+{
+    /// <summary>The texts of the Secret Server part.</summary>
+    internal static class Resources
+    {
+        public const string SortColumnIsNotSpecified = "The sort column is not specified.";
+        public const string FolderFavoriteError = "The folder favorite state could not be changed.";
+        public const string SecretFavoriteError = "The secret favorite state could not be changed.";
+        public const string FolderOrSecretIsExpected = "A folder or a secret is expected.";
+        public const string SecretServerEntityConnectionType = "All types";
+        public const string SecretServer_MissingInputParameterForLauncher = "The launcher needs a value for its prompted field.";
+    }
+
+    /// <summary>Labels the launchers look for in a secret's fields.</summary>
+    internal static class AppResources
+    {
+        private static readonly Dictionary<string, string> texts = new Dictionary<string, string>
+        {
+            ["UrlLowerCaseLabel"] = "url"
+        };
+
+        public static string Get(string key) => texts.TryGetValue(key, out var text) ? text : key;
+    }
+}

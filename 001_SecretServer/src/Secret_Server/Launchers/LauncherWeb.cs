@@ -45,9 +45,9 @@ namespace Dratanor.ConnectionManager.SecretServer.Launchers
 
 		public async override Task<IInternalSecretSession> CreateSession()
 		{
-			await trainingManager.ShowTraining(TrainingEnum.WebPasswordExtension);
+			await trainingManager.ShowTraining(TrainingEnum.WebLauncher);
 			IInternalSecretSession result = await base.CreateSession();
-			((Secret)base.Secret).IsBulkOpen = false;
+			((Secret)base.Secret).BulkOpenContext = null;
 			return result;
 		}
 
@@ -73,7 +73,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Launchers
 				ISecretServerDataProvider secretServerDataProvider = Resolver.Resolve<ISecretServerDataProvider>(scope, IfUnresolved.Throw);
 				await secretServerDataProvider.Connect(base.Repository);
 				string text = ".";
-				string text2 = "dratanor_webpasswords";
+				string text2 = "Dratanor.ConnectionManager.WebPasswords.Win";
 				using (NamedPipeClientStream pipe = new NamedPipeClientStream(text, text2, PipeDirection.InOut, PipeOptions.Asynchronous))
 				{
 					log.LogDebug("[NamedPipeClientStream] Trying to connect to pipe.");
@@ -135,7 +135,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Launchers
 							try
 							{
 								ConnectionManagerMessage connectionManagerMessage = new ConnectionManagerMessage();
-								connectionManagerMessage.Type = MessageTypes.NativeMessageRequest;
+								connectionManagerMessage.Type = MessageTypes.GetExtension;
 								await writer.WriteLineAsync(JsonConvert.SerializeObject(connectionManagerMessage));
 								await writer.FlushAsync();
 								string text3 = await reader.ReadLineAsync();
@@ -158,7 +158,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Launchers
 								log.LogInformation("Error detecting the connected browser type", ex3);
 							}
 							ConnectionManagerMessage launchMessage = new ConnectionManagerMessage();
-							launchMessage.Type = MessageTypes.ClientMessage;
+							launchMessage.Type = MessageTypes.DataTransfer;
 							launchMessage.Data = JsonConvert.SerializeObject(launchSecretMessage);
 							log.LogDebug("Web password launcher sending request...");
 							await writer.WriteLineAsync(JsonConvert.SerializeObject(launchMessage));
@@ -199,7 +199,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Launchers
 					finally
 					{
 						ConnectionManagerMessage connectionManagerMessage2 = new ConnectionManagerMessage();
-						connectionManagerMessage2.Type = MessageTypes.Close;
+						connectionManagerMessage2.Type = MessageTypes.CloseChannel;
 						log.LogDebug("Crwal: About to close the web password extension...");
 						await writer.WriteLineAsync(JsonConvert.SerializeObject(connectionManagerMessage2));
 						await writer.FlushAsync();

@@ -15,7 +15,6 @@ using static Dratanor.ConnectionManager.SecretServer.Constants.SecretServerVersi
 using System.Security.Cryptography;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
-using Dratanor.ConnectionManager.SecretServer.Authentication;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using ApiResponse = Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ApiResponse;
 using Dratanor.ConnectionManager.SecretServer.Models;
@@ -108,6 +107,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
             var url = apiSettings.BuildUrl(ApiUrl, "version").ToString();
 
             var result = await PerformGetRequestAsync<VersionResponse>(url, jsonSerializerSettings);
+            ssVersion = result?.model?.version is null ? null : new Version(result.model.version);
 
             return result;
         }
@@ -129,7 +129,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
             while (isFolders)
             {
-                folders.AddRange(await GetFoldersPage(parentId, new GetEntitiesRequest { PageSize = FoldersBatchSize, Skip = skip }));
+                folders.AddRange(await GetFoldersPage(parentId, new GetEntitiesRequest { PageSize = FoldersBatchSize, Offset = skip }));
                 skip += FoldersBatchSize;
                 isFolders = folders.Count == skip;
             }
@@ -139,7 +139,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
         public async Task<IEnumerable<FolderSummary>> GetFoldersPage(string parentId, GetEntitiesRequest request)
         {
-            var url = apiSettings.BuildUrl(ApiUrl, $"folders?filter.parentFolderId={parentId}&" + $"filter.searchText={request.FilterText}&" + $"skip={request.Skip}&" + $"take={request.PageSize}&" + $"sortBy=folderName&" + $"includeSubfolders=false").ToString();
+            var url = apiSettings.BuildUrl(ApiUrl, $"folders?filter.parentFolderId={parentId}&" + $"filter.searchText={request.FilterText}&" + $"skip={request.Offset}&" + $"take={request.PageSize}&" + $"sortBy=folderName&" + $"includeSubfolders=false").ToString();
 
             var folders = await GetPagedContentAsync<FolderSearchResult>(url);
 
@@ -154,7 +154,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
             while (isSecrets)
             {
-                var page = await GetSecretsPage(new GetEntitiesRequest { ParentId = parentId }, skip, ItemsBatchSize);
+                var page = await GetSecretsPage(new GetEntitiesRequest { Folder = new SecretFolder { Id = parentId } }, skip, ItemsBatchSize);
                 folders.AddRange(page.Item1);
                 skip += page.Item1.Count;
                 isSecrets = page.Item1.Count > 0 && folders.Count < page.Item2;
@@ -185,7 +185,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
         public async Task<Tuple<List<SecretSummary>, int>> GetSecretsPage(GetEntitiesRequest request, int skip, int take)
         {
-            var url = apiSettings.BuildUrl(ApiUrl, GetSecretsPageUrl("secrets", request.ParentId, GetFilter(request), GetFilterByTemplate(request), request.SortColumnName, request.SortOrderName, skip, take, request.IncludeSubfolders)).ToString();
+            var url = apiSettings.BuildUrl(ApiUrl, GetSecretsPageUrl("secrets", request.Folder?.Id, GetFilter(request), GetFilterByTemplate(request), request.SortColumn, request.SortDirection == System.ComponentModel.ListSortDirection.Ascending ? "ASC" : "DESC", skip, take, request.IncludeSubfolders)).ToString();
 
             var content = await PerformGetRequestAsync<SecretRecordModel>(url, jsonSerializerSettings);
             var page = content.Records.Select(x =>
@@ -296,8 +296,8 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
             var apiUrl = new StringBuilder().Append(ApiUrl).ToString();
             var apiSubUrl = "templates?sortBy=name&sortDirection=ASC";
             var fullApiPath = apiSettings.BuildUrl(apiUrl, apiSubUrl).ToString();
-            var content = await PerformGetRequestAsync<SecretTemplateRecordModel>(fullApiPath, jsonSerializerSettings);
-            return content.Records;
+            var content = await PerformGetRequestAsync<SecretTemplateResponse>(fullApiPath, jsonSerializerSettings);
+            return content.records;
         }
 
         public async Task<SecretInternalResponse> GetSecretInternalData(string secretId)
@@ -384,9 +384,9 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
                 "includeDisabled=false" + "&" + "loadDependencies=false" + "&" + "filter.includeWindowsLaunchers=true" +
                 "&" + "filter.includeMobileLaunchers=true").ToString();
 
-            var content = await GetPagedContentAsync<LaunchersSummary>(url);
+            var content = await GetPagedContentAsync<LaunchersResponse>(url);
 
-            return content?.Records ?? new List<LauncherRecord>();
+            return content?.records ?? new List<LauncherRecord>();
         }
 
         private async Task<T> GetPagedContentAsync<T>(string url)

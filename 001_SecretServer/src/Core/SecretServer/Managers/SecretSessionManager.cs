@@ -151,7 +151,7 @@ internal class SecretSessionManager : ISecretSessionManager
         {
             if (string.IsNullOrEmpty(promptFieldValue))
             {
-                throw new ArgumentException(Resources.Resources.SecretServer_MissingInputParameterForLauncher, nameof(promptFieldValue));
+                throw new ArgumentException(Resources.SecretServer_MissingInputParameterForLauncher, nameof(promptFieldValue));
             }
         }
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Services;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecretServer.Models.SoapService;
 using DryIoc;

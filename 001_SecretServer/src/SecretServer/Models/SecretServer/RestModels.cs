@@ -44,12 +44,6 @@ namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
         string Value { get; }
     }
 
-    public class SecretSummaryExtendedField : ISecretSummaryExtendedField
-    {
-        public string Name { get; set; }
-        public string Value { get; set; }
-    }
-
     /// <summary>A secret of api/v1/secrets.</summary>
     public class SecretSummary
     {
@@ -75,7 +69,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
         public DateTime? CreateDate { get; set; }
         public int? DaysUntilExpiration { get; set; }
         public string LastHeartBeatStatus { get; set; }
-        public List<SecretSummaryExtendedField> ExtendedFields { get; set; }
+        public ICollection<ISecretSummaryExtendedField> ExtendedFields { get; set; }
     }
 
     /// <summary>A page of api/v1/secrets.</summary>
@@ -228,8 +222,13 @@ namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
         public string Application { get; set; }
         public bool? RestrictedHost { get; set; }
         public bool? ApprovedList { get; set; }
-        public List<RestrictedHost> RestrictedHosts { get; set; } = new List<RestrictedHost>();
+        public List<RestrictedHostV2> RestrictedHosts { get; set; } = new List<RestrictedHostV2>();
         public PromptedFieldV2 PromptedField { get; set; }
+    }
+
+    public class RestrictedHostV2 : RestrictedHost
+    {
+        public string Value => value;
     }
 
     public class PromptedFieldV2
@@ -361,7 +360,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Rest.Models
     }
 }
 
-namespace Dratanor.ConnectionManager.SecretServer.Authentication
+namespace Dratanor.ConnectionManager.SecretServer.Clients
 {
     /// <summary>A request the server answered with a bad request: the status code beside the server's error.</summary>
     public class HttpRequestError : Exceptions.RequestBadException

@@ -13,6 +13,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
     SecretServerClientBase<SecretServerAuthClient>, ISecretServerAuthClient
   {
     private const string AuthUrl = "oauth2/token";
+    public const string HttpHeaderUserAgent = "application/json";
 
     public SecretServerAuthClient(ILoggerFactory logProvider)
     {

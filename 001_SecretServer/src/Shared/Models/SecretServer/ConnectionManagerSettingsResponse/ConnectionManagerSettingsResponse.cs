@@ -1,6 +1,6 @@
 namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
 {
-    class ConnectionManagerSettingsResponse
+    partial class ConnectionManagerSettingsResponse
     {
         public bool allowLocalConnections { get; set; }
         public bool allowSavingCredentials { get; set; }

@@ -3,7 +3,7 @@ using System;
 
 namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
 {
-    public class PrepareLauncherResult
+    public partial class PrepareLauncherResult
     {
        
         public string errorMessage { get; set; }
