@@ -4,6 +4,6 @@ namespace Dratanor.ConnectionManager.WebPasswords.Common
     {
         DataTransfer,
         CloseChannel,
-        GetExtenson
+        GetExtension
     }
 }
