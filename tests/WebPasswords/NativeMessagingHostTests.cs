@@ -169,6 +169,13 @@ public sealed class NativeMessagingHostTests
 
     private sealed class Client : IDisposable
     {
+        // the main program's Json.NET defaults (010 AppSetup.InitializeLastChance): enum names, $type everywhere
+        private static readonly JsonSerializerSettings MainProgramJson = new()
+        {
+            Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() },
+            TypeNameHandling = TypeNameHandling.All
+        };
+
         private NamedPipeClientStream pipe;
         private StreamReader reader;
         private StreamWriter writer;
@@ -182,7 +189,7 @@ public sealed class NativeMessagingHostTests
 
         public async Task Send(MessageTypes type, string data = null)
         {
-            await writer.WriteLineAsync(JsonConvert.SerializeObject(new ConnectionManagerMessage { Type = type, Data = data }));
+            await writer.WriteLineAsync(JsonConvert.SerializeObject(new ConnectionManagerMessage { Type = type, Data = data }, MainProgramJson));
             await writer.FlushAsync();
         }
 
