@@ -377,6 +377,10 @@ object StateJson(Secret secret, User user) => new
     checkedOutUserDisplayName = store.Data.Users.FirstOrDefault(u => u.Id == secret.CheckedOutUserId)?.DisplayName,
     checkOutIntervalMinutes = secret.CheckOutIntervalMinutes,
     checkOutMinutesRemaining = store.MinutesRemaining(secret),
+    secretState = secret.CheckOutEnabled && secret.CheckedOutUserId != user.Id
+        ? (secret.RequiresComment ? "RequiresCheckoutAndComment" : "RequiresCheckout")
+        : secret.RequiresComment ? "RequiresComment" : "None",
+    availableActions = new { extendCheckOut = secret.CheckedOutUserId == user.Id },
     role = "View"
 };
 
