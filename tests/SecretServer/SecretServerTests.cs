@@ -2,6 +2,7 @@ using System.ComponentModel;
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Models.Security;
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
@@ -60,6 +61,22 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
         }
 
         [Fact]
+        public async Task RecognizesTheVaultTypeByItsHealthCheck()
+        {
+            Assert.Equal(VaultType.SecretServerOnPrem, await host.Resolve<ISecretServerConnectionManager>().GetVaultType(server.Url));
+        }
+
+        [Fact]
+        public async Task ReadsTheActiveTicketSystems()
+        {
+            var provider = await ConnectedProvider(SecretServerHost.Repository(server.Url));
+
+            var ticketSystems = await provider.GetTicketSystems();
+
+            Assert.Equal("Service Desk", Assert.Single(ticketSystems).Name);
+        }
+
+        [Fact]
         public async Task RefusesAWrongPassword()
         {
             var repository = SecretServerHost.Repository(server.Url, password: "Summer-2026!");
@@ -74,13 +91,13 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
         [Fact]
         public async Task RefreshesAnExpiredTokenWithTheRefreshToken()
         {
-            using var shortTokens = new StandInServer("--tokenLifetime", "1");
+            using var shortTokens = new StandInServer("--tokenLifetime", "3");
             var repository = SecretServerHost.Repository(shortTokens.Url);
             repository.StoreCredentialsInLocalStorage = false;
             var provider = await ConnectedProvider(repository);
             var connection = host.Resolve<ISecretServerConnectionManager>().TryGetConnection(repository);
             var firstToken = connection.TokenCreatedOn;
-            await Task.Delay(1500);
+            await Task.Delay(3500);
 
             // the stored password is dropped after the login: only the refresh token can renew the session
             var templates = await provider.GetSecretTemplates();
