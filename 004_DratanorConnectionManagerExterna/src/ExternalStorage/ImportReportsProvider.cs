@@ -12,7 +12,7 @@ using Dratanor.ConnectionManager.ExternalStorage.Models;
 
 namespace Mappings
 {
-    internal sealed class CsvImportReportsProvider : RecordReader<CsvFile>, IImportReportsProvider
+    internal sealed class CsvImportReportsProvider : IImportReportsProvider<CsvFile>, IImportReportsProvider
     {
         public Task CreateDefaultsReport(string filePath, CsvFile storageSettings, IExternalStorageContent content, ImportResult importResult)
         {

@@ -59,7 +59,7 @@ namespace Mappings
                             _entry.RedirectSmartCards = int.Parse(value);
                             break;
                         case "audiomode":
-                            _entry.AudioMode = (RdpConnectionRecord.AudioMode)int.Parse(value);
+                            _entry.AudioPlayback = (RdpConnectionRecord.AudioMode)int.Parse(value);
                             break;
                         case "audiocapturemode":
                             _entry.AudioCaptureMode = int.Parse(value);

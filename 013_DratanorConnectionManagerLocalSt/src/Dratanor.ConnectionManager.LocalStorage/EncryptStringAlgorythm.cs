@@ -1,7 +1,7 @@
 using System;
 using System.Security;
 using Dratanor.ConnectionManager.LocalStorage.Exceptions;
-using Dratanor.ConnectionManager.LocalStorage.Utils;
+using Dratanor.ConnectionManager.LocalStorage.Persistence.Security;
 using Microsoft.Extensions.Logging;
 
 namespace Dratanor.ConnectionManager.LocalStorage;

@@ -31,7 +31,7 @@ internal class EncryptedStoragePersistenceAlgorythm : JsonSettingsBase, IEncrypt
     {
         try
         {
-            var magic = FileHelper.ReadPrefixString(fileName, MagicString.Length);
+            var magic = FileHelper.ReadTextBlock(fileName, MagicString.Length);
             var ok = magic == MagicString || magic == OldMagicString;
             log.LogDebug("CheckFileMagicNumber: file={FileName}, magic='{Magic}', result={Result}", fileName, magic, ok);
             return ok;

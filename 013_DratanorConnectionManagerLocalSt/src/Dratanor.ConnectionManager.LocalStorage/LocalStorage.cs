@@ -434,7 +434,7 @@ namespace LocalStorageServices
                     backupTime = utcNow;
                     lastBackupVersion = cmVersion.ToString();
 
-                    Task task = SaveLocalStorageAsync(true);
+                    Task task = SaveAsync(true);
 
                     logger.LogDebug("Executed the operation 'ProceedWithBackup'");
                 }

@@ -211,7 +211,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
             results.Add("redirection.mapDrives", item.RedirectDrives);
             results.Add("redirection.redirectPrinters", item.RedirectPrinters);
             results.Add("redirection.redirectSmartCards", item.RedirectSmartCards);
-            results.Add("redirection.soundMode", ConvertAudioSoundMode(item.AudioMode));
+            results.Add("redirection.soundMode", ConvertAudioSoundMode(item.AudioPlayback));
             results.Add("redirection.audioCaptureMode", item.AudioCaptureMode);
 
             return results;
@@ -235,7 +235,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
                 (item.RedirectDrives != 0).ToString(),
                 (item.RedirectPrinters != 0).ToString(),
                 (item.RedirectSmartCards != 0).ToString(),
-                ConvertAudioSoundMode(item.AudioMode),
+                ConvertAudioSoundMode(item.AudioPlayback),
                 (item.AudioCaptureMode != 0).ToString()
             };
         }

@@ -24,7 +24,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
             Type[] interfaces = new[] {
                 typeof(IExternalStorage<>),
                 typeof(IRecordReader<>),
-                typeof(RecordReader<>)
+                typeof(IImportReportsProvider<>)
             };
 
             Type[] types = Assembly.GetExecutingAssembly().GetTypes().Where(x => !x.IsAbstract && !x.IsInterface).ToArray();

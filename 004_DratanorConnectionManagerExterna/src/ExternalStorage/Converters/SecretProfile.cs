@@ -23,7 +23,9 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
 		private Secret ConvertSecret( ExternalSecret externalSecret )
 		{
 			var mapper = Mvx.IoCProvider.GetSingleton<IMapper>();
-			var typeName = externalSecret.PropertyValues.TryGetValue( nameof( Secret.SecretType ), out var value ) ? value as string ?? string.Empty : string.Empty;
+			var propertyMapping = Mvx.IoCProvider.GetSingleton<IPropertyMappingProvider>();
+			externalSecret.PropertyValues = externalSecret.PropertyValues.ToDictionary( p => propertyMapping.GetSecretProperty( p.Key ) ?? p.Key, p => p.Value );
+			var typeName = externalSecret.PropertyValues.TryGetValue( nameof( Secret.Type ), out var value ) ? value as string ?? string.Empty : string.Empty;
 			var type = externalSecret.Type.Convert( typeName );
 			switch( type )
 			{

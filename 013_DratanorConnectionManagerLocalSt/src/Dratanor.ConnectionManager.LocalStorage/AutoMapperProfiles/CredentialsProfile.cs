@@ -25,13 +25,13 @@ namespace LocalStorageServices
             var mapper = Mvx.IoCProvider.GetSingleton<IMapper>();
             switch (s.CredentialsType)
             {
-                case CredentialsType.EmbededCredential:
+                case CredentialsType.Embedded:
                     cred = mapper.Map<EmbededCredentials, EmbededCredentials>(s as EmbededCredentials);
                     break;
-                case CredentialsType.InheritedCredentials:
+                case CredentialsType.Inherited:
                     cred = mapper.Map<InheritedCredentials, InheritedCredentials>(s as InheritedCredentials);
                     break;
-                case CredentialsType.SecretServerCredential:
+                case CredentialsType.SecretServer:
                     cred = mapper.Map<SecretServerCredentials, SecretServerCredentials>(s as SecretServerCredentials);
                     break;
                 default:
@@ -47,13 +47,13 @@ namespace LocalStorageServices
             var mapper = Mvx.IoCProvider.GetSingleton<IMapper>();
             switch (s?.Type)
             {
-                case CredentialsType.EmbededCredential:
+                case CredentialsType.Embedded:
                     cred = mapper.Map<EmbededCredentials>(s);
                     break;
-                case CredentialsType.InheritedCredentials:
+                case CredentialsType.Inherited:
                     cred = mapper.Map<InheritedCredentials>(s);
                     break;
-                case CredentialsType.SecretServerCredential:
+                case CredentialsType.SecretServer:
                     cred = mapper.Map<SecretServerCredentials>(s);
                     break;
                 case CredentialsType.None:

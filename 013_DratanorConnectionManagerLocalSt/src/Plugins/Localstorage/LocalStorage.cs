@@ -291,7 +291,7 @@ namespace LocalStorageServices
             // Clone is required because Folder paths are set below
             secret = MapSecret(secret);
 
-            secret.FolderPath = GatherFolderPathAsString(secret);
+            secret.FolderPath = GetFolderFullPath(secret);
             secret.FullPath = BuildFullPath(secret);
             secret.Id = GenerateId();
 
@@ -340,7 +340,7 @@ namespace LocalStorageServices
 
             folderToCreate = mapper.Map<SecretFolder, SecretFolder>(folderToCreate);
 
-            folderToCreate.FolderPath = GatherFolderPathAsString(folderToCreate);
+            folderToCreate.FolderPath = GetFolderFullPath(folderToCreate);
             folderToCreate.FullPath = BuildFullPath(folderToCreate);
             folderToCreate.Id = GenerateId();
 

@@ -74,7 +74,7 @@ namespace LocalStorageServices
 
         private async Task InitializeAsync()
         {
-            await SaveLocalStorageAsync(false).ConfigureAwait(false);
+            await SaveAsync(false).ConfigureAwait(false);
         }
 
 

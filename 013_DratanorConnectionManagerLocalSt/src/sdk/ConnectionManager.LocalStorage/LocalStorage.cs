@@ -122,7 +122,7 @@ namespace LocalStorageServices
                 var currentFolder = stack.Pop();
 
                 currentFolder.FullPath = BuildFullPath(currentFolder);
-                currentFolder.FolderPath = GetFolderParentFolderPath(currentFolder);
+                currentFolder.FolderPath = GetFolderFullPath(currentFolder);
 
                 if (childSecretsByParentId.TryGetValue(currentFolder.Id, out var childSecrets))
                 {
@@ -159,7 +159,7 @@ namespace LocalStorageServices
             DeleteSecret(secret);
 
             oldSecretObj.ParentFolderId = destinationFolder?.Id;
-            oldSecretObj.FolderPath = GetFolderParentFolderPath(oldSecretObj);
+            oldSecretObj.FolderPath = GetFolderFullPath(oldSecretObj);
             oldSecretObj.FullPath = BuildFullPath(oldSecretObj);
 
             // New secret with updated associated parent-folder-id.
@@ -302,7 +302,7 @@ namespace LocalStorageServices
                 {
                     folderMap[currentFolder.Id] = currentFolder;
                     currentFolder.FullPath = BuildFullPath(currentFolder);
-                    currentFolder.FolderPath = GetFolderParentFolderPath(currentFolder);
+                    currentFolder.FolderPath = GetFolderFullPath(currentFolder);
 
                     AddFolder3(currentFolder);
                 }

@@ -29,43 +29,29 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
         private static readonly string[] propertyNames = new string[]
         {
             nameof(SshSecret.Name),
-            nameof(SshSecret.UseWindowsCredentials),
-            nameof(SshSecret.AllowAgentForwarding),
-            nameof(SshSecret.UsePresentationHost),
-            nameof(SshSecret.EnableX11Forwarding),
-            nameof(SshSecret.AuthenticationFailedLocalization),
-            nameof(SshSecret.ConnectionFailedLocalization),
-            nameof(SshSecret.ConnectionLostLocalization),
-            nameof(SshSecret.ConnectionErrorLocalization),
-            nameof(SshSecret.ProtocolErrorLocalization),
+            nameof(SshSecret.ComputerName),
+            nameof(SshSecret.Port),
+            nameof(SshSecret.UserName),
+            nameof(SshSecret.Password),
+            nameof(SshSecret.PrivateKeyFile),
+            nameof(SshSecret.CharacterSet),
+            nameof(SshSecret.Font),
+            nameof(SshSecret.FontSize),
         };
 
-        private static readonly string[] displayNames = new string[]
-        {
-            nameof(SshSecret.Name),
-            SettingDisplayNames.SshConnectionWindowTitle,
-            nameof(SshSecret.AllowAgentForwarding),
-            SettingDisplayNames.SshUseWindowsCredentials,
-            nameof(SshSecret.EnableX11Forwarding),
-            SettingDisplayNames.SshUsePresentationHost,
-            nameof(SshSecret.ConnectionFailedLocalization),
-            SettingDisplayNames.SshEnableX11Forwarding,
-            SettingDisplayNames.SshAllowAgentForwarding,
-            nameof(SshSecret.ProtocolErrorLocalization),
-        };
+        private static readonly string[] displayNames = propertyNames;
 
         private static readonly bool[] hasDefaults = new bool[]
         {
             false,
             false,
-            true,
+            false,
+            false,
             false,
             false,
             true,
             true,
             true,
-            false,
-            false,
         };
 
         private static readonly PropertyInfo[] properties;
