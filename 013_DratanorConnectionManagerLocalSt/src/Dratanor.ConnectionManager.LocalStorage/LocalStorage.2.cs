@@ -25,7 +25,7 @@ namespace LocalStorageServices
             if (content.Version == Version30)
             {
                 isContentUpdated = true;
-                content.LocalRepository.Secrets.ForEach(secret => { secret.Folder = Consts.RootDefaultTag; });
+                content.LocalRepository.Secrets.ForEach(secret => { secret.FolderPath = Consts.RootDefaultTag; });
             }
 
             if (content.Version == Version30 || content.Version == Version31)
@@ -101,23 +101,14 @@ namespace LocalStorageServices
                 return;
             }
 
-            var settings = content.LocalRepository.Secrets
-                .Where(x => x.Credentials.CredentialType == CredentialType.Ssh)
-                .Select(x => ((SshCredentialsBase)x.Credentials).SshSettings);
+            var settings = content.LocalRepository.Secrets.OfType<SshSecret>();
             content.UserSettings = appSettings.DefaultUserSettings;
             var ssh = content.UserSettings.SshSettings;
 
             foreach (var sshSettings in settings)
             {
                 // Set Default tunnel
-                sshSettings.TunnelSettings = ssh.TunnelSettings;
-                // Skip if not set
-                if (sshSettings.EditorSshSettings == null)
-                {
-                    continue;
-                }
-                // Update unix escape keys only
-                sshSettings.EditorSshSettings.EscapeSequence = ssh.EscapeSequence;
+                sshSettings.Tunnels = ssh.Tunnels;
             }
 
             isContentUpdated = true;
@@ -125,7 +116,7 @@ namespace LocalStorageServices
 
         private OsType GetCurrentOsType()
         {
-            return appSettings.IsMacApp ? OsType.MacOs : OsType.Windows;
+            return appSettings.IsMacApp ? OsType.Mac : OsType.Windows;
         }
 
         private void CopyTemplateName(SecretServerCredentials credentials)

@@ -225,7 +225,7 @@ namespace LocalStorageServices
 
         private IEnumerable<RecentSecret> GetRecentSecrets2()
         {
-            return recentSecrets.Values.OrderByDescending(x => x.LastAccessed).Take(RecentSecretLimit);
+            return recentSecrets.Values.OrderByDescending(x => x.ConnectedOn).Take(RecentSecretLimit);
         }
 
         private void ClearRepositoryCredentials(string newRepositoryId)
@@ -257,11 +257,11 @@ namespace LocalStorageServices
 
             switch (secret.Type)
             {
-                case SecretType.RemoteDesktop:
+                case SecretType.Rdp:
                     (secret as RdpSecret).UserName = null;
                     (secret as RdpSecret).Password = null;
                     break;
-                case SecretType.Shell:
+                case SecretType.Ssh:
                     (secret as SshSecret).Passphrase = null;
                     (secret as SshSecret).PrivateKeyFile = null;
                     (secret as SshSecret).UserName = null;

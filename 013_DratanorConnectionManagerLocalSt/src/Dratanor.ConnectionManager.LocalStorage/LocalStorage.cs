@@ -41,7 +41,7 @@ namespace LocalStorageServices
             }
 
             if (!appSettings.IsSavingCredentialsForLocalSecretsAllowed
-                && secret.Credentials != null && secret.Credentials.CredentialsType != CredentialsType.UsePassword)
+                && secret.Credentials != null && secret.Credentials.CredentialsType != CredentialsType.None)
             {
                 // Clear credentials if saving credentials is not allowed.
                 ClearSecretCredentials(secret);

@@ -277,7 +277,7 @@ namespace LocalStorageServices
 
                 _contentStore.DataFormatType = DataFormatType = DataFormatType.EncryptedJson;
 
-                _localStorage.UpdateUserSettings();
+                _localStorage.UpdateUserSettings(_userSettingsService.GetSettings());
 
                 _localStorage.Save();
 

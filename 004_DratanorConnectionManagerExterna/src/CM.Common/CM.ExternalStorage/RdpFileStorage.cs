@@ -129,7 +129,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
                     {
                         WrongValues = new List<string>(),
                         DefaultValues = new List<string>(),
-                        Type = SecretType.Regular,
+                        Type = SecretType.Rdp,
                         PropertyValues = CreateProperties(item, out string password)
                     };
 

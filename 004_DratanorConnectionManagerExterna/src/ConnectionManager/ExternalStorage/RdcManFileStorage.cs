@@ -69,7 +69,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
                 SecretRepositoryEntity entity = null;
                 var secret = new ExternalSecret
                 {
-                    Type = SecretType.RemoteDesktop,
+                    Type = SecretType.Rdp,
                     WrongValues = [],
                     DefaultValues = [],
                     PropertyValues = GetValues(temp, out var password)

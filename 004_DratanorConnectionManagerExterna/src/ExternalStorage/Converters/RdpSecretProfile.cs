@@ -114,7 +114,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
 
 			DesktopSize desktopSize = default;
 
-			if( rdpSecret.CustomHeight > 0 && rdpSecret.CustomWidth > 0 && rdpSecret.CustomWidth.TryParseDesktopWidth( rdpSecret.CustomHeight, out desktopSize ) )
+			if( rdpSecret.CustomHeight > 0 && rdpSecret.CustomWidth > 0 && DesktopSizeExtensions.TryParseDesktopWidth( rdpSecret.CustomWidth, rdpSecret.CustomHeight, out desktopSize ) )
 			{
 				rdpSecret.DesktopSize = desktopSize;
 				externalSecret.DefaultValues.RemoveAll( s => s.StartsWith( CommonResources.RdpSecret_Desktop_size ) );

@@ -29,10 +29,10 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
 			var type = externalSecret.Type.Convert( typeName );
 			switch( type )
 			{
-				case SecretType.RDP:
+				case SecretType.Rdp:
 					return mapper.Map<RdpSecret>( externalSecret );
 
-				case SecretType.SSH:
+				case SecretType.Ssh:
 					return mapper.Map<SshSecret>( externalSecret );
 			}
 

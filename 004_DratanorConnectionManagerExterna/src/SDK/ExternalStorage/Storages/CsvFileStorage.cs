@@ -124,7 +124,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
                         ["Description"] = 13,
                     };
 
-                    _csvFile.SecretType = SecretType.DevolutionCsvImport;
+                    _csvFile.SecretType = SecretType.Any;
                 }
                 else
                 {

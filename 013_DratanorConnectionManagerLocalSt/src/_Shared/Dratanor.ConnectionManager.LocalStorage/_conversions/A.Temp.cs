@@ -60,6 +60,6 @@ internal sealed class SettingsRepository : ISettingsLocalStorage {
 
   private OsType GetOsType()
     => appSettings.IsMacApp
-      ? OsType.macOS
+      ? OsType.Mac
       : OsType.Windows;
 }
