@@ -33,4 +33,25 @@ namespace Dratanor.ConnectionManager.Common.Exceptions
         {
         }
     }
+
+    public class FolderNotExistException : ConnectionManagerException
+    {
+        public FolderNotExistException(Models.SecretFolder folder) : base("Folder does not exist: " + folder?.Id)
+        {
+        }
+    }
+
+    public class SecretNotExistException : ConnectionManagerException
+    {
+        public SecretNotExistException(Models.Secret secret) : base("Secret does not exist: " + secret?.Id)
+        {
+        }
+    }
+
+    public class RepositoryNotExistException : ConnectionManagerException
+    {
+        public RepositoryNotExistException(Models.SecretRepository repository) : base("Repository does not exist: " + repository?.Id)
+        {
+        }
+    }
 }

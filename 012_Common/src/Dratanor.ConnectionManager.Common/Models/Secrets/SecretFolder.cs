@@ -8,6 +8,8 @@ namespace Dratanor.ConnectionManager.Common.Models
         {
         }
 
+        public bool IsEmpty { get; set; }
+
         public bool Equals(SecretFolder other)
         {
             return SecretRepositoryId == other.SecretRepositoryId && Id == other.Id && ParentFolderId == other.ParentFolderId && Name == other.Name && FolderPath == other.FolderPath && FullPath == other.FullPath;

@@ -13,6 +13,9 @@ namespace Dratanor.ConnectionManager.Common.Models
         public string Name { get; set; }
         public SecretRepositoryType Type { get; set; }
         public bool IsAutoload { get; set; }
+        public string ParentId { get; set; }
+        public bool CanBeRoot { get; set; }
+        public bool IsTrialMode { get; set; }
         [JsonIgnore]
         public bool IsLocked { get; set; } = true;
         [JsonIgnore]
