@@ -46,7 +46,7 @@ namespace Mappings
                         case "session bpp":
                             _entry.SessionBPP = (RdpConnectionRecord.BitsPerPixel)int.Parse(value);
                             break;
-                        case "redirectclipboards":
+                        case "redirectclipboard":
                             _entry.RedirectClipboards = int.Parse(value);
                             break;
                         case "redirectdrives":

@@ -29,15 +29,18 @@ namespace LocalStorageServices
         public const string NoSshKeyHandlingContentVersion = "3.6";
     }
 
-    /// <summary>
-    /// Schema versions of the export file.
-    /// </summary>
-    internal static class Version
+    internal partial class LocalStorageExporter
     {
-        public const string V2_0_0 = "2.0.0";
-        public const string V2_1_0 = "2.1.0";
-        public const string V2_2_0 = "2.2.0";
-        public const string V2_3_0 = "2.3.0";
+        /// <summary>
+        /// Schema versions of the export file.
+        /// </summary>
+        private static class Version
+        {
+            public const string V2_0_0 = "2.0.0";
+            public const string V2_1_0 = "2.1.0";
+            public const string V2_2_0 = "2.2.0";
+            public const string V2_3_0 = "2.3.0";
+        }
     }
 
     internal static class Consts

@@ -17,7 +17,7 @@ namespace LocalStorageServices
 {
     using Dratanor.ConnectionManager.LocalStorage;
 
-    internal class LocalStorageExporter : IExportImportLocalStorage
+    internal partial class LocalStorageExporter : IExportImportLocalStorage
     {
         private readonly ILocalStorage _localStorage;
         private readonly IExportContentStore _exportContentStore;
