@@ -27,7 +27,12 @@ namespace Dratanor.ConnectionManager.Common.Extensions
             }
 
             container.RegisterDelegate<IMapper>(
-                _ => new MapperConfiguration(cfg => cfg.AddMaps(assemblies.ToArray())).CreateMapper(),
+                _ => new MapperConfiguration(cfg =>
+                {
+                    // AutoMapper 10 fails on the generic Enumerable extension methods of .NET 7 and later; map no static methods.
+                    cfg.ShouldMapMethod = method => !method.IsStatic;
+                    cfg.AddMaps(assemblies.ToArray());
+                }).CreateMapper(),
                 Reuse.Singleton,
                 ifAlreadyRegistered: IfAlreadyRegistered.Replace);
         }
