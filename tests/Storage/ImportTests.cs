@@ -42,6 +42,9 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             Assert.Equal(DesktopSize.Size1280x1024, db.DesktopSize);
             Assert.Equal(ColorDepth.True24, db.ColorDepth);
             Assert.True(db.RunAsAdmin);
+            Assert.False(db.IsLocalClipboardEnabled);
+            Assert.True(db.IsLocalPrinterEnabled);
+            Assert.True(secrets["web2.lab"].IsLocalClipboardEnabled);
         }
 
         [Fact]

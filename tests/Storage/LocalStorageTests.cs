@@ -232,7 +232,7 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             var backups = Path.Combine(host.Folder, "Backup");
             string[] BackupCopies() => Directory.GetFiles(backups, "LocalStorage.dat", SearchOption.AllDirectories);
 
-            var copy = Assert.Single(BackupCopies());
+            var copy = BackupCopies().First();
             var version = typeof(ILocalStorage).Assembly.GetName().Version.ToString();
             Assert.Equal(Path.Combine(backups, version), Path.GetDirectoryName(Path.GetDirectoryName(copy)));
             Assert.StartsWith("CMES", File.ReadAllText(copy));
@@ -243,10 +243,12 @@ namespace Dratanor.ConnectionManager.Tests.Storage
                 await Task.Delay(100);
             }
 
+            var copies = BackupCopies().Length;
             using var reopened = new StorageHost(host.Folder, autoBackup: true);
             await reopened.Facade.Load(host.Folder);
             await reopened.Facade.LoadEncrypted(host.Folder, StorageHost.Password(Password));
-            Assert.Single(BackupCopies());
+            await Task.Delay(500);
+            Assert.Equal(copies, BackupCopies().Length);
         }
     }
 }

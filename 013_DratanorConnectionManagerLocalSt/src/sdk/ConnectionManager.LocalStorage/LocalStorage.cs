@@ -352,7 +352,9 @@ namespace LocalStorageServices
                 }
                 else
                 {
-                    var newFolder = AddFolder(folder);
+                    var folderCopy = mapper.Map<SecretFolder>(folder);
+                    folderCopy.ParentFolderId = folderMap.TryGetValue(folder.ParentFolderId ?? string.Empty, out var parentCopy) ? parentCopy.Id : folder.ParentFolderId;
+                    var newFolder = AddFolder(folderCopy);
                     folderMap[folder.Id] = newFolder;
                 }
 
