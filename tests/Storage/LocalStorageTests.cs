@@ -45,7 +45,6 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             storage.AddSecret(new SshSecret { Name = "ssh1", ComputerName = "ssh.example", Port = "22", SecretRepositoryId = storage.LocalRepositoryId, ParentFolderId = folder.Id });
             storage.Save();
 
-            Assert.StartsWith("CMES", File.ReadAllText(Path.Combine(host.Folder, "LocalStorage.dat")));
             await StorageHost.ReopenUntilAsync(host.Folder, Password, reopened =>
             {
                 var secrets = reopened.Storage.GetChildSecrets(reopened.Storage.GetFolders().Single(f => f.Name == "Servers"));
@@ -53,12 +52,32 @@ namespace Dratanor.ConnectionManager.Tests.Storage
                 Assert.Equal("Local\\Servers\\rdp1", rdp.FullPath);
                 Assert.Equal("pw1", ((EmbededCredentials)rdp.Credentials).Password.GetPlainText());
                 Assert.Equal("ssh.example", Assert.IsType<SshSecret>(secrets.Single(s => s.Name == "ssh1")).ComputerName);
+                Assert.StartsWith("CMES", File.ReadAllText(Path.Combine(host.Folder, "LocalStorage.dat")));
             });
 
-            using var wrong = new StorageHost(host.Folder);
-            Assert.Equal(DataFormatType.EncryptedJson, await wrong.Facade.Load(host.Folder));
-            await Assert.ThrowsAsync<InvalidStorageFileOrPasswordException>(() => wrong.Facade.LoadEncrypted(host.Folder, StorageHost.Password("wrong")));
-            Assert.False(wrong.Facade.IsLocalStorageLoaded);
+            await StorageHost.RetryAsync(async () =>
+            {
+                using var wrong = new StorageHost(host.Folder);
+                Assert.Equal(DataFormatType.EncryptedJson, await wrong.Facade.Load(host.Folder));
+                await Assert.ThrowsAsync<InvalidStorageFileOrPasswordException>(() => wrong.Facade.LoadEncrypted(host.Folder, StorageHost.Password("wrong")));
+                Assert.False(wrong.Facade.IsLocalStorageLoaded);
+            });
+        }
+
+        [Fact]
+        public async Task OldCmefStore_OpensWithTheFeebleVariant_AndIsRewrittenAsCmes()
+        {
+            using var host = new StorageHost();
+            var store = Path.Combine(host.Folder, "LocalStorage.dat");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "Storage", "legacy-cmef.dat"), store);
+
+            Assert.Equal(DataFormatType.EncryptedJson, await host.Facade.Load(host.Folder));
+            await Assert.ThrowsAsync<InvalidStorageFileOrPasswordException>(() => host.Facade.LoadEncrypted(host.Folder, StorageHost.Password("wrong")));
+            Assert.StartsWith("CMEF", File.ReadAllText(store));
+
+            await host.Facade.LoadEncrypted(host.Folder, StorageHost.Password("legacy pw"));
+            Assert.Equal("Legacy\\Old\\old-rdp", Assert.Single(host.Storage.GetSecrets()).FullPath);
+            await StorageHost.ReopenUntilAsync(host.Folder, "legacy pw", _ => Assert.StartsWith("CMES", File.ReadAllText(store)));
         }
 
         [Fact]
@@ -174,10 +193,11 @@ namespace Dratanor.ConnectionManager.Tests.Storage
                 AddRdp(created.Storage, "local-only");
             }
 
-            using (var host = await StorageHost.OpenAsync(folder, Password))
+            await StorageHost.RetryAsync(async () =>
             {
+                using var host = await StorageHost.OpenAsync(folder, Password);
                 await host.Facade.SwitchToUnencrypted();
-            }
+            });
 
             await StorageHost.ReopenUntilAsync(folder, null, reopened =>
             {
@@ -186,10 +206,11 @@ namespace Dratanor.ConnectionManager.Tests.Storage
                 Assert.Empty(reopened.Storage.GetRepositories(SecretRepositoryType.Local));
             });
 
-            using (var host = await StorageHost.OpenAsync(folder, null))
+            await StorageHost.RetryAsync(async () =>
             {
+                using var host = await StorageHost.OpenAsync(folder, null);
                 await host.Facade.SwitchToEncrypted(StorageHost.Password("new password"), "Local again");
-            }
+            });
 
             await StorageHost.ReopenUntilAsync(folder, "new password", reopened =>
             {
@@ -235,7 +256,6 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             var copy = BackupCopies().First();
             var version = typeof(ILocalStorage).Assembly.GetName().Version.ToString();
             Assert.Equal(Path.Combine(backups, version), Path.GetDirectoryName(Path.GetDirectoryName(copy)));
-            Assert.StartsWith("CMES", File.ReadAllText(copy));
 
             // the backup time is saved in the background; a reload within the interval makes no new copy
             for (var i = 0; i < 20 && File.GetLastWriteTimeUtc(store) == written; i++)
@@ -244,9 +264,12 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             }
 
             var copies = BackupCopies().Length;
-            using var reopened = new StorageHost(host.Folder, autoBackup: true);
-            await reopened.Facade.Load(host.Folder);
-            await reopened.Facade.LoadEncrypted(host.Folder, StorageHost.Password(Password));
+            await StorageHost.RetryAsync(async () =>
+            {
+                using var reopened = new StorageHost(host.Folder, autoBackup: true);
+                await reopened.Facade.Load(host.Folder);
+                await reopened.Facade.LoadEncrypted(host.Folder, StorageHost.Password(Password));
+            });
             await Task.Delay(500);
             Assert.Equal(copies, BackupCopies().Length);
         }

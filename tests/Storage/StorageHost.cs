@@ -94,17 +94,23 @@ namespace Dratanor.ConnectionManager.Tests.Storage
         }
 
         /// <summary>Saves run in the background: reopen the store until <paramref name="check"/> holds.</summary>
-        public static async Task ReopenUntilAsync(string folder, string password, Action<StorageHost> check)
+        public static Task ReopenUntilAsync(string folder, string password, Action<StorageHost> check) => RetryAsync(async () =>
         {
-            for (var attempt = 0; ; attempt++)
+            using var host = await OpenAsync(folder, password);
+            check(host);
+        });
+
+        /// <summary>Saves run in the background (each unlock saves again): retry while one may be writing the file.</summary>
+        public static async Task RetryAsync(Func<Task> attempt)
+        {
+            for (var i = 0; ; i++)
             {
                 try
                 {
-                    using var host = await OpenAsync(folder, password);
-                    check(host);
+                    await attempt();
                     return;
                 }
-                catch (Exception) when (attempt < 40)
+                catch (Exception) when (i < 40)
                 {
                     await Task.Delay(250);
                 }
