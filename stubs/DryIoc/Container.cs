@@ -135,14 +135,16 @@ namespace DryIoc
 
         private object GetOrCreate(Factory factory, Type serviceType, Stack<Factory> path)
         {
+            // an open-generic registration keeps one instance per closed service type
+            var key = factory.ImplementationType?.IsGenericTypeDefinition == true ? (object)(factory, serviceType) : factory;
             if (factory.Reuse == Reuse.Singleton || (factory.Reuse == Reuse.ScopedOrSingleton && _scope == null))
-                return _singletons.GetOrAdd(factory, () => _root.Create(factory, serviceType, path));
+                return _singletons.GetOrAdd(key, () => _root.Create(factory, serviceType, path));
 
             if (factory.Reuse == Reuse.Scoped || factory.Reuse == Reuse.ScopedOrSingleton)
             {
                 if (_scope == null)
                     throw new ContainerException(Error.NoCurrentScope, $"Unable to resolve scoped {serviceType}: no scope is open");
-                return _scope.GetOrAdd(factory, () => Create(factory, serviceType, path));
+                return _scope.GetOrAdd(key, () => Create(factory, serviceType, path));
             }
 
             var instance = Create(factory, serviceType, path);
@@ -304,12 +306,12 @@ namespace DryIoc
         private sealed class Scope : IDisposable
         {
             private readonly object _sync = new object();
-            private readonly Dictionary<Factory, object> _items = new Dictionary<Factory, object>();
-            private readonly Dictionary<Factory, object> _gates = new Dictionary<Factory, object>();
+            private readonly Dictionary<object, object> _items = new Dictionary<object, object>();
+            private readonly Dictionary<object, object> _gates = new Dictionary<object, object>();
             private readonly List<IDisposable> _disposables = new List<IDisposable>();
             private bool _disposed;
 
-            public object GetOrAdd(Factory factory, Func<object> create)
+            public object GetOrAdd(object factory, Func<object> create)
             {
                 object gate;
                 lock (_sync)
@@ -333,7 +335,7 @@ namespace DryIoc
                 }
             }
 
-            public void Put(Factory factory, object instance, bool track)
+            public void Put(object factory, object instance, bool track)
             {
                 lock (_sync)
                     _items[factory] = instance;
