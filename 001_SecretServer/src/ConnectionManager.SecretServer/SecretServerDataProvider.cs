@@ -3,7 +3,6 @@ using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.SecretServer.Connections;
-using Dratanor.ConnectionManager.SecretServer.Cqrs;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
 using Microsoft.Extensions.Logging;
@@ -46,7 +45,7 @@ internal class SecretServerDataProvider(Func<IAccessSecretServerAlgorythm> clien
         var result = await accessSecretServer.ExecuteRequest(() => accessSecretServer.Client.GetSecret(secretId)).ConfigureAwait(false);
         var data = result.Item1 == null ? mapper.Map<SecretData>(result.Item2) : mapper.Map<SecretData>(result.Item1);
 
-        if (data.AccessSecretError == SecretAccessError.None)
+        if (data.AccessSecretError == Constants.AccessSecretError.None)
         {
             data.IsCheckedOutByMe = result.Item1.CheckOutEnabled == true && result.Item1.CheckedOut == true && $"{result.Item1.CheckOutUserId}" == GetCurrentUser().Id;
 
@@ -163,7 +162,7 @@ internal class SecretServerDataProvider(Func<IAccessSecretServerAlgorythm> clien
 
         var result = await accessSecretServer.ExecuteRequest(() => accessSecretServer.Client.GetRestrictedSecret(restrictSecret.SecretId, request));
         var data = result.Item1 == null ? mapper.Map<SecretData>(result.Item2) : mapper.Map<SecretData>(result.Item1);
-        if (data.AccessSecretError == SecretAccessError.None)
+        if (data.AccessSecretError == Constants.AccessSecretError.None)
         {
             data.IsCheckedOutByMe = result.Item1.CheckOutEnabled == true && result.Item1.CheckedOut == true && $"{result.Item1.CheckOutUserId}" == GetCurrentUser().Id;
 
