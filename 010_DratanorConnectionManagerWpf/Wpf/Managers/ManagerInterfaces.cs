@@ -75,6 +75,14 @@ namespace Dratanor.ConnectionManager.Wpf.Managers
 
 namespace Dratanor.ConnectionManager.Wpf
 {
+    /// <summary>Names of the grids of the main window that GridPresentation views are placed in.</summary>
+    public enum MainWindowGrids
+    {
+        Master,
+        Detail,
+        Repositories
+    }
+
     /// <summary>
     /// The protocol handler registration that the Secret Server launcher links open (ExternalLauncherManager of 010).
     /// Core has an interface of the same name for its protocol URL processing (Core.Managers.IExternalLauncherManager);

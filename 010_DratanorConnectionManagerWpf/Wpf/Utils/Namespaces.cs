@@ -34,3 +34,13 @@ namespace Dratanor.ConnectionManager.Wpf.Messages
 {
     internal static class NamespaceMarker { }
 }
+
+namespace Rebex.Networking.Ssh
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Rebex.Security.Cryptography
+{
+    internal static class NamespaceMarker { }
+}

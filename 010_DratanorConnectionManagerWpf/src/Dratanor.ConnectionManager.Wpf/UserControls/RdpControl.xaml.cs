@@ -204,15 +204,15 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate int RawGetClipboardDelegate(IntPtr pThis, out IntPtr ppClipboard);
         private static readonly Lazy<int> s_clipboardGetterSlot = new Lazy<int>(() =>
-            Marshal.GetComSlotForMethodInfo(typeof(IMsRdpClientNonScriptable7).GetProperty("Clipboard").GetGetMethod()));
+            ComInterop.GetComSlotForMethodInfo(typeof(IMsRdpClientNonScriptable7).GetProperty("Clipboard").GetGetMethod()));
         private static readonly Lazy<int> s_canSyncRemoteToLocalSlot = new Lazy<int>(() =>
-            Marshal.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("CanSyncRemoteClipboardToLocalSession")));
+            ComInterop.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("CanSyncRemoteClipboardToLocalSession")));
         private static readonly Lazy<int> s_syncRemoteToLocalSlot = new Lazy<int>(() =>
-            Marshal.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("SyncRemoteClipboardToLocalSession")));
+            ComInterop.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("SyncRemoteClipboardToLocalSession")));
         private static readonly Lazy<int> s_canSyncLocalToRemoteSlot = new Lazy<int>(() =>
-            Marshal.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("CanSyncLocalClipboardToRemoteSession")));
+            ComInterop.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("CanSyncLocalClipboardToRemoteSession")));
         private static readonly Lazy<int> s_syncLocalToRemoteSlot = new Lazy<int>(() =>
-            Marshal.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("SyncLocalClipboardToRemoteSession")));
+            ComInterop.GetComSlotForMethodInfo(typeof(IMsRdpClipboard).GetMethod("SyncLocalClipboardToRemoteSession")));
 
         public RdpControl()
         {
