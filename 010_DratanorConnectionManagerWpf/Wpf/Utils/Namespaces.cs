@@ -44,3 +44,24 @@ namespace Rebex.Security.Cryptography
 {
     internal static class NamespaceMarker { }
 }
+
+// Core namespaces that files of the program name in using lines; Core declares nothing in them.
+namespace Dratanor.ConnectionManager.Core.Dialogs.Utilities
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.Core.Maps
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.Core.ViewModels.Explorer
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.Core.ViewModels.SecretServer
+{
+    internal static class NamespaceMarker { }
+}
