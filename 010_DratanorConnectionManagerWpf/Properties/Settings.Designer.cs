@@ -21,10 +21,10 @@ namespace Dratanor.ConnectionManager.Wpf.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool AutoReauthenticate
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string AutoReauthenticate
         {
-            get { return ((bool)(this["AutoReauthenticate"])); }
+            get { return ((string)(this["AutoReauthenticate"])); }
             set { this["AutoReauthenticate"] = value; }
         }
 

@@ -120,7 +120,7 @@ namespace AxMSTSCLib
 
     public class RdpAdvancedSettings : IMsRdpClientAdvancedSettings7
     {
-        public uint AudioCaptureRedirectionMode { get; set; }
+        public bool AudioCaptureRedirectionMode { get; set; }
         public int AudioRedirectionMode { get; set; }
         public uint AuthenticationLevel { get; set; }
         public bool ConnectToAdministerServer { get; set; }

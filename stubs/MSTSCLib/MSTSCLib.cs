@@ -73,7 +73,7 @@ namespace MSTSCLib
     [ComImport, Guid("26036036-4010-4578-8091-0DB9A1EDF9C3"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IMsRdpClientAdvancedSettings7
     {
-        uint AudioCaptureRedirectionMode { get; set; }
+        bool AudioCaptureRedirectionMode { get; set; }
     }
 
     [ComImport, Guid("605BEFCF-39C1-45CC-A811-068FB7BE346D"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]

@@ -56,12 +56,12 @@ namespace Dratanor.ConnectionManager.Core.Maps
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.Explorer
+namespace Dratanor.ConnectionManager.Core.ViewModels.SecretServer
 {
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.SecretServer
+namespace Dratanor.ConnectionManager.Core.Resources
 {
     internal static class NamespaceMarker { }
 }

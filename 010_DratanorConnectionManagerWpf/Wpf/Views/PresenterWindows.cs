@@ -3,6 +3,8 @@ using MvvmCross.ViewModels;
 
 // Types that AppPresenterMvvmCross8Fix.Close names in its list of windows to close; nothing in the repository
 // shows them or their view models, so they are plain windows (and a plain view model) under the names it uses.
+// (Its using line of Dratanor.ConnectionManager.Mvx.Common stays as a comment: a namespace of that name would hide
+// MvvmCross's Mvx class from every file of the program.)
 namespace Dratanor.ConnectionManager.AppModules
 {
     public class AuthenticationWindow : Window { }
@@ -19,16 +21,14 @@ namespace Dratanor.ConnectionManager.Services
     public class DialogRdpPasswordScreenshot : Window { }
 
     public class ShellSizeWindow : Window { }
-}
 
-namespace Dratanor.ConnectionManager.Mvx.Common
-{
     public class CustomMessageBox : Window { }
 
     public class SettingsWindow : Window { }
 
     public class SuperMessageBoxWindow : Window { }
 }
+
 
 namespace Dratanor.ConnectionManager.Wpf.Views.AppUpdate
 {

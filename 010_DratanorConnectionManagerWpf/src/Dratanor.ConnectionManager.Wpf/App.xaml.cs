@@ -164,7 +164,7 @@ namespace Dratanor.ConnectionManager.Wpf
                 log = loggerFactory.CreateLogger<App>();
                 Log4netUtils.UpdateLogFileLocation(appSettings.AppDataFolder);
 
-                if (Enum.TryParse<LogLevel>(appSettings.GetConfigValue(GeneralConfigKey.LogLevel, useRoamingSettings: true, useOverridingSettings: true), true, out var logLevel))
+                if (Enum.TryParse<LogLevel>(appSettings.GetConfigValue(GeneralConfigKey.LogLevel, allowNull: true), true, out var logLevel))
                 {
                     await Mvx.IoCProvider.GetSingleton<ILogLevelManager>().SetLogLevel(logLevel);
                 }

@@ -6,7 +6,7 @@ using System.Windows.Data;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
-using Dratanor.ConnectionManager.Core.ViewModels.Explorer;
+using Dratanor.ConnectionManager.Core.ViewModels;
 
 namespace Dratanor.ConnectionManager.Wpf.Converters
 {

@@ -225,7 +225,7 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
 
         private FunctionKeysMode GetFunctionKeysMode()
         {
-            if (!Enum.TryParse(Settings.Default.SshFunctionKeysMode, out FunctionKeysMode functionKeysMode))
+            if (!Enum.TryParse(Properties.Settings.Default.SshFunctionKeysMode, out FunctionKeysMode functionKeysMode))
             {
                 functionKeysMode = FunctionKeysMode.ANSI;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Core.ViewModels;
 
 namespace Dratanor.ConnectionManager.Wpf.Converters
 {

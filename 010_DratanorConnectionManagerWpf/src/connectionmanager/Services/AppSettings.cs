@@ -28,7 +28,7 @@ namespace Dratanor.ConnectionManager.Wpf
         private static readonly int appProcessId = Process.GetCurrentProcess().Id;
         private readonly ILogger<AppSettings> log;
         private readonly List<string> externalLauncherFolders =
-            new List<string> { Path.Combine(Path.GetTempPath(), Constants.ExternalLauncherDefines.ExternalLauncherFolderName) };
+            new List<string> { Path.Combine(Path.GetTempPath(), Common.Constants.ExternalLauncherDefines.ExternalLauncherFolderName) };
         private string AdminRegistryPath = @"SOFTWARE\Dratanor Inc.\Delinea Connection Manager\AdminConfig";
         private string CurrentUserRegistryPath = @"Software\Dratanor Inc.\Delinea Connection Manager\UserConfig";
         public AppSettings(ILoggerFactory logProvider)

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Dratanor.ConnectionManager.AppModules;
-using Dratanor.ConnectionManager.Mvx.Common;
+// using Dratanor.ConnectionManager.Mvx.Common; (no part holds it; a namespace of this name would hide MvvmCross.Mvx)
 using Dratanor.ConnectionManager.Services;
 using Dratanor.ConnectionManager.Wpf.Providers;
 using Dratanor.ConnectionManager.Wpf.Views.AppUpdate;
