@@ -14,19 +14,19 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
             {
                 switch ((SecretType)value)
                 {
-                    case SecretType.RDP:
+                    case SecretType.Rdp:
                         img = new BitmapImage(new Uri(System.Windows.Application.Current.Resources["rdpLauncher"].ToString()));
                         break;
-                    case SecretType.SSH:
+                    case SecretType.Ssh:
                         img = new BitmapImage(new Uri(System.Windows.Application.Current.Resources["sshLauncher"].ToString()));
                         break;
                     case SecretType.Web:
                         img = new BitmapImage(new Uri(System.Windows.Application.Current.Resources["webLauncher"].ToString()));
                         break;
-                    case SecretType.PuTTY:
+                    case SecretType.ProtocolHandlerSecret:
                         img = new BitmapImage(new Uri(System.Windows.Application.Current.Resources["processLauncher"].ToString()));
                         break;
-                    case SecretType.Process:
+                    case SecretType.ExternalApplication:
                         img = new BitmapImage(new Uri(System.Windows.Application.Current.Resources["processLauncher"].ToString()));
                         break;
                     default:

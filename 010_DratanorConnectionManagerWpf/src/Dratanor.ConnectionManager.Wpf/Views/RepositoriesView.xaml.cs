@@ -250,7 +250,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views
                 if (folderViewModel is not null)
                 {
                     var repo = repositoryProvider.GetRepository(folderViewModel.RepositoryId);
-                    if (repo.Type == Common.Constants.SecretRepositoryType.LocalRepository)
+                    if (repo.Type == Common.Constants.SecretRepositoryType.Local)
                     {
                         e.Effects = DragDropEffects.Move;
                         e.Handled = true;
@@ -261,7 +261,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views
                 RepositoryViewModel repositoryViewModel = tvi?.DataContext as RepositoryViewModel;
                 if (repositoryViewModel is not null)
                 {
-                    if (repositoryViewModel.Repository.Type == Common.Constants.SecretRepositoryType.LocalRepository)
+                    if (repositoryViewModel.Repository.Type == Common.Constants.SecretRepositoryType.Local)
                     {
                         e.Effects = DragDropEffects.Move;
                         e.Handled = true;
@@ -414,7 +414,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views
                     if (folderViewModel is not null)
                     {
                         var repo = repositoryProvider.GetRepository(folderViewModel.RepositoryId);
-                        if (repo.Type == Common.Constants.SecretRepositoryType.LocalRepository)
+                        if (repo.Type == Common.Constants.SecretRepositoryType.Local)
                         {
                             DragDrop.DoDragDrop(ReposTree, folderViewModel, DragDropEffects.Move);
                             isDragging = false;

@@ -39,7 +39,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
                     var repository = repositoryProvider.GetRepository(folder.RepositoryId);
                     if (repository != null)
                     {
-                        if (!(repository.Type == SecretRepositoryType.KeePass ^ isLocal))
+                        if (!(repository.Type == SecretRepositoryType.Local ^ isLocal))
                         {
                             visibility = Visibility.Visible;
                         }

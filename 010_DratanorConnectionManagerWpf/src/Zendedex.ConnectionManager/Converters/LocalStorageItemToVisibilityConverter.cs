@@ -26,7 +26,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
             else
             {
                 FolderViewModel folderModel = value as FolderViewModel;
-                if (folderModel != null && repositoryProvider.GetRepository(folderModel.RepositoryId).Type == SecretRepositoryType.Database)
+                if (folderModel != null && repositoryProvider.GetRepository(folderModel.RepositoryId).Type == SecretRepositoryType.Local)
                 {
                     visibility = Visibility.Visible;
                 }

@@ -24,7 +24,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
                 {
                     try
                     {
-                        if (repositoryProvider.GetRepository(folderModel.RepositoryId).Type == Common.Constants.SecretRepositoryType.Database)
+                        if (repositoryProvider.GetRepository(folderModel.RepositoryId).Type == Common.Constants.SecretRepositoryType.Local)
                         {
                             visibility = Visibility.Visible;
                         }

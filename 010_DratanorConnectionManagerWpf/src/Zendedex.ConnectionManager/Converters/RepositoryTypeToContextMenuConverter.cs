@@ -17,7 +17,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
             FolderViewModel folderModel = value as FolderViewModel;
             try
             {
-                return repositoryProvider.GetRepository(folderModel.RepositoryId).Type == Common.Constants.SecretRepositoryType.Database ? LocalFolderContextMenu : null;
+                return repositoryProvider.GetRepository(folderModel.RepositoryId).Type == Common.Constants.SecretRepositoryType.Local ? LocalFolderContextMenu : null;
             }
             catch
             {

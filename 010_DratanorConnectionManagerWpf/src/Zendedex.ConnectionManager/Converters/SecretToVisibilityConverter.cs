@@ -46,7 +46,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
                     }
                     else
                     {
-                        visibility = !(repo.Type == SecretRepositoryType.Database ^ parameterBool) ? Visibility.Visible : Visibility.Collapsed;
+                        visibility = !(repo.Type == SecretRepositoryType.Local ^ parameterBool) ? Visibility.Visible : Visibility.Collapsed;
                     }
                 }
                 

@@ -188,7 +188,7 @@ namespace Dratanor.ConnectionManager.Wpf
         public override bool UseAltSelectAppModeUi => false;
         public override IList<string> ExternalLauncherFolders => externalLauncherFolders;
         public override ApplicationMode ApplicationMode { get; set; }
-        public override bool IsAppInLockedMode => ApplicationMode == ApplicationMode.LockedLocalDb;
+        public override bool IsAppInLockedMode => ApplicationMode == ApplicationMode.Locked;
         public override DataFormatType StorageMode { get; set; }
         public override int ApplicationProcessId => appProcessId;
         public override bool IsSavingCredentialsForLocalSecretsAllowed { get; set; }

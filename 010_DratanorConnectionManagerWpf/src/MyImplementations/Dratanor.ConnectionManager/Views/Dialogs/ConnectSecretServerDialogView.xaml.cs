@@ -43,7 +43,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
             }
             if (!this.externalLauncher.IsCMActiveExternalLauncher() )
             {
-                if (this.VaultType != VaultType.AQ)
+                if (this.VaultType != VaultType.Platform)
                 {
                     stpSetPH.Visibility = Visibility.Visible;
                     btnReloadExternal.IsEnabled = false;
