@@ -22,9 +22,9 @@ namespace Dratanor.ConnectionManager.SecretServer
 
         private FoldersCache foldersCache;
         private readonly ConcurrentDictionary<string, SearchItemsCacheEntry> itemsCache = new ConcurrentDictionary<string, SearchItemsCacheEntry>();
-        private ConcurrentDictionary<string, SecretServerSecret> favoriteSecretsCache;
+        private ConcurrentDictionary<string, SecretServerSecret> favoriteSecretsCache = new ConcurrentDictionary<string, SecretServerSecret>();
         private ConcurrentBag<SecretServerSecret> sharedSecretsCache;
-        private ConcurrentDictionary<string, SecretFolder> favoriteFoldersCache;
+        private ConcurrentDictionary<string, SecretFolder> favoriteFoldersCache = new ConcurrentDictionary<string, SecretFolder>();
         private SecretTemplate[] secretTemplatesCache;
 
         private readonly IAccessSecretServerAlgorythm accessSecretServer;
