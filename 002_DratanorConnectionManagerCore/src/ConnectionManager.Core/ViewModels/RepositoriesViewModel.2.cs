@@ -24,13 +24,17 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
     {
         #region Private fields
 
+#if CORE_DUPLICATE // field declared once: Dratanor.ConnectionManager/Apps/Core/ViewModels/RepositoriesViewModel.cs
         private readonly ISecretRepositoriesProvider secretRepositoriesProvider;
+#endif
 
         #endregion
 
         #region Data for backward compatibility with legacy
 
+#if CORE_DUPLICATE // field declared once: Dratanor.ConnectionManager/Apps/Core/ViewModels/RepositoriesViewModel.cs
         private Dictionary<string, RepositoryViewModel> repositoriesIndex;
+#endif
 
         #endregion
 

@@ -14,6 +14,7 @@ using MvvmCross.Navigation;
 
 namespace Dratanor.ConnectionManager.Core.Managers;
 
+#if CORE_SECOND_DECLARATION // second declaration: the interface callers use is connectionmanager/ConnectionManager.Core/Managers/IConfigurationManager.cs (no caller uses these members; CreateNavigation/GetMapper have no implementation)
 public interface IConfigurationManager
 {
 	/// <summary>
@@ -79,6 +80,7 @@ public interface IConfigurationManager
 	/// </summary>
 	public Task SaveUserSettings();
 }
+#endif
 
 internal partial class ConfigurationManager : IConfigurationManager
 {
@@ -131,6 +133,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 		}
 	}
 
+#if CORE_DUPLICATE // built once: Core/Managers/ConfigurationManager.cs (public, as IConfigurationManager declares it)
 	private async Task LoadUserSettings()
 	{
 		if (!await _userSettingsManager.LoadUserSettings(_appConfiguration.AppDataFolder, false).ConfigureAwait(false))
@@ -138,6 +141,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 			_logger.LogWarning("");
 		}
 	}
+#endif
 
 	private async Task<bool> LoginToLocalStorage(bool isStartup)
 	{

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 
 namespace Dratanor.ConnectionManager.Core.Managers
 {
+#if CORE_SECOND_DECLARATION // second declaration: the interface is connectionmanager/ConnectionManager.Core/Managers/ISecretServerSecretManager.cs (same two members; base ISecretManager<> exists nowhere)
     public interface ISecretServerSecretManager : ISecretManager<
         SecretServerSecret,
         SecretServerSecretManagerSignInModel,
@@ -23,6 +24,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             SecretServerSecret secret,
             AccessSecretError accessSecretError);
     }
+#endif
 
     internal partial class SecretServerSecretManager : ISecretServerSecretManager
     {

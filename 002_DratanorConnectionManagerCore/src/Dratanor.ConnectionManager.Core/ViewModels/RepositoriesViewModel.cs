@@ -30,6 +30,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             await ApplyChangesInFolders(message);
         }
 
+#if CORE_DUPLICATE // built once: ConnectionManager.Core/ViewModels/RepositoriesViewModel.cs
         private async Task ApplyChangesInFolders(ExplorerBulkCommandCompletedMessage message)
         {
             foreach (var secret in SelectedFinders)
@@ -40,11 +41,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 }
             }
         }
+#endif
 
+#if CORE_DUPLICATE // built once: ConnectionManager.Core/ViewModels/RepositoriesViewModel.cs
         private async Task AddOrUpdateFolder(RepositoryViewModel repository, SecretFolder folder)
         {
             repository.AddOrUpdateFolder(folder);
         }
+#endif
 
         private async void PasteAction()
         {

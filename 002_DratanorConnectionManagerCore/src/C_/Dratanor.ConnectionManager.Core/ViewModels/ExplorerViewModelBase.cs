@@ -118,6 +118,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             }
         }
 
+#if CORE_DUPLICATE // built once: Core/ViewModels/ExplorerViewModelBase.cs
         public async Task<Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>> GetItemsForBulkCommand()
         {
             var selecteds = SelectedItems;
@@ -141,6 +142,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
             return Tuple.Create(entities, selectedViewModels);
         }
+#endif
 
         public string TextForFiltering
         {
@@ -250,6 +252,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             progress.Release();
         }
 
+#if CORE_DUPLICATE // built once: Core/ViewModels/ExplorerViewModelBase.cs
         private async void FilterChangedAction(string filterText)
         {
             CancelLoadingTask();
@@ -261,6 +264,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             appSettings.FilteringText = filterText;
             messenger.Publish(new AppSettingsChangedMessage(this, nameof(AppSettingsDTO.FilteringText)));
         }
+#endif
 
         protected RepositoryEntityViewModel ViewModelFromEntity(SecretRepositoryEntity entity)
         {
@@ -367,6 +371,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 SortDirection = sortDirection
             };
 
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
         private async void ExportSelectedItemAction()
         {
             string rootPath = appSettings.FilePath;
@@ -397,12 +402,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
             DisplayExportResult(result, rootPath);
         }
+#endif
 
         private bool CanImportToSelected()
         {
             return !InCurrentFolder ? CanImport : CanAdd;
         }
 
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.2.cs
         private async void ImportFromFile(ImportFileType type)
         {
             FileDialogResult result = null;
@@ -463,6 +470,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 UpdatePossibilities();
             }
         }
+#endif
 
         private async void ConnectAction()
         {
@@ -502,6 +510,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             LaunchSecretInteraction.Raise(request);
         }
 
+#if CORE_DUPLICATE // built once: Ace.Core/ViewModels/ExplorerViewModelBase.cs
         private void DeleteSelectedItemAction()
         {
             var message = selectedItem?.DeleteWarning ?? string.Format(CoreResources.DeleteSelectedConfirmMessage, SelectedViewModels.Count());
@@ -522,6 +531,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 ReloadSelected();
             }, false);
         }
+#endif
 
         private void ReloadRepositoryFolderAction()
         {
@@ -566,6 +576,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             UpdatePossibilities();
         }
 
+#if CORE_DUPLICATE // built once: _source/Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
         private async void UnlockSecretAction()
         {
             if (secretManager.CurrentlyCheckedoutSecretServerSecretCount > 1)
@@ -581,6 +592,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             }
             else await CheckinSecretAction(true);
         }
+#endif
 
         private bool CanCancelSecretAccessRequest()
         {
@@ -604,6 +616,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             return viewModel != null && (viewModel is SecretServerSecretViewModel vm ? vm.IsCheckInEnabled : false);
         }
 
+#if CORE_DUPLICATE // built once: Libraries/Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
         private async Task CheckinSecretAction(bool wait = false)
         {
             var tuple = await GetItemsForBulkCommand();
@@ -617,7 +630,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
             UpdatePossibilities();
         }
+#endif
 
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
         private async void ExtendCheckoutAction()
         {
             var secrets = await GetSecretsForBulkCommand(f => f.IsExtendCheckoutEnabled);
@@ -632,7 +647,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
             UpdatePossibilities();
         }
+#endif
 
+#if CORE_DUPLICATE // built once: Libraries/Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
         protected async Task Connect(SecretViewModel secretViewModel)
         {
             if (secretViewModel is SecretServerSecretViewModel && secretViewModel.AccessSecretError == AccessSecretError.RequestPendingError)
@@ -658,6 +675,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             }
             await Task.CompletedTask;
         }
+#endif
 
         private void AddFavoriteAction(RepositoryEntityViewModel item)
         {

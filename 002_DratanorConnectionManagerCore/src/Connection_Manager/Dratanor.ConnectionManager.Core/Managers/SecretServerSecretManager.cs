@@ -19,6 +19,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     internal partial class SecretServerSecretManager : ISecretServerSecretManager
     {
+#if CORE_DUPLICATE // built once: connectionmanager/_Core/Managers/SecretServerSecretManager.cs
         public async Task CheckinSecret(SecretServerSecret secret)
         {
             var repository = _repositoryManager.GetRepository(secret.SecretRepositoryId);
@@ -35,6 +36,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             await ssProvider.CheckinSecret(secret.Id).ConfigureAwait(false);
         }
+#endif
 
         public async Task ChallengeMFASecret(SecretServerSecret secret)
         {

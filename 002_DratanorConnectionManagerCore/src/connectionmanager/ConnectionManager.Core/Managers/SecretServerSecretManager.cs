@@ -14,6 +14,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     internal partial class SecretServerSecretManager: ISecretServerSecretManager
     {
+#if CORE_DUPLICATE // built once: connectionmanager/_Core/Managers/SecretServerSecretManager.cs
         public async Task<SecretData> AccessSecret(SecretServerSecret secret)
         {
             var secretRepository = _repositoryManager.GetRepository(secret?.SecretRepositoryId);
@@ -65,6 +66,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             return secretData;
             
         }
+#endif
 
         public async Task<SecretServerSecret> GetSecret(SecretServerSecret secret, bool isCheckout)
         {

@@ -95,7 +95,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private async void RefreshSecretAction() => await RefreshSelectedSecret(ItemsForBulkCommandCanExecute());
 
+#if CORE_DUPLICATE // built once: Libraries/Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
         private async Task ChallengeMfaSecretAction() => await ChallengeMfaSecret(ItemsForBulkCommandCanExecute());
+#endif
 
         private async void UpdateSecretServerSecretCheckoutTimer(SecretServerSecretCheckoutTimerMessage message) => await UpdateSecretServerSecretCheckoutTimer(message.SecretId, message.SecretCheckoutTimer);
 
