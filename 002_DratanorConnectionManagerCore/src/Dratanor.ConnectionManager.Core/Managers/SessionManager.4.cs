@@ -15,7 +15,7 @@ using Dratanor.ConnectionManager.Core.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Services;
-using Rebex.SshShell;
+// using Rebex.SshShell; (nothing of it is used here)
 using Dratanor.ConnectionManager.WebPasswords.Common;
 using System.Collections.Generic;
 using System.Linq.Expressions;

@@ -5,8 +5,8 @@ using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models.Settings;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Navigation;
-using Rebex.Networking;
-using Rebex.SshShell;
+// using Rebex.Networking; (nothing of it is used here)
+// using Rebex.SshShell; (nothing of it is used here)
 #pragma warning disable CS0618 // Type or member is obsolete
 
 namespace Dratanor.ConnectionManager.Core.Managers

@@ -69,6 +69,6 @@ namespace Dratanor.ConnectionManager.Core.Proxy
         /// <inheritdoc cref="Ssh.StartIncomingTunnel"/>
         public SshTunnel StartOutgoingTunnel(string localHostName, int localPort, string targetHostName,
             int targetPort) =>
-            _ssh.StartIncomingTunnel(localHostName, localPort, targetHostName, targetPort);
+            _ssh.StartOutgoingTunnel(localHostName, localPort, targetHostName, targetPort);
     }
 }
