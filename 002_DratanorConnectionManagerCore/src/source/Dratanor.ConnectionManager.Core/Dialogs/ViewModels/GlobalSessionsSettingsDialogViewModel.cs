@@ -587,7 +587,7 @@ public class GlobalSessionsSettingsDialogViewModel : DialogWithValidationViewMod
         {
             // Request extension ID
             ConnectionManagerMessage request = new();
-            request.Type = MessageTypes.ExtensionIdRequest;
+            request.Type = MessageTypes.GetExtension;
             await sw.WriteLineAsync(JsonConvert.SerializeObject(request));
             await sw.FlushAsync();
 
@@ -621,7 +621,7 @@ public class GlobalSessionsSettingsDialogViewModel : DialogWithValidationViewMod
         {
             // Send a graceful request to the server to exit
             ConnectionManagerMessage exitRequest = new();
-            exitRequest.Type = MessageTypes.WindowClose;
+            exitRequest.Type = MessageTypes.CloseChannel;
             await sw.WriteLineAsync(JsonConvert.SerializeObject(exitRequest));
             await sw.FlushAsync();
 
