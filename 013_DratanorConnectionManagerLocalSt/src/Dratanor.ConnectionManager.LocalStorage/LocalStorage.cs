@@ -41,7 +41,7 @@ namespace LocalStorageServices
             }
 
             if (!appSettings.IsSavingCredentialsForLocalSecretsAllowed
-                && secret.Credentials != null && secret.Credentials.CredentialsType != CredentialsType.UsePassword)
+                && secret.Credentials != null && secret.Credentials.CredentialsType != CredentialsType.None)
             {
                 // Clear credentials if saving credentials is not allowed.
                 ClearSecretCredentials(secret);
@@ -434,7 +434,7 @@ namespace LocalStorageServices
                     backupTime = utcNow;
                     lastBackupVersion = cmVersion.ToString();
 
-                    Task task = SaveLocalStorageAsync(true);
+                    Task task = SaveAsync(true);
 
                     logger.LogDebug("Executed the operation 'ProceedWithBackup'");
                 }

@@ -17,66 +17,50 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
 		private static readonly string[] propertyNames =
 		{
 			/*0*/ nameof(Secret.Name),
-			/*1*/ nameof(RdpSecret.Host),
+			/*1*/ nameof(Secret.ComputerName),
 			/*2*/ nameof(RdpSecret.Port),
 			/*3*/ nameof(RdpSecret.UserName),
 			/*4*/ nameof(RdpSecret.Password),
 			/*5*/ nameof(RdpSecret.DesktopSize),
-			/*6*/ nameof(RdpSecret.Admin_mode),
-			/*7*/ nameof(RdpSecret.Password_hash),
-			/*8*/ nameof(RdpSecret.Use_temp_certificate),
-			/*9*/ nameof(RdpSecret.Client_display),
-			/*10*/ nameof(RdpSecret.Connect_console),
-			/*11*/ nameof(RdpSecret.Persistent_bitmap_caching),
-			/*12*/ nameof(RdpSecret.Allow_desktop_composition),
-			/*13*/ nameof(RdpSecret.Enable_fonts_smoothing),
-			/*14*/ nameof(RdpSecret.Display_connection_bar),
-			/*15*/ nameof(RdpSecret.Desktop_background),
-			/*16*/ nameof(RdpSecret.Cursor_shadow),
-			/*17*/ nameof(RdpSecret.Redirect_drives),
-			/*18*/ nameof(RdpSecret.Redirect_audio),
-			/*19*/ nameof(RdpSecret.Redirect_printers),
-			/*20*/ nameof(RdpSecret.Redirect_clipboard),
-			/*21*/ nameof(RdpSecret.Redirect_smart_cards),
-			/*22*/ nameof(RdpSecret.Redirect_ports),
-			/*23*/ nameof(RdpSecret.Gateway_Enabled),
-			/*24*/ nameof(RdpSecret.Gateway_host),
+			/*6*/ nameof(RdpSecret.CustomWidth),
+			/*7*/ nameof(RdpSecret.CustomHeight),
+			/*8*/ nameof(RdpSecret.AutoExpand),
+			/*9*/ nameof(RdpSecret.ColorDepth),
+			/*10*/ nameof(RdpSecret.RunAsAdmin),
+			/*11*/ nameof(RdpSecret.IsLocalClipboardEnabled),
+			/*12*/ nameof(RdpSecret.IsLocalDrivesEnabled),
+			/*13*/ nameof(RdpSecret.IsLocalPrinterEnabled),
+			/*14*/ nameof(RdpSecret.IsLocalSmartCardsEnabled),
+			/*15*/ nameof(RdpSecret.Audio),
+			/*16*/ nameof(RdpSecret.IsRecordAudio),
 		};
 
 		private static readonly string[] displayNames =
 		{
 			/*0*/ nameof(Secret.Name),
-			/*1*/ nameof(RdpSecret.Host),
+			/*1*/ nameof(Secret.ComputerName),
 			/*2*/ nameof(RdpSecret.Port),
 			/*3*/ nameof(RdpSecret.UserName),
 			/*4*/ nameof(RdpSecret.Password),
 			/*5*/ CommonResources.RdpSecret_Desktop_size,
-			/*6*/ CommonResources.RdpSecret_Admin_mode,
-			/*7*/ CommonResources.RdpSecret_Password_hash,
-			/*8*/ CommonResources.RdpSecret_Use_temp_certificate,
-			/*9*/ CommonResources.RdpSecret_Client_display,
-			/*10*/ CommonResources.RdpSecret_Connect_console,
-			/*11*/ CommonResources.RdpSecret_Persistent_bitmap_caching,
-			/*12*/ CommonResources.RdpSecret_Allow_desktop_composition,
-			/*13*/ CommonResources.RdpSecret_Enable_fonts_smoothing,
-			/*14*/ CommonResources.RdpSecret_Display_connection_bar,
-			/*15*/ nameof(RdpSecret.Desktop_background),
-			/*16*/ CommonResources.RdpSecret_Cursor_shadow,
-			/*17*/ CommonResources.RdpSecret_Redirect_drives,
-			/*18*/ CommonResources.RdpSecret_Redirect_clipboard_desc,
-			/*19*/ CommonResources.RdpSecret_Redirect_printers,
-			/*20*/ CommonResources.RdpSecret_Redirect_clipboard,
-			/*21*/ CommonResources.RdpSecret_Redirect_smart_cards,
-			/*22*/ CommonResources.RdpSecret_Redirect_ports,
-			/*23*/ CommonResources.Gateway_Connect_Through_Gateway,
-			/*24*/ CommonResources.Gateway_Server_Name,
+			/*6*/ nameof(RdpSecret.CustomWidth),
+			/*7*/ nameof(RdpSecret.CustomHeight),
+			/*8*/ nameof(RdpSecret.AutoExpand),
+			/*9*/ nameof(RdpSecret.ColorDepth),
+			/*10*/ CommonResources.RdpSecret_Admin_mode,
+			/*11*/ CommonResources.RdpSecret_Redirect_clipboard,
+			/*12*/ CommonResources.RdpSecret_Redirect_drives,
+			/*13*/ CommonResources.RdpSecret_Redirect_printers,
+			/*14*/ CommonResources.RdpSecret_Redirect_smart_cards,
+			/*15*/ nameof(RdpSecret.Audio),
+			/*16*/ nameof(RdpSecret.IsRecordAudio),
 		};
 
 		private static readonly bool[] hasDefaults =
 		{
 			/*0*/ false,
 			/*1*/ false,
-			/*2*/ true,
+			/*2*/ false,
 			/*3*/ false,
 			/*4*/ false,
 			/*5*/ true,
@@ -91,14 +75,6 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
 			/*14*/ true,
 			/*15*/ true,
 			/*16*/ true,
-			/*17*/ false,
-			/*18*/ false,
-			/*19*/ false,
-			/*20*/ false,
-			/*21*/ false,
-			/*22*/ false,
-			/*23*/ false,
-			/*24*/ false,
 		};
 
 		private static readonly PropertyInfo[] properties;
@@ -138,7 +114,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
 
 			DesktopSize desktopSize = default;
 
-			if( rdpSecret.CustomHeight > 0 && rdpSecret.CustomWidth > 0 && rdpSecret.CustomWidth.TryParseDesktopWidth( rdpSecret.CustomHeight, out desktopSize ) )
+			if( rdpSecret.CustomHeight > 0 && rdpSecret.CustomWidth > 0 && DesktopSizeExtensions.TryParseDesktopWidth( rdpSecret.CustomWidth, rdpSecret.CustomHeight, out desktopSize ) )
 			{
 				rdpSecret.DesktopSize = desktopSize;
 				externalSecret.DefaultValues.RemoveAll( s => s.StartsWith( CommonResources.RdpSecret_Desktop_size ) );
