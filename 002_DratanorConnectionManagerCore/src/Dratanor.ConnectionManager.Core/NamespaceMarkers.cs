@@ -16,16 +16,6 @@ namespace Dratanor.ConnectionManager.Common.Configuration
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Constants.ConnectionManager
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Constants.Exceptions
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Constants.Plugin
 {
     internal static class NamespaceMarker { }
@@ -51,16 +41,6 @@ namespace Dratanor.ConnectionManager.Common.Diagnostics
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Dialogs
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Dialogs.Implementations
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Dialogs.Implementations.Result
 {
     internal static class NamespaceMarker { }
@@ -82,36 +62,6 @@ namespace Dratanor.ConnectionManager.Common.Helpers
 }
 
 namespace Dratanor.ConnectionManager.Common.Helpers.Api
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.HttpServices
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.HttpServices.SecretServer
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.HttpServices.SecretServer.V2
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.HttpServices.SecretServer.V2.Secrets
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Interfaces.Core
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Interfaces.ExternalStorage
 {
     internal static class NamespaceMarker { }
 }
@@ -151,11 +101,6 @@ namespace Dratanor.ConnectionManager.Common.Interfaces.Settings
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.LocalStorage
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Logging
 {
     internal static class NamespaceMarker { }
@@ -166,37 +111,12 @@ namespace Dratanor.ConnectionManager.Common.Managers
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Models.Actions
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Models.Configuration
 {
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Models.ConnectionManager
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Models.Enums
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Models.Events
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Models.Events.DialogCompletion
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Models.ExternalStorage
 {
     internal static class NamespaceMarker { }
 }
@@ -211,22 +131,12 @@ namespace Dratanor.ConnectionManager.Common.Models.LocalSettings
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Models.Models
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Models.Parameters
 {
     internal static class NamespaceMarker { }
 }
 
 namespace Dratanor.ConnectionManager.Common.Models.PlatformNodes
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Models.SecretServer
 {
     internal static class NamespaceMarker { }
 }
@@ -261,11 +171,6 @@ namespace Dratanor.ConnectionManager.Common.Models.Settings
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Models.WebPasswords
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Platforms
 {
     internal static class NamespaceMarker { }
@@ -276,17 +181,7 @@ namespace Dratanor.ConnectionManager.Common.Providers
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Providers.AWS
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Providers.AWS.Responses
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Providers.AzureVaultKeys
 {
     internal static class NamespaceMarker { }
 }
@@ -296,17 +191,7 @@ namespace Dratanor.ConnectionManager.Common.Providers.AzureVaultKeys.Responses
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Providers.EntraId
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Providers.EntraId.Responses
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Providers.GoogleCloud
 {
     internal static class NamespaceMarker { }
 }
@@ -316,17 +201,7 @@ namespace Dratanor.ConnectionManager.Common.Providers.GoogleCloud.Responses
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Providers.HashiCorp
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Providers.HashiCorp.Responses
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Providers.Swimlane
 {
     internal static class NamespaceMarker { }
 }
@@ -346,17 +221,7 @@ namespace Dratanor.ConnectionManager.Common.Repository
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.SecureStrings
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Security
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Security.SecureStrings
 {
     internal static class NamespaceMarker { }
 }
@@ -367,11 +232,6 @@ namespace Dratanor.ConnectionManager.Common.Serializers
 }
 
 namespace Dratanor.ConnectionManager.Common.Services
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Services.Base
 {
     internal static class NamespaceMarker { }
 }
@@ -451,11 +311,6 @@ namespace Dratanor.ConnectionManager.Core.AppAttributes
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ApplicationConfiguration
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ApplicationConfiguration.Models
 {
     internal static class NamespaceMarker { }
@@ -471,16 +326,6 @@ namespace Dratanor.ConnectionManager.Core.Behaviours
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Clients
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Clients.Repository
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Clients.Repository.Events
 {
     internal static class NamespaceMarker { }
@@ -492,56 +337,6 @@ namespace Dratanor.ConnectionManager.Core.CommandLine
 }
 
 namespace Dratanor.ConnectionManager.Core.Commands
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Abstractions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Constants
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Extensions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Helpers
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Interfaces
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Models.Actions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Security
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Common.Utilities
 {
     internal static class NamespaceMarker { }
 }
@@ -566,32 +361,12 @@ namespace Dratanor.ConnectionManager.Core.Controllers
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Controls
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Controls.Bar
 {
     internal static class NamespaceMarker { }
 }
 
 namespace Dratanor.ConnectionManager.Core.Converter
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Data
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Data.Database
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Data.Database.Entities
 {
     internal static class NamespaceMarker { }
 }
@@ -606,17 +381,7 @@ namespace Dratanor.ConnectionManager.Core.Data.Service
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.DataAccess
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.DataAccess.Repositories
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Dialogs.EntitySecuritySettings
 {
     internal static class NamespaceMarker { }
 }
@@ -661,17 +426,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels.InfoDialogs
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Encryption
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Encryption.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Encryption.Services
 {
     internal static class NamespaceMarker { }
 }
@@ -707,11 +462,6 @@ namespace Dratanor.ConnectionManager.Core.Extensions.Utf8Strings
 }
 
 namespace Dratanor.ConnectionManager.Core.Extenstions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ExternalStorage
 {
     internal static class NamespaceMarker { }
 }
@@ -756,11 +506,6 @@ namespace Dratanor.ConnectionManager.Core.Helpers
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Host
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Host.Base
 {
     internal static class NamespaceMarker { }
@@ -772,16 +517,6 @@ namespace Dratanor.ConnectionManager.Core.I18N
 }
 
 namespace Dratanor.ConnectionManager.Core.Initialization
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Interactions.DisabledFeature
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Common
 {
     internal static class NamespaceMarker { }
 }
@@ -806,11 +541,6 @@ namespace Dratanor.ConnectionManager.Core.Interfaces
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.IocCollections
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.IocCollections.Factories
 {
     internal static class NamespaceMarker { }
@@ -831,22 +561,12 @@ namespace Dratanor.ConnectionManager.Core.Logging
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.LoginWizard
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.LoginWizard.Abstractions
 {
     internal static class NamespaceMarker { }
 }
 
 namespace Dratanor.ConnectionManager.Core.Managers.Application
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.ApplicationUpdater
 {
     internal static class NamespaceMarker { }
 }
@@ -862,11 +582,6 @@ namespace Dratanor.ConnectionManager.Core.Managers.Base
 }
 
 namespace Dratanor.ConnectionManager.Core.Managers.CacheData
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.CachePasswords
 {
     internal static class NamespaceMarker { }
 }
@@ -901,16 +616,6 @@ namespace Dratanor.ConnectionManager.Core.Managers.GlobalStateUpdater
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Managers.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.Models.Localization
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Managers.PamConnectionLauncher
 {
     internal static class NamespaceMarker { }
@@ -927,11 +632,6 @@ namespace Dratanor.ConnectionManager.Core.Managers.PamLastLoginChangedProcessor
 }
 
 namespace Dratanor.ConnectionManager.Core.Managers.Reminders
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.Sequences
 {
     internal static class NamespaceMarker { }
 }
@@ -991,36 +691,6 @@ namespace Dratanor.ConnectionManager.Core.Models.Requests
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.MvvmCross
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.MvvmCross.Commands
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.MvvmCross.Navigation
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.MvvmCross.Plugin
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.MvvmCross.Plugin.Messenger
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.MvvmCross.ViewModels
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Navigation
 {
     internal static class NamespaceMarker { }
@@ -1032,16 +702,6 @@ namespace Dratanor.ConnectionManager.Core.Navigation.ExternalDataProviders
 }
 
 namespace Dratanor.ConnectionManager.Core.Navigation.Interfaces
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Operations
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Operations.Local
 {
     internal static class NamespaceMarker { }
 }
@@ -1066,27 +726,12 @@ namespace Dratanor.ConnectionManager.Core.Providers.Auth
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Providers.Identity
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Providers.Identity.Models
 {
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM.Client
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Providers.Search
 {
     internal static class NamespaceMarker { }
 }
@@ -1131,52 +776,7 @@ namespace Dratanor.ConnectionManager.Core.Resx
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.SecretServer.Constants
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.DataProviders
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.DataProviders.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.Healtcheck
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.Interfaces
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.Messages
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.WebPasswords
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Sections
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecureStrings
 {
     internal static class NamespaceMarker { }
 }
@@ -1192,11 +792,6 @@ namespace Dratanor.ConnectionManager.Core.Services.AppWindowManagement
 }
 
 namespace Dratanor.ConnectionManager.Core.Services.Infrastructure
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Services.Localization
 {
     internal static class NamespaceMarker { }
 }
@@ -1336,42 +931,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Attachments
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.Common
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Common.Constants
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Common.Interfaces
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Common.Interfaces.FavoriteSecrets
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Common.Interfaces.Repository
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Common.Models
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ViewModels.Dashboards
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Dialogs
 {
     internal static class NamespaceMarker { }
 }
@@ -1396,11 +956,6 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Import
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.Interactions
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ViewModels.Items
 {
     internal static class NamespaceMarker { }
@@ -1417,11 +972,6 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Monitor
 }
 
 namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation.Actions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation.Constants
 {
     internal static class NamespaceMarker { }
 }
@@ -1516,22 +1066,12 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.ToolBars
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.ToolBars.Navigation
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ViewModels.ToolTipTemplates
 {
     internal static class NamespaceMarker { }
 }
 
 namespace Dratanor.ConnectionManager.Core.ViewModels.Tree
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.WebPasswords
 {
     internal static class NamespaceMarker { }
 }
@@ -1577,11 +1117,6 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Services
 }
 
 namespace Dratanor.ConnectionManager.ExternalStorage.Tools
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.FilterFactory
 {
     internal static class NamespaceMarker { }
 }
@@ -1642,11 +1177,6 @@ namespace Dratanor.ConnectionManager.LocalStorage.Repositories.Interfaces
 }
 
 namespace Dratanor.ConnectionManager.LocalStorage.Services
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.LocalStorage.WindowsAPICodePack
 {
     internal static class NamespaceMarker { }
 }
@@ -1721,32 +1251,12 @@ namespace Dratanor.ConnectionManager.WebPasswords.Common.Exceptions
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.WebPasswords.Common.Gateway
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.WebPasswords.Common.Interaction
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.WebPasswords.Common.Models.Settings
 {
     internal static class NamespaceMarker { }
 }
 
 namespace Dratanor.ConnectionManager.WebPasswords.Common.WebRequestManagers
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.Licensing
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.Licensing.Common
 {
     internal static class NamespaceMarker { }
 }

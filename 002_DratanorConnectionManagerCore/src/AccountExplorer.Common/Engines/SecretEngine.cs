@@ -25,7 +25,7 @@ using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.SecretServer.Models.Common;
 using Dratanor.ConnectionManager.ExternalStorage.Models;
 using ErrorProcessingViewModel = Dratanor.ConnectionManager.Core.ViewModels.ErrorProcessing.ErrorProcessingViewModel;
-using Dratanor.ConnectionManager.Core.Common;
+// using Dratanor.ConnectionManager.Core.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.LocalStorage;
 using System.IO;
 

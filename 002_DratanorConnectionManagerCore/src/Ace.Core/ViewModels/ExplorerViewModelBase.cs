@@ -12,7 +12,7 @@ using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.ViewModels.Attachments;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.ViewModels.ToolBars;
-using Dratanor.ConnectionManager.Core.ViewModels.ToolBars.Navigation;
+// using Dratanor.ConnectionManager.Core.ViewModels.ToolBars.Navigation; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Tree;
 using DryIoc;
 using FluentValidation;

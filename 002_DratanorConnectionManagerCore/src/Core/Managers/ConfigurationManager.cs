@@ -17,8 +17,8 @@ using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Logging;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.Repository;
-using Dratanor.ConnectionManager.Core.SecureStrings;
-using Dratanor.ConnectionManager.Core.ViewModels.Dialogs;
+// using Dratanor.ConnectionManager.Core.SecureStrings; (no part holds it; a namespace of this name would hide another one the file names)
+// using Dratanor.ConnectionManager.Core.ViewModels.Dialogs; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Responses.Secret;

@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
-using Dratanor.ConnectionManager.Core.Managers.Models.Localization;
+// using Dratanor.ConnectionManager.Core.Managers.Models.Localization; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Models;
 namespace Dratanor.ConnectionManager.Core.Managers
 {

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Dratanor.ConnectionManager.Common.Utils;
-using Dratanor.ConnectionManager.Core.Common;
+// using Dratanor.ConnectionManager.Core.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.Requests;
 using Dratanor.ConnectionManager.Core.Utils;

@@ -26,7 +26,7 @@ using Dratanor.ConnectionManager.Common.Repository;
 using Dratanor.ConnectionManager.Common.Services;
 using Dratanor.ConnectionManager.Common.Services.Base.Impl;
 using Dratanor.ConnectionManager.Common.Services.Impl;
-using Dratanor.ConnectionManager.Core.Common.Helpers;
+// using Dratanor.ConnectionManager.Core.Common.Helpers; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;

@@ -6,8 +6,8 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 
-using Dratanor.ConnectionManager.Common.Interfaces.Core;
-using Dratanor.ConnectionManager.Core.Common;
+// using Dratanor.ConnectionManager.Common.Interfaces.Core; (no part holds it; a namespace of this name would hide another one the file names)
+// using Dratanor.ConnectionManager.Core.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Core.ApplicationConfiguration.Models;
 using Dratanor.ConnectionManager.Core.Constants;

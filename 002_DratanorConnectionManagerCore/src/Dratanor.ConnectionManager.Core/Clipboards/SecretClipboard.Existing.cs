@@ -1,7 +1,7 @@
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Models.SecretServerEntities;
-using Dratanor.ConnectionManager.Common.Models.ExternalStorage;
-using Dratanor.ConnectionManager.Common.Models.WebPasswords;
+// using Dratanor.ConnectionManager.Common.Models.ExternalStorage; (no part holds it; a namespace of this name would hide another one the file names)
+// using Dratanor.ConnectionManager.Common.Models.WebPasswords; (no part holds it; a namespace of this name would hide another one the file names)
 using SecretFolder = Dratanor.ConnectionManager.Common.Models.SecretFolder;
 
 namespace Dratanor.ConnectionManager.Core.Clipboards;

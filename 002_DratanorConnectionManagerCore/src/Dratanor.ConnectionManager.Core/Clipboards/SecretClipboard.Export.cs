@@ -1,9 +1,9 @@
 using Dratanor.ConnectionManager.Common.Interfaces;
-using Dratanor.ConnectionManager.Common.Interfaces.ExternalStorage;
+// using Dratanor.ConnectionManager.Common.Interfaces.ExternalStorage; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.ExternalStorage;
-using Dratanor.ConnectionManager.Common.Models.WebPasswords;
+// using Dratanor.ConnectionManager.Common.Models.ExternalStorage; (no part holds it; a namespace of this name would hide another one the file names)
+// using Dratanor.ConnectionManager.Common.Models.WebPasswords; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Utils;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;

@@ -2,11 +2,11 @@ using System.Text.Json.Nodes;
 using Dratanor.ConnectionManager.Common.Exceptions;
 using Dratanor.ConnectionManager.Common.Extensions;
 using Dratanor.ConnectionManager.Common.Interfaces;
-using Dratanor.ConnectionManager.Common.Interfaces.ExternalStorage;
+// using Dratanor.ConnectionManager.Common.Interfaces.ExternalStorage; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.ConnectionManager;
-using Dratanor.ConnectionManager.Common.Models.ExternalStorage;
+// using Dratanor.ConnectionManager.Common.Models.ConnectionManager; (no part holds it; a namespace of this name would hide another one the file names)
+// using Dratanor.ConnectionManager.Common.Models.ExternalStorage; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Models.Events.DialogCompletion;
 using Dratanor.ConnectionManager.Common.Models.Parameters;
 using Dratanor.ConnectionManager.Common.Utils;

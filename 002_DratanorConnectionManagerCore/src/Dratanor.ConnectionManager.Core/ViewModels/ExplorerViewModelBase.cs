@@ -6,7 +6,7 @@ using AutoMapper;
 using Fluent.Extensions;
 using Dratanor.ConnectionManager.Common.Enums;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.Models;
+// using Dratanor.ConnectionManager.Common.Models.Models; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Providers;
 using Dratanor.ConnectionManager.Common.Providers.AWS.Responses;
 using Dratanor.ConnectionManager.Common.Providers.AzureVaultKeys.Responses;
@@ -22,7 +22,7 @@ using Dratanor.ConnectionManager.Core.ViewModels.Items;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.Enumerations;
 using Dratanor.ConnectionManager.Core.Exceptions;
-using Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Common;
+// using Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Models;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Navigation;
@@ -78,7 +78,7 @@ using Dratanor.ConnectionManager.Common.Models.SequencesData;
 using Dratanor.ConnectionManager.Core.Managers.Sequences.Models;
 using Dratanor.ConnectionManager.Core.Providers.Search.Models;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.SecretServer;
+// using Dratanor.ConnectionManager.Common.Models.SecretServer; (no part holds it; a namespace of this name would hide another one the file names)
 using Constants = Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Core.Interactions.Settings;
 using Dratanor.ConnectionManager.Core.Managers.GlobalStateUpdater;

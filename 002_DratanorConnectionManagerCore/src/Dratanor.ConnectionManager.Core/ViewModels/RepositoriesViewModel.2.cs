@@ -8,14 +8,14 @@ using Dratanor.ConnectionManager.Common.Extensions;
 using Dratanor.ConnectionManager.Common.Helpers;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Types;
-using Dratanor.ConnectionManager.Core.Common.Abstractions;
+// using Dratanor.ConnectionManager.Core.Common.Abstractions; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Controls.Bar;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Exceptions;
 using Dratanor.ConnectionManager.Core.Extensions;
 using Dratanor.ConnectionManager.Core.Requests;
-using Dratanor.ConnectionManager.Core.ViewModels.Interactions;
+// using Dratanor.ConnectionManager.Core.ViewModels.Interactions; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.ViewModels.Results;
 using Dratanor.ConnectionManager.Core.ViewModels.Secrets;

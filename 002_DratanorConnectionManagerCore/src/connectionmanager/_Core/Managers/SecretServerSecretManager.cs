@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 using CsvHelper;
 using CsvHelper.Configuration;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
-using Dratanor.ConnectionManager.Common.LocalStorage;
+// using Dratanor.ConnectionManager.Common.LocalStorage; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Extensions;

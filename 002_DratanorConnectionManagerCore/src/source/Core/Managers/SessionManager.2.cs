@@ -13,7 +13,7 @@ using Dratanor.ConnectionManager.Core.ModelMappings;
 using Dratanor.ConnectionManager.Core.Models;
 using Dratanor.ConnectionManager.Core.Services;
 using Dratanor.ConnectionManager.Core.Utils;
-using Dratanor.ConnectionManager.Core.ViewModels.Common;
+// using Dratanor.ConnectionManager.Core.ViewModels.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Enums;

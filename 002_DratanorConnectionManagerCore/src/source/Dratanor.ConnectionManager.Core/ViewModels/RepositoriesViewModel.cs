@@ -2,13 +2,13 @@ using Dratanor.ConnectionManager.Common.Config;
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Extensions;
 using Dratanor.ConnectionManager.Common.Helpers;
-using Dratanor.ConnectionManager.Common.HttpServices.SecretServer.V2.Secrets;
+// using Dratanor.ConnectionManager.Common.HttpServices.SecretServer.V2.Secrets; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Messages;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
-using Dratanor.ConnectionManager.Core.ExternalStorage;
+// using Dratanor.ConnectionManager.Core.ExternalStorage; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Handlers;
 using Dratanor.ConnectionManager.Core.Interfaces;
 using Dratanor.ConnectionManager.Core.Messages;

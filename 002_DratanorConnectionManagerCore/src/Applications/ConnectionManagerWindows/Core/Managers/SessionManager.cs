@@ -12,7 +12,7 @@ using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using DryIoc;
 using MvvmCross.ViewModels;
-using Dratanor.ConnectionManager.Common.Constants.Exceptions;
+// using Dratanor.ConnectionManager.Common.Constants.Exceptions; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.SecretServer.Exceptions.Session;
 using Microsoft.Extensions.Logging;

@@ -7,7 +7,7 @@ using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models;
 using MvvmCross.ViewModels;
 using Microsoft.Extensions.Logging;
-using Dratanor.ConnectionManager.Core.Common.Extensions;
+// using Dratanor.ConnectionManager.Core.Common.Extensions; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Constants;
 using Dratanor.ConnectionManager.Core.Handlers.SshShell;
 using Dratanor.ConnectionManager.Core.Initialization;

@@ -23,7 +23,7 @@ using Dratanor.ConnectionManager.Core.Constants;
 using Dratanor.ConnectionManager.Core.Globalization;
 using Dratanor.ConnectionManager.Core.Interactions;
 using Dratanor.ConnectionManager.Core.Localization;
-using Dratanor.ConnectionManager.Core.ViewModels.Dialogs;
+// using Dratanor.ConnectionManager.Core.ViewModels.Dialogs; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Messages;
@@ -36,14 +36,14 @@ using Dratanor.ConnectionManager.SecretServer.Models.SmallSecrets.SshBrokering;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Messages;
-using Dratanor.ConnectionManager.Common.Security.SecureStrings;
+// using Dratanor.ConnectionManager.Common.Security.SecureStrings; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Utils.Comparers;
 using Dratanor.ConnectionManager.LocalStorage;
-using Dratanor.ConnectionManager.Common.Constants.ConnectionManager;
+// using Dratanor.ConnectionManager.Common.Constants.ConnectionManager; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Accessibility;
 using Dratanor.ConnectionManager.Core.ViewModels.Export;
 using Dratanor.ConnectionManager.Core.ViewModels.Import;
-using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Constants;
+// using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Constants; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation.SshBroker;
 using Dratanor.ConnectionManager.SecretServer.Models.MultiRename;
 using Dratanor.ConnectionManager.SecretServer.Models.Secrets.SshBroker;

@@ -9,7 +9,7 @@ using Dratanor.ConnectionManager.Core.Localization;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using MvvmCross.Navigation;
-using Dratanor.ConnectionManager.Core.MvvmCross;
+// using Dratanor.ConnectionManager.Core.MvvmCross; (no part holds it; a namespace of this name would hide another one the file names)
 using FluentValidation.Results;
 using System.Threading.Tasks;
 using Rebex;

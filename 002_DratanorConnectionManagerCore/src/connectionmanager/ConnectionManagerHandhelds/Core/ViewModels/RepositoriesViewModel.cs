@@ -22,7 +22,7 @@ using Dratanor.ConnectionManager.Common.Delegates;
 using Microsoft.Extensions.Logging;
 
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.Enums;
+// using Dratanor.ConnectionManager.Common.Models.Enums; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Models.PlatformNodes;
 using Dratanor.ConnectionManager.Common.Platforms;
 using Dratanor.ConnectionManager.Common.Services;
