@@ -15,6 +15,7 @@ using Dratanor.ConnectionManager.Core.Extensions;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Common.Models.Security;
 using Microsoft.Extensions.Logging;
+using A;
 
 namespace Dratanor.ConnectionManager.Core.ExternalLauncher
 {
@@ -72,10 +73,10 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
                 await this._navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(errorConnectionMessageForNonTlsSourceNotificationRequest, cancellationToken: CancellationToken.None).ConfigureAwait(false);
                 return new TlsValidationResult(false, false);
             }
-            var reviewedCertificate = new ReviewedCertificate(uri, !_appSettings.DisableCheckCertificateRevocationList);
+            var reviewedCertificate = new ServerCertificateInspector(uri, !_appSettings.DisableCheckCertificateRevocationList);
             try
             {
-                await reviewedCertificate.Validate().ConfigureAwait(false);
+                await reviewedCertificate.InspectAsync().ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -108,7 +109,7 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
             return new TlsValidationResult(true, false);
         }
 
-        private async Task<TlsValidationResult> GetCertificateErrorConfirmation(Uri uri, ReviewedCertificate reviewedCertificate)
+        private async Task<TlsValidationResult> GetCertificateErrorConfirmation(Uri uri, ServerCertificateInspector reviewedCertificate)
         {
             var canBeBypassed = true;
             var message = new StringBuilder();
@@ -198,7 +199,7 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
             return new TlsValidationResult(false, false);
         }
 
-        private bool IsErrorBypassed(Uri uri, ReviewedCertificate certificate)
+        private bool IsErrorBypassed(Uri uri, ServerCertificateInspector certificate)
         {
             if (_tlsValidationBypassProvider.AreErrorsBypassed(uri, certificate.ChainStatuses))
             {
@@ -209,12 +210,12 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
             return false;
         }
 
-        private void SaveBypassState(Uri uri, ReviewedCertificate certificate)
+        private void SaveBypassState(Uri uri, ServerCertificateInspector certificate)
         {
             _tlsValidationBypassProvider.RememberBypassedErrors(uri, certificate.ChainStatuses);
         }
 
-        private string ChainStatusInformation(X509ChainStatus chainStatus, ReviewedCertificate certificate)
+        private string ChainStatusInformation(X509ChainStatus chainStatus, ServerCertificateInspector certificate)
         {
             if (chainStatus.Status == X509ChainStatusFlags.UntrustedRoot)
             {

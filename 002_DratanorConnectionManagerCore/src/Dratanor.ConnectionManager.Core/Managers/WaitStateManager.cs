@@ -4,9 +4,9 @@ using System;
 
 namespace Dratanor.ConnectionManager.Core.Managers
 {
-    internal class WaitStateScope : IWaitStateScope
+    internal class AppWaitStateScope : IWaitStateScope
     {
-        public WaitStateScope()
+        public AppWaitStateScope()
         {
             Id = Guid.NewGuid().ToString();
         }

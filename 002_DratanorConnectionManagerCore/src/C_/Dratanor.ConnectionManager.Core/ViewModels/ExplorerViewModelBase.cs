@@ -15,7 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Dratanor.ConnectionManager.Core.Constants;
+using static Dratanor.ConnectionManager.Core.Constants.ToolbarCommands;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels
 {

@@ -1,0 +1,67 @@
+using System;
+
+namespace Dratanor.ConnectionManager.Core.ViewModels
+{
+    /// <summary>What the explorer grid shows (ExplorerViewModelBase.ContentType; ExplorerView picks its layout by it).</summary>
+    public enum ExplorerContentType
+    {
+        None,
+        Default,
+        Root,
+        AllRepositories,
+        Repository,
+        RepositoryLocal,
+        RepositoryLocked,
+        RepositoryUnlocking,
+        RepositorySecretServer,
+        RepositorySecretServerLocked,
+        SecretServer,
+        LocalStore,
+        FolderLocal,
+        Entities,
+        List,
+        ResultsLocal,
+        NoMatchFind,
+        NoRecordsFound,
+    }
+
+    /// <summary>The explorer toolbar commands that are shown (ExplorerViewModelBase.UpdatePossibilities).</summary>
+    [Flags]
+    public enum ToolbarCommandsVisibility
+    {
+        Default = ToolbarCommands.DEFAULT,
+        SingleMode = ToolbarCommands.SINGLE_MODE,
+        OpenEditCheckoutExtend = ToolbarCommands.TOOLBAR_OPEN_EDIT_CHECKOUT_EXTEND,
+        CreateSshGroup = ToolbarCommands.TOOLBAR_CREATE_SSH_GROUP,
+        SetFolderEditCheckoutExtend = ToolbarCommands.TOOLBAR_SET_FOLDER_EDIT_CHECKOUT_EXTEND,
+        CopyCut = ToolbarCommands.TOOLBAR_COPY_CUT,
+    }
+}
+
+namespace Dratanor.ConnectionManager.Core.Constants
+{
+    /// <summary>Bits of <see cref="ViewModels.ToolbarCommandsVisibility"/> as ExplorerViewModelBase combines them.</summary>
+    public static class ToolbarCommands
+    {
+        public const int DEFAULT = 1;
+        public const int SINGLE_MODE = 2;
+        public const int TOOLBAR_OPEN_EDIT_CHECKOUT_EXTEND = 4;
+        public const int TOOLBAR_CREATE_SSH_GROUP = 8;
+        public const int TOOLBAR_SET_FOLDER_EDIT_CHECKOUT_EXTEND = 16;
+        public const int TOOLBAR_COPY_CUT = 32;
+    }
+}
+
+namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
+{
+    /// <summary>Steps of the Secret Server vault dialog, in order (Back goes one step down).</summary>
+    public enum VaultCreatingSteps
+    {
+        InputSS,
+        SelectLoginType,
+        Credentials,
+        Connecting,
+        SelectTemplates,
+        ParametersCreation,
+    }
+}
