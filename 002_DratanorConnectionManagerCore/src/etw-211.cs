@@ -11,7 +11,7 @@ using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using MvvmCross.Navigation;
 using Newtonsoft.Json;
-using ProtectedStrings = global::Dratanor_ConnectionManager_Core_783.A.CP.CPN;
+using ProtectedStrings = A.c864de68df4cd3df2fa0aff28d28d2616;
 using Microsoft.Extensions.Logging;
 
 namespace A

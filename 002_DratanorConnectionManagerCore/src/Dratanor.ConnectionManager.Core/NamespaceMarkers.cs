@@ -41,11 +41,6 @@ namespace Dratanor.ConnectionManager.Common.Diagnostics
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Dialogs.Implementations.Result
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Extensions.EnumExtensions
 {
     internal static class NamespaceMarker { }
@@ -92,11 +87,6 @@ namespace Dratanor.ConnectionManager.Common.Interfaces.ServiceFactories
 }
 
 namespace Dratanor.ConnectionManager.Common.Interfaces.Services
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Interfaces.Settings
 {
     internal static class NamespaceMarker { }
 }
@@ -162,11 +152,6 @@ namespace Dratanor.ConnectionManager.Common.Models.ServiceHostResponseModels
 }
 
 namespace Dratanor.ConnectionManager.Common.Models.Sessions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Models.Settings
 {
     internal static class NamespaceMarker { }
 }
@@ -261,11 +246,6 @@ namespace Dratanor.ConnectionManager.Common.Services.SessionRecording
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Settings
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.SidebarNodeViewModel
 {
     internal static class NamespaceMarker { }
@@ -322,16 +302,6 @@ namespace Dratanor.ConnectionManager.Core.Applications
 }
 
 namespace Dratanor.ConnectionManager.Core.Behaviours
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Clients.Repository.Events
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.CommandLine
 {
     internal static class NamespaceMarker { }
 }
@@ -471,11 +441,6 @@ namespace Dratanor.ConnectionManager.Core.ExtraClasses
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.File
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Files
 {
     internal static class NamespaceMarker { }
@@ -506,11 +471,6 @@ namespace Dratanor.ConnectionManager.Core.Helpers
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Host.Base
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.I18N
 {
     internal static class NamespaceMarker { }
@@ -522,11 +482,6 @@ namespace Dratanor.ConnectionManager.Core.Initialization
 }
 
 namespace Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Interactions.Settings
 {
     internal static class NamespaceMarker { }
 }
@@ -671,11 +626,6 @@ namespace Dratanor.ConnectionManager.Core.Messages.TerminalTab
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Messenger
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ModelMappings
 {
     internal static class NamespaceMarker { }
@@ -727,11 +677,6 @@ namespace Dratanor.ConnectionManager.Core.Providers.Auth
 }
 
 namespace Dratanor.ConnectionManager.Core.Providers.Identity.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM.Client
 {
     internal static class NamespaceMarker { }
 }
@@ -821,11 +766,6 @@ namespace Dratanor.ConnectionManager.Core.Session
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Settings
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Specifications
 {
     internal static class NamespaceMarker { }
@@ -841,17 +781,7 @@ namespace Dratanor.ConnectionManager.Core.Tabs
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Tabs.ConnectionSettings
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Tabs.OperationStepsTab
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Tabs.Ssh
 {
     internal static class NamespaceMarker { }
 }
@@ -1021,11 +951,6 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Results
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.Root
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ViewModels.SecretSelection
 {
     internal static class NamespaceMarker { }
@@ -1156,11 +1081,6 @@ namespace Dratanor.ConnectionManager.LocalStorage.Messages
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.LocalStorage.Model
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.LocalStorage.Models.Entities
 {
     internal static class NamespaceMarker { }
@@ -1247,11 +1167,6 @@ namespace Dratanor.ConnectionManager.WebPasswords.Common.Enums
 }
 
 namespace Dratanor.ConnectionManager.WebPasswords.Common.Exceptions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.WebPasswords.Common.Models.Settings
 {
     internal static class NamespaceMarker { }
 }

@@ -16,12 +16,12 @@ namespace Dratanor.ConnectionManager.Core.Localization
 
         public string GetText(string typeName, string key)
         {
-            return _textProvider.GetText(MvxTextProviderConstants.NameSpaceName, typeName, key);
+            return _textProvider.GetText(LocalizationConstants.Namespace, typeName, key);
         }
 
         public string TryGetText(string typeName, string key)
         {
-            if (_textProvider.TryGetText(out var result, MvxTextProviderConstants.NameSpaceName, typeName, key))
+            if (_textProvider.TryGetText(out var result, LocalizationConstants.Namespace, typeName, key))
             {
                 return result;
             }
@@ -31,7 +31,7 @@ namespace Dratanor.ConnectionManager.Core.Localization
 
         public IMvxLanguageBinder GetTextSource(string typeName)
         {
-            return new MvxLanguageBinder(MvxTextProviderConstants.NameSpaceName, typeName);
+            return new MvxLanguageBinder(LocalizationConstants.Namespace, typeName);
         }
 
         public IMvxLanguageBinder GetTextSource(Type type)
@@ -41,17 +41,17 @@ namespace Dratanor.ConnectionManager.Core.Localization
 
         public string GetValidationText(string key)
         {
-            return _textProvider.GetText(MvxTextProviderConstants.NameSpaceName, MvxTextProviderConstants.Validation, key);
+            return _textProvider.GetText(LocalizationConstants.Namespace, LocalizationConstants.ValidationMessagesFileName, key);
         }
 
         public string GetErrorMessageText(string key)
         {
-            return _textProvider.GetText(MvxTextProviderConstants.NameSpaceName, MvxTextProviderConstants.ErrorMessages, key);
+            return _textProvider.GetText(LocalizationConstants.Namespace, LocalizationConstants.ErrorMessagesFileName, key);
         }
 
         public string GetEnumText<EType>(EType value) where EType : struct
         {
-            return _textProvider.GetText(MvxTextProviderConstants.NameSpaceName, MvxTextProviderConstants.Enums, $"{typeof(EType).Name}.{value}");
+            return _textProvider.GetText(LocalizationConstants.Namespace, LocalizationConstants.EnumLocalizationFileName, $"{typeof(EType).Name}.{value}");
         }
 
         public IEnumLocalization<EType> GetEnumLocalization<EType>() where EType : struct

@@ -30,7 +30,7 @@ using Dratanor.ConnectionManager.Common.Services.Impl;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
-using Dratanor.ConnectionManager.Core.ViewModels.WebPasswords;
+// using Dratanor.ConnectionManager.Core.ViewModels.WebPasswords; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.LocalStorage.Exceptions;
 using Dratanor.ConnectionManager.Core.ViewModels.ToolTipTemplates;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;

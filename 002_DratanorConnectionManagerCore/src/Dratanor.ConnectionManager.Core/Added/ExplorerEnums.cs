@@ -29,12 +29,12 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
     [Flags]
     public enum ToolbarCommandsVisibility
     {
-        Default = ToolbarCommands.DEFAULT,
-        SingleMode = ToolbarCommands.SINGLE_MODE,
-        OpenEditCheckoutExtend = ToolbarCommands.TOOLBAR_OPEN_EDIT_CHECKOUT_EXTEND,
-        CreateSshGroup = ToolbarCommands.TOOLBAR_CREATE_SSH_GROUP,
-        SetFolderEditCheckoutExtend = ToolbarCommands.TOOLBAR_SET_FOLDER_EDIT_CHECKOUT_EXTEND,
-        CopyCut = ToolbarCommands.TOOLBAR_COPY_CUT,
+        Default = Dratanor.ConnectionManager.Core.Constants.ToolbarCommands.DEFAULT,
+        SingleMode = Dratanor.ConnectionManager.Core.Constants.ToolbarCommands.SINGLE_MODE,
+        OpenEditCheckoutExtend = Dratanor.ConnectionManager.Core.Constants.ToolbarCommands.TOOLBAR_OPEN_EDIT_CHECKOUT_EXTEND,
+        CreateSshGroup = Dratanor.ConnectionManager.Core.Constants.ToolbarCommands.TOOLBAR_CREATE_SSH_GROUP,
+        SetFolderEditCheckoutExtend = Dratanor.ConnectionManager.Core.Constants.ToolbarCommands.TOOLBAR_SET_FOLDER_EDIT_CHECKOUT_EXTEND,
+        CopyCut = Dratanor.ConnectionManager.Core.Constants.ToolbarCommands.TOOLBAR_COPY_CUT,
     }
 }
 

@@ -53,7 +53,7 @@ using Dratanor.ConnectionManager.Core.Managers.Storage;
 using Dratanor.ConnectionManager.Core.Applications;
 using Dratanor.ConnectionManager.Core.Managers.ApplicationUpdater.Interfaces;
 using Dratanor.ConnectionManager.Core.Providers.Identity.Models;
-using Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM.Client;
+// using Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM.Client; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Item = Dratanor.ConnectionManager.SecretServer.Models.Item;
 using Newtonsoft.Json;
@@ -80,7 +80,7 @@ using Dratanor.ConnectionManager.Core.Providers.Search.Models;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
 // using Dratanor.ConnectionManager.Common.Models.SecretServer; (no part holds it; a namespace of this name would hide another one the file names)
 using Constants = Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.Core.Interactions.Settings;
+// using Dratanor.ConnectionManager.Core.Interactions.Settings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Managers.GlobalStateUpdater;
 using Dratanor.ConnectionManager.Core.Managers.PamLastLoginChangedProcessor;
 using Dratanor.ConnectionManager.Core.Providers.Auth;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Extensions;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Settings;
+// using Dratanor.ConnectionManager.Common.Settings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Dialogs;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Services;

@@ -10,7 +10,7 @@ using Dratanor.ConnectionManager.Core.Interactions;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
-using Dratanor.ConnectionManager.Core.ViewModels.Root;
+// using Dratanor.ConnectionManager.Core.ViewModels.Root; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Messages;
 
 using MvvmCross.Commands;

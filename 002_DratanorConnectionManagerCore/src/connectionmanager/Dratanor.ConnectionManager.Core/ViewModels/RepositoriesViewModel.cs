@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.Common.Dialogs.Implementations.Result;
+// using Dratanor.ConnectionManager.Common.Dialogs.Implementations.Result; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Common.Exceptions;
 using Dratanor.ConnectionManager.Common.Interfaces.Providers;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;

@@ -13,7 +13,7 @@ using Dratanor.ConnectionManager.Core.Handlers;
 using Dratanor.ConnectionManager.Core.Interfaces;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.Services.AppWindowManagement;
-using Dratanor.ConnectionManager.Core.Settings;
+// using Dratanor.ConnectionManager.Core.Settings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.SyncManagers;
 using Dratanor.ConnectionManager.Core.Utils;
 using Dratanor.ConnectionManager.Core.Utils.Extensions;

@@ -5,7 +5,7 @@ using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Messages;
-using Dratanor.ConnectionManager.Core.CommandLine;
+// using Dratanor.ConnectionManager.Core.CommandLine; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Dialogs;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Extensions;
@@ -15,9 +15,9 @@ using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.Repositories.Local;
 using Dratanor.ConnectionManager.Core.Tabs;
-using Dratanor.ConnectionManager.Core.Tabs.ConnectionSettings;
+// using Dratanor.ConnectionManager.Core.Tabs.ConnectionSettings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Tabs.OperationStepsTab;
-using Dratanor.ConnectionManager.Core.Tabs.Ssh;
+// using Dratanor.ConnectionManager.Core.Tabs.Ssh; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.SecretServer;

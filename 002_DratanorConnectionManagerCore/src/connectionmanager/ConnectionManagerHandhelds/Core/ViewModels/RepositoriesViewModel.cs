@@ -5,7 +5,7 @@ using Dratanor.ConnectionManager.Core.Converter;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Extensions;
-using Dratanor.ConnectionManager.Core.File;
+// using Dratanor.ConnectionManager.Core.File; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.GroupNodes;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Messages;

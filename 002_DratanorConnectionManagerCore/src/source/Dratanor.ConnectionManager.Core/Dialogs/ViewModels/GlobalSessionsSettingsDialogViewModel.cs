@@ -13,7 +13,7 @@ using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
-using Dratanor.ConnectionManager.Core.Host.Base;
+// using Dratanor.ConnectionManager.Core.Host.Base; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Interactions;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;

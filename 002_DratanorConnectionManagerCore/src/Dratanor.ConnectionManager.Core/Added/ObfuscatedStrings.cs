@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+
+namespace A
+{
+    /// <summary>
+    /// The obfuscator's string table (its encrypted data is not in the repo): the strings Core's callers read by offset,
+    /// worked out from each caller (TextProviderBuilder builds the localization file list with LocalizationConstants'
+    /// names; DomainValidationManager logs rejected domains; SecretServerUrlApprovalManager asks the user).
+    /// </summary>
+    internal static class c864de68df4cd3df2fa0aff28d28d2616
+    {
+        private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
+        {
+            // TextProviderBuilder: namespace, resource root, default and other localization folders
+            [7451] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.Namespace,
+            [7622] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.RootFolderForResources,
+            [7602] = "en-US",
+            [7613] = "de-DE",
+            // TextProviderBuilder: files that are not view models
+            [7502] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ValidationMessagesFileName,
+            [7566] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.EnumLocalizationFileName,
+            [7539] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ErrorMessagesFileName,
+            // TextProviderBuilder: type names with a text file
+            [18371] = "ViewModel",
+            [18402] = "ViewModelBase",
+            [18421] = "ConnectionManager",
+            [146] = "SessionManager",
+            [18456] = "ConfigurationManager",
+            [18495] = "SecretServerSecretManager",
+            [18558] = "ExternalLauncherManager",
+            // DomainValidationManager
+            [7651] = "Domain {Host} is not in the allowed domains: {AllowedDomains}",
+            [5682] = ", ",
+            [7768] = "Url {Url} is not a valid absolute url",
+            // SecretServerUrlApprovalManager (etw-211.cs): log texts and NotifyDialogViewModel text keys
+            [7863] = "Admin trusted Secret Server urls could not be read: {Message}",
+            [18621] = "Invalid Secret Server url: ",
+            [18676] = "Secret Server url {Url} was reviewed before",
+            [18773] = "ss_url_rejected_message",
+            [8659] = "close_button",
+            [18834] = "ss_url_approval_message",
+            [18907] = "Secret Server url {Url} reviewed by the user",
+        };
+
+        internal static string c2307e5884d02ae647a8821099679054b(int offset) => Strings[offset];
+    }
+}
