@@ -136,11 +136,6 @@ namespace Dratanor.ConnectionManager.Common.Models.SecretServerEntities
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Models.Secrets
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Models.SequencesData
 {
     internal static class NamespaceMarker { }
@@ -276,17 +271,7 @@ namespace Dratanor.ConnectionManager.Common.Utils.Comparers
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Constants
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Accessibility
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.AppAttributes
 {
     internal static class NamespaceMarker { }
 }
@@ -392,11 +377,6 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.Validators
 }
 
 namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels.InfoDialogs
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Encryption.Models
 {
     internal static class NamespaceMarker { }
 }
@@ -517,11 +497,6 @@ namespace Dratanor.ConnectionManager.Core.Logging
 }
 
 namespace Dratanor.ConnectionManager.Core.LoginWizard.Abstractions
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.Application
 {
     internal static class NamespaceMarker { }
 }
@@ -956,11 +931,6 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.SecretSelection
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.Secrets
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ViewModels.SessionGroups
 {
     internal static class NamespaceMarker { }
@@ -1012,16 +982,6 @@ namespace Dratanor.ConnectionManager.Export.Models
 }
 
 namespace Dratanor.ConnectionManager.ExternalStorage.APIConnectors
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.ExternalStorage.Constants
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.ExternalStorage.Exceptions
 {
     internal static class NamespaceMarker { }
 }
@@ -1156,27 +1116,12 @@ namespace Dratanor.ConnectionManager.Validators
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.WebPasswords.Common.Constants
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.WebPasswords.Common.Enums
 {
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.WebPasswords.Common.Exceptions
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.WebPasswords.Common.WebRequestManagers
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.Licensing.Common.Constants
 {
     internal static class NamespaceMarker { }
 }

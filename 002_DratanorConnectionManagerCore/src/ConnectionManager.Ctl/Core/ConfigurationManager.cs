@@ -3,7 +3,7 @@ using Dratanor.ConnectionManager.Common.Extensions.EnumExtensions;
 using Dratanor.ConnectionManager.Common.Models;
 // using Dratanor.ConnectionManager.Common.SecureStrings; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Security;
-using Dratanor.ConnectionManager.Constants;
+// using Dratanor.ConnectionManager.Constants; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Extenstions;

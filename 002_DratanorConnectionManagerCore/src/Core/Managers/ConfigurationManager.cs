@@ -8,7 +8,7 @@ using Dratanor.ConnectionManager.Common.Interfaces.Security;
 // using Dratanor.ConnectionManager.Common.Interfaces.Settings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Models.Configuration;
-using Dratanor.ConnectionManager.Common.Models.Secrets;
+// using Dratanor.ConnectionManager.Common.Models.Secrets; (no part holds it; a namespace of this name would hide another one or a type the file names)
 // using Dratanor.ConnectionManager.Common.Models.Settings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Constants;
 using Dratanor.ConnectionManager.Core.Dialogs;

@@ -8,7 +8,7 @@ using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Services;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
-using Dratanor.ConnectionManager.Core.Encryption.Models;
+// using Dratanor.ConnectionManager.Core.Encryption.Models; (no part holds it; a namespace of this name would hide another one or a type the file names)
 // using Dratanor.ConnectionManager.Core.Encryption.Services; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Operations.Local.Commands;
 using Dratanor.ConnectionManager.Core.ServicesInterfaces;

@@ -2,7 +2,7 @@ using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
-using Dratanor.ConnectionManager.WebPasswords.Common.Models.Settings;
+// using Dratanor.ConnectionManager.WebPasswords.Common.Models.Settings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Microsoft.Extensions.Logging;
 using MvvmCross.Navigation;
 // using Rebex.Networking; (nothing of it is used here)

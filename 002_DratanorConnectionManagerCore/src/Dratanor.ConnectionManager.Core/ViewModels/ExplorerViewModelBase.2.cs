@@ -18,8 +18,8 @@ using Dratanor.ConnectionManager.Core.ViewModels.Parameters;
 using Dratanor.ConnectionManager.Core.ViewModels.Pickers;
 using Dratanor.ConnectionManager.Core.ViewModels.Results;
 using Dratanor.ConnectionManager.Common;
-using Dratanor.ConnectionManager.ExternalStorage.Constants;
-using Dratanor.ConnectionManager.ExternalStorage.Exceptions;
+// using Dratanor.ConnectionManager.ExternalStorage.Constants; (no part holds it; a namespace of this name would hide another one or a type the file names)
+// using Dratanor.ConnectionManager.ExternalStorage.Exceptions; (no part holds it; a namespace of this name would hide another one or a type the file names)
 // using Dratanor.ConnectionManager.LocalStorage.Model; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using DryIoc;

@@ -63,7 +63,7 @@ using System.Text.Json.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using Dratanor.ConnectionManager.Common.Utils;
-using Dratanor.ConnectionManager.Core.Managers.Application;
+// using Dratanor.ConnectionManager.Core.Managers.Application; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Managers.Storage.Models;
 using Dratanor.ConnectionManager.Core.Messages.TerminalTab;
 using Dratanor.ConnectionManager.Core.Navigation.Interfaces;

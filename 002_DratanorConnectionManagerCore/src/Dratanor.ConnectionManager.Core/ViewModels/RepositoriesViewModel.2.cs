@@ -18,7 +18,7 @@ using Dratanor.ConnectionManager.Core.Requests;
 // using Dratanor.ConnectionManager.Core.ViewModels.Interactions; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.ViewModels.Results;
-using Dratanor.ConnectionManager.Core.ViewModels.Secrets;
+// using Dratanor.ConnectionManager.Core.ViewModels.Secrets; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Export;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

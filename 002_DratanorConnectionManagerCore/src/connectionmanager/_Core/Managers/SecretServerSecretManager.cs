@@ -30,7 +30,7 @@ using Dratanor.ConnectionManager.SecretServer.Models.Wizard;
 using Dratanor.ConnectionManager.SecretServer.Models.Wizard.Requests;
 using Dratanor.ConnectionManager.SecureStrings.Extensions;
 using Dratanor.ConnectionManager.WebPasswords.Common;
-using Dratanor.ConnectionManager.WebPasswords.Common.Exceptions;
+// using Dratanor.ConnectionManager.WebPasswords.Common.Exceptions; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
 using DryIoc;
 using Microsoft.Extensions.Logging;

@@ -17,7 +17,7 @@ using Dratanor.ConnectionManager.LocalStorage.Repositories;
 using Dratanor.ConnectionManager.LocalStorage.Repositories.Interfaces;
 using Dratanor.ConnectionManager.LocalStorage.Utils;
 using Dratanor.ConnectionManager.SecureStrings;
-using Dratanor.ConnectionManager.WebPasswords.Common.Constants;
+// using Dratanor.ConnectionManager.WebPasswords.Common.Constants; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Microsoft.Extensions.Logging;
 using MvvmCross;
 using MvvmCross.Exceptions;

@@ -8,7 +8,7 @@ using Dratanor.ConnectionManager.Core.Translations;
 using Dratanor.ConnectionManager.Core.Utils;
 using Dratanor.ConnectionManager.LocalStorage.Repositories;
 using Dratanor.ConnectionManager.SecretServer.Messages;
-using Dratanor.ConnectionManager.WebPasswords.Common.Constants;
+// using Dratanor.ConnectionManager.WebPasswords.Common.Constants; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using WebPasswords.Common.Messages;
