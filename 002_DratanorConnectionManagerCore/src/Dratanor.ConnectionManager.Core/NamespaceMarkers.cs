@@ -101,6 +101,11 @@ namespace Dratanor.ConnectionManager.Common.Managers
     internal static class NamespaceMarker { }
 }
 
+namespace Dratanor.ConnectionManager.Common.Models.Actions
+{
+    internal static class NamespaceMarker { }
+}
+
 namespace Dratanor.ConnectionManager.Common.Models.Configuration
 {
     internal static class NamespaceMarker { }
@@ -696,6 +701,26 @@ namespace Dratanor.ConnectionManager.Core.Resx
     internal static class NamespaceMarker { }
 }
 
+namespace Dratanor.ConnectionManager.Core.SecretServer.DataProviders.Models
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.Core.SecretServer.Healtcheck
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.Core.SecretServer.Interfaces
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.Core.SecretServer.Models
+{
+    internal static class NamespaceMarker { }
+}
+
 namespace Dratanor.ConnectionManager.Core.Sections
 {
     internal static class NamespaceMarker { }
@@ -1117,6 +1142,16 @@ namespace Dratanor.ConnectionManager.Validators
 }
 
 namespace Dratanor.ConnectionManager.WebPasswords.Common.Enums
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.WebPasswords.Common.Gateway
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.WebPasswords.Common.Interaction
 {
     internal static class NamespaceMarker { }
 }

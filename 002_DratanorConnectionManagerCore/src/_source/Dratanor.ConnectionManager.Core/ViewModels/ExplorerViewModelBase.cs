@@ -17,13 +17,13 @@ using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Managers;
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Dratanor.ConnectionManager.SecretServer.Models;
-using JsonLocalization;
+// using JsonLocalization; (no part holds it)
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
-using IExcelRenderer = Dratanor.ConnectionManager.Core.Interfaces.IExcelRenderer;
+// using IExcelRenderer = Dratanor.ConnectionManager.Core.Interfaces.IExcelRenderer; (no part holds it; unused here)
 
 #endregion
 
@@ -32,7 +32,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels;
 /// <summary>
 ///     View model for the explorer.
 /// </summary>
-public abstract partial class ExplorerViewModelBase(
+public abstract partial class ExplorerViewModelBase
+#if CORE_DUPLICATE // constructor built once: MvvmCrossApp/Core/ViewModels/List/ExplorerViewModelBase.cs, whose fields this part reads
+(
     LogProviders log,
     IFilterManager filterManager,
     ObservableCollection<RepositoryEntityViewModel> contentToShow,
@@ -41,6 +43,7 @@ public abstract partial class ExplorerViewModelBase(
     ICloseApplicationProcessor closeApplicationProcessor)
     : TabViewModelWithoutRequestBase(log, filterManager, contentToShow, metadataProvider,
         localization, closeApplicationProcessor)
+#endif
 {
     #region Commands Implementation
 

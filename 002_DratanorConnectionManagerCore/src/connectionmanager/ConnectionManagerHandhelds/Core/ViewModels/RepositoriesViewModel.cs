@@ -39,12 +39,12 @@ using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Settings;
 using Dratanor.ConnectionManager.SecureStrings;
-using LiteDB;
+// using LiteDB; (not used here; no package of it is referenced)
 using MvvmCross.Core;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Json.Localization;
 using MvvmCross.Plugin.Messenger;
-using Serilog;
+// using Serilog; (not used here; no package of it is referenced)
 using License = Dratanor.ConnectionManager.Core.Licensing.License;
 using Dratanor.ConnectionManager.Core.Dialogs.Enums;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
