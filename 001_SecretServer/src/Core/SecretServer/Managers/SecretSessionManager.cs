@@ -7,7 +7,6 @@ using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
-using Dratanor.ConnectionManager.SecretServer.Interfaces;
 using Dratanor.ConnectionManager.SecretServer.Launchers;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
@@ -152,7 +151,7 @@ internal class SecretSessionManager : ISecretSessionManager
         {
             if (string.IsNullOrEmpty(promptFieldValue))
             {
-                throw new ArgumentException(Resources.Resources.SecretServer_MissingInputParameterForLauncher, nameof(promptFieldValue));
+                throw new ArgumentException(Resources.SecretServer_MissingInputParameterForLauncher, nameof(promptFieldValue));
             }
         }
 
