@@ -46,17 +46,7 @@ namespace Dratanor.ConnectionManager.Common.Extensions.EnumExtensions
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Extensions.Logging
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Helpers
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Helpers.Api
 {
     internal static class NamespaceMarker { }
 }
@@ -92,11 +82,6 @@ namespace Dratanor.ConnectionManager.Common.Interfaces.Services
 }
 
 namespace Dratanor.ConnectionManager.Common.Logging
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Managers
 {
     internal static class NamespaceMarker { }
 }
@@ -281,11 +266,6 @@ namespace Dratanor.ConnectionManager.Core.Accessibility
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ApplicationConfiguration.Models
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Applications
 {
     internal static class NamespaceMarker { }
@@ -327,16 +307,6 @@ namespace Dratanor.ConnectionManager.Core.Controls.Bar
 }
 
 namespace Dratanor.ConnectionManager.Core.Converter
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Data.Database.Entities.WinAppliesDB
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Data.Service
 {
     internal static class NamespaceMarker { }
 }
@@ -426,11 +396,6 @@ namespace Dratanor.ConnectionManager.Core.ExtraClasses
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Files
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Globalization
 {
     internal static class NamespaceMarker { }
@@ -512,26 +477,6 @@ namespace Dratanor.ConnectionManager.Core.Managers.ApplicationUpdater.Interfaces
 }
 
 namespace Dratanor.ConnectionManager.Core.Managers.Base
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.CacheData
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.CachePasswords.AppPasswordManager
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.CachePasswords.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.CachePasswords.Passwords
 {
     internal static class NamespaceMarker { }
 }
@@ -696,11 +641,6 @@ namespace Dratanor.ConnectionManager.Core.Results
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Resx
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.SecretServer.DataProviders.Models
 {
     internal static class NamespaceMarker { }
@@ -732,11 +672,6 @@ namespace Dratanor.ConnectionManager.Core.Security
 }
 
 namespace Dratanor.ConnectionManager.Core.Services.AppWindowManagement
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Services.Infrastructure
 {
     internal static class NamespaceMarker { }
 }
@@ -891,11 +826,6 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Items
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.Menu
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ViewModels.Monitor
 {
     internal static class NamespaceMarker { }
@@ -962,11 +892,6 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.SessionGroups
 }
 
 namespace Dratanor.ConnectionManager.Core.ViewModels.SettingsLogic
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Shared
 {
     internal static class NamespaceMarker { }
 }
@@ -1096,17 +1021,137 @@ namespace Dratanor.ConnectionManager.Localization
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Localization.Resources
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Models
 {
     internal static class NamespaceMarker { }
 }
 
 namespace Dratanor.ConnectionManager.SecretCheckoutManager
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.ApiWrappers
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Args
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.BaseAPI.Extensions
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Configuration
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Enumerations
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Enums
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Exceptions.Session
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Extensions
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Interfaces
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Interfaces.Http
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Managers
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.Checkout
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.MultiRename
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.RestClient
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.SecretAccess
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer.CheckOut
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer.Folders
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer.SecretAccessRequests
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.SmallSecrets
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.SmallSecrets.SshBrokering
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.Wizard
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Models.Wizard.Requests
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Service
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Services
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Services.Interfaces
 {
     internal static class NamespaceMarker { }
 }

@@ -22,7 +22,7 @@ using Dratanor.ConnectionManager.ExternalStorage;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.SecretServer.Models.Common;
+// using Dratanor.ConnectionManager.SecretServer.Models.Common; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.ExternalStorage.Models;
 using ErrorProcessingViewModel = Dratanor.ConnectionManager.Core.ViewModels.ErrorProcessing.ErrorProcessingViewModel;
 // using Dratanor.ConnectionManager.Core.Common; (no part holds it; a namespace of this name would hide another one the file names)

@@ -20,7 +20,7 @@ using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.LocalStorage.Entities;
 using Dratanor.ConnectionManager.LocalStorage.Messages;
 using Dratanor.ConnectionManager.SecretServer;
-using Dratanor.ConnectionManager.SecretServer.Api.v1.SecretServer;
+// using Dratanor.ConnectionManager.SecretServer.Api.v1.SecretServer; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Dratanor.ConnectionManager.Validators;

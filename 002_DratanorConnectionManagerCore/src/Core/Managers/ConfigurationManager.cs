@@ -21,7 +21,7 @@ using Dratanor.ConnectionManager.Core.Repository;
 // using Dratanor.ConnectionManager.Core.ViewModels.Dialogs; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.SecretServer;
-using Dratanor.ConnectionManager.SecretServer.Responses.Secret;
+// using Dratanor.ConnectionManager.SecretServer.Responses.Secret; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Microsoft.Extensions.Logging;
 using System;

@@ -28,9 +28,9 @@ using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Dratanor.ConnectionManager.SecretServer.Models.Checkout;
-using Dratanor.ConnectionManager.SecretServer.Models.Folder;
+// using Dratanor.ConnectionManager.SecretServer.Models.Folder; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Models.SecretAccess;
-using Dratanor.ConnectionManager.SecretServer.Models.Secrets;
+// using Dratanor.ConnectionManager.SecretServer.Models.Secrets; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Models.SmallSecrets;
 using Dratanor.ConnectionManager.SecretServer.Models.SmallSecrets.SshBrokering;
 using Dratanor.ConnectionManager.Core.Managers;
@@ -46,7 +46,7 @@ using Dratanor.ConnectionManager.Core.ViewModels.Import;
 // using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Constants; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation.SshBroker;
 using Dratanor.ConnectionManager.SecretServer.Models.MultiRename;
-using Dratanor.ConnectionManager.SecretServer.Models.Secrets.SshBroker;
+// using Dratanor.ConnectionManager.SecretServer.Models.Secrets.SshBroker; (no part holds it; a namespace of this name would hide another one or a type the file names)
 
 namespace Dratanor.ConnectionManager.Core.ViewModels
 {

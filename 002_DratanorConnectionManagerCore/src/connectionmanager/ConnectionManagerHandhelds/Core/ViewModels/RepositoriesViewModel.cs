@@ -50,8 +50,8 @@ using Dratanor.ConnectionManager.Core.Dialogs.Enums;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Status;
 using KeyboardKeys = Dratanor.ConnectionManager.Common.Models.KeyboardKeys;
-using Dratanor.ConnectionManager.Core.Data.Database.Entities.WinAppliesDB;
-using Dratanor.ConnectionManager.Core.Data.Service;
+// using Dratanor.ConnectionManager.Core.Data.Database.Entities.WinAppliesDB; (no part holds it; a namespace of this name would hide another one or a type the file names)
+// using Dratanor.ConnectionManager.Core.Data.Service; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Interfaces;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Actions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels.InfoDialogs;

@@ -12,7 +12,7 @@ using Dratanor.ConnectionManager.Core.Extensions;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Utils;
-using Dratanor.ConnectionManager.Localization.Resources;
+// using Dratanor.ConnectionManager.Localization.Resources; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Models;
