@@ -641,26 +641,6 @@ namespace Dratanor.ConnectionManager.Core.Results
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.SecretServer.DataProviders.Models
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.Healtcheck
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.Interfaces
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SecretServer.Models
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Sections
 {
     internal static class NamespaceMarker { }
@@ -1067,6 +1047,11 @@ namespace Dratanor.ConnectionManager.SecretServer.Exceptions.Session
 }
 
 namespace Dratanor.ConnectionManager.SecretServer.Extensions
+{
+    internal static class NamespaceMarker { }
+}
+
+namespace Dratanor.ConnectionManager.SecretServer.Healtcheck
 {
     internal static class NamespaceMarker { }
 }

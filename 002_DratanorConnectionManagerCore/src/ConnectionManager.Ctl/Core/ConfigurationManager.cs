@@ -35,13 +35,13 @@ using System;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using SSConstants = Dratanor.ConnectionManager.Constants.Constants;
-using Error = Dratanor.ConnectionManager.SecretServer.Constants.SecretServerConstants.Error;
+// using SSConstants = Dratanor.ConnectionManager.Constants.Constants; (names a type no part holds; unused here)
+// using Error = Dratanor.ConnectionManager.SecretServer.Constants.SecretServerConstants.Error; (names a type no part holds; unused here)
 using Label = Dratanor.ConnectionManager.Resources.Label;
 using Constants = Dratanor.ConnectionManager.Common.Constants.Constants;
 using Dratanor.ConnectionManager.WebPasswords.Common.Enums;
 using Dratanor.ConnectionManager.WebPasswords.Common.WebRequestManagers;
-using Version = Dratanor.ConnectionManager.Common.Models.Version;
+// using Version = Dratanor.ConnectionManager.Common.Models.Version; (names a type no part holds; unused here)
 
 namespace Dratanor.ConnectionManager.Core.Managers
 {

@@ -15,7 +15,7 @@ using Dratanor.ConnectionManager.LocalStorage.Services;
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecretServer.Services;
-using FolderRepository = Dratanor.ConnectionManager.Core.DataAccess.Repositories.FolderRepository;
+// using FolderRepository = Dratanor.ConnectionManager.Core.DataAccess.Repositories.FolderRepository; (names a type no part holds; unused here)
 
 namespace Dratanor.ConnectionManager.Core.Managers;
 

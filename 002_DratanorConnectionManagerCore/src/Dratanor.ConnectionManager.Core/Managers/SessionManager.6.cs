@@ -20,19 +20,19 @@ namespace Dratanor.ConnectionManager.Core.Managers
     using DryIoc;
     using LocalStorage.Interfaces;
     using SecretServer;
-    using SecretServer.Constants;
-    using SecretServer.DataProviders.Models;
-    using SecretServer.Healtcheck;
-    using SecretServer.Interfaces;
-    using SecretServer.Messages;
-    using SecretServer.WebPasswords;
+    using Dratanor.ConnectionManager.SecretServer.Constants;
+    // using Dratanor.ConnectionManager.SecretServer.DataProviders.Models; (no part holds it; a namespace of this name would hide another one or a type the file names)
+    using Dratanor.ConnectionManager.SecretServer.Healtcheck;
+    using Dratanor.ConnectionManager.SecretServer.Interfaces;
+    using Dratanor.ConnectionManager.SecretServer.Messages;
+    // using Dratanor.ConnectionManager.SecretServer.WebPasswords; (no part holds it; a namespace of this name would hide another one or a type the file names)
     using WebPasswords.Common.Gateway;
     using WebPasswords.Common.Interaction;
     using WebPasswords.Common.Models;
     using ViewModels.Navigation;
-    using IDialogResult = Dialogs.Interactions.IDialogResult;
-    using IDialogService = Interactions.IDialogService;
-    using SessionOptions = Models.Actions.SessionOptions;
+    // using IDialogResult = Dialogs.Interactions.IDialogResult; (names a type no part holds; unused here)
+    // using IDialogService = Interactions.IDialogService; (names a type no part holds; unused here)
+    // using SessionOptions = Models.Actions.SessionOptions; (names a type no part holds; unused here)
 
     public partial class SessionManager : ISessionManager
     {

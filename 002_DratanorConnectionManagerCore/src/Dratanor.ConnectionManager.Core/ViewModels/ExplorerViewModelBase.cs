@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using Fluent.Extensions;
+// using Fluent.Extensions; (no part holds this namespace/type)
 using Dratanor.ConnectionManager.Common.Enums;
 using Dratanor.ConnectionManager.Common.Models;
 // using Dratanor.ConnectionManager.Common.Models.Models; (no part holds it; a namespace of this name would hide another one the file names)
@@ -38,7 +38,7 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Microsoft.Extensions.Logging;
-using Group = Dratanor.ConnectionManager.Common.Models.Group;
+// using Group = Dratanor.ConnectionManager.Common.Models.Group; (names a type no part holds; unused here)
 using MvvmCross;
 using Rebex.Security.Certificates;
 using MvvmCross.Navigation.EventArguments;
@@ -55,7 +55,7 @@ using Dratanor.ConnectionManager.Core.Managers.ApplicationUpdater.Interfaces;
 using Dratanor.ConnectionManager.Core.Providers.Identity.Models;
 // using Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM.Client; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Models;
-using Item = Dratanor.ConnectionManager.SecretServer.Models.Item;
+// using Item = Dratanor.ConnectionManager.SecretServer.Models.Item; (names a type no part holds; unused here)
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text.Json;
@@ -73,7 +73,7 @@ using Dratanor.ConnectionManager.Core.Utils.ScriptsExporter;
 using Dratanor.ConnectionManager.Core.Utils.ScriptsExporter.Models;
 using Dratanor.ConnectionManager.Core.Utils.SecretDataConverters;
 using Dratanor.ConnectionManager.SecretServer.BaseAPI.Extensions;
-using Utilities.WindowsToolKit.Errors.Constants;
+// using Utilities.WindowsToolKit.Errors.Constants; (no part holds this namespace/type)
 using Dratanor.ConnectionManager.Common.Models.SequencesData;
 using Dratanor.ConnectionManager.Core.Managers.Sequences.Models;
 using Dratanor.ConnectionManager.Core.Providers.Search.Models;
@@ -86,7 +86,7 @@ using Dratanor.ConnectionManager.Core.Managers.PamLastLoginChangedProcessor;
 using Dratanor.ConnectionManager.Core.Providers.Auth;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer.CheckOut;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer.Folders;
-using Utilities.ExceptionHandling;
+// using Utilities.ExceptionHandling; (no part holds this namespace/type)
 using Dratanor.ConnectionManager.Core.Constants;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels

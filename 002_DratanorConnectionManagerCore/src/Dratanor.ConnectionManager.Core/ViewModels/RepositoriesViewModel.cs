@@ -19,7 +19,7 @@ using Dratanor.ConnectionManager.Core.Extensions.Utf8Strings;
 using Dratanor.ConnectionManager.Core.Validators;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.SecretServer.Messages;
-using Dratanor.Licensing.Common.Constants;
+// using Dratanor.Licensing.Common.Constants; (no part holds this namespace/type)
 
 namespace Dratanor.ConnectionManager.Core.ViewModels
 {

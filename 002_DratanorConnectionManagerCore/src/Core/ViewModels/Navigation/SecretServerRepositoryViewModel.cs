@@ -3,8 +3,8 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
     using MvvmCross.ViewModels;
     using Common.Interfaces;
     using Common.Models;
-    using SecretServer.Constants;
-    using SecretServer.Models;
+    using Dratanor.ConnectionManager.SecretServer.Constants;
+    using Dratanor.ConnectionManager.SecretServer.Models;
 
     public class SecretServerRepositoryViewModel : MvxViewModel
     {

@@ -1,8 +1,8 @@
 namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
 {
     using Common.Constants;
-    using SecretServer.Constants;
-    using SecretServer.Models;
+    using Dratanor.ConnectionManager.SecretServer.Constants;
+    using Dratanor.ConnectionManager.SecretServer.Models;
 
     public class SecretServerSecretViewModel : SecretViewModel
     {

@@ -34,8 +34,8 @@ using MvvmCross.Commands;
 using MvvmCross.Localization;
 using MvvmCross.Plugin.Messenger;
 
-using static Dratanor.ConnectionManager.Common.Constants.Dialogs;
-using static Dratanor.ConnectionManager.Core.Constants.Security;
+// using static Dratanor.ConnectionManager.Common.Constants.Dialogs; (no part holds this namespace/type)
+// using static Dratanor.ConnectionManager.Core.Constants.Security; (no part holds this namespace/type)
 using static System.FormattableString;
 
 

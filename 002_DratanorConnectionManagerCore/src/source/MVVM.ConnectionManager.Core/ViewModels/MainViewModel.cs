@@ -13,7 +13,7 @@ using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using MvvmCross.Navigation;
-using static Dratanor.ConnectionManager.Core.Managers.AsyncHelper;
+// using static Dratanor.ConnectionManager.Core.Managers.AsyncHelper; (no part holds this namespace/type)
 using static MvvmCross.Navigation.MvxNavigationWithResultExtensions;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels

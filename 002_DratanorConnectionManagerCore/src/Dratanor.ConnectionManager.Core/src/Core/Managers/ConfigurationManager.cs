@@ -11,7 +11,7 @@ using Dratanor.ConnectionManager.SecretServer.Messages;
 // using Dratanor.ConnectionManager.WebPasswords.Common.Constants; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
-using WebPasswords.Common.Messages;
+// using WebPasswords.Common.Messages; (no part holds this namespace/type)
 
 namespace Dratanor.ConnectionManager.Core.Managers
 {

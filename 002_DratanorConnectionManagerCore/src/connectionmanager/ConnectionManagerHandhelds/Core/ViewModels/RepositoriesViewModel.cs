@@ -17,7 +17,7 @@ using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Tiles;
 using Dratanor.ConnectionManager.Core.ViewModels.Tabs;
 using Dratanor.ConnectionManager.Core.Extensions;
 using Dratanor.ConnectionManager.LocalStorage;
-using AppVersion = Dratanor.ConnectionManager.Core.Extensions.AppVersion;
+// using AppVersion = Dratanor.ConnectionManager.Core.Extensions.AppVersion; (names a type no part holds; unused here)
 using Dratanor.ConnectionManager.Common.Delegates;
 using Microsoft.Extensions.Logging;
 
@@ -45,11 +45,11 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Json.Localization;
 using MvvmCross.Plugin.Messenger;
 // using Serilog; (not used here; no package of it is referenced)
-using License = Dratanor.ConnectionManager.Core.Licensing.License;
+// using License = Dratanor.ConnectionManager.Core.Licensing.License; (names a type no part holds; unused here)
 using Dratanor.ConnectionManager.Core.Dialogs.Enums;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Status;
-using KeyboardKeys = Dratanor.ConnectionManager.Common.Models.KeyboardKeys;
+// using KeyboardKeys = Dratanor.ConnectionManager.Common.Models.KeyboardKeys; (names a type no part holds; unused here)
 // using Dratanor.ConnectionManager.Core.Data.Database.Entities.WinAppliesDB; (no part holds it; a namespace of this name would hide another one or a type the file names)
 // using Dratanor.ConnectionManager.Core.Data.Service; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Interfaces;
@@ -58,7 +58,7 @@ using Dratanor.ConnectionManager.Core.Dialogs.ViewModels.InfoDialogs;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions.InfoDialogs;
 using Dratanor.ConnectionManager.Core.Models;
 
-using Formats = Dratanor.ConnectionManager.Common.Models.Enums.Formats;
+// using Formats = Dratanor.ConnectionManager.Common.Models.Enums.Formats; (names a type no part holds; unused here)
 using TimeoutException = Dratanor.ConnectionManager.Common.Exceptions.TimeoutException;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels

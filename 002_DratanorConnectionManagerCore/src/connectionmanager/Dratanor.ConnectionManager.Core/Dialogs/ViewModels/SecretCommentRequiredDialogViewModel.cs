@@ -23,7 +23,7 @@ using MvvmCross.ViewModels;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
+// using static Dratanor.ConnectionManager.SecretServer.Models.SecretServer; (no part holds this namespace/type)
 
 namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels {
     /// <summary>

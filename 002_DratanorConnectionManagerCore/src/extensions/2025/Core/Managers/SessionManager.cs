@@ -8,8 +8,8 @@ using Dratanor.ConnectionManager.SecretServer.Args;
 using Dratanor.ConnectionManager.SecretServer;
 using System.Threading.Tasks;
 using Dratanor.ConnectionManager.Common.Models;
-using CloudConnectorException = Dratanor.ConnectionManager.SecretServer.Exceptions.CloudConnectorException;
-using SshSecretSessionViewModel = Dratanor.ConnectionManager.Core.ViewModels.Sessions.SshSecretSessionViewModel;
+// using CloudConnectorException = Dratanor.ConnectionManager.SecretServer.Exceptions.CloudConnectorException; (names a type no part holds; unused here)
+// using SshSecretSessionViewModel = Dratanor.ConnectionManager.Core.ViewModels.Sessions.SshSecretSessionViewModel; (names a type no part holds; unused here)
 #endregion
 
 namespace Dratanor.ConnectionManager.Core.Managers
