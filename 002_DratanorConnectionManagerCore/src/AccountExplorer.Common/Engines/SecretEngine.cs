@@ -31,7 +31,7 @@ using System.IO;
 
 namespace Dratanor.ConnectionManager.Core.Engines;
 
-internal partial class SecretEngine : ManageableEntityEngine
+internal partial class SecretEngine : LocalRepositoryContentManager
 {
     private readonly IMvxNavigationService _navigationService;
     private readonly IResolverContext _resolverContext;

@@ -40,6 +40,18 @@ namespace A
             [8659] = "close_button",
             [18834] = "ss_url_approval_message",
             [18907] = "Secret Server url {Url} reviewed by the user",
+            // SecretServerRepositoryContentManager: web pages of a vault, error texts and NotifyDialogViewModel text keys
+            [5850] = "The repository is not a Secret Server repository.",
+            [5871] = "/app/#/secrets/new",
+            [5932] = "/app/#/secrets/new",
+            [5983] = "?folderId=",
+            [12599] = "Exactly one Secret Server secret can be edited.",
+            [12818] = "/SecretView.aspx?secretid=",
+            [12864] = "/app/#/secrets/",
+            [12847] = "/general",
+            [12973] = "/app/#/secrets/",
+            [12895] = "edit_secret_error_title",
+            [12932] = "edit_secret_url_unavailable_message",
         };
 
         internal static string c2307e5884d02ae647a8821099679054b(int offset) => Strings[offset];

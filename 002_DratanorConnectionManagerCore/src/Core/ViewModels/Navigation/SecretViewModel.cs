@@ -1,6 +1,6 @@
 namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
 {
-    using Models;
+    using Common.Models;
     using Common.Constants;
 
     public class SecretViewModel : RepositoryEntityViewModel

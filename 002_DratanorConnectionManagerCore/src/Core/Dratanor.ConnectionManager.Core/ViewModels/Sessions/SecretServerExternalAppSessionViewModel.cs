@@ -8,6 +8,7 @@ using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
+using Dratanor.ConnectionManager.SecretServer;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

@@ -23,7 +23,7 @@ using MvvmCross.ViewModels;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-// using static Dratanor.ConnectionManager.SecretServer.Models.SecretServer; (no part holds this namespace/type)
+using Dratanor.ConnectionManager.SecretServer.Models.SecretServer;
 
 namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels {
     /// <summary>
