@@ -8,7 +8,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
         Task UnlockConfiguration();
         bool IsConfigurationUnlocked { get; }
         Task ActivateExternalLauncherConfiguration();
+#if CORE_DUPLICATE // no caller and no implementation
         Task<bool> TryCopyAppFiles(string source, string destination);
+#endif
         Task ProcessConfiguration();
         Task UnlockRepository(string id);
         Task ProcessGlobalSettings();

@@ -24,8 +24,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
 		void StopWatchingCheckoutTimer();
 
+#if CORE_DUPLICATE // no caller and no implementation
 		Task<SecretData> RequestAccessWithBulkData(SecretServerSecret secret);
+#endif
 
-		Task<SecretData> UnlockSecretWithBulkData(SecretServerSecret secret, AccessSecretError accessSecretError);
+		Task<SecretData> UnlockSecretWithBulkData(SecretServerSecret secret, AccessSecretError accessSecretError, bool showInlineError = false);
 	}
 }

@@ -388,7 +388,7 @@ public class SecretAccessRequestDialogViewModel : DialogWithValidationViewModelB
         SubmitCommand.RaiseCanExecuteChanged();
     }
 
-    private SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions UpdateRequirements()
+    private Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions UpdateRequirements()
     {
         var mode = (int?)selectedTicketSystem?.ForceRequireTicketNumber ?? 0;
 
