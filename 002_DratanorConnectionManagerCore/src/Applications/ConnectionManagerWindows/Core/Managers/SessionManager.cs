@@ -174,14 +174,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private async Task<ISessionViewModel> CreateSession(SecretServerSecret liveEditedSecret, string cancelToken)
         {
-            await cff56764b2d0ef9a23ea2aeeeef045b40.WaitAsync();
+            await _sessionLock.WaitAsync();
             try
             {
-                var secretSession = await c14ef810fc98178e41f69f7479d39fe04.GetSessionById(liveEditedSecret.SecretSessionId);
+                var secretSession = await _secretSessionManager.GetSessionById(liveEditedSecret.SecretSessionId);
 
                 if (secretSession.SecretType != liveEditedSecret.Type)
                 {
-                    secretSession = await c14ef810fc98178e41f69f7479d39fe04.OpenSession(liveEditedSecret);
+                    secretSession = await _secretSessionManager.OpenSession(liveEditedSecret);
                 }
                 else
                 {
@@ -190,10 +190,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                 var firstProtocol = new SessionProtocol(secretSession.SecretType);
 
-                var sessionVM = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISessionViewModel>(liveEditedSecret.Type.ToString());
+                var sessionVM = _scope.Resolve<ISessionViewModel>(liveEditedSecret.Type.ToString());
                 await sessionVM.Init(secretSession, firstProtocol, cancelToken);
 
-                c444db2db2595a6576bf0de01ea350899[secretSession.Id] = sessionVM;
+                _sessions[secretSession.Id] = sessionVM;
                 await sessionVM.Open();
 
                 // Init secondaries protocols
@@ -210,12 +210,12 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                 if (secretSession.IsLauncher)
                 {
-                    var logger = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ILoggerFactory>();
+                    var logger = _scope.Resolve<ILoggerFactory>();
                     var subSecretSession = await CreateSubSession(GetSubSecretMessage(secretSession));
-                    var subSessionVm = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISessionViewModel>(secretSession.SecretType.ToString());
+                    var subSessionVm = _scope.Resolve<ISessionViewModel>(secretSession.SecretType.ToString());
                     subSessionVm.SetLogger(logger.CreateLogger($"SubSession Session {subSecretSession.Id}"));
                     await subSessionVm.Init(subSecretSession, null, cancelToken);
-                    c444db2db2595a6576bf0de01ea350899[subSecretSession.Id] = subSessionVm;
+                    _sessions[subSecretSession.Id] = subSessionVm;
                     sessionVM.AddSubSession(subSessionVm);
                 }
 
@@ -223,13 +223,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             finally
             {
-                cff56764b2d0ef9a23ea2aeeeef045b40.Release();
+                _sessionLock.Release();
             }
         }
 
         private async Task<bool> CreateSession(RecentSecret recentSecret, string cancelToken)
         {
-            var repository = c27062a40e871cdab7625cc3f257e89d2.GetRepository(recentSecret.RepositoryId);
+            var repository = _repositoriesProvider.GetRepository(recentSecret.RepositoryId);
             var secretAdapter = GetSecretRepositoryAdapter(repository.Id);
             var liveEditedSecret = (SecretServerSecret)await secretAdapter.GetSecret(recentSecret.SecretId);
 
@@ -239,10 +239,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private ISecretRepositoryAdapter GetSecretRepositoryAdapter(string repositoryId)
         {
-            var repository = c27062a40e871cdab7625cc3f257e89d2.GetRepository(repositoryId);
-            var secretAdapter = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISecretRepositoryAdapter>(repository.Type.ToString());
+            var repository = _repositoriesProvider.GetRepository(repositoryId);
+            var secretAdapter = _scope.Resolve<ISecretRepositoryAdapter>(repository.Type.ToString());
             secretAdapter.Connect(repository);
-            ce5754c14e944618e9e6362387dd38eba[repository.Id] = secretAdapter;
+            _repositoryAdapters[repository.Id] = secretAdapter;
             return secretAdapter;
         }
 
@@ -255,7 +255,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             await session.Close();
 
-            c444db2db2595a6576bf0de01ea350899.TryRemove(session.SecretSession.Id, out var _);
+            _sessions.TryRemove(session.SecretSession.Id, out var _);
 
             if (!session.IsPrimary)
             {
@@ -264,7 +264,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             if (session.AreQueuedSessionsToReopen)
             {
-                if (!c444db2db2595a6576bf0de01ea350899.Values.Any(s => s.IsPrimary &&
+                if (!_sessions.Values.Any(s => s.IsPrimary &&
                                                s.SecretSession.Id != session.SecretSession.Id &&
                                                session.SecretSession.SecretId == s.SecretSession.SecretId))
                 {
@@ -282,17 +282,17 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public List<ISessionViewModel> GetSessions()
         {
-            return c444db2db2595a6576bf0de01ea350899.Values.ToList();
+            return _sessions.Values.ToList();
         }
 
         public bool TryGetSession(string sessionId, out ISessionViewModel session)
         {
-            return c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out session);
+            return _sessions.TryGetValue(sessionId, out session);
         }
 
         public async Task UpdateSessionClientConnected(string sessionId)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 var localConfirmedSecret = session.Secret;
 
@@ -302,11 +302,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                     if (localConfirmedRdpSecret.IsReblur || localConfirmedRdpSecret.UseReblur)
                     {
-                        var reblurSecretSession = await c14ef810fc98178e41f69f7479d39fe04.CreateReblurSession(localConfirmedRdpSecret);
-                        var reblurSessionVM = cab9e1bb7bcce0b6adf7f58a293fd81fb.Resolve<ISessionViewModel>(SecretType.Rdp.ToString());
+                        var reblurSecretSession = await _secretSessionManager.CreateReblurSession(localConfirmedRdpSecret);
+                        var reblurSessionVM = _scope.Resolve<ISessionViewModel>(SecretType.Rdp.ToString());
                         await reblurSessionVM.Init(reblurSecretSession, null, CancellationToken.None.ToString());
 
-                        c444db2db2595a6576bf0de01ea350899[reblurSecretSession.Id] = reblurSessionVM;
+                        _sessions[reblurSecretSession.Id] = reblurSessionVM;
                         session.AddSubSession(reblurSessionVM);
                         await reblurSessionVM.Open();
                     }
@@ -316,7 +316,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task OpenSession(string sessionId)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 await session.Open();
             }
@@ -324,32 +324,32 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task LockSessionToUserInterraction()
         {
-            await cff56764b2d0ef9a23ea2aeeeef045b40.WaitAsync();
+            await _sessionLock.WaitAsync();
         }
 
         public void ReleaseSessionToUserInterraction()
         {
-            cff56764b2d0ef9a23ea2aeeeef045b40.Release();
+            _sessionLock.Release();
         }
 
         public async Task<TResult> SessionToUserInterraction<TViewModel, TParameter, TResult>(string sessionId, TParameter param) where TViewModel : IMvxViewModelResult<TResult> where TResult : class
         {
-            await cff56764b2d0ef9a23ea2aeeeef045b40.WaitAsync();
+            await _sessionLock.WaitAsync();
             try
             {
-                var result = await c444db2db2595a6576bf0de01ea350899[sessionId].SessionToUserInterraction<TViewModel, TParameter, TResult>(param);
+                var result = await _sessions[sessionId].SessionToUserInterraction<TViewModel, TParameter, TResult>(param);
                 return result;
             }
             finally
             {
-                cff56764b2d0ef9a23ea2aeeeef045b40.Release();
+                _sessionLock.Release();
             }
         }
 
 
         private async void OnWarningSessionMessage(WarningSecretServerSessionMessage warningMessage)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(warningMessage.SessionId, out var session))
+            if (_sessions.TryGetValue(warningMessage.SessionId, out var session))
             {
                 if (session.ProcessingWarningInProgress == false &&
                     session.SecretSession.WarningMessageType == warningMessage.WarningMessageType)
@@ -367,7 +367,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private async void OnInactivitySessionMessage(InactivitySecretServerSessionMessage inactivityMessage)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(inactivityMessage.SessionId, out var session))
+            if (_sessions.TryGetValue(inactivityMessage.SessionId, out var session))
             {
                 if (session.ProcessingWarningInProgress == false &&
                     session.SecretSession.WarningMessageType == inactivityMessage.WarningMessageType)
@@ -385,11 +385,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private async void OnEndSessionMessage(EndSecretServerSessionMessage endMessage)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(endMessage.SessionId, out var session))
+            if (_sessions.TryGetValue(endMessage.SessionId, out var session))
             {
                 session.OnSessionEndingInformed();
 
-                var secretSession = await c14ef810fc98178e41f69f7479d39fe04.CloseSession(endMessage);
+                var secretSession = await _secretSessionManager.CloseSession(endMessage);
                 
                 await ClosePrimarySession(endMessage.SessionId,
                                           endMessage,
@@ -400,7 +400,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private async Task ClosePrimarySession(string sessionId, EndSecretServerSessionMessage endMessage, ISecretSession secretSession, bool canRescheduleReopen = true)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 if (!session.IsPrimary)
                 {
@@ -412,7 +412,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     if (session.Protocol == SecretType.Rdp &&
                         IsRemoteProxyError(secretSession.ErrorCode))
                     {
-                        var repository = c27062a40e871cdab7625cc3f257e89d2.GetRepository(secretSession.Secret.RepositoryId);
+                        var repository = _repositoriesProvider.GetRepository(secretSession.Secret.RepositoryId);
                         var secretAdapter = GetSecretRepositoryAdapter(repository.Id);
                         var errorSecret = (SecretServerSecret)await secretAdapter.GetSecret(secretSession.Secret.Id);
                         errorSecret.UseSshProxy = false;
@@ -429,7 +429,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                         errorSecret.ConfirmedSecret = null;
 
-                        await c27062a40e871cdab7625cc3f257e89d2.UpdateSecret(errorSecret);
+                        await _repositoriesProvider.UpdateSecret(errorSecret);
 
                         await CreateSession(repository.Id, secretSession.Secret.Id, CancellationToken.None.ToString());
                     }
@@ -442,12 +442,12 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private Task<ISecretSession> CreateSubSession(ProtocolHandlerLauncherSecret launcherSecret)
         {
-            return c14ef810fc98178e41f69f7479d39fe04.OpenSession(launcherSecret);
+            return _secretSessionManager.OpenSession(launcherSecret);
         }
 
         public async void OnGetAccessTokenSessionMessage(RetrieveForControlSecretServerSessionMessage message)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(message.SessionId, out var session))
+            if (_sessions.TryGetValue(message.SessionId, out var session))
             {
                 await session.SetAccessToken(message);
             }
@@ -455,7 +455,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task CloseSession(string sessionId)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 await CloseSession(session);
             }
@@ -463,7 +463,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task StopSessionRecording(string sessionId)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 await session.StopFileRecording();
             }
@@ -471,7 +471,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task EndSecretServerSession(string sessionId)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 await session.EndSecretServerSession();
             }
@@ -479,7 +479,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task CloseAllSessions()
         {
-            var copy = new List<ISessionViewModel>(c444db2db2595a6576bf0de01ea350899.Values);
+            var copy = new List<ISessionViewModel>(_sessions.Values);
             foreach (var session in copy)
             {
                 try
@@ -496,18 +496,18 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 }
             }
 
-            c444db2db2595a6576bf0de01ea350899 = new ConcurrentDictionary<string, ISessionViewModel>();
+            _sessions = new ConcurrentDictionary<string, ISessionViewModel>();
         }
 
         public async Task CloseSessions(string repositoryId)
         {
-            var sessions = c444db2db2595a6576bf0de01ea350899.Values.Where(s => s.IsPrimary && s.SecretSession != null && s.SecretSession.RepositoryId == repositoryId).ToList();
+            var sessions = _sessions.Values.Where(s => s.IsPrimary && s.SecretSession != null && s.SecretSession.RepositoryId == repositoryId).ToList();
 
             foreach (var session in sessions)
             {
                 try
                 {
-                    var subSessions = c444db2db2595a6576bf0de01ea350899.Values.Where(s => s.IsSecondary && s.SecretSession != null &&
+                    var subSessions = _sessions.Values.Where(s => s.IsSecondary && s.SecretSession != null &&
                                                          s.SecretSession.RepositoryId == repositoryId &&
                                                          s.SecretSession.SubSecretId == session.SecretSession.SecretId).ToList();
 
@@ -536,7 +536,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task RecreateSession(string sessionId)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 var localSecret = session.Secret;
 
@@ -560,7 +560,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private bool IsLauncherConnectorRunning(string sessionId)
         {
-            if (c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out var session))
+            if (_sessions.TryGetValue(sessionId, out var session))
             {
                 if (session is ISecretSessionViewModel secretSessionViewModel && secretSessionViewModel.IsHybridSession)
                 {
