@@ -129,7 +129,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     using (await AppWaitState.CreateWaitState(_syncSemaphore))
                     {
                         RepositoryCreatedMessage createdMessage = new((object)this, repository.Id);
-                        _messenger.Publish(createdMessage);
+                        _messageNotifications.Publish(createdMessage);
                     }
 
                     connectionCreated = true;

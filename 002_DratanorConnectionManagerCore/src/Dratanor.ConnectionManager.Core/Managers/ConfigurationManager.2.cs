@@ -44,7 +44,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         public async Task UnlockConfiguration(bool isRequestedByUser = false)
         {
             BoolDialogResponse response =
-                await _navigation.Navigate<DisableEncryptedModeDialogViewModel, DisableEncryptedModeRequest,
+                await _navigationService.Navigate<DisableEncryptedModeDialogViewModel, DisableEncryptedModeRequest,
                     BoolDialogResponse>(new DisableEncryptedModeRequest
                 {
                     IsRequestedByUser = isRequestedByUser
@@ -55,14 +55,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 return;
             }
 
-            BackupLocalConnectionsResponse backupResponse = await _navigation.Navigate<BackupLocalConnectionsDialogViewModel, DummyRequest, BackupLocalConnectionsResponse>(new DummyRequest());
+            BackupLocalConnectionsResponse backupResponse = await _navigationService.Navigate<BackupLocalConnectionsDialogViewModel, DummyRequest, BackupLocalConnectionsResponse>(new DummyRequest());
             if (backupResponse.Result)
             {
                 if (!backupResponse.ContinueWithoutBackup)
                 {
                     try
                     {
-	                    using (await AppWaitState.CreateWaitState(_messenger))
+	                    using (await AppWaitState.CreateWaitState(_messageNotifications))
 	                    {
 							ExportOptions exportOptions = new ExportOptions
 							{
@@ -79,7 +79,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     }
                 }
                 
-                NotificationResponse messageResponse = await _navigation.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(AppConstants.Texts.APPLICATION_WILL_BE_RESTARTED, null, AppConstants.Texts.CONTINUE_MESSAGE, AppConstants.Texts.CLOSE_BUTTON, AppConstants.Texts.CONTINUE_BUTTON, AppConstants.Texts.CANCEL_BUTTON));
+                NotificationResponse messageResponse = await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(AppConstants.Texts.APPLICATION_WILL_BE_RESTARTED, null, AppConstants.Texts.CONTINUE_MESSAGE, AppConstants.Texts.CLOSE_BUTTON, AppConstants.Texts.CONTINUE_BUTTON, AppConstants.Texts.CANCEL_BUTTON));
                 if (!messageResponse)
                 {
                     return;
@@ -88,7 +88,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 await _configurationSerialisationService.SwitchToUnencrypted().ConfigureAwait(false);
                 _appSettings.ApplicationMode = ApplicationMode.Insecure;
                 
-                await _navigation.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(AppConstants.Texts.APPLICATION_HAS_BEEN_RESTARTED, null, AppConstants.Texts.OK_MESSAGE, null, AppConstants.Texts.OK_BUTTON));
+                await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(AppConstants.Texts.APPLICATION_HAS_BEEN_RESTARTED, null, AppConstants.Texts.OK_MESSAGE, null, AppConstants.Texts.OK_BUTTON));
             }
         }
     }

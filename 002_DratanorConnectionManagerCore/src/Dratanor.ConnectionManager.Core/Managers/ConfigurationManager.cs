@@ -88,7 +88,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 	{
 		try
 		{
-			var repository = (SecretServerRepository)_repositoryManager.GetRepository(repositoryId);
+			var repository = (SecretServerRepository)_repositoryProvider.GetRepository(repositoryId);
 			if (!string.IsNullOrWhiteSpace(repository.PlatformUrl))
 			{
 				repository.Url = repository.PlatformUrl;
@@ -102,13 +102,13 @@ internal partial class ConfigurationManager : IConfigurationManager
 			if (response?.Result ?? false)
 			{
 				response.Repository.IsLocked = false;
-				repository = await _secretServerManager.UpdateSecretServerConnectionAndApplySettings(response.Repository);
+				repository = await _connectAssistance.UpdateSecretServerConnectionAndApplySettings(response.Repository);
 
-				using (await AppWaitState.CreateWaitState(_appState))
+				using (await AppWaitState.CreateWaitState(_appWaitStateManager))
 				{
 					await _connectionManager.PublishConnection(repository, response.Connection);
 					var message = new RepositoryConnectionSettingsChangedMessage(this, repository.Id);
-					_messenger.Publish(message, false);
+					_messageNotifications.Publish(message, false);
 				}
 			}
 		}
@@ -121,13 +121,13 @@ internal partial class ConfigurationManager : IConfigurationManager
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "");
-			await _dialogService.ShowErrorMessageToUser(ex.Message);
+			await _errorProcessingManager.ShowErrorMessageToUser(ex.Message);
 		}
 	}
 
 	public async Task UpdateRemoteConnection()
 	{
-		using (await AppWaitState.CreateWaitState(_appState).ConfigureAwait(false))
+		using (await AppWaitState.CreateWaitState(_appWaitStateManager).ConfigureAwait(false))
 		{
 			await ReloadRemoteConnection(false, false);
 		}

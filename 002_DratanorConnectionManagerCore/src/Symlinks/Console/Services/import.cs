@@ -16,7 +16,7 @@ namespace Dratanor.ConnectionManager.Core.Managers {
             bool isUnlocked = false;
             SecretRepository repository = null;
             try {
-                await Task.Run(() => _secretServerManager.UnlockRepository(repositoryId));
+                await Task.Run(() => _connectAssistance.UnlockRepository(repositoryId));
             } catch (ConnectionCanceledByUserException) {
             } catch (ConnectionDeletedionConfirmedByUserException) {
             } catch (RequestNetworkErrorException networkException) {
@@ -30,14 +30,14 @@ namespace Dratanor.ConnectionManager.Core.Managers {
             }
             if (isUnlocked) {
                 RepositoryUnlockedMessage unlockedMessage = new RepositoryUnlockedMessage(this, repositoryId);
-                _messenger.Publish(unlockedMessage);
+                _messageNotifications.Publish(unlockedMessage);
             } else {
                 if (repository != null) {
                     repository.IsUnlocking = false;
-                    SecretRepository updatedRepository = _repositoryManager.UpdateRepository(repository);
+                    SecretRepository updatedRepository = _repositoryProvider.UpdateRepository(repository);
                 }
                 RepositoryUnlockingCanceledMessage canceledMessage = new RepositoryUnlockingCanceledMessage(this, repositoryId);
-                _messenger.Publish(canceledMessage);
+                _messageNotifications.Publish(canceledMessage);
             }
         }
 
@@ -65,9 +65,9 @@ namespace Dratanor.ConnectionManager.Core.Managers {
                 if (repositoryToCreate != null) {
                     AddNewRepository(repositoryToCreate);
                 }
-                _messenger.Publish(new LocalStorageLoadedMessage(this));
+                _messageNotifications.Publish(new LocalStorageLoadedMessage(this));
             } else if (!_appSettings.IsAppInLockedMode) {
-                _messenger.Publish(new AppExitInSilentModeMessage(this));
+                _messageNotifications.Publish(new AppExitInSilentModeMessage(this));
             }
         }
 

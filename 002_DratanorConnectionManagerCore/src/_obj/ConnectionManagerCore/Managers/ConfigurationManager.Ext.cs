@@ -74,18 +74,18 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     _logger.LogError("Validation of the new repository failed: {ErrorMessage}", validationResult.Errors.FirstOrDefault()?.ErrorMessage);
                 }
 
-                var existingRepository = _secretRepositoriesProvider.GetRepositories()
+                var existingRepository = _repositoryProvider.GetRepositories()
                     .Where(r => r.Name == repository.Name)
                     .FirstOrDefault();
 
                 if (existingRepository != null)
                 {
                     repository.Id = existingRepository.Id;
-                    _secretRepositoriesProvider.UpdateRepository(repository);
+                    _repositoryProvider.UpdateRepository(repository);
                 }
                 else
                 {
-                    _secretRepositoriesProvider.CreateRepository(repository);
+                    _repositoryProvider.CreateRepository(repository);
                 }
             }
             catch (Exception ex)
@@ -94,7 +94,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             finally
             {
-                _oneTimeLaunchOptionsManager.DeleteNewRepositoryFile();
+                _oneTimeLaunch.DeleteNewRepositoryFile();
             }
         }
 
@@ -109,22 +109,22 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 {
                     AllowSavingSecretServerCredentials = true,
                     AllowLocalConnections = true,
-                    IsPM = _oneTimeLaunchOptionsManager.IsLocalConnection
+                    IsPM = _oneTimeLaunch.IsLocalConnection
                 };
 
                 var key = LocalStorageBase.GetEncryptionKey();
-                var credentials = _oneTimeLaunchOptionsManager.Credentials;
+                var credentials = _oneTimeLaunch.Credentials;
 
                 var s = new SecretServerRepository
                 {
-                    PlatformId = _oneTimeLaunchOptionsManager.TenantId.Trim(),
-                    Url = _oneTimeLaunchOptionsManager.Url.Trim().EnsureNoBackSlashAtTheEndIfHasOne(),
-                    PlatformUrl = _oneTimeLaunchOptionsManager.PlatformUrl.Trim().EnsureNoBackSlashAtTheEndIfHasOne(),
-                    PlatformIdPUbDaSS = _oneTimeLaunchOptionsManager.PlatformIdPUbDaSS.Trim().EnsureNoBackSlashAtTheEndIfHasOne(),
+                    PlatformId = _oneTimeLaunch.TenantId.Trim(),
+                    Url = _oneTimeLaunch.Url.Trim().EnsureNoBackSlashAtTheEndIfHasOne(),
+                    PlatformUrl = _oneTimeLaunch.PlatformUrl.Trim().EnsureNoBackSlashAtTheEndIfHasOne(),
+                    PlatformIdPUbDaSS = _oneTimeLaunch.PlatformIdPUbDaSS.Trim().EnsureNoBackSlashAtTheEndIfHasOne(),
                     EncryptedCredentials = Convert.ToBase64String(SecureString.Encrypt(credentials, key)),
-                    ClientCertificatesRequestState = _oneTimeLaunchOptionsManager.ClientCertificatesRequestState,
+                    ClientCertificatesRequestState = _oneTimeLaunch.ClientCertificatesRequestState,
                     ConnectionManagerSettings = connectionManagerSettings,
-                    IsLegacy = _oneTimeLaunchOptionsManager.IsLegacy
+                    IsLegacy = _oneTimeLaunch.IsLegacy
                 };
 
                 if (string.IsNullOrWhiteSpace(s.PlatformId))
@@ -170,7 +170,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                 if ((secretRepository == null || secretRepository.PlatformId == null) && !string.IsNullOrWhiteSpace(s.Url))
                 {
-                    var remoteRepositories = _secretRepositoriesProvider.GetRepositories().ToList();
+                    var remoteRepositories = _repositoryProvider.GetRepositories().ToList();
 
                     var remoteRepository = remoteRepositories
                         .OfType<SecretServerRepository>()
@@ -179,7 +179,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     if (remoteRepository != null)
                     {
                         s.Id = remoteRepository.Id;
-                        secretRepository = _secretRepositoriesProvider.UpdateRepository(s) as SecretServerRepository;
+                        secretRepository = _repositoryProvider.UpdateRepository(s) as SecretServerRepository;
                     }
                     else
                     {
@@ -194,12 +194,12 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                         if (!passedCustomScript)
                         {
-                            secretRepository = _secretRepositoriesProvider.CreateRepository(s) as SecretServerRepository;
+                            secretRepository = _repositoryProvider.CreateRepository(s) as SecretServerRepository;
                         }
                     }
                 }
 
-                var remainingRepositories = _secretRepositoriesProvider.GetRepositories().ToList();
+                var remainingRepositories = _repositoryProvider.GetRepositories().ToList();
                 if (!remainingRepositories.Any())
                 {
                     if (_appSettings.IsPlatformUrlValid)
@@ -230,7 +230,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private async Task ApplyExternalSettings(bool setRepoAsDefault, bool pmLatestModel = false)
         {
-            var repo = _secretRepositoriesProvider.GetRepositories()
+            var repo = _repositoryProvider.GetRepositories()
                 .OfType<SecretServerRepository>()
                 .FirstOrDefault();
 
@@ -242,32 +242,32 @@ namespace Dratanor.ConnectionManager.Core.Managers
             repo.IsAutoAuthenticationEnabled = true;
 
             var settings = repo.ConnectionManagerSettings;
-            settings.AutoReAuthenticationLimit = _oneTimeLaunchOptionsManager.AutoReAuthenticationLimit ?? 0;
-            settings.LoggingLevel = _oneTimeLaunchOptionsManager.LoggingLevel;
-            settings.AllowSavingSecretServerCredentials = _oneTimeLaunchOptionsManager.AllowSavingSecretServerCredentials ?? true;
-            settings.AllowLocalConnections = _oneTimeLaunchOptionsManager.AllowLocalConnections ?? true;
-            settings.AllowAccessToPreferencesSection = _oneTimeLaunchOptionsManager.AllowAccessToPreferencesSection ?? true;
-            settings.AllowChangingHomePathAndNames = _oneTimeLaunchOptionsManager.AllowChangingHomePathAndNames ?? true;
-            settings.AllowAccessToSessionsSettings = _oneTimeLaunchOptionsManager.AllowAccessToSessionsSettings ?? true;
-            settings.AllowDeletingConnections = _oneTimeLaunchOptionsManager.AllowDeletingConnections ?? true;
-            settings.AllowEditingConnectionHost = _oneTimeLaunchOptionsManager.AllowEditingConnectionHost ?? true;
-            settings.AllowEditingPortsForConnections = _oneTimeLaunchOptionsManager.AllowEditingPortsForConnections ?? true;
-            settings.DefaultFileTransferFolderPath = _oneTimeLaunchOptionsManager.DefaultFileTransferFolderPath;
-            settings.IsProvidingEssentialCookiesAllowed = _oneTimeLaunchOptionsManager.IsProvidingEssentialCookiesAllowed ?? true;
+            settings.AutoReAuthenticationLimit = _oneTimeLaunch.AutoReAuthenticationLimit ?? 0;
+            settings.LoggingLevel = _oneTimeLaunch.LoggingLevel;
+            settings.AllowSavingSecretServerCredentials = _oneTimeLaunch.AllowSavingSecretServerCredentials ?? true;
+            settings.AllowLocalConnections = _oneTimeLaunch.AllowLocalConnections ?? true;
+            settings.AllowAccessToPreferencesSection = _oneTimeLaunch.AllowAccessToPreferencesSection ?? true;
+            settings.AllowChangingHomePathAndNames = _oneTimeLaunch.AllowChangingHomePathAndNames ?? true;
+            settings.AllowAccessToSessionsSettings = _oneTimeLaunch.AllowAccessToSessionsSettings ?? true;
+            settings.AllowDeletingConnections = _oneTimeLaunch.AllowDeletingConnections ?? true;
+            settings.AllowEditingConnectionHost = _oneTimeLaunch.AllowEditingConnectionHost ?? true;
+            settings.AllowEditingPortsForConnections = _oneTimeLaunch.AllowEditingPortsForConnections ?? true;
+            settings.DefaultFileTransferFolderPath = _oneTimeLaunch.DefaultFileTransferFolderPath;
+            settings.IsProvidingEssentialCookiesAllowed = _oneTimeLaunch.IsProvidingEssentialCookiesAllowed ?? true;
 
-            settings.FileTransferSettings.UploadFileSendHeartbeat = _oneTimeLaunchOptionsManager.UploadFileSendHeartbeat;
-            settings.FileTransferSettings.UploadFileSendHeartbeatIntervalMs = _oneTimeLaunchOptionsManager.UploadFileSendHeartbeatIntervalMs;
-            settings.FileTransferSettings.UploadFileMaxChunkSizeKb = _oneTimeLaunchOptionsManager.UploadFileMaxChunkSizeKb;
-            settings.FileTransferSettings.UploadFileMaxChunkSizeBytes = _oneTimeLaunchOptionsManager.UploadFileMaxChunkSizeBytes;
-            settings.FileTransferSettings.DownloadFileSendHeartbeat = _oneTimeLaunchOptionsManager.DownloadFileSendHeartbeat;
-            settings.FileTransferSettings.DownloadFileSendHeartbeatIntervalMs = _oneTimeLaunchOptionsManager.DownloadFileSendHeartbeatIntervalMs;
-            settings.FileTransferSettings.DownloadFileMaxChunkSizeKb = _oneTimeLaunchOptionsManager.DownloadFileMaxChunkSizeKb;
-            settings.FileTransferSettings.DownloadFileMaxChunkSizeBytes = _oneTimeLaunchOptionsManager.DownloadFileMaxChunkSizeBytes;
+            settings.FileTransferSettings.UploadFileSendHeartbeat = _oneTimeLaunch.UploadFileSendHeartbeat;
+            settings.FileTransferSettings.UploadFileSendHeartbeatIntervalMs = _oneTimeLaunch.UploadFileSendHeartbeatIntervalMs;
+            settings.FileTransferSettings.UploadFileMaxChunkSizeKb = _oneTimeLaunch.UploadFileMaxChunkSizeKb;
+            settings.FileTransferSettings.UploadFileMaxChunkSizeBytes = _oneTimeLaunch.UploadFileMaxChunkSizeBytes;
+            settings.FileTransferSettings.DownloadFileSendHeartbeat = _oneTimeLaunch.DownloadFileSendHeartbeat;
+            settings.FileTransferSettings.DownloadFileSendHeartbeatIntervalMs = _oneTimeLaunch.DownloadFileSendHeartbeatIntervalMs;
+            settings.FileTransferSettings.DownloadFileMaxChunkSizeKb = _oneTimeLaunch.DownloadFileMaxChunkSizeKb;
+            settings.FileTransferSettings.DownloadFileMaxChunkSizeBytes = _oneTimeLaunch.DownloadFileMaxChunkSizeBytes;
 
-            settings.IsInternetDownloadAllowed = _oneTimeLaunchOptionsManager.AgentTemplatesSsUrl != null || repo.IsLegacy;
+            settings.IsInternetDownloadAllowed = _oneTimeLaunch.AgentTemplatesSsUrl != null || repo.IsLegacy;
 
-            settings.AgentTemplatesSsUrl = _oneTimeLaunchOptionsManager.AgentTemplatesSsUrl ?? (repo.IsLegacy ? repo.Url : repo.PubDaSSDomain);
-            settings.SetAgentTemplatesSsUrlToSystemConfigFile = _oneTimeLaunchOptionsManager.SetAgentTemplatesSsUrlToSystemConfigFile;
+            settings.AgentTemplatesSsUrl = _oneTimeLaunch.AgentTemplatesSsUrl ?? (repo.IsLegacy ? repo.Url : repo.PubDaSSDomain);
+            settings.SetAgentTemplatesSsUrlToSystemConfigFile = _oneTimeLaunch.SetAgentTemplatesSsUrlToSystemConfigFile;
         }
 
         /// <inheritdoc />
@@ -275,7 +275,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         {
             _logger.LogDebug("DeleteSecretServer called for id {id}.", id);
             // Try to find the repository locally first
-            var repository = _secretRepositoriesProvider.GetRepository(id) as Common.Models.SecretServerRepository;
+            var repository = _repositoryProvider.GetRepository(id) as Common.Models.SecretServerRepository;
 
             //repository doesn't exists or has already been unlocked
             if (repository is not { Type: SecretRepositoryType.SecretServer, IsLocked: true })
@@ -297,7 +297,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             try
             {
-                _secretRepositoriesProvider.DeleteRepository(repository.Id);
+                _repositoryProvider.DeleteRepository(repository.Id);
 
                 _logger.LogDebug(
                     $"Sending message `RepositoryDeletedMessage` for repository {repository.Name} with id {repository.Id}.");
@@ -311,7 +311,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private async Task UnlockSecretServer(string id)
         {
-            var repository = _secretRepositoriesProvider.GetRepository(id) as Common.Models.SecretServerRepository;
+            var repository = _repositoryProvider.GetRepository(id) as Common.Models.SecretServerRepository;
 
             if (!string.IsNullOrWhiteSpace(repository.PlatformUrl))
             {
@@ -321,7 +321,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             repository.IsUnlocking = true;
 
-            _secretRepositoriesProvider.UpdateRepository(repository);
+            _repositoryProvider.UpdateRepository(repository);
 
             var message = new RepositoryUnlockingStartedMessage(this, id);
 
@@ -332,7 +332,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private void UpdateIsSavingCredentialsForLocalSecretsAllowed()
         {
-            var localValue = _secretRepositoriesProvider
+            var localValue = _repositoryProvider
                 .GetRepositories(SecretRepositoryType.SecretServer)
                 .OfType<Common.Models.SecretServerRepository>();
 
@@ -341,7 +341,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private void OnRepositoriesLoaded(Task task)
         {
-            if (!_secretRepositoriesProvider.GetRepositories(SecretRepositoryType.SecretServer).Any())
+            if (!_repositoryProvider.GetRepositories(SecretRepositoryType.SecretServer).Any())
             {
                 var toggled = ToggleCustomSecretRepositoriesUserAuthenticationByDefault();
             }

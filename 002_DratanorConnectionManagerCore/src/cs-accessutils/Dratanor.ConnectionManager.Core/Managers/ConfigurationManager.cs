@@ -37,7 +37,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 
         if (startNewConfigurationFlowResponse.Result)
         {
-            using var waitState = await AppWaitState.CreateWaitState(_appWaitStateService);
+            using var waitState = await AppWaitState.CreateWaitState(_appWaitStateManager);
             if (!Directory.Exists(startNewConfigurationFlowResponse.DataFolder))
             {
                 Directory.CreateDirectory(startNewConfigurationFlowResponse.DataFolder);

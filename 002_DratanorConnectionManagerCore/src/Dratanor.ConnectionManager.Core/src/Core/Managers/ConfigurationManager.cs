@@ -30,7 +30,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             await _localSettingsManager.SwitchToUnencrypted().ConfigureAwait(false);
             _appContext.ApplicationMode = ApplicationMode.Primary;
 
-            await _mvxNavigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Body, Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Title));
+            await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Body, Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Title));
         }
 
         public async Task ConfigureLockedModeAsync()
@@ -52,7 +52,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             while (true)
             {
-                var result = await _mvxNavigationService.Navigate<ConfigurationSecretServersDialogViewModel, DummyRequest, ConfigurationSecretServerResponse>(new DummyRequest());
+                var result = await _navigationService.Navigate<ConfigurationSecretServersDialogViewModel, DummyRequest, ConfigurationSecretServerResponse>(new DummyRequest());
                 if (result?.OpenCreateSecretServerDialog == true)
                 {
                     await CreateSecretServer();
@@ -87,7 +87,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 UserSettings = userSettings
             };
-            var result = await _mvxNavigationService.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(request);
+            var result = await _navigationService.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(request);
         }
 
         private async void ConfigureRepositoryDisconnected(RepositoryDisconnectedMessage message)
@@ -96,7 +96,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             var (_, item) = _webPasswordRepositoryManager.FindRepositoryById(SecretRepositoryType.SecretServer, repositoryId, true);
             var localSecretServerUser = item as SecretServerUser ?? throw new UnreachableException();
 
-            var result = await _mvxNavigationService
+            var result = await _navigationService
                 .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new(
                     string.Format(Strings.ConfigurationSecretServer_OnSecretServerDisconnectedMessage_Body,
                         localSecretServerUser.SecretServerName,
