@@ -1,5 +1,4 @@
 using System.Reflection;
-using AutoMapper;
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Extensions;
 using Dratanor.ConnectionManager.Common.Interfaces;
@@ -44,7 +43,7 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
             new DryIocMvxIocProvider(Container);
             Container.RegisterSecretServerServices();
             // the repository copy that the connection keeps is mapped by the local storage part's profile (013)
-            Container.RegisterMapping(typeof(SecretServerHost).Assembly);
+            Container.RegisterMapping(typeof(Dratanor.ConnectionManager.LocalStorage.ServiceRegistrationExtensions).Assembly);
         }
 
         public IContainer Container { get; }
@@ -68,14 +67,6 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
         public void Dispose()
         {
             Container.Dispose();
-        }
-    }
-
-    internal sealed class RepositoryCopyProfile : Profile
-    {
-        public RepositoryCopyProfile()
-        {
-            CreateMap<SecretServerRepository, SecretServerRepository>();
         }
     }
 
