@@ -273,7 +273,7 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
     }
 
     //***************************************************
-    public async Task SetSelectedNode(object? obj, bool forceFolderUpdate)
+    public async Task SelectNode(object? obj, bool forceFolderUpdate)
     {
         SelectedNode = obj as RepositoryEntityViewModel;
 

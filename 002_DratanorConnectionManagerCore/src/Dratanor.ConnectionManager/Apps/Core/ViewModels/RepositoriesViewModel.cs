@@ -108,12 +108,12 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             this.secretGroupManager = secretGroupManager;
 
             ViewLoadedCommand = new MvxCommand<object>(ViewLoadedAction);
-            SelectNodeCommand = new MvxCommand<object>(SelectNodeAction);
+            SelectNodeCommand = new MvxCommand<object>(OnSelectedItemChanged);
             ReloadExplorerCommand = new MvxCommand(ReloadExplorerAction);
             FocusChangedCommand = new MvxCommand<bool>(FocusChangedAction);
             CreateFolderCommand = new MvxCommand(CreateFolderAction, () => CanAdd);
             DeleteFolderCommand = new MvxCommand(DeleteFolderAction, () => CanModify);
-            CreateRdpSecretCommand = new MvxCommand(CreateRdpSecretAction, () => CanAdd);
+            CreateRdpSecretCommand = new MvxCommand(CreateRdpSecret, () => CanAdd);
             CreateSshSecretCommand = new MvxCommand(CreateSshSecretAction, () => CanAdd);
             UnlockRepositoryCommand = new MvxCommand(UnlockRepositoryAction, CanUnlockRepository);
             RefreshRepositoryCommand = new MvxCommand(RefreshRepositoryAction, CanRefreshRepository);
@@ -134,8 +134,8 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             CutCommand = new MvxCommand(CutAction, () => CanCopy);
             PasteCommand = new MvxCommand(PasteAction, () => CanPaste);
             CreateSecretCommand = new MvxCommand(CreateSecretAction, () => CanCreateSecret);
-            AddFavoriteCommand = new MvxCommand(AddFavoriteAction, () => CanFavorite);
-            RemoveFavoriteCommand = new MvxCommand(RemoveFavoriteAction, () => CanUnfavorite);
+            AddFavoriteCommand = new MvxCommand(async () => await FavoriteSelectedNodes(true), () => CanFavorite);
+            RemoveFavoriteCommand = new MvxCommand(async () => await FavoriteSelectedNodes(false), () => CanUnfavorite);
 
            
             sharedCommands.CreateRdpSecretInRepositoryTreeCommand = CreateRdpSecretCommand;
@@ -145,24 +145,24 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             SelectTreeViewNodeInteraction = new MvxInteraction<SelectTreeViewNodeRequest>();
             ExpandTreeViewNodeInteraction = new MvxInteraction<ExpandTreeViewNodeRequest>();
             UpdateCommandsInteraction = new MvxInteraction<UpdateCommandsRequest>();
-            localStorageLoadedMessageToken =  messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(LocalStorageLoadedAction);
+            localStorageLoadedMessageToken =  messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(_ => OnLocalStorageLoaded());
             localStorageUnloadedMessageMessageToken = messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>(LocalStorageUnloadedAction);
             explorerCreatedFolderMessageToken = messenger.SubscribeOnMainThread<ExplorerFolderCreatedMessage>(ExplorerFolderCreatedAction);
             explorerDeletedFolderMessageToken = messenger.SubscribeOnMainThread<ExplorerFolderDeletedMessage>(ExplorerFolderDeletedAction);
-            explorerRefreshedFolderMessageToken = messenger.SubscribeOnMainThread<ExplorerFolderRefreshedMessage>(ExplorerFolderRefreshedAction);
-            explorerSelectedFolderMessageToken = messenger.SubscribeOnMainThread<NavigateToFolderMessage>(NavigateToFolderAction);
-            masterMenuItemSelectedMessageToken = messenger.SubscribeOnMainThread<MasterMenuItemSelectedMessage>(MasterMenuItemSelectedAction);
-            explorerRenamedFolderMessageToken = messenger.SubscribeOnMainThread<ExplorerFolderRenamedMessage>(ExplorerFolderRenamedAction);
-            repositoryCreatedMessageToken = messenger.SubscribeOnMainThread<RepositoryCreatedMessage>(RepositoryCreatedAction);
+            explorerRefreshedFolderMessageToken = messenger.SubscribeOnMainThread<ExplorerFolderRefreshedMessage>(OnExplorerFolderRefreshedMessageHandler);
+            explorerSelectedFolderMessageToken = messenger.SubscribeOnMainThread<NavigateToFolderMessage>(OnNavigateToFolderMessageReceived);
+            masterMenuItemSelectedMessageToken = messenger.SubscribeOnMainThread<MasterMenuItemSelectedMessage>(OnMasterMenuItemSelected);
+            explorerRenamedFolderMessageToken = messenger.SubscribeOnMainThread<ExplorerFolderRenamedMessage>(OnExplorerFolderRenamedMessageHandler);
+            repositoryCreatedMessageToken = messenger.SubscribeOnMainThread<RepositoryCreatedMessage>(OnRepositoryCreatedMessage);
             repositoryLockedMessageToken = messenger.SubscribeOnMainThread<RepositoryLockedMessage>(RepositoryLockedAction);
             repositoryUnlockingStartedMessageToken = messenger.SubscribeOnMainThread<RepositoryUnlockingStartedMessage>(RepositoryUnlockingStartedAction);
             repositoryUnlockingCanceledMessageToken = messenger.SubscribeOnMainThread<RepositoryUnlockingCanceledMessage>(RepositoryUnlockingCanceledAction);
-            repositoryUnlockedMessageToken = messenger.SubscribeOnMainThread<RepositoryUnlockedMessage>(RepositoryUnlockedAction);
-            repositoryConnectionSettingsChangedMessageToken = messenger.SubscribeOnMainThread<RepositoryConnectionSettingsChangedMessage>(RepositoryConnectionSettingsChangedAction);
-            repositoryDeletedMessageToken = messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(RepositoryDeletedAction);
+            repositoryUnlockedMessageToken = messenger.SubscribeOnMainThread<RepositoryUnlockedMessage>(OnRepositoryUnlockedMessage);
+            repositoryConnectionSettingsChangedMessageToken = messenger.SubscribeOnMainThread<RepositoryConnectionSettingsChangedMessage>(OnRepositoryConnectionSettingsChangedMessage);
+            repositoryDeletedMessageToken = messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(OnRepositoryDeletedMessage);
             signinCanceledMessageToken = messenger.SubscribeOnMainThread<SigninCanceledMessage>(SigninCanceledAction);
             clearLocalCredentialsMessageToken = messenger.SubscribeOnMainThread<ClearLocalCredentialsMessage>(ClearLocalCredentials);
-            importCompletedMessageToken = messenger.SubscribeOnMainThread<ImportCompletedMessage>(ImportCompletedAction);
+            importCompletedMessageToken = messenger.SubscribeOnMainThread<ImportCompletedMessage>(OnImportCompletedMessageHandler);
             bulkCommandCompletedMessageToken = messenger.SubscribeOnMainThread<ExplorerBulkCommandCompletedMessage>(BulkCommandCompletedAction);
             copyPasteCommandChangedMessageToken= messenger.SubscribeOnMainThread<CopyPasteCommandChangedMessage>(m => UpdateCommands());
             IsAppInLockedMode = appSettings.IsAppInLockedMode;
