@@ -70,7 +70,7 @@ namespace Dratanor.ConnectionManager.Core
 
             if (cmdLineArgs.IsAppInLockedMode)
             {
-                appSettings.ApplicationMode = ApplicationMode.PasswordScreenLocked;
+                appSettings.ApplicationMode = ApplicationMode.Locked;
             }
 
             if (!String.IsNullOrEmpty(cmdLineArgs.ChangeLocalStoragePath))
