@@ -5,7 +5,7 @@ namespace A
     /// <summary>
     /// The obfuscator's string table (its encrypted data is not in the repo): the strings Core's callers read by offset,
     /// worked out from each caller (TextProviderBuilder builds the localization file list with LocalizationConstants'
-    /// names; DomainValidationManager logs rejected domains; SecretServerUrlApprovalManager asks the user).
+    /// names; DomainValidationManager logs rejected domains; SecretServerUrlApprovalManager asks the user; the secrets grid's columns are named after the model properties they show).
     /// </summary>
     internal static class c864de68df4cd3df2fa0aff28d28d2616
     {
@@ -28,6 +28,37 @@ namespace A
             [18456] = "ConfigurationManager",
             [18495] = "SecretServerSecretManager",
             [18558] = "ExternalLauncherManager",
+            // SecretsGridMetadataProvider (StringDecryptor): grid columns, as column name, header and the mapped property
+            [1128] = "Name",
+            [1158] = "FolderPath",
+            [6364] = "ComputerName",
+            [6393] = "Computer Name",
+            [6424] = "TemplateName",
+            [6449] = "Template Name",
+            [6480] = "TempleteName",
+            [6505] = "Folder Path",
+            [6528] = "RepositoryName",
+            [6561] = "Repository Name",
+            [6596] = "HidePassword",
+            [6621] = "Hide Password",
+            [6648] = "RequiresComment",
+            [6679] = "Requires Comment",
+            [6712] = "RequiresApproval",
+            [6747] = "Requires Approval",
+            [6784] = "HeartBeat",
+            [6805] = "Heartbeat",
+            [6828] = "CheckoutEnabled",
+            [6861] = "Checkout Enabled",
+            [6896] = "DoubleLockEnabled",
+            [6927] = "Double Lock Enabled",
+            [6975] = "InheritsPermissions",
+            [7014] = "Inherits Permissions",
+            [7055] = "DaysUntilExpiration",
+            [7094] = "Days Until Expiration",
+            [7137] = "CheckedOut",
+            [7162] = "Checked Out",
+            [7189] = "Created",
+            [7208] = "LastAccessed",
             // DomainValidationManager
             [7651] = "Domain {Host} is not in the allowed domains: {AllowedDomains}",
             [5682] = ", ",
@@ -55,5 +86,11 @@ namespace A
         };
 
         internal static string c2307e5884d02ae647a8821099679054b(int offset) => Strings[offset];
+    }
+
+    /// <summary>The same string table as SecretsGridMetadataProvider reads it.</summary>
+    internal static class StringDecryptor
+    {
+        internal static string Decrypt(int offset) => c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(offset);
     }
 }
