@@ -23,7 +23,7 @@ public partial class SessionManager : ISessionManager
 {
 	public async Task<ISessionViewModel> CreateSession(string sessionId, SecretServerSecret secret)
 	{
-		logger.LogDebug("Creating session for Secret Server Secret {sessionId}...", sessionId);
+		_logger.LogDebug("Creating session for Secret Server Secret {sessionId}...", sessionId);
 
 		if (secret.IsBulkOpen)
 		{
@@ -34,7 +34,7 @@ public partial class SessionManager : ISessionManager
 				Name = secret.Name,
 				BulkOpenContext = secret.BulkOpenContext
 			};
-			SecretData bulkOpenSecret = await secretServerService.AccessSecret(launchFromContextSecret).ConfigureAwait(false);
+			SecretData bulkOpenSecret = await _secretServerSecretManager.AccessSecret(launchFromContextSecret).ConfigureAwait(false);
 
 			while (bulkOpenSecret.AccessSecretError != Constants.AccessSecretError.None)
 			{
@@ -45,7 +45,7 @@ public partial class SessionManager : ISessionManager
 				try
 				{
 					await bulkRequestLock.WaitAsync().ConfigureAwait(false);
-					bulkOpenSecret = await secretServerService.UnlockSecretWithBulkData(launchFromContextSecret, bulkOpenSecret.AccessSecretError).ConfigureAwait(false);
+					bulkOpenSecret = await _secretServerSecretManager.UnlockSecretWithBulkData(launchFromContextSecret, bulkOpenSecret.AccessSecretError).ConfigureAwait(false);
 				}
 				finally
 				{
@@ -64,14 +64,14 @@ public partial class SessionManager : ISessionManager
 		{
 			ISecretSession session = await LoadProtocolHandlerLauncherSession(protocolHandlerLauncherSecret).ConfigureAwait(false);
 			session.SessionId = sessionId;
-			logger.LogDebug("Session for Secret Server Secret has been created. Secret Server Session {secretServerSessionId} and Session {sessionId} have been bound.", session.SecretServerSessionId, session.SessionId);
+			_logger.LogDebug("Session for Secret Server Secret has been created. Secret Server Session {secretServerSessionId} and Session {sessionId} have been bound.", session.SecretServerSessionId, session.SessionId);
 			ISessionViewModel result = await CreateSessionViewModel(session, secret).ConfigureAwait(false);
 			return result;
 		}
 
 		ISecretSession session2 = await GetSecretServerSession(secret, null, null, null).ConfigureAwait(false);
 		session2.SessionId = sessionId;
-		logger.LogDebug("Session for Secret Server Secret has been created. Secret Server Session {secretServerSessionId} and Session {sessionId} have been bound.", session2.SecretServerSessionId, session2.SessionId);
+		_logger.LogDebug("Session for Secret Server Secret has been created. Secret Server Session {secretServerSessionId} and Session {sessionId} have been bound.", session2.SecretServerSessionId, session2.SessionId);
 		ISessionViewModel result2 = await CreateSessionViewModel(session2, secret).ConfigureAwait(false);
 		return result2;
 	}

@@ -82,7 +82,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             catch (Exception e)
             {
-                this.logger.LogError("Error stopping Session VM: {0}", e);
+                this._logger.LogError("Error stopping Session VM: {0}", e);
             }
         }
     }

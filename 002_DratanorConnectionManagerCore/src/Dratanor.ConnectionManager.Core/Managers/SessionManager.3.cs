@@ -28,10 +28,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 await SemaphoreSlim.WaitAsync();
 
-                if (_openSessions.TryGetValue(message.Session.SessionId, out var session))
+                if (_sessions.TryGetValue(message.Session.SessionId, out var session))
                 {
-                    launchInProgress = await _AppStateService.ActivateAppWaitState();
-                    await _NavigationService.Navigate(
+                    launchInProgress = await _appWaitStateManager.ActivateAppWaitState();
+                    await __navigationService.Navigate(
                         new ActiveSessionViewModel { SessionId = session.SessionId });
                     
                     // Show inactivity dialog and wait for user's response
@@ -40,7 +40,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                         InactivityMinutes = message.InactivityMinutes,
                         UserActionTimeoutMinutes = message.UserActionTimeoutMinutes
                     };
-                    var keepAliveResponse = await _NavigationService.Navigate<SessionInactivityDialogViewModel, 
+                    var keepAliveResponse = await __navigationService.Navigate<SessionInactivityDialogViewModel, 
                         SessionInactivityDialogRequest, BoolDialogResponse>(inactivityDialogRequest);
 
                     bool? keepAlive = keepAliveResponse?.Response;
@@ -48,13 +48,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     // The user chose to close the session
                     if (keepAlive == false) 
                     {
-                        _openSessions.TryRemove(message.Session.SessionId, out session);
+                        _sessions.TryRemove(message.Session.SessionId, out session);
 
                         await session.CloseSession();
                         await _SecretSessionService.CloseSession(message.Session);
                         
-                        await _AppStateService.DeactivateAppWaitState(launchInProgress);
-                        await _NavigationService.Close(session as MvxViewModel);
+                        await _appWaitStateManager.DeactivateAppWaitState(launchInProgress);
+                        await __navigationService.Close(session as MvxViewModel);
 
                         _MessageService.Publish(new SessionManagerSessionClosedMessage(
                             this,
@@ -68,7 +68,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             finally
             {
-                await _AppStateService.RestoreAppState(launchInProgress);
+                await _appWaitStateManager.RestoreAppState(launchInProgress);
 
                 SemaphoreSlim.Release();
             }
@@ -86,7 +86,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             // secret; only the first match is flagged as such.
             if (message.Session is null) {
                 var isFirstMatch = true;
-                foreach (var item in _openSessions.Values.ToList()) {
+                foreach (var item in _sessions.Values.ToList()) {
 
                     if (item is ISecretSessionViewModel localItem) {
                         var secretServerSecret = message.SecretServerSecret;

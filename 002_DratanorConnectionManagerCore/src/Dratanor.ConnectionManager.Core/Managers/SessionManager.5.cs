@@ -23,14 +23,14 @@ public partial class SessionManager : ISessionManager
             return;
         }
 
-        var scope = await _AppStateManager.ActivateAppWaitState();
+        var scope = await _appWaitStateManager.ActivateAppWaitState();
         session.IsReconnecting = true;
         Exception? closeSessionException = null;
         try
         {
             try
             {
-                await _NavigationService.Navigate(new ActiveSessionViewModel { SessionId = session.SessionId });
+                await __navigationService.Navigate(new ActiveSessionViewModel { SessionId = session.SessionId });
                 await session.CloseSession();
                 _logger.LogDebug("[Recreate] Session '{SessionId}' closed.", sessionId);
 
@@ -69,7 +69,7 @@ public partial class SessionManager : ISessionManager
             }
             catch
             {
-                await _NavigationService.Close(session as MvxViewModel);
+                await __navigationService.Close(session as MvxViewModel);
                 _Messenger.Publish(new SessionManagerSessionClosedMessage(this, session.SessionId, session.Group?.Id, ""), false);
             }
         }
@@ -80,7 +80,7 @@ public partial class SessionManager : ISessionManager
         }
 
         session.IsReconnecting = false;
-        await _AppStateManager.RestoreAppState(scope);
+        await _appWaitStateManager.RestoreAppState(scope);
 
         // Bubble up error after the restore app
         if (closeSessionException != null)

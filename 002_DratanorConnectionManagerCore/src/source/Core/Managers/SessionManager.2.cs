@@ -50,10 +50,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
             using (var appState = await AppWaitState.CreateWaitState(AppState.SessionOpenInProgress))
             {
                 // Close all active sessions
-                var sessions = _activeSessions.Values.ToList();
+                var sessions = _sessions.Values.ToList();
                 foreach (var session in sessions)
                 {
-                    if (_activeSessions.TryRemove(session.SessionId, out _))
+                    if (_sessions.TryRemove(session.SessionId, out _))
                     {
                         // Close the session
                         await CloseSessionAsync(session);
@@ -96,7 +96,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     LocalizationKeys.Label_Cancel, null, null, NotifyDialogIcon.None, null, null);
                 request.Tag = context.Group?.Id;
 
-                var res = await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(request).ConfigureAwait(false);
+                var res = await __navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(request).ConfigureAwait(false);
             }
             catch (OperationCanceledException oce)
             {
@@ -108,11 +108,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 // Stop pending tasks.
                 List<ISessionViewModel> GRoupSession=new List<ISessionViewModel>();
-                foreach (var value in _activeSessions.Values.ToList())
+                foreach (var value in _sessions.Values.ToList())
                 {
                     if (value.Group?.Id == bulkOpenContext.Group.Id)
                     {
-                        if (_activeSessions.TryRemove(value.SessionId, out _))
+                        if (_sessions.TryRemove(value.SessionId, out _))
                         {
                             GRoupSession.Add(value);
                         }

@@ -257,14 +257,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 using (SecretLogger.BeginScope(("CorrelationId", context.OperationId)))
                 {
-                    logger.LogTrace(
+                    _logger.LogTrace(
                         MessageCode.SecretSessionRequestRemoteLauncher.ToEventId(),
                         "[{CorrelationId}][{SecretName}] waiting to start remote launcher"
                     );
 
                     await remoteLauncherLock.WaitAsync().ConfigureAwait(false);
 
-                    logger.LogTrace(
+                    _logger.LogTrace(
                         MessageCode.SecretSessionRemoteLauncherRequested.ToEventId(),
                        "[{CorrelationId}][{SecretName}] remote launcher could start"
                     );
@@ -291,13 +291,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
         #region Launch logic
         private async Task<ISecretSession> CreateSessionCore(SecretServerSecret inSecret, SecretLauncher inLauncher, string inTabTag, int? inProxySiteId)
         {
-            logger.LogTrace(
+            _logger.LogTrace(
                 MessageCode.SessionManagerCreateSessionTraceWrapper,
                 inSecret.GetSourceType(),
                 inSecret.Metadata,
                 inSecret.BulkOpenContext.Id);
 
-            logger.LogTrace(MessageCode.SessionManagerCreatePrepareSessionData,
+            _logger.LogTrace(MessageCode.SessionManagerCreatePrepareSessionData,
                 inSecret.BulkOpenContext.Id,
                 inSecret.GetSourceType(),
                 inSecret.Metadata);
@@ -310,7 +310,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             if (inLauncher == null)
             {
-                logger.LogTrace(MessageCode.SessionManagerGetAvaiableLauncher,
+                _logger.LogTrace(MessageCode.SessionManagerGetAvaiableLauncher,
                     inSecret.BulkOpenContext.Id,
                     inSecret.GetSourceType(),
                     inSecret.Metadata);
@@ -318,7 +318,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             else
             {
-                logger.LogTrace(MessageCode.SessionManagerUseSecretLauncher,
+                _logger.LogTrace(MessageCode.SessionManagerUseSecretLauncher,
                     inSecret.BulkOpenContext.Id,
                     inSecret.GetSourceType(),
                     inSecret.Metadata);
@@ -326,14 +326,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
 
             session.Launcher = inLauncher ?? inSecret.DefaultLauncher;
-            logger.LogTrace(MessageCode.SessionTypeActionSelected,
+            _logger.LogTrace(MessageCode.SessionTypeActionSelected,
                 inSecret.BulkOpenContext.Id,
                 inSecret.GetSourceType(),
                 inSecret.Metadata,
                 session.Launcher.Type,
                 session.Launcher.LaunchAction);
 
-            logger.LogTrace(MessageCode.SessionManagerLaunchSession,
+            _logger.LogTrace(MessageCode.SessionManagerLaunchSession,
                 inSecret.BulkOpenContext.Id,
                 inSecret.GetSourceType(),
                 inSecret.Metadata,
@@ -349,24 +349,24 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 throw new LauncherCanceledException();
             }
 
-            logger.LogTrace(MessageCode.SessionManagerSetSessionStates,
+            _logger.LogTrace(MessageCode.SessionManagerSetSessionStates,
                 inSecret.BulkOpenContext.Id,
                 inSecret.GetSourceType(),
                 inSecret.Metadata);
 
-            logger.LogTrace(MessageCode.SessionManagerSetSessionStates,
+            _logger.LogTrace(MessageCode.SessionManagerSetSessionStates,
                 inSecret.BulkOpenContext.Id,
                 inSecret.GetSourceType(),
                 inSecret.Metadata);
             SetSessionState(session);
 
-            logger.LogTrace(MessageCode.SessionManagerReloadSecretLaunchers,
+            _logger.LogTrace(MessageCode.SessionManagerReloadSecretLaunchers,
                 inSecret.BulkOpenContext.Id,
                 inSecret.GetSourceType(),
                 inSecret.Metadata);
             _ = ReloadLaunchersInternalAsync(session);
 
-            logger.LogTrace(MessageCode.SessionManagerSessionCreationCompleted,
+            _logger.LogTrace(MessageCode.SessionManagerSessionCreationCompleted,
                 inSecret.BulkOpenContext.Id,
                 inSecret.GetSourceType(),
                 inSecret.Metadata);
@@ -380,7 +380,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         /// </summary>
         private bool IsManageableLinuxOnMacSessionViewModel(ISessionViewModel sessionViewModel)
         {
-            return appSettings.IsMacApp && sessionViewModel is ISecretSessionViewModel secretSessionViewModel && secretSessionViewModel.SecretSession?.Launcher?.IsSessionConnector == true;
+            return _appSettings.IsMacApp && sessionViewModel is ISecretSessionViewModel secretSessionViewModel && secretSessionViewModel.SecretSession?.Launcher?.IsSessionConnector == true;
         }
 
         private bool IsManageableSessionViewModel(ISessionViewModel sessionViewModel)

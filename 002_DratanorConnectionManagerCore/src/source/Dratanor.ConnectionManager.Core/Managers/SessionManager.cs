@@ -44,7 +44,7 @@ public partial class SessionManager : ISessionManager
         
         if (secretRepositoryEntity.IsBulkOpen)
         {
-            var accessSecretData = await _secretServerService.AccessSecret(requestSecret).ConfigureAwait(false);
+            var accessSecretData = await _secretServerSecretManager.AccessSecret(requestSecret).ConfigureAwait(false);
 
             if (accessSecretData.AccessSecretError != AccessSecretError.None)
             { throw new SecretAccessDeniedException(); }
@@ -54,7 +54,7 @@ public partial class SessionManager : ISessionManager
         
         if (!bulkOpenContinue) 
         {
-            requestSecret = await _secretServerService.AccessSecretWizard(requestSecret, false).ConfigureAwait(false);
+            requestSecret = await _secretServerSecretManager.AccessSecretWizard(requestSecret, false).ConfigureAwait(false);
         }
 
         var session = await StartSession(localSecret, requestSecret, true).ConfigureAwait(false);
@@ -65,7 +65,7 @@ public partial class SessionManager : ISessionManager
     
     public async Task CloseActiveSession(ISessionViewModel viewModel)
     {
-        await _navigationService.Close(viewModel as MvxViewModel);
+        await __navigationService.Close(viewModel as MvxViewModel);
 
         try
         {
@@ -102,13 +102,13 @@ public partial class SessionManager : ISessionManager
         {
             await _activeProtocolSemaphore.WaitAsync().ConfigureAwait(false);
 
-            if (_sessionViewModels.TryGetValue(sessionId, out var viewModel))
+            if (_sessions.TryGetValue(sessionId, out var viewModel))
             {
-                await _navigationService.Navigate(new ActiveSessionViewModel { SessionId = viewModel.SessionId })
+                await __navigationService.Navigate(new ActiveSessionViewModel { SessionId = viewModel.SessionId })
                     .ConfigureAwait(false);
             }
 
-            return await _navigationService.Navigate<TParameter, TResult>(typeof(TViewModel), parameter)
+            return await __navigationService.Navigate<TParameter, TResult>(typeof(TViewModel), parameter)
                 .ConfigureAwait(false);
         }
         finally

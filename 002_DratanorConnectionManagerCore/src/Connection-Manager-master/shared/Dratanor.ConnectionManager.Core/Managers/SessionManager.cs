@@ -41,7 +41,7 @@ public partial class SessionManager : ISessionManager
             await semaphore.WaitAsync();
             try
             {
-                await navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
+                await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
                     new NotificationRequest(Localization.Launcher_Without_Available_Module, secret.Name, null, null, Localization.Notify_Dialog_Action));
             }
             finally
@@ -66,7 +66,7 @@ public partial class SessionManager : ISessionManager
                 await semaphore.WaitAsync();
                 try
                 {
-                    await navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
+                    await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
                         new NotificationRequest(Localization.Field_Prompt_Warning, secret.Name, null, null, Localization.Notify_Dialog_Action));
                 }
                 finally
@@ -156,7 +156,7 @@ public partial class SessionManager : ISessionManager
     {
         if (allSessions.TryGetValue(sessionId, out var sessionViewModel))
         {
-            await navigationService.Navigate(new ActiveSessionViewModel()
+            await _navigationService.Navigate(new ActiveSessionViewModel()
             {
                 SessionId = sessionViewModel.SessionId
             });

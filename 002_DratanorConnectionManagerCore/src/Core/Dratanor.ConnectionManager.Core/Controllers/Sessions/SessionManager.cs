@@ -49,7 +49,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             if (secret.IsBulkOpen)
             {
-                var secretData = await _secretServerManager.AccessSecret(secretServerSecret).ConfigureAwait(false);
+                var secretData = await _secretServerSecretManager.AccessSecret(secretServerSecret).ConfigureAwait(false);
                 if (secretData.AccessSecretError != AccessSecretError.None)
                 {
                     throw new SecretAccessDeniedException();
@@ -57,7 +57,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             else
             {
-                secretServerSecret = await _secretServerManager.AccessSecretWizard(secretServerSecret, true).ConfigureAwait(false);
+                secretServerSecret = await _secretServerSecretManager.AccessSecretWizard(secretServerSecret, true).ConfigureAwait(false);
             }
 
             var session = await CreateSecretSessionAsync((LocalSecret)secret, secretServerSecret, false).ConfigureAwait(false);

@@ -28,25 +28,25 @@ public partial class SessionManager : ISessionManager
 		await _semaphoreSlim.WaitAsync();
 		try
 		{
-			if (_activeSessions.TryRemove(secretId, out var sessionViewModel))
+			if (_sessions.TryRemove(secretId, out var sessionViewModel))
 			{
 				Secret secret = sessionViewModel.Secret;
 				if (activateManager)
 				{
-					await _navigationService.Navigate(new ActiveSessionViewModel
+					await __navigationService.Navigate(new ActiveSessionViewModel
 					{
 						SessionId = secretId
 					});
 					if (reason.Reason == EndSecretServerSessionMessage.EndSecretServerSessionReason.CheckOutExpired)
 					{
-						SecretData secretData = await _secretServerSecretAccessor.AccessSecret(secret as SecretServerSecret);
+						SecretData secretData = await _secretServerSecretManager.AccessSecret(secret as SecretServerSecret);
 						if (secretData.AccessSecretError == AccessSecretError.None)
 						{
-							_activeSessions[secretId] = sessionViewModel;
+							_sessions[secretId] = sessionViewModel;
 							return;
 						}
 						await sessionViewModel.PauseSession();
-						BoolDialogResponse boolDialogResponse = await _navigationService.Navigate<CheckOutDialogViewModel, string, BoolDialogResponse>("");
+						BoolDialogResponse boolDialogResponse = await __navigationService.Navigate<CheckOutDialogViewModel, string, BoolDialogResponse>("");
 						if (boolDialogResponse?.Response == true)
 						{
 							try
@@ -56,12 +56,12 @@ public partial class SessionManager : ISessionManager
 									var accessSecretError = secretData.AccessSecretError;
 									do
 									{
-										secretData = await _secretServerSecretAccessor.UnlockSecret(secret as SecretServerSecret, secretData.AccessSecretError);
+										secretData = await _secretServerSecretManager.UnlockSecret(secret as SecretServerSecret, secretData.AccessSecretError);
 									}
 									while (secretData.IsWaitingForCheckOut() && accessSecretError == AccessSecretError.RPCFailed);
 									if (secretData.AccessSecretError == AccessSecretError.None)
 									{
-										_activeSessions[secretId] = sessionViewModel;
+										_sessions[secretId] = sessionViewModel;
 										await sessionViewModel.ResumeSession();
 										return;
 									}
@@ -78,9 +78,9 @@ public partial class SessionManager : ISessionManager
 							}
 						}
 						await sessionViewModel.CloseSession();
-						await _secretServerService.CloseSession(secretSession);
+						await _secretServerSecretManager.CloseSession(secretSession);
 						_messenger.Publish(new SessionManagerSessionClosedMessage(this, secretId, sessionViewModel.Group?.Id, ((SecretRepositoryEntity)secret).Id));
-						await _navigationService.Close(sessionViewModel as MvxViewModel);
+						await __navigationService.Close(sessionViewModel as MvxViewModel);
 						secretData = null;
 					}
 					else
@@ -98,7 +98,7 @@ public partial class SessionManager : ISessionManager
 								message = text2;
 								text2 = null;
 							}
-							task = _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(text, message, null, null, "OK", null, null, NotifyDialogIcon.Error, null, null)
+							task = __navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(text, message, null, null, "OK", null, null, NotifyDialogIcon.Error, null, null)
 							{
 								Tag = secretId,
 								Link = reason.ErrorLink,
@@ -106,10 +106,10 @@ public partial class SessionManager : ISessionManager
 								Message = text2
 							});
 						}
-						await _secretServerService.CloseSession(secretSession);
+						await _secretServerSecretManager.CloseSession(secretSession);
 						_messenger.Publish(new SessionManagerSessionClosedMessage(this, secretId, sessionViewModel.Group?.Id, ((SecretRepositoryEntity)secret).Id));
 						NotificationResponse notificationResponse = ((task == null) ? null : ((await task)));
-						await _navigationService.Close(sessionViewModel as MvxViewModel);
+						await __navigationService.Close(sessionViewModel as MvxViewModel);
 						task = null;
 					}
 				}
@@ -125,7 +125,7 @@ public partial class SessionManager : ISessionManager
 
 	public async void SecretServerSessionHost_SessionEndedEvent(object sender, EndSecretServerSessionMessage reason)
 	{
-		foreach (ISessionViewModel item in new List<ISessionViewModel>(_activeSessions.Values))
+		foreach (ISessionViewModel item in new List<ISessionViewModel>(_sessions.Values))
 		{
 			if (item.SecretSessionHost == sender)
 			{
