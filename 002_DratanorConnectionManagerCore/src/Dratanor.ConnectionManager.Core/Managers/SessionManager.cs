@@ -88,10 +88,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _configurationManager = configurationManager;
             _browserManager = browserManager;
             _logger = logProvider.CreateLogger<SessionManager>();
-            _secretServerMessageToken = messenger.SubscribeOnMainThread<EndSecretServerSessionMessage>(OnEndSecretServerSession);
-            _secretServerWarningMessageToken = messenger.SubscribeOnMainThread<WarningSecretServerSessionMessage>(OnWarningSecretServerSession);
-            _secretServerInactivityMessageToken = messenger.SubscribeOnMainThread<InactivitySecretServerSessionMessage>(OnInactivitySecretServerSession);
-            _repositoryLockedMessageToken = messenger.SubscribeOnMainThread<RepositoryLockedMessage>(OnRepositoryLocked);
+            _secretServerMessageToken = messenger.SubscribeOnMainThread<EndSecretServerSessionMessage>(OnEndSessionMessage);
+            _secretServerWarningMessageToken = messenger.SubscribeOnMainThread<WarningSecretServerSessionMessage>(OnWarningSessionMessage);
+            _secretServerInactivityMessageToken = messenger.SubscribeOnMainThread<InactivitySecretServerSessionMessage>(OnInactivitySessionMessage);
+            _repositoryLockedMessageToken = messenger.SubscribeOnMainThread<RepositoryLockedMessage>(OnRepositoryLock);
             _repositoryDeletedMessageToken = messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(OnRepositoryDeleted);
             _localStorageUnloadedMessageToken = messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>(OnLocalStorageUnloaded);
         }

@@ -150,7 +150,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         #region Event handlers
         private async void OnRepositoryLock(RepositoryLockedMessage inMessage)
         {
-            await endeavoursor.WaitAsync();
+            await _sessionLock.WaitAsync();
             LogInfo(
                 MessageCode.SessionManagerCloseAllConnectionsAfterRepositoryLockedMessageReceived,                
                 inMessage.RepositoryId);
@@ -174,13 +174,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             finally
             {
-                endeavoursor.Release();
+                _sessionLock.Release();
             }
         }
 
         private async void OnRepositoryDeleted(RepositoryDeletedMessage inMessage)
         {
-            await endeavoursor.WaitAsync();
+            await _sessionLock.WaitAsync();
             LogInfo(
                 MessageCode.SessionManagerCloseAllConnectionsAfterDeletedRepositoryMessageReceived,                
                 inMessage.RepositoryId);
@@ -207,13 +207,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             finally
             {
-                endeavoursor.Release();
+                _sessionLock.Release();
             }
         }
 
         private async void OnLocalStorageUnloaded(LocalStorageUnloadedMessage inMessage)
         {
-            await endeavoursor.WaitAsync();
+            await _sessionLock.WaitAsync();
             LogInfo(MessageCode.SessionManagerCloseAllConnectionsAfterDatabaseUnloadedMessageReceived);            
             try
             {
@@ -232,7 +232,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             finally
             {
-                endeavoursor.Release();
+                _sessionLock.Release();
             }
         }
         #endregion Event handlers
