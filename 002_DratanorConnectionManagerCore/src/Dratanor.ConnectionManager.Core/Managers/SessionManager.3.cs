@@ -31,7 +31,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 if (_sessions.TryGetValue(message.Session.SessionId, out var session))
                 {
                     launchInProgress = await _appWaitStateManager.ActivateAppWaitState();
-                    await __navigationService.Navigate(
+                    await _navigationService.Navigate(
                         new ActiveSessionViewModel { SessionId = session.SessionId });
                     
                     // Show inactivity dialog and wait for user's response
@@ -40,7 +40,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                         InactivityMinutes = message.InactivityMinutes,
                         UserActionTimeoutMinutes = message.UserActionTimeoutMinutes
                     };
-                    var keepAliveResponse = await __navigationService.Navigate<SessionInactivityDialogViewModel, 
+                    var keepAliveResponse = await _navigationService.Navigate<SessionInactivityDialogViewModel, 
                         SessionInactivityDialogRequest, BoolDialogResponse>(inactivityDialogRequest);
 
                     bool? keepAlive = keepAliveResponse?.Response;
@@ -54,7 +54,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                         await _SecretSessionService.CloseSession(message.Session);
                         
                         await _appWaitStateManager.DeactivateAppWaitState(launchInProgress);
-                        await __navigationService.Close(session as MvxViewModel);
+                        await _navigationService.Close(session as MvxViewModel);
 
                         _MessageService.Publish(new SessionManagerSessionClosedMessage(
                             this,

@@ -30,7 +30,7 @@ public partial class SessionManager : ISessionManager
         {
             try
             {
-                await __navigationService.Navigate(new ActiveSessionViewModel { SessionId = session.SessionId });
+                await _navigationService.Navigate(new ActiveSessionViewModel { SessionId = session.SessionId });
                 await session.CloseSession();
                 _logger.LogDebug("[Recreate] Session '{SessionId}' closed.", sessionId);
 
@@ -69,7 +69,7 @@ public partial class SessionManager : ISessionManager
             }
             catch
             {
-                await __navigationService.Close(session as MvxViewModel);
+                await _navigationService.Close(session as MvxViewModel);
                 _Messenger.Publish(new SessionManagerSessionClosedMessage(this, session.SessionId, session.Group?.Id, ""), false);
             }
         }

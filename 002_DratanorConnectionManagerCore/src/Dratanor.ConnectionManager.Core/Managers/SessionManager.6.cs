@@ -48,10 +48,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     ss = await this._appStateManager.ActivateAppWaitState();
 
                     ////bring the session to the front
-                    await this.__navigationService.Navigate(new ActiveSessionViewModel { SessionId = vm.SessionId });
+                    await this._navigationService.Navigate(new ActiveSessionViewModel { SessionId = vm.SessionId });
 
                     ////tell the user that the session is about to expire
-                    await this.__navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest("ss.session-expiry-title", message.Message, null, null, "ok") { Tag = message.Session.SessionId });
+                    await this._navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest("ss.session-expiry-title", message.Message, null, null, "ok") { Tag = message.Session.SessionId });
                 }
             }
             finally

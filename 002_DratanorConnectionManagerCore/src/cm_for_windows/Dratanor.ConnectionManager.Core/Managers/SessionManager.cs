@@ -23,7 +23,7 @@ public partial class SessionManager : ISessionManager
                 var viewModelRequest = new MvxViewModelInstanceRequest(typeof(StartSessionViewModel));
                 loadingViewModel = _viewModelLoader.LoadViewModel(viewModelRequest, null, null) as StartSessionViewModel;
 
-                await __navigationService.Navigate(loadingViewModel, new StartSessionRequest(secret, password, secret?.BulkOpenContext?.Group)).ConfigureAwait(false);
+                await _navigationService.Navigate(loadingViewModel, new StartSessionRequest(secret, password, secret?.BulkOpenContext?.Group)).ConfigureAwait(false);
 
                 await OpenKeyStrokeMenu(secret);
 
@@ -38,16 +38,16 @@ public partial class SessionManager : ISessionManager
 
                 if (!wasViewOpened && loadingViewModel != null)
                 {
-                    await __navigationService.Close(loadingViewModel);
+                    await _navigationService.Close(loadingViewModel);
                 }
                 else if(wasViewOpened && loadingViewModel != null && IsSessionToolActive(password))
                 {
-                    await __navigationService.Close(loadingViewModel);
+                    await _navigationService.Close(loadingViewModel);
                 }
             }
             catch (LocalStorage.Exceptions.EntityNotFoundException)
             {
-                await __navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(
+                await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(
                     Globalization.Texts.CouldNotFindSecret,
                     null,
                     null,
@@ -58,7 +58,7 @@ public partial class SessionManager : ISessionManager
             }
             catch (SecretServerEntityNotFoundException)
             {
-                await __navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(
+                await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(
                     Globalization.Texts.FailedToFindSecretInTheVaultAreYouSureTheSecretHasNotBeenDeleted,
                     null,
                     null,
@@ -78,7 +78,7 @@ public partial class SessionManager : ISessionManager
                     LinkText = ex.LinkText,
                 };
 
-                await __navigationService.Navigate<ErrorSmartDialogViewModel, ErrorSmartDialogRequest>(
+                await _navigationService.Navigate<ErrorSmartDialogViewModel, ErrorSmartDialogRequest>(
                     request).ConfigureAwait(false);
 
                 throw new OperationCanceledException();
@@ -88,7 +88,7 @@ public partial class SessionManager : ISessionManager
         {
             if (loadingViewModel != null)
             {
-                await __navigationService.Close(loadingViewModel);
+                await _navigationService.Close(loadingViewModel);
             }
 
             throw;

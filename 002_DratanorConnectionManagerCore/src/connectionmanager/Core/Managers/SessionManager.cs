@@ -28,7 +28,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			case SecretType.Rdp:  {
 				var rdpViewModel = _viewModelLoader.LoadViewModel(new MvxViewModelInstanceRequest(typeof(SecretServerRdpSessionViewModel)), null, null) as SecretServerRdpSessionViewModel;
 				var rdpBulkOpenContext = ((Secret)secret).BulkOpenContext;
-				await __navigationService.Navigate(rdpViewModel, new CreateSecretServerRdpSessionRequest(secret, session, session.SessionId, (rdpBulkOpenContext == null) ? null : rdpBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
+				await _navigationService.Navigate(rdpViewModel, new CreateSecretServerRdpSessionRequest(secret, session, session.SessionId, (rdpBulkOpenContext == null) ? null : rdpBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
 				sessionViewModel = rdpViewModel;
 				break;
 			}
@@ -36,7 +36,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			case SecretType.Ssh:  {
 				var sshViewModel = _viewModelLoader.LoadViewModel(new MvxViewModelInstanceRequest(typeof(SecretServerSshSessionViewModel)), null, null) as SecretServerSshSessionViewModel;
 				var sshBulkOpenContext = ((Secret)secret).BulkOpenContext;
-				await __navigationService.Navigate(sshViewModel, new CreateSecretServerSshSessionRequest(secret, session, session.SessionId, (sshBulkOpenContext == null) ? null : sshBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
+				await _navigationService.Navigate(sshViewModel, new CreateSecretServerSshSessionRequest(secret, session, session.SessionId, (sshBulkOpenContext == null) ? null : sshBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
 				sessionViewModel = sshViewModel;
 				break;
 			}
@@ -44,7 +44,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			case SecretType.Web:  {
 				var webViewModel = _viewModelLoader.LoadViewModel(new MvxViewModelInstanceRequest(typeof(SecretServerWebSessionViewModel)), null, null) as SecretServerWebSessionViewModel;
 				var webBulkOpenContext = ((Secret)secret).BulkOpenContext;
-				await __navigationService.Navigate(webViewModel, new CreateSecretServerWebSessionRequest(secret, session, session.SessionId, (webBulkOpenContext == null) ? null : webBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
+				await _navigationService.Navigate(webViewModel, new CreateSecretServerWebSessionRequest(secret, session, session.SessionId, (webBulkOpenContext == null) ? null : webBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
 				sessionViewModel = webViewModel;
 				break;
 			}
@@ -52,7 +52,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			case SecretType.ExternalApp:  {
 				var externalAppViewModel = _viewModelLoader.LoadViewModel(new MvxViewModelInstanceRequest(typeof(SecretServerExternalAppSessionViewModel)), null, null) as SecretServerExternalAppSessionViewModel;
 				var externalAppBulkOpenContext = ((Secret)secret).BulkOpenContext;
-				await __navigationService.Navigate(externalAppViewModel, new CreateSecretServerExternalAppSessionRequest(secret, session, session.SessionId, (externalAppBulkOpenContext == null) ? null : externalAppBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
+				await _navigationService.Navigate(externalAppViewModel, new CreateSecretServerExternalAppSessionRequest(secret, session, session.SessionId, (externalAppBulkOpenContext == null) ? null : externalAppBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);
 				sessionViewModel = externalAppViewModel;
 				break;
 			}

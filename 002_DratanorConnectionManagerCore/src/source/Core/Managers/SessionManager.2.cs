@@ -96,7 +96,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     LocalizationKeys.Label_Cancel, null, null, NotifyDialogIcon.None, null, null);
                 request.Tag = context.Group?.Id;
 
-                var res = await __navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(request).ConfigureAwait(false);
+                var res = await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(request).ConfigureAwait(false);
             }
             catch (OperationCanceledException oce)
             {

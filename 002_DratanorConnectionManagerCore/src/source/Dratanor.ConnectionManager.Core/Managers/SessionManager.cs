@@ -65,7 +65,7 @@ public partial class SessionManager : ISessionManager
     
     public async Task CloseActiveSession(ISessionViewModel viewModel)
     {
-        await __navigationService.Close(viewModel as MvxViewModel);
+        await _navigationService.Close(viewModel as MvxViewModel);
 
         try
         {
@@ -104,11 +104,11 @@ public partial class SessionManager : ISessionManager
 
             if (_sessions.TryGetValue(sessionId, out var viewModel))
             {
-                await __navigationService.Navigate(new ActiveSessionViewModel { SessionId = viewModel.SessionId })
+                await _navigationService.Navigate(new ActiveSessionViewModel { SessionId = viewModel.SessionId })
                     .ConfigureAwait(false);
             }
 
-            return await __navigationService.Navigate<TParameter, TResult>(typeof(TViewModel), parameter)
+            return await _navigationService.Navigate<TParameter, TResult>(typeof(TViewModel), parameter)
                 .ConfigureAwait(false);
         }
         finally

@@ -33,7 +33,7 @@ public partial class SessionManager : ISessionManager
 				Secret secret = sessionViewModel.Secret;
 				if (activateManager)
 				{
-					await __navigationService.Navigate(new ActiveSessionViewModel
+					await _navigationService.Navigate(new ActiveSessionViewModel
 					{
 						SessionId = secretId
 					});
@@ -46,7 +46,7 @@ public partial class SessionManager : ISessionManager
 							return;
 						}
 						await sessionViewModel.PauseSession();
-						BoolDialogResponse boolDialogResponse = await __navigationService.Navigate<CheckOutDialogViewModel, string, BoolDialogResponse>("");
+						BoolDialogResponse boolDialogResponse = await _navigationService.Navigate<CheckOutDialogViewModel, string, BoolDialogResponse>("");
 						if (boolDialogResponse?.Response == true)
 						{
 							try
@@ -80,7 +80,7 @@ public partial class SessionManager : ISessionManager
 						await sessionViewModel.CloseSession();
 						await _secretServerSecretManager.CloseSession(secretSession);
 						_messenger.Publish(new SessionManagerSessionClosedMessage(this, secretId, sessionViewModel.Group?.Id, ((SecretRepositoryEntity)secret).Id));
-						await __navigationService.Close(sessionViewModel as MvxViewModel);
+						await _navigationService.Close(sessionViewModel as MvxViewModel);
 						secretData = null;
 					}
 					else
@@ -98,7 +98,7 @@ public partial class SessionManager : ISessionManager
 								message = text2;
 								text2 = null;
 							}
-							task = __navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(text, message, null, null, "OK", null, null, NotifyDialogIcon.Error, null, null)
+							task = _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(text, message, null, null, "OK", null, null, NotifyDialogIcon.Error, null, null)
 							{
 								Tag = secretId,
 								Link = reason.ErrorLink,
@@ -109,7 +109,7 @@ public partial class SessionManager : ISessionManager
 						await _secretServerSecretManager.CloseSession(secretSession);
 						_messenger.Publish(new SessionManagerSessionClosedMessage(this, secretId, sessionViewModel.Group?.Id, ((SecretRepositoryEntity)secret).Id));
 						NotificationResponse notificationResponse = ((task == null) ? null : ((await task)));
-						await __navigationService.Close(sessionViewModel as MvxViewModel);
+						await _navigationService.Close(sessionViewModel as MvxViewModel);
 						task = null;
 					}
 				}

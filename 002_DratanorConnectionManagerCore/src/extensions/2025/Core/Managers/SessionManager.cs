@@ -78,7 +78,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 				try
 				{
 					await _bulkPromptUserInputSem.WaitAsync();
-					response = await __navigationService.Navigate<LauncherPromptFieldValueDialogViewModel, LauncherPromptFieldValueRequest, LauncherPromptFieldValueResponse>(dialogRequest).ConfigureAwait(continueOnCapturedContext: false);
+					response = await _navigationService.Navigate<LauncherPromptFieldValueDialogViewModel, LauncherPromptFieldValueRequest, LauncherPromptFieldValueResponse>(dialogRequest).ConfigureAwait(continueOnCapturedContext: false);
 				}
 				finally
 				{
@@ -97,7 +97,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			{
 				var msg = new NotificationRequest(title: "GetPromptFieldValueNotSupported", duration: Common.Constants.NotifyDialogDuration.VeryShort);
 				msg.Message = ADC_Messages.GetPromptFieldValueNotSupported;
-				await __navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(msg);
+				await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(msg);
 				throw new OperationCanceledException();
 			}
 		}
