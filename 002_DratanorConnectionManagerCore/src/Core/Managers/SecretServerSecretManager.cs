@@ -21,7 +21,7 @@ internal partial class SecretServerSecretManager : ISecretServerSecretManager
 {
     private async Task<SecretData?> GetDoubleLockSecret(SecretServerSecret secret, SecretRepository? repository)
     {
-        using var scope = _container.OpenScope();
+        using var scope = _iocContainer.OpenScope();
 
         var unlockSecretRequest = new UnlockSecretRequest
                                   {
@@ -52,7 +52,7 @@ internal partial class SecretServerSecretManager : ISecretServerSecretManager
 
     private async Task<SecretData?> GetSecret(SecretServerSecret secret, SecretRepository? repository, bool forceCheckout)
     {
-        using var scope = _container.OpenScope();
+        using var scope = _iocContainer.OpenScope();
 
         var dataProvider = scope.Resolve<ISecretServerDataProvider>();
         await dataProvider.Connect(repository).ConfigureAwait(false);

@@ -26,7 +26,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         /// </summary>
         public async Task<SecretData> UnlockSecretWithBulkData(SecretServerSecret secret, AccessSecretError error, bool showInlineError = false)
         {
-            SecretRepository repository = _repositoryService.GetRepository(secret.SecretRepositoryId);
+            SecretRepository repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
 
             // repository shouldn't be locked before accessing its secrets
             if (repository.IsLocked)
@@ -132,7 +132,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             SecretRepository repository;
             try
             {
-                repository = _repositoryService.GetRepository(repositoryId);
+                repository = _secretRepositoriesProvider.GetRepository(repositoryId);
             }
             catch (EntityNotFoundException)
             {
@@ -145,7 +145,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             if (repository.IsLocked)
             {
                 await _repositoryLockManager.UnlockRepository(repositoryId).ConfigureAwait(false);
-                repository = _repositoryService.GetRepository(repositoryId);
+                repository = _secretRepositoriesProvider.GetRepository(repositoryId);
 
                 // wasn't unlocked
                 if (repository.IsLocked)

@@ -22,7 +22,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 #if CORE_DUPLICATE // built once: connectionmanager/_Core/Managers/SecretServerSecretManager.cs
         public async Task CheckinSecret(SecretServerSecret secret)
         {
-            var repository = _repositoryManager.GetRepository(secret.SecretRepositoryId);
+            var repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
             if (repository.IsLocked)
             {
                 throw new InvalidOperationException(Strings.SecretServerVaultLockedError);
@@ -40,7 +40,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task ChallengeMFASecret(SecretServerSecret secret)
         {
-            var repository = _repositoryManager.GetRepository(secret?.SecretRepositoryId) as SecretServerRepository;
+            var repository = _secretRepositoriesProvider.GetRepository(secret?.SecretRepositoryId) as SecretServerRepository;
             if (repository.IsLocked)
             {
                 throw new InvalidOperationException(Strings.SecretServerVaultLockedError);
@@ -59,7 +59,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task<SecretData> RequestSecretData(SecretServerSecret secret)
         {
-            var repository = _repositoryManager.GetRepository(secret.SecretRepositoryId);
+            var repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
             if (repository.IsLocked)
             {
                 throw new InvalidOperationException(Strings.SecretServerVaultLockedError);

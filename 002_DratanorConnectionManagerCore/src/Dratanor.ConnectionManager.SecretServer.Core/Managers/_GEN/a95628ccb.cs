@@ -16,7 +16,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             throw new global::System.InvalidOperationException(EncryptedStrings.Get(13014));
           }
 
-          using (var scope = _container.OpenScope())
+          using (var scope = _iocContainer.OpenScope())
           {
             var request = new global::Dratanor.ConnectionManager.Core.Dialogs.Interactions.EnterTextRequest()
             {

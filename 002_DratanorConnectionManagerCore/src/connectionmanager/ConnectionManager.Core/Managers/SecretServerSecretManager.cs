@@ -17,7 +17,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 #if CORE_DUPLICATE // built once: connectionmanager/_Core/Managers/SecretServerSecretManager.cs
         public async Task<SecretData> AccessSecret(SecretServerSecret secret)
         {
-            var secretRepository = _repositoryManager.GetRepository(secret?.SecretRepositoryId);
+            var secretRepository = _secretRepositoriesProvider.GetRepository(secret?.SecretRepositoryId);
 
             if (secretRepository.IsLocked)
             {
@@ -27,7 +27,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             SecretData secretData = null;
 
             //We need to scope the resolver here so that we can instantiate singleton/scoped services from IOC
-            using var resolver = _container.OpenScope();
+            using var resolver = _iocContainer.OpenScope();
             {
                 var secretServerClient = resolver.Resolve<ISecretServerDataProvider>();
                 await secretServerClient.Connect(secretRepository);

@@ -59,7 +59,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 					};
 
 					_logger.LogDebug("SecretServerSecretManager:SessionClosedMessageHandler Checkout request exists, no reason to continue checked out status timer. SessionClosedMessage session:{SessionId} error:{AccessSecretError}", message.SessionId, secretData.AccessSecretError);
-					_messenger.Publish<SecretServerMessages.SecretServerSecretCheckoutTimerMessage>(timerMessage);
+					_msgSender.Publish<SecretServerMessages.SecretServerSecretCheckoutTimerMessage>(timerMessage);
 					StopSecretCheckoutLoop();
 				}
 			}
@@ -91,11 +91,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
 							SecretAccessDenied = true
 						};
 						_logger.LogDebug("SecretServerSecretTimerLoop secret:{SecretId} access {AccessSecretError} stopping SSsecret timer", secret.Id, secretData.AccessSecretError);
-						_messenger.Publish(message);
+						_msgSender.Publish(message);
 
 						var endSessionMessage = new SecretServerMessages.EndSecretServerSessionMessage(this, null, message: "Required Secret Server secret checkout was denied.", secret);
 						endSessionMessage.AccessSecretError = secretData.AccessSecretError;
-						_messenger.Publish(endSessionMessage);
+						_msgSender.Publish(endSessionMessage);
 
 						break;
 					}
@@ -126,7 +126,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 						
 						_logger.LogDebug("SecretServerSecretTimerLoop:CheckedOut Timer Tick - SSsecret:{SecretId}, MinutesRemaining:{MinutesRemaining}, checkedOutByAnotherUser:{CheckedOutByAnotherUser}", secret.Id, minutesRemaining, checkedOutByAnotherUser);
 
-						_messenger.Publish(message);
+						_msgSender.Publish(message);
 					}
 
 					await Task.Delay(20000, _checkoutTimerCancellationToken.Token).ConfigureAwait(false);
