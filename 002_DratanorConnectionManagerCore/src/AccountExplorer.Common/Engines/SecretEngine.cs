@@ -22,16 +22,16 @@ using Dratanor.ConnectionManager.ExternalStorage;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.SecretServer.Models.Common;
+// using Dratanor.ConnectionManager.SecretServer.Models.Common; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.ExternalStorage.Models;
 using ErrorProcessingViewModel = Dratanor.ConnectionManager.Core.ViewModels.ErrorProcessing.ErrorProcessingViewModel;
-using Dratanor.ConnectionManager.Core.Common;
+// using Dratanor.ConnectionManager.Core.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.LocalStorage;
 using System.IO;
 
 namespace Dratanor.ConnectionManager.Core.Engines;
 
-internal partial class SecretEngine : ManageableEntityEngine
+internal partial class SecretEngine : LocalRepositoryContentManager
 {
     private readonly IMvxNavigationService _navigationService;
     private readonly IResolverContext _resolverContext;

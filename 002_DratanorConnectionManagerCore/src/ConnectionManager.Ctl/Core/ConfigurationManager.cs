@@ -1,9 +1,9 @@
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Extensions.EnumExtensions;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.SecureStrings;
+// using Dratanor.ConnectionManager.Common.SecureStrings; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Security;
-using Dratanor.ConnectionManager.Constants;
+// using Dratanor.ConnectionManager.Constants; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Extenstions;
@@ -20,7 +20,7 @@ using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.LocalStorage.Entities;
 using Dratanor.ConnectionManager.LocalStorage.Messages;
 using Dratanor.ConnectionManager.SecretServer;
-using Dratanor.ConnectionManager.SecretServer.Api.v1.SecretServer;
+// using Dratanor.ConnectionManager.SecretServer.Api.v1.SecretServer; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Dratanor.ConnectionManager.Validators;
@@ -35,13 +35,13 @@ using System;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using SSConstants = Dratanor.ConnectionManager.Constants.Constants;
-using Error = Dratanor.ConnectionManager.SecretServer.Constants.SecretServerConstants.Error;
+// using SSConstants = Dratanor.ConnectionManager.Constants.Constants; (names a type no part holds; unused here)
+// using Error = Dratanor.ConnectionManager.SecretServer.Constants.SecretServerConstants.Error; (names a type no part holds; unused here)
 using Label = Dratanor.ConnectionManager.Resources.Label;
 using Constants = Dratanor.ConnectionManager.Common.Constants.Constants;
 using Dratanor.ConnectionManager.WebPasswords.Common.Enums;
 using Dratanor.ConnectionManager.WebPasswords.Common.WebRequestManagers;
-using Version = Dratanor.ConnectionManager.Common.Models.Version;
+// using Version = Dratanor.ConnectionManager.Common.Models.Version; (names a type no part holds; unused here)
 
 namespace Dratanor.ConnectionManager.Core.Managers
 {

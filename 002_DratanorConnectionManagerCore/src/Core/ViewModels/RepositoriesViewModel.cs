@@ -26,11 +26,11 @@ using Dratanor.ConnectionManager.Common.Repository;
 using Dratanor.ConnectionManager.Common.Services;
 using Dratanor.ConnectionManager.Common.Services.Base.Impl;
 using Dratanor.ConnectionManager.Common.Services.Impl;
-using Dratanor.ConnectionManager.Core.Common.Helpers;
+// using Dratanor.ConnectionManager.Core.Common.Helpers; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
-using Dratanor.ConnectionManager.Core.ViewModels.WebPasswords;
+// using Dratanor.ConnectionManager.Core.ViewModels.WebPasswords; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.LocalStorage.Exceptions;
 using Dratanor.ConnectionManager.Core.ViewModels.ToolTipTemplates;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
@@ -273,7 +273,7 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
     }
 
     //***************************************************
-    public async Task SetSelectedNode(object? obj, bool forceFolderUpdate)
+    public async Task SelectNode(object? obj, bool forceFolderUpdate)
     {
         SelectedNode = obj as RepositoryEntityViewModel;
 

@@ -14,6 +14,7 @@ using MvvmCross.Navigation;
 
 namespace Dratanor.ConnectionManager.Core.Managers;
 
+#if CORE_SECOND_DECLARATION // second declaration: the interface callers use is connectionmanager/ConnectionManager.Core/Managers/IConfigurationManager.cs (no caller uses these members; CreateNavigation/GetMapper have no implementation)
 public interface IConfigurationManager
 {
 	/// <summary>
@@ -79,6 +80,7 @@ public interface IConfigurationManager
 	/// </summary>
 	public Task SaveUserSettings();
 }
+#endif
 
 internal partial class ConfigurationManager : IConfigurationManager
 {
@@ -86,7 +88,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 	{
 		try
 		{
-			var repository = (SecretServerRepository)_repositoryManager.GetRepository(repositoryId);
+			var repository = (SecretServerRepository)_repositoryProvider.GetRepository(repositoryId);
 			if (!string.IsNullOrWhiteSpace(repository.PlatformUrl))
 			{
 				repository.Url = repository.PlatformUrl;
@@ -100,13 +102,13 @@ internal partial class ConfigurationManager : IConfigurationManager
 			if (response?.Result ?? false)
 			{
 				response.Repository.IsLocked = false;
-				repository = await _secretServerManager.UpdateSecretServerConnectionAndApplySettings(response.Repository);
+				repository = await _connectAssistance.UpdateSecretServerConnectionAndApplySettings(response.Repository);
 
-				using (await AppWaitState.CreateWaitState(_appState))
+				using (await AppWaitState.CreateWaitState(_appWaitStateManager))
 				{
 					await _connectionManager.PublishConnection(repository, response.Connection);
 					var message = new RepositoryConnectionSettingsChangedMessage(this, repository.Id);
-					_messenger.Publish(message, false);
+					_messageNotifications.Publish(message, false);
 				}
 			}
 		}
@@ -119,18 +121,19 @@ internal partial class ConfigurationManager : IConfigurationManager
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "");
-			await _dialogService.ShowErrorMessageToUser(ex.Message);
+			await _errorProcessingManager.ShowErrorMessageToUser(ex.Message);
 		}
 	}
 
 	public async Task UpdateRemoteConnection()
 	{
-		using (await AppWaitState.CreateWaitState(_appState).ConfigureAwait(false))
+		using (await AppWaitState.CreateWaitState(_appWaitStateManager).ConfigureAwait(false))
 		{
 			await ReloadRemoteConnection(false, false);
 		}
 	}
 
+#if CORE_DUPLICATE // built once: Core/Managers/ConfigurationManager.cs (public, as IConfigurationManager declares it)
 	private async Task LoadUserSettings()
 	{
 		if (!await _userSettingsManager.LoadUserSettings(_appConfiguration.AppDataFolder, false).ConfigureAwait(false))
@@ -138,6 +141,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 			_logger.LogWarning("");
 		}
 	}
+#endif
 
 	private async Task<bool> LoginToLocalStorage(bool isStartup)
 	{

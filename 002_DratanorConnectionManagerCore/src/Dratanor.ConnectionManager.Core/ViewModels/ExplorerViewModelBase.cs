@@ -3,10 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using Fluent.Extensions;
+// using Fluent.Extensions; (no part holds this namespace/type)
 using Dratanor.ConnectionManager.Common.Enums;
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.Models;
+// using Dratanor.ConnectionManager.Common.Models.Models; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Providers;
 using Dratanor.ConnectionManager.Common.Providers.AWS.Responses;
 using Dratanor.ConnectionManager.Common.Providers.AzureVaultKeys.Responses;
@@ -22,7 +22,7 @@ using Dratanor.ConnectionManager.Core.ViewModels.Items;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.Enumerations;
 using Dratanor.ConnectionManager.Core.Exceptions;
-using Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Common;
+// using Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.Interactions.DisabledFeature.Models;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Navigation;
@@ -38,7 +38,7 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Microsoft.Extensions.Logging;
-using Group = Dratanor.ConnectionManager.Common.Models.Group;
+// using Group = Dratanor.ConnectionManager.Common.Models.Group; (names a type no part holds; unused here)
 using MvvmCross;
 using Rebex.Security.Certificates;
 using MvvmCross.Navigation.EventArguments;
@@ -53,9 +53,9 @@ using Dratanor.ConnectionManager.Core.Managers.Storage;
 using Dratanor.ConnectionManager.Core.Applications;
 using Dratanor.ConnectionManager.Core.Managers.ApplicationUpdater.Interfaces;
 using Dratanor.ConnectionManager.Core.Providers.Identity.Models;
-using Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM.Client;
+// using Dratanor.ConnectionManager.Core.Providers.Identity.Models.PAM.Client; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.SecretServer.Models;
-using Item = Dratanor.ConnectionManager.SecretServer.Models.Item;
+// using Item = Dratanor.ConnectionManager.SecretServer.Models.Item; (names a type no part holds; unused here)
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text.Json;
@@ -63,7 +63,7 @@ using System.Text.Json.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using Dratanor.ConnectionManager.Common.Utils;
-using Dratanor.ConnectionManager.Core.Managers.Application;
+// using Dratanor.ConnectionManager.Core.Managers.Application; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Managers.Storage.Models;
 using Dratanor.ConnectionManager.Core.Messages.TerminalTab;
 using Dratanor.ConnectionManager.Core.Navigation.Interfaces;
@@ -73,20 +73,20 @@ using Dratanor.ConnectionManager.Core.Utils.ScriptsExporter;
 using Dratanor.ConnectionManager.Core.Utils.ScriptsExporter.Models;
 using Dratanor.ConnectionManager.Core.Utils.SecretDataConverters;
 using Dratanor.ConnectionManager.SecretServer.BaseAPI.Extensions;
-using Utilities.WindowsToolKit.Errors.Constants;
+// using Utilities.WindowsToolKit.Errors.Constants; (no part holds this namespace/type)
 using Dratanor.ConnectionManager.Common.Models.SequencesData;
 using Dratanor.ConnectionManager.Core.Managers.Sequences.Models;
 using Dratanor.ConnectionManager.Core.Providers.Search.Models;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.SecretServer;
+// using Dratanor.ConnectionManager.Common.Models.SecretServer; (no part holds it; a namespace of this name would hide another one the file names)
 using Constants = Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.Core.Interactions.Settings;
+// using Dratanor.ConnectionManager.Core.Interactions.Settings; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Managers.GlobalStateUpdater;
 using Dratanor.ConnectionManager.Core.Managers.PamLastLoginChangedProcessor;
 using Dratanor.ConnectionManager.Core.Providers.Auth;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer.CheckOut;
 using Dratanor.ConnectionManager.SecretServer.Models.SecretServer.Folders;
-using Utilities.ExceptionHandling;
+// using Utilities.ExceptionHandling; (no part holds this namespace/type)
 using Dratanor.ConnectionManager.Core.Constants;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels

@@ -19,9 +19,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     internal partial class SecretServerSecretManager : ISecretServerSecretManager
     {
+#if CORE_DUPLICATE // built once: connectionmanager/_Core/Managers/SecretServerSecretManager.cs
         public async Task CheckinSecret(SecretServerSecret secret)
         {
-            var repository = _repositoryManager.GetRepository(secret.SecretRepositoryId);
+            var repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
             if (repository.IsLocked)
             {
                 throw new InvalidOperationException(Strings.SecretServerVaultLockedError);
@@ -35,10 +36,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             await ssProvider.CheckinSecret(secret.Id).ConfigureAwait(false);
         }
+#endif
 
         public async Task ChallengeMFASecret(SecretServerSecret secret)
         {
-            var repository = _repositoryManager.GetRepository(secret?.SecretRepositoryId) as SecretServerRepository;
+            var repository = _secretRepositoriesProvider.GetRepository(secret?.SecretRepositoryId) as SecretServerRepository;
             if (repository.IsLocked)
             {
                 throw new InvalidOperationException(Strings.SecretServerVaultLockedError);
@@ -57,7 +59,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task<SecretData> RequestSecretData(SecretServerSecret secret)
         {
-            var repository = _repositoryManager.GetRepository(secret.SecretRepositoryId);
+            var repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
             if (repository.IsLocked)
             {
                 throw new InvalidOperationException(Strings.SecretServerVaultLockedError);

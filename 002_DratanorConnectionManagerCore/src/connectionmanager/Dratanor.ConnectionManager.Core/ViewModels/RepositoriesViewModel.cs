@@ -12,14 +12,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.Common.Dialogs.Implementations.Result;
+// using Dratanor.ConnectionManager.Common.Dialogs.Implementations.Result; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Common.Exceptions;
 using Dratanor.ConnectionManager.Common.Interfaces.Providers;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Interfaces.ServiceFactories;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Models.ServiceHostResponseModels;
-using Dratanor.ConnectionManager.Common.Models.WebPasswords;
+// using Dratanor.ConnectionManager.Common.Models.WebPasswords; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Utils;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Helpers;

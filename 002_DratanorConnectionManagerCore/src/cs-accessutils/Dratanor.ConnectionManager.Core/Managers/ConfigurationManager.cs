@@ -17,7 +17,7 @@ using Dratanor.ConnectionManager.LocalStorage.Repositories;
 using Dratanor.ConnectionManager.LocalStorage.Repositories.Interfaces;
 using Dratanor.ConnectionManager.LocalStorage.Utils;
 using Dratanor.ConnectionManager.SecureStrings;
-using Dratanor.ConnectionManager.WebPasswords.Common.Constants;
+// using Dratanor.ConnectionManager.WebPasswords.Common.Constants; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Microsoft.Extensions.Logging;
 using MvvmCross;
 using MvvmCross.Exceptions;
@@ -37,7 +37,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 
         if (startNewConfigurationFlowResponse.Result)
         {
-            using var waitState = await AppWaitState.CreateWaitState(_appWaitStateService);
+            using var waitState = await AppWaitState.CreateWaitState(_appWaitStateManager);
             if (!Directory.Exists(startNewConfigurationFlowResponse.DataFolder))
             {
                 Directory.CreateDirectory(startNewConfigurationFlowResponse.DataFolder);

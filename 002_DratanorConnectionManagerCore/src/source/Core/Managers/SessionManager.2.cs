@@ -13,7 +13,7 @@ using Dratanor.ConnectionManager.Core.ModelMappings;
 using Dratanor.ConnectionManager.Core.Models;
 using Dratanor.ConnectionManager.Core.Services;
 using Dratanor.ConnectionManager.Core.Utils;
-using Dratanor.ConnectionManager.Core.ViewModels.Common;
+// using Dratanor.ConnectionManager.Core.ViewModels.Common; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Enums;
@@ -50,10 +50,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
             using (var appState = await AppWaitState.CreateWaitState(AppState.SessionOpenInProgress))
             {
                 // Close all active sessions
-                var sessions = _activeSessions.Values.ToList();
+                var sessions = _sessions.Values.ToList();
                 foreach (var session in sessions)
                 {
-                    if (_activeSessions.TryRemove(session.SessionId, out _))
+                    if (_sessions.TryRemove(session.SessionId, out _))
                     {
                         // Close the session
                         await CloseSessionAsync(session);
@@ -108,11 +108,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 // Stop pending tasks.
                 List<ISessionViewModel> GRoupSession=new List<ISessionViewModel>();
-                foreach (var value in _activeSessions.Values.ToList())
+                foreach (var value in _sessions.Values.ToList())
                 {
                     if (value.Group?.Id == bulkOpenContext.Group.Id)
                     {
-                        if (_activeSessions.TryRemove(value.SessionId, out _))
+                        if (_sessions.TryRemove(value.SessionId, out _))
                         {
                             GRoupSession.Add(value);
                         }

@@ -28,7 +28,7 @@ public partial class SessionManager : ISessionManager
 		await _semaphoreSlim.WaitAsync();
 		try
 		{
-			if (_activeSessions.TryRemove(secretId, out var sessionViewModel))
+			if (_sessions.TryRemove(secretId, out var sessionViewModel))
 			{
 				Secret secret = sessionViewModel.Secret;
 				if (activateManager)
@@ -39,10 +39,10 @@ public partial class SessionManager : ISessionManager
 					});
 					if (reason.Reason == EndSecretServerSessionMessage.EndSecretServerSessionReason.CheckOutExpired)
 					{
-						SecretData secretData = await _secretServerSecretAccessor.AccessSecret(secret as SecretServerSecret);
+						SecretData secretData = await _secretServerSecretManager.AccessSecret(secret as SecretServerSecret);
 						if (secretData.AccessSecretError == AccessSecretError.None)
 						{
-							_activeSessions[secretId] = sessionViewModel;
+							_sessions[secretId] = sessionViewModel;
 							return;
 						}
 						await sessionViewModel.PauseSession();
@@ -56,12 +56,12 @@ public partial class SessionManager : ISessionManager
 									var accessSecretError = secretData.AccessSecretError;
 									do
 									{
-										secretData = await _secretServerSecretAccessor.UnlockSecret(secret as SecretServerSecret, secretData.AccessSecretError);
+										secretData = await _secretServerSecretManager.UnlockSecret(secret as SecretServerSecret, secretData.AccessSecretError);
 									}
 									while (secretData.IsWaitingForCheckOut() && accessSecretError == AccessSecretError.RPCFailed);
 									if (secretData.AccessSecretError == AccessSecretError.None)
 									{
-										_activeSessions[secretId] = sessionViewModel;
+										_sessions[secretId] = sessionViewModel;
 										await sessionViewModel.ResumeSession();
 										return;
 									}
@@ -78,7 +78,7 @@ public partial class SessionManager : ISessionManager
 							}
 						}
 						await sessionViewModel.CloseSession();
-						await _secretServerService.CloseSession(secretSession);
+						await _secretServerSecretManager.CloseSession(secretSession);
 						_messenger.Publish(new SessionManagerSessionClosedMessage(this, secretId, sessionViewModel.Group?.Id, ((SecretRepositoryEntity)secret).Id));
 						await _navigationService.Close(sessionViewModel as MvxViewModel);
 						secretData = null;
@@ -106,7 +106,7 @@ public partial class SessionManager : ISessionManager
 								Message = text2
 							});
 						}
-						await _secretServerService.CloseSession(secretSession);
+						await _secretServerSecretManager.CloseSession(secretSession);
 						_messenger.Publish(new SessionManagerSessionClosedMessage(this, secretId, sessionViewModel.Group?.Id, ((SecretRepositoryEntity)secret).Id));
 						NotificationResponse notificationResponse = ((task == null) ? null : ((await task)));
 						await _navigationService.Close(sessionViewModel as MvxViewModel);
@@ -125,7 +125,7 @@ public partial class SessionManager : ISessionManager
 
 	public async void SecretServerSessionHost_SessionEndedEvent(object sender, EndSecretServerSessionMessage reason)
 	{
-		foreach (ISessionViewModel item in new List<ISessionViewModel>(_activeSessions.Values))
+		foreach (ISessionViewModel item in new List<ISessionViewModel>(_sessions.Values))
 		{
 			if (item.SecretSessionHost == sender)
 			{

@@ -5,7 +5,7 @@ using Dratanor.ConnectionManager.Core.Converter;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Extensions;
-using Dratanor.ConnectionManager.Core.File;
+// using Dratanor.ConnectionManager.Core.File; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.GroupNodes;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Messages;
@@ -17,12 +17,12 @@ using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Tiles;
 using Dratanor.ConnectionManager.Core.ViewModels.Tabs;
 using Dratanor.ConnectionManager.Core.Extensions;
 using Dratanor.ConnectionManager.LocalStorage;
-using AppVersion = Dratanor.ConnectionManager.Core.Extensions.AppVersion;
+// using AppVersion = Dratanor.ConnectionManager.Core.Extensions.AppVersion; (names a type no part holds; unused here)
 using Dratanor.ConnectionManager.Common.Delegates;
 using Microsoft.Extensions.Logging;
 
 using Dratanor.ConnectionManager.Common.Models;
-using Dratanor.ConnectionManager.Common.Models.Enums;
+// using Dratanor.ConnectionManager.Common.Models.Enums; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Common.Models.PlatformNodes;
 using Dratanor.ConnectionManager.Common.Platforms;
 using Dratanor.ConnectionManager.Common.Services;
@@ -39,26 +39,26 @@ using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Settings;
 using Dratanor.ConnectionManager.SecureStrings;
-using LiteDB;
+// using LiteDB; (not used here; no package of it is referenced)
 using MvvmCross.Core;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Json.Localization;
 using MvvmCross.Plugin.Messenger;
-using Serilog;
-using License = Dratanor.ConnectionManager.Core.Licensing.License;
+// using Serilog; (not used here; no package of it is referenced)
+// using License = Dratanor.ConnectionManager.Core.Licensing.License; (names a type no part holds; unused here)
 using Dratanor.ConnectionManager.Core.Dialogs.Enums;
 using Dratanor.ConnectionManager.WebPasswords.Common.Models;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Status;
-using KeyboardKeys = Dratanor.ConnectionManager.Common.Models.KeyboardKeys;
-using Dratanor.ConnectionManager.Core.Data.Database.Entities.WinAppliesDB;
-using Dratanor.ConnectionManager.Core.Data.Service;
+// using KeyboardKeys = Dratanor.ConnectionManager.Common.Models.KeyboardKeys; (names a type no part holds; unused here)
+// using Dratanor.ConnectionManager.Core.Data.Database.Entities.WinAppliesDB; (no part holds it; a namespace of this name would hide another one or a type the file names)
+// using Dratanor.ConnectionManager.Core.Data.Service; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Interfaces;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation.Actions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels.InfoDialogs;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions.InfoDialogs;
 using Dratanor.ConnectionManager.Core.Models;
 
-using Formats = Dratanor.ConnectionManager.Common.Models.Enums.Formats;
+// using Formats = Dratanor.ConnectionManager.Common.Models.Enums.Formats; (names a type no part holds; unused here)
 using TimeoutException = Dratanor.ConnectionManager.Common.Exceptions.TimeoutException;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels

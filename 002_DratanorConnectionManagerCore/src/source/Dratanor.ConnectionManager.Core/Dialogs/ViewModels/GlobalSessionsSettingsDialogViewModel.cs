@@ -13,7 +13,7 @@ using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
-using Dratanor.ConnectionManager.Core.Host.Base;
+// using Dratanor.ConnectionManager.Core.Host.Base; (no part holds it; a namespace of this name would hide another one or a type the file names)
 using Dratanor.ConnectionManager.Core.Interactions;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
@@ -587,7 +587,7 @@ public class GlobalSessionsSettingsDialogViewModel : DialogWithValidationViewMod
         {
             // Request extension ID
             ConnectionManagerMessage request = new();
-            request.Type = MessageTypes.ExtensionIdRequest;
+            request.Type = MessageTypes.GetExtension;
             await sw.WriteLineAsync(JsonConvert.SerializeObject(request));
             await sw.FlushAsync();
 
@@ -621,7 +621,7 @@ public class GlobalSessionsSettingsDialogViewModel : DialogWithValidationViewMod
         {
             // Send a graceful request to the server to exit
             ConnectionManagerMessage exitRequest = new();
-            exitRequest.Type = MessageTypes.WindowClose;
+            exitRequest.Type = MessageTypes.CloseChannel;
             await sw.WriteLineAsync(JsonConvert.SerializeObject(exitRequest));
             await sw.FlushAsync();
 
