@@ -173,6 +173,9 @@ namespace Rebex.Net
 
         public SshSession Session { get; }
 
+        /// <summary>Timeout of the connection, in milliseconds (0: SSH.NET's default).</summary>
+        public int Timeout { get; set; }
+
         public bool IsConnected => _serverName != null && (_client == null || _client.IsConnected);
 
         public event EventHandler<SshFingerprintEventArgs> FingerprintCheck;
@@ -223,7 +226,12 @@ namespace Rebex.Net
                 methods.Add(keyboard);
             }
 
-            var client = new SshClient(new ConnectionInfo(_serverName, _serverPort, userName, methods.ToArray()));
+            var connectionInfo = new ConnectionInfo(_serverName, _serverPort, userName, methods.ToArray());
+            if (Timeout > 0)
+            {
+                connectionInfo.Timeout = TimeSpan.FromMilliseconds(Timeout);
+            }
+            var client = new SshClient(connectionInfo);
             client.HostKeyReceived += (s, e) =>
             {
                 var args = new SshFingerprintEventArgs(new SshPublicKey(e.HostKeyName, e.KeyLength), new SshFingerprint(e.HostKey));
@@ -282,6 +290,11 @@ namespace Rebex.Net
             _client.AddForwardedPort(port);
             port.Start();
             return new SshTunnel(port);
+        }
+
+        public Task<SshTunnel> StartOutgoingTunnelAsync(string localHostName, int localPort, string targetHostName, int targetPort, object state = null)
+        {
+            return Task.Run(() => StartOutgoingTunnel(localHostName, localPort, targetHostName, targetPort));
         }
 
         public void Disconnect()
