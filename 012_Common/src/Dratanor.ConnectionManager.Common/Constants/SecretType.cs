@@ -15,6 +15,7 @@ namespace Dratanor.ConnectionManager.Common.Constants
         MfaUnlockUrl,
         SecureNote,
         Other,
-        Any
+        Any,
+        OperationSSHCommand
     }
 }
