@@ -12,14 +12,14 @@ namespace A
         private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
         {
             // TextProviderBuilder: namespace, resource root, default and other localization folders
-            [7451] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.Namespace,
-            [7622] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.RootFolderForResources,
+            [7451] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.Namespace,
+            [7622] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.RootFolderForResources,
             [7602] = "en-US",
             [7613] = "de-DE",
             // TextProviderBuilder: files that are not view models
-            [7502] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ValidationMessagesFileName,
-            [7566] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.EnumLocalizationFileName,
-            [7539] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ErrorMessagesFileName,
+            [7502] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ValidationMessagesFileName,
+            [7566] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.EnumLocalizationFileName,
+            [7539] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ErrorMessagesFileName,
             // TextProviderBuilder: type names with a text file
             [18371] = "ViewModel",
             [18402] = "ViewModelBase",

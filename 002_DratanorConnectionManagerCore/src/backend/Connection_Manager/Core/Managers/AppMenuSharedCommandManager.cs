@@ -103,7 +103,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 await _configurationManager.EnableEncryptedMode();
                 UpdateCommandStatus();
             },
-            () => !(_appSettings.GetConfigValue(GeneralConfigKey.Encrypted, false).ToLowerInvariant() == "true" || _appSettings.GetConfigValue(GeneralConfigKey.Encrypted, false).ToLowerInvariant() == "1") && _appSettings.ApplicationMode == ApplicationMode.NonSecure);
+            () => !(_appSettings.GetConfigValue(GeneralConfigKey.Encrypted, false).ToLowerInvariant() == "true" || _appSettings.GetConfigValue(GeneralConfigKey.Encrypted, false).ToLowerInvariant() == "1") && _appSettings.ApplicationMode == ApplicationMode.Insecure);
 
             DisableEncryptedModeCommand = new MvxCommand(async () =>
             {
