@@ -37,8 +37,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 // using SSConstants = Dratanor.ConnectionManager.Constants.Constants; (names a type no part holds; unused here)
 // using Error = Dratanor.ConnectionManager.SecretServer.Constants.SecretServerConstants.Error; (names a type no part holds; unused here)
-using Label = Dratanor.ConnectionManager.Resources.Label;
-using Constants = Dratanor.ConnectionManager.Common.Constants.Constants;
+// using Label = Dratanor.ConnectionManager.Resources.Label; (names a type no part holds; the texts are ConfigurationManager.Label)
+// using Constants = Dratanor.ConnectionManager.Common.Constants.Constants; (names a type no part holds; unused here)
 using Dratanor.ConnectionManager.WebPasswords.Common.Enums;
 using Dratanor.ConnectionManager.WebPasswords.Common.WebRequestManagers;
 // using Version = Dratanor.ConnectionManager.Common.Models.Version; (names a type no part holds; unused here)
@@ -68,14 +68,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
         {
             try
             {
-                SecretRepository currentDatabase = DefaultRepositoryManager.GetRepository(message.RepositoryId);
+                SecretRepository currentDatabase = _repositoryProvider.GetRepository(message.RepositoryId);
 
                 currentDatabase.IsLocked = true;
-                SecretRepository database = DefaultRepositoryManager.UpdateRepository(currentDatabase);
+                SecretRepository database = _repositoryProvider.UpdateRepository(currentDatabase);
 
-                using (var resource = await AppWaitState.CreateWaitState(_applicationViewModel))
+                using (var resource = await AppWaitState.CreateWaitState(_appWaitStateManager))
                 {
-                    _messenger.Publish(new RepositoryLockedMessage(this, message.RepositoryId));
+                    _messageNotifications.Publish(new RepositoryLockedMessage(this, message.RepositoryId));
                 }
 
                 if (!string.IsNullOrWhiteSpace(message.DisconnectReason))
@@ -87,7 +87,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             catch (Exception ex)
             {
                 _logger.LogError(ex, Label.Message_Repository_Disconnect_Failed_Title);
-                await _dialogService.ShowErrorMessageToUser(ex.Message);
+                await _errorProcessingManager.ShowErrorMessageToUser(ex.Message);
             }
         }
 
@@ -98,6 +98,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         /// <summary>
         /// Configures the secret server services.
         /// </summary>
+#if CORE_OTHER_VERSION // nothing calls it; ConfigureWebProxySettingsAsync exists nowhere
         private async Task ConfigureSecretServerServicesAsync()
         {
             using (var resource = await AppWaitState.CreateWaitState(_applicationViewModel).ConfigureAwait(false))
@@ -105,6 +106,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 await ConfigureWebProxySettingsAsync(true, false);
             }
         }
+#endif
         #endregion
     }
 }

@@ -68,7 +68,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 return;
             }
 
-            CurrentConfiguration.ApplicationMode = ApplicationMode.EncryptedMode;
+            _appSettings.ApplicationMode = ApplicationMode.Encrypted;
             await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(
                 isNewStorage ? Resources.EncryptedModeStorageCreated : Resources.EncryptedModeEnabled,
                 null,
@@ -77,6 +77,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 string.Empty)).ConfigureAwait(false);
         }
 
+#if CORE_OTHER_VERSION // nothing calls it; CreateEncryptionTokenAsync and MigrateEncryptedContentAsync (an encryption token apart from the storage password) exist nowhere
         private async Task<bool> ChangeEncryptionTokenAsync(string filePath, bool migrateContent)
         {
             NotificationResponse answer = await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(
@@ -106,6 +107,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             return true;
         }
+#endif
 
         private async Task<bool> CreateSecretServerConnectionAsync()
         {
@@ -120,13 +122,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 if (connectResponse?.Result == true)
                 {
                     ((SecretRepository)connectResponse.Repository).IsLocked = false;
-                    SecretServerRepository repository = await _secretServerService.
+                    SecretServerRepository repository = await _connectAssistance.
                         UpdateSecretServerConnectionAndApplySettings(
                         connectResponse.Repository);
 
-                    await _connectionPublisher.PublishConnection(repository,
+                    await _connectionManager.PublishConnection(repository,
                         connectResponse.Connection);
-                    using (await AppWaitState.CreateWaitState(_syncSemaphore))
+                    using (await AppWaitState.CreateWaitState(_appWaitStateManager))
                     {
                         RepositoryCreatedMessage createdMessage = new((object)this, repository.Id);
                         _messageNotifications.Publish(createdMessage);
@@ -142,7 +144,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             catch (Exception exception)
             {
                 _logger.LogError(exception, Resources.ErrorCreatingSecretServerDatabase);
-                await _errorHandler.ShowErrorMessageToUser(exception.Message);
+                await _errorProcessingManager.ShowErrorMessageToUser(exception.Message);
             }
 
             return connectionCreated;

@@ -144,8 +144,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			_logger = loggerFactory.CreateLogger<ConfigurationManager>();
 				
 
-			_repositoryNotAccessibleMessageToken = messageNotifications.Subscribe<RepositoryDisconnectedMessage>(OnRepositoryDisconnectedCallback);
-			_accessTokenWillExpireToken = messageNotifications.Subscribe<SecretServerAccessTokenWillExpireMessage>(OnAccessTokenWillExpireCallback);
+			_repositoryNotAccessibleMessageToken = messageNotifications.Subscribe<RepositoryDisconnectedMessage>(OnRepositoryDisconnectedMessage);
+			_accessTokenWillExpireToken = messageNotifications.Subscribe<SecretServerAccessTokenWillExpireMessage>(OnAccessTokenWillExpireMessage);
 			_deleteConnectionConfirmedToken = messageNotifications.Subscribe<ConnectionDeletionConfirmedByUserMessage>(OnConnectionDeleteConfirmedCallback);
 
 			_userSettingsProvider = userSettingProvider;
@@ -164,6 +164,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
 		/// </summary>
 		public async Task Start()
 		{
+			await Init();
+#if CORE_OTHER_VERSION // request parameters and repository loggers of another version of the product (SystemRequestParameters, ConnectionRepositoryLogger exist nowhere)
 			
 			// Create generic request parameters
 			_systemRequestParameters = new SystemRequestParameters
@@ -180,13 +182,15 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			// Use service layer logger if in GUI or CLI mode
 			if (_appSettings.ApplicationMode != ApplicationMode.PowerShell)
 				_repositoryLogger.Add(new ConnectionRepositoryLogger(_logger));
+#endif
 		}
 
 		/// <summary>
 		/// Check if configuration is unlocked for connections.
 		/// </summary>
-		public bool IsConfigurationUnlocked => _appSettings.ApplicationMode != ApplicationMode.GUI && _appSettings.ApplicationMode != ApplicationMode.Browser;
+		public bool IsConfigurationUnlocked => _localStorageFacade.IsLocalStorageLoaded;
 
+#if CORE_OTHER_VERSION // written against another version of the product (CLI/PowerShell/browser modes, ClickOnce, TPM/cloud key storage, ESecretServerError, LogMessages): LoadUserSettings is built once from Dratanor.ConnectionManager.Core/Managers/ConfigurationManager.cs, the other members are joined to the parts that hold them in this product in Added/ConfigurationManager.Flow.cs
 		/// <summary>
 		/// Load prefs
 		/// </summary>
@@ -531,6 +535,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 				}
 			}
 		}
+#endif
 
 		/// <summary>
 		/// User settings provider

@@ -35,7 +35,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             await LoadUserSettings().ConfigureAwait(false);
             Mvx.IoCProvider.Resolve<IExternalLauncherManager>().Start();
 
-            if (_appSettings.ApplicationMode == ApplicationMode.Encrypted)
+            if (_appSettings.ApplicationMode != ApplicationMode.Locked)
             {
                 await UnlockConfiguration().ConfigureAwait(false);
             }
@@ -62,18 +62,18 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 {
                     try
                     {
-	                    using (await AppWaitState.CreateWaitState(_messageNotifications))
+	                    using (await AppWaitState.CreateWaitState(_appWaitStateManager))
 	                    {
 							ExportOptions exportOptions = new ExportOptions
 							{
 								ExportPassword = backupResponse.IsExportPasswords
 							};
-							await _backupExportService.Export(backupResponse.BackupFile, null, exportOptions);
+							await _exportImportLocalStorage.Export(backupResponse.BackupFile, (SecretRepositoryEntity)null, exportOptions);
 						}
                     }
                     catch (Exception e)
                     {
-						await _messageDialogHelper.ShowErrorMessageToUser(e.Message);
+						await _errorProcessingManager.ShowErrorMessageToUser(e.Message);
 						_logger.LogError(e, "Unable to make a backup");
                         return;
                     }
@@ -85,7 +85,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     return;
                 }
 
-                await _configurationSerialisationService.SwitchToUnencrypted().ConfigureAwait(false);
+                await _localStorageFacade.SwitchToUnencrypted().ConfigureAwait(false);
                 _appSettings.ApplicationMode = ApplicationMode.Insecure;
                 
                 await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(AppConstants.Texts.APPLICATION_HAS_BEEN_RESTARTED, null, AppConstants.Texts.OK_MESSAGE, null, AppConstants.Texts.OK_BUTTON));

@@ -125,6 +125,7 @@ internal partial class ConfigurationManager : IConfigurationManager
 		}
 	}
 
+#if CORE_OTHER_VERSION // nothing calls it; ReloadRemoteConnection exists nowhere
 	public async Task UpdateRemoteConnection()
 	{
 		using (await AppWaitState.CreateWaitState(_appWaitStateManager).ConfigureAwait(false))
@@ -132,27 +133,26 @@ internal partial class ConfigurationManager : IConfigurationManager
 			await ReloadRemoteConnection(false, false);
 		}
 	}
+#endif
 
-#if CORE_DUPLICATE // built once: Core/Managers/ConfigurationManager.cs (public, as IConfigurationManager declares it)
-	private async Task LoadUserSettings()
+	public async Task LoadUserSettings()
 	{
-		if (!await _userSettingsManager.LoadUserSettings(_appConfiguration.AppDataFolder, false).ConfigureAwait(false))
+		if (!await _localStorageFacade.LoadUserSettings(_appSettings.AppDataFolder, false).ConfigureAwait(false))
 		{
 			_logger.LogWarning("");
 		}
 	}
-#endif
 
 	private async Task<bool> LoginToLocalStorage(bool isStartup)
 	{
 		var loggedIn = false;
-		var request = new LoginLocalStorageDialogRequest { FileName = _appConfiguration.AppDataFolder };
+		var request = new LoginLocalStorageDialogRequest { FileName = _appSettings.AppDataFolder };
 		var response = await _navigationService.Navigate<LoginLocalStorageDialogViewModel, LoginLocalStorageDialogRequest, LoginLocalStorageDialogResponse>(request);
 
 		if (response.Result)
 		{
-			_appConfiguration.ApplicationMode = ApplicationMode.Local;
-			if (_userSettingsManager.DataFormatType == DataFormatType.Legacy)
+			_appSettings.ApplicationMode = ApplicationMode.Encrypted;
+			if (_localStorageFacade.DataFormatType == DataFormatType.Legacy)
 			{
 				await MigrateLocalStorage(false);
 			}

@@ -16,17 +16,17 @@ namespace Dratanor.ConnectionManager.Core.Managers {
             bool isUnlocked = false;
             SecretRepository repository = null;
             try {
-                await Task.Run(() => _connectAssistance.UnlockRepository(repositoryId));
+                await Task.Run(() => UnlockSecretServer(repositoryId)); isUnlocked = true;
             } catch (ConnectionCanceledByUserException) {
             } catch (ConnectionDeletedionConfirmedByUserException) {
             } catch (RequestNetworkErrorException networkException) {
                 string message = Strings.Get(11151) + networkException.Message;
                 _logger.LogError(networkException, message);
-                await _userMessageService.ShowErrorMessageToUser(message);
+                await _errorProcessingManager.ShowErrorMessageToUser(message);
             } catch (Exception exception) {
                 string message = Strings.Get(11151) + exception.Message;
                 _logger.LogError(exception, message);
-                await _userMessageService.ShowErrorMessageToUser(message);
+                await _errorProcessingManager.ShowErrorMessageToUser(message);
             }
             if (isUnlocked) {
                 RepositoryUnlockedMessage unlockedMessage = new RepositoryUnlockedMessage(this, repositoryId);
@@ -42,28 +42,28 @@ namespace Dratanor.ConnectionManager.Core.Managers {
         }
 
         private async Task LoadConfigurationAsync(bool silentMode) {
-            SecretServerRepository[] newRepositories = _newRepositoryFileService.CheckNewRepositoryFile();
-            SecretServerRepository repositoryToCreate = _newRepositoryFileService.GetRepositoryToCreate();
+            SecretServerRepository[] newRepositories = _oneTimeLaunch.CheckNewRepositoryFile();
+            SecretServerRepository repositoryToCreate = _oneTimeLaunch.GetRepositoryToCreate();
             string aesKey = _appSettings.GetConfigValue(GeneralConfigKey.AESKey, false, false);
-            DataFormatType dataFormat = await _localStorage.Load(_appSettings.AppDataFolder).ConfigureAwait(false);
-            if (dataFormat == DataFormatType.Json) {
-                await UnlockConfigurationAsync(silentMode, false).ConfigureAwait(false);
-            } else if (dataFormat == DataFormatType.Binary) {
-                if (_localStorage.IsLocalStorageLoaded) {
-                    _appSettings.ApplicationMode = ApplicationMode.DEV;
+            DataFormatType dataFormat = await _localStorageFacade.Load(_appSettings.AppDataFolder).ConfigureAwait(false);
+            if (dataFormat == DataFormatType.EncryptedJson) {
+                await LoginToLocalStorage(false).ConfigureAwait(false);
+            } else if (dataFormat == DataFormatType.UnencryptedJson) {
+                if (_localStorageFacade.IsLocalStorageLoaded) {
+                    _appSettings.ApplicationMode = ApplicationMode.Insecure;
                 }
-            } else if (await TryUnlockConfigurationAsync(silentMode).ConfigureAwait(false) && aesKey?.ToLowerInvariant() == Strings.Get(4589)) {
-                await ResetEncryptionKeyAsync().ConfigureAwait(false);
+            } else if (dataFormat == DataFormatType.None) {
+                await SelectApplicationMode().ConfigureAwait(false);
             }
             if (IsConfigurationUnlocked) {
-                RefreshRepositories();
+                UpdateIsSavingCredentialsForLocalSecretsAllowed();
                 if (newRepositories != null) {
                     foreach (SecretServerRepository newRepository in newRepositories) {
-                        AddNewRepository(newRepository);
+                        SaveNewSecretServerRepository(newRepository);
                     }
                 }
                 if (repositoryToCreate != null) {
-                    AddNewRepository(repositoryToCreate);
+                    SaveNewSecretServerRepository(repositoryToCreate);
                 }
                 _messageNotifications.Publish(new LocalStorageLoadedMessage(this));
             } else if (!_appSettings.IsAppInLockedMode) {
@@ -71,6 +71,7 @@ namespace Dratanor.ConnectionManager.Core.Managers {
             }
         }
 
+#if CORE_OTHER_VERSION // nothing calls it; CheckLocalStorageFileAsync, PrepareLocalStorageAsync, OpenLocalStorageAsync, CreateLocalStorageAsync exist nowhere (LoadConfigurationAsync opens or creates the storage)
         private async Task InitializeLocalStorageAsync(string folderPath) {
             string filePath = Path.Combine(folderPath, _appSettings.LocalStorageFileName);
             if (File.Exists(filePath)) {
@@ -90,5 +91,6 @@ namespace Dratanor.ConnectionManager.Core.Managers {
                 await PrepareLocalStorageAsync(folderPath).ConfigureAwait(false);
             }
         }
+#endif
     }
 }

@@ -31,6 +31,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _appSettings.TlsValidationBypassStorageFileName
         };
 
+#if CORE_OTHER_VERSION // platform/tenant launch options of another version of the product (IOneTimeLaunchOptionsManager has none of TenantId, PlatformUrl, Credentials …; SecretServerRepository no PlatformId, IsLegacy …): ActivateExternalLauncherConfiguration is built in Added/ConfigurationManager.Flow.cs from GetRepositoryToCreate and SaveNewSecretServerRepository
         private async Task<(bool IsClaimsAdminLegacy, bool HasPassedCustomScript)> GetExternalLauncherConfigurationRetry(string credentials)
         {
             if (!credentials.TryDeserializeJson<UsernamePasswordCredentials>(out var usernameAndPasswordCredentials))
@@ -51,6 +52,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _appSettings.IsPlatformUrlValid = true;
             return (false, false);
         }
+#endif
 
         private void SaveNewSecretServerRepository(Common.Models.SecretServerRepository repository)
         {
@@ -98,6 +100,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
         }
 
+#if CORE_OTHER_VERSION // platform/tenant launch options of another version of the product (IOneTimeLaunchOptionsManager has none of TenantId, PlatformUrl, Credentials …; SecretServerRepository no PlatformId, IsLegacy …): ActivateExternalLauncherConfiguration is built in Added/ConfigurationManager.Flow.cs from GetRepositoryToCreate and SaveNewSecretServerRepository
         /// <inheritdoc />
         public async Task ActivateExternalLauncherConfiguration()
         {
@@ -269,6 +272,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             settings.AgentTemplatesSsUrl = _oneTimeLaunch.AgentTemplatesSsUrl ?? (repo.IsLegacy ? repo.Url : repo.PubDaSSDomain);
             settings.SetAgentTemplatesSsUrlToSystemConfigFile = _oneTimeLaunch.SetAgentTemplatesSsUrlToSystemConfigFile;
         }
+#endif
 
         /// <inheritdoc />
         public async Task DeleteSecretServer(string id)
@@ -286,7 +290,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _logger.LogDebug($"Sending message `RepositoryDeletionStartedMessage` for repository {repository.Name} with id {repository.Id}.");
 
             //before doing anything else mark the repo as deleting
-            await MvxMessenger.PublishCoreMessage(new RepositoryDeletionStartedMessage(this, id));
+            _messageNotifications.Publish(new RepositoryDeletionStartedMessage(this, id));
 
             var validationResult = _validation.Validate(repository);
             if (!validationResult.IsValid)
@@ -297,11 +301,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             try
             {
-                _repositoryProvider.DeleteRepository(repository.Id);
+                _repositoryProvider.DeleteRepository(repository);
 
                 _logger.LogDebug(
                     $"Sending message `RepositoryDeletedMessage` for repository {repository.Name} with id {repository.Id}.");
-                await MvxMessenger.PublishCoreMessage(new RepositoryDeletedMessage(this, id));
+                _messageNotifications.Publish(new Common.Messages.RepositoryDeletedMessage(this, id));
             }
             catch (Exception e)
             {
@@ -325,9 +329,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             var message = new RepositoryUnlockingStartedMessage(this, id);
 
-            MvxMessenger.Publish(message, false);
+            _messageNotifications.Publish(message, false);
 
-            var connection = await _connectionBrokerManager.GetSharedConnection(repository);
+            var connection = await _connectionManager.GetSharedConnection(repository);
         }
 
         private void UpdateIsSavingCredentialsForLocalSecretsAllowed()
@@ -339,6 +343,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _appSettings.IsSavingCredentialsForLocalSecretsAllowed = localValue.All(repo => repo.ConnectionManagerSettings.AllowLocalConnections);
         }
 
+#if CORE_OTHER_VERSION // nothing calls it; ToggleCustomSecretRepositoriesUserAuthenticationByDefault exists nowhere
         private void OnRepositoriesLoaded(Task task)
         {
             if (!_repositoryProvider.GetRepositories(SecretRepositoryType.SecretServer).Any())
@@ -346,5 +351,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 var toggled = ToggleCustomSecretRepositoriesUserAuthenticationByDefault();
             }
         }
+#endif
     }
 }

@@ -42,7 +42,7 @@ internal partial class ConfigurationManager : IConfigurationManager
             {
                 Directory.CreateDirectory(startNewConfigurationFlowResponse.DataFolder);
             }
-            if (string.Equals(startNewConfigurationFlowResponse.DataFolder, _userEnvironmentService.AppDataFolder, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(startNewConfigurationFlowResponse.DataFolder, _appSettings.AppDataFolder, StringComparison.OrdinalIgnoreCase))
             {
                 await ShowChangeDataLocationConfirmation(startNewConfigurationFlowResponse.DataFolder);
             }

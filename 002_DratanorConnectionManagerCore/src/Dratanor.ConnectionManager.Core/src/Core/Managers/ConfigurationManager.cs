@@ -17,6 +17,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     internal partial class ConfigurationManager : IConfigurationManager
     {
+#if CORE_OTHER_VERSION // nothing calls it; written against another version (password safes, _configurationStatesManager, ApplicationMode.Primary, Strings)
         public async Task InitAllSecretServersEncryption()
         {
             ConfigureEventHandlers();
@@ -32,19 +33,20 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new NotificationRequest(Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Body, Strings.Notifications_AllPasswordSafesLoadedSuccessfully_Title));
         }
+#endif
 
         public async Task ConfigureLockedModeAsync()
         {
-            if (_appContext.IsAppInLockedMode)
+            if (_appSettings.IsAppInLockedMode)
             {
                 await UnlockConfiguration();
                 if (!IsConfigurationUnlocked) return;
             }
 
             //Create a first time Secret Server if needed
-            if (!_webPasswordRepositoryManager.GetRepositories(SecretRepositoryType.SecretServer).Any())
+            if (!_repositoryProvider.GetRepositories(SecretRepositoryType.SecretServer).Any())
             {
-                if (!await CreateSecretServer())
+                if (!await CreateSecretServerConnectionAsync())
                 {
                     return;
                 }
@@ -55,11 +57,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 var result = await _navigationService.Navigate<ConfigurationSecretServersDialogViewModel, DummyRequest, ConfigurationSecretServerResponse>(new DummyRequest());
                 if (result?.OpenCreateSecretServerDialog == true)
                 {
-                    await CreateSecretServer();
+                    await CreateSecretServerConnectionAsync();
                 }
                 else if (result?.OpenEditSecretServerDialog == true)
                 {
-                    await EditSecretServer(result.RepositoryId);
+                    await UpdateSecretServerConnection(result.RepositoryId);
                 }
                 else
                 {
@@ -70,7 +72,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task ConfirmUserSettings()
         {
-            if (!_localSettingsManager.AreSettingsLoaded && _appContext.IsAppInLockedMode)
+            if (!_localStorageFacade.AreSettingsLoaded && _appSettings.IsAppInLockedMode)
             {
                 await UnlockConfiguration();
                 if (!IsConfigurationUnlocked) return;
@@ -78,9 +80,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             UserSettings userSettings = null!;
 
-            using (await AppWaitState.CreateWaitState(_waitStateSource))
+            using (await AppWaitState.CreateWaitState(_appWaitStateManager))
             {
-                userSettings = _settingsService.UserSettings;
+                userSettings = _userSettingsProvider.UserSettings;
             }
 
             var request = new GlobalUserSettingsDialogRequest()
@@ -90,6 +92,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             var result = await _navigationService.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(request);
         }
 
+#if CORE_OTHER_VERSION // nothing subscribes it; written against another version (SecretServerUser, DialogResultCode, LocalStorageType): the subscribed handler is ConnectionManager.Ctl/Core/ConfigurationManager.cs OnRepositoryDisconnectedMessage
         private async void ConfigureRepositoryDisconnected(RepositoryDisconnectedMessage message)
         {
             var repositoryId = message.RepositoryId;
@@ -117,5 +120,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
             var (repository, _) = _webPasswordRepositoryManager.FindRepositoryById(SecretRepositoryType.SecretServer, repositoryId, true);
             await EditSecretServer(repository.Identifier);
         }
+#endif
     }
 }
