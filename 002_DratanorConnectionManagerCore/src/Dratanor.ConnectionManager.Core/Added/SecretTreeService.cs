@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Interfaces;
+using Dratanor.ConnectionManager.Common.Interfaces.Repository;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Models.Security;
+using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
+using Dratanor.ConnectionManager.Core.Localization;
+using Dratanor.ConnectionManager.Core.Managers;
+using Dratanor.ConnectionManager.ExternalStorage;
+using Dratanor.ConnectionManager.ExternalStorage.Models;
+using Dratanor.ConnectionManager.LocalStorage;
+using Microsoft.Extensions.Logging;
+using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
+
+namespace Dratanor.ConnectionManager.Core.Services
+{
+    /// <summary>Base of the local repository's content operations (the concrete LocalRepositoryContentManager).</summary>
+    internal abstract class SecretTreeServiceBase : LocalRepositoryContentManager
+    {
+        protected SecretTreeServiceBase(ISecretRepositoriesProvider secretRepositoriesProvider) : base(secretRepositoriesProvider)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The local repository's content operations, registered as ILocalRepositoryContentManager: each change asks the
+    /// user in its dialog, then goes to the repository adapter of the local storage.
+    /// </summary>
+    internal partial class SecretTreeService
+    {
+        private readonly IUserSettingsProvider _settingsProvider;
+        private readonly IMvxNavigationService _navigationService;
+        private readonly IExternalStorageProvider _externalStorageFactory;
+        private readonly IExportImportLocalStorage _importService;
+        private readonly IMvxMessenger _messenger;
+        private readonly IErrorProcessingManager _dialogService;
+        private readonly ILocalization _errorMessageProvider;
+        private readonly IAppWaitStateManager _appWaitStateManager;
+        private readonly ILogger<SecretTreeService> _logger;
+
+        public SecretTreeService(ISecretRepositoriesProvider repositoriesProvider, IUserSettingsProvider settingsProvider,
+            IMvxNavigationService navigationService, IExternalStorageProvider externalStorageProvider,
+            IExportImportLocalStorage importService, IMvxMessenger messenger, IErrorProcessingManager errorProcessingManager,
+            ILocalization localization, IAppWaitStateManager appWaitStateManager, ILoggerFactory loggerFactory) : base(repositoriesProvider)
+        {
+            _settingsProvider = settingsProvider;
+            _navigationService = navigationService;
+            _externalStorageFactory = externalStorageProvider;
+            _importService = importService;
+            _messenger = messenger;
+            _dialogService = errorProcessingManager;
+            _errorMessageProvider = localization;
+            _appWaitStateManager = appWaitStateManager;
+            _logger = loggerFactory.CreateLogger<SecretTreeService>();
+        }
+
+        public override Task<Secret> CreateSecret(SecretRepository repository, SecretFolder destinationFolder)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override async Task<Secret> CreateSecret(Secret secret)
+        {
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(secret.SecretRepositoryId);
+            var parentFolder = secret.ParentFolderId == null ? null : await adapter.GetFolder(secret.ParentFolderId);
+            var result = await ShowCreateSecretDialogAsync(secret, parentFolder);
+            return await adapter.CreateSecret(result);
+        }
+
+        public override async Task<Secret> DuplicateSecret(Secret secret)
+        {
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(secret.SecretRepositoryId);
+            var parentFolder = secret.ParentFolderId == null ? null : await adapter.GetFolder(secret.ParentFolderId);
+            return await adapter.CopySecret(parentFolder, secret);
+        }
+
+        public override async Task<SecretFolder> CreateFolder(SecretFolder folder)
+        {
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(folder.SecretRepositoryId);
+            var parentFolder = folder.ParentFolderId == null ? null : await adapter.GetFolder(folder.ParentFolderId);
+            var response = await _navigationService.Navigate<CreateFolderDialogViewModel, CreateFolderRequest, FolderDialogResponse>(
+                new CreateFolderRequest { Folder = folder, ParentFolder = parentFolder, TargetPath = parentFolder?.FullPath });
+            if (response?.Result != true)
+            {
+                throw new OperationCanceledException();
+            }
+
+            return await adapter.CreateFolder(response.Folder);
+        }
+
+        public override async Task<SecretFolder> EditFolder(SecretFolder folder)
+        {
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(folder.SecretRepositoryId);
+            var parentFolder = folder.ParentFolderId == null ? null : await adapter.GetFolder(folder.ParentFolderId);
+            var response = await _navigationService.Navigate<EditFolderDialogViewModel, EditFolderRequest, FolderDialogResponse>(
+                new EditFolderRequest { Folder = folder, ParentFolder = parentFolder });
+            if (response?.Result != true)
+            {
+                throw new OperationCanceledException();
+            }
+
+            return await adapter.UpdateFolder(response.Folder);
+        }
+
+        public override async Task<List<SecretRepositoryEntity>> EditItems(List<SecretRepositoryEntity> items)
+        {
+            var result = new List<SecretRepositoryEntity>();
+            foreach (var item in items)
+            {
+                var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(item.SecretRepositoryId);
+                var parentFolder = item.ParentFolderId == null ? null : await adapter.GetFolder(item.ParentFolderId);
+                switch (item)
+                {
+                    case SecretFolder folder:
+                        result.Add(await EditFolder(folder));
+                        break;
+                    case RdpSecret rdpSecret:
+                        var rdpResponse = await _navigationService.Navigate<EditRdpSecretDialogViewModel, RdpSecretRequest, RdpSecretResponse>(
+                            new RdpSecretRequest { Secret = rdpSecret, UserSettings = _settingsProvider.UserSettings, ParentFolder = parentFolder });
+                        if (rdpResponse?.Result != true)
+                        {
+                            throw new OperationCanceledException();
+                        }
+
+                        result.Add(await adapter.UpdateSecret(rdpResponse.Secret));
+                        break;
+                    case SshSecret sshSecret:
+                        var sshResponse = await _navigationService.Navigate<EditSshSecretDialogViewModel, SshSecretRequest, SshSecretResponse>(
+                            new SshSecretRequest { Secret = sshSecret, UserSettings = _settingsProvider.UserSettings, ParentFolder = parentFolder });
+                        if (sshResponse?.Result != true)
+                        {
+                            throw new OperationCanceledException();
+                        }
+
+                        result.Add(await adapter.UpdateSecret(sshResponse.Secret));
+                        break;
+                    default:
+                        throw new NotSupportedException();
+                }
+            }
+
+            return result;
+        }
+
+        public override async Task DeleteItems(IEnumerable<SecretRepositoryEntity> items)
+        {
+            var list = items.ToList();
+            var confirmation = await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
+                new ConfirmationRequest(list.Count > 1 ? "delete_items_message" : list[0] is SecretFolder ? "delete_folder_message" : "delete_secret_message",
+                    list.Count > 1 ? list.Count.ToString() : list[0].Name));
+            if (!(bool)confirmation)
+            {
+                throw new OperationCanceledException();
+            }
+
+            foreach (var group in list.GroupBy(x => x.SecretRepositoryId))
+            {
+                var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(group.Key);
+                await adapter.DeleteItems(group.ToList());
+            }
+        }
+
+        public override async Task<IEnumerable<SecretRepositoryEntity>> MoveItems(SecretFolder destinationFolder, IEnumerable<SecretRepositoryEntity> items)
+        {
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(destinationFolder?.SecretRepositoryId ?? items.First().SecretRepositoryId);
+            return await adapter.MoveItems(destinationFolder, items);
+        }
+
+        public override async Task<IEnumerable<SecretRepositoryEntity>> CopyItems(SecretFolder destinationFolder, IEnumerable<SecretRepositoryEntity> items)
+        {
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(destinationFolder?.SecretRepositoryId ?? items.First().SecretRepositoryId);
+            return await adapter.CopyItems(destinationFolder, items);
+        }
+
+        /// <summary>The nearest folder above the entity whose credentials are its own (not inherited), or null.</summary>
+        public override async Task<SecretFolder> GetParentCredentialsInheritedFrom(SecretRepositoryEntity entity)
+        {
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(entity.SecretRepositoryId);
+            var parentId = entity.ParentFolderId;
+            while (parentId != null)
+            {
+                var folder = await adapter.GetFolder(parentId);
+                if (folder == null)
+                {
+                    return null;
+                }
+
+                if (folder.Credentials != null && folder.Credentials.CredentialsType != CredentialsType.Inherited)
+                {
+                    return folder;
+                }
+
+                parentId = folder.ParentFolderId;
+            }
+
+            return null;
+        }
+
+        public override async Task<Secret> LoadCredentialsToSecret(Secret secret)
+        {
+            if (secret.Credentials is InheritedCredentials inheritedCredentials)
+            {
+                var parentFolder = await GetParentCredentialsInheritedFrom(secret);
+                inheritedCredentials.Credentials = parentFolder?.Credentials;
+                inheritedCredentials.InheritedFullPath = parentFolder?.FullPath;
+            }
+
+            return secret;
+        }
+
+        public override async Task ImportFile(SecretFolder target, ImportFileType type)
+        {
+            switch (type)
+            {
+                case ImportFileType.Csv:
+                    var csvResponse = await _navigationService.Navigate<ImportCsvDialogViewModel, DummyRequest, ImportCsvResponse>(new DummyRequest());
+                    if (csvResponse?.Result == true)
+                    {
+                        await ImportFromStorageAsync(csvResponse.CsvFile, target, _externalStorageFactory.FindReportForImport(csvResponse.CsvFile),
+                            csvResponse.CsvFile.Files.FirstOrDefault(), csvResponse.CsvFile);
+                    }
+
+                    break;
+                case ImportFileType.Rdp:
+                    var rdpResponse = await _navigationService.Navigate<ImportRdpDialogViewModel, DummyRequest, ImportRdpResponse>(new DummyRequest());
+                    if (rdpResponse?.Result == true)
+                    {
+                        await ImportFromStorageAsync(rdpResponse.RdpFiles, target, null, null, null);
+                    }
+
+                    break;
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+
+        /// <summary>Texts of the import report failure (read by offset, as the obfuscated build did).</summary>
+        private static class ResourceStrings
+        {
+            internal static string Get(int offset) => offset == 12648 ? "import_report_failed" : "Writing the import reports failed";
+        }
+    }
+}
