@@ -25,7 +25,20 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public Task UnlockConfiguration() => LoadConfigurationAsync(false);
 
-        public Task EnableEncryptedMode() => EnableEncryptedModeAsync(false, false);
+        /// <summary>
+        /// Encrypts the storage in use: CreateStorageDialogViewModel switches the loaded storage to encrypted (instead of
+        /// creating a new one) in ApplicationMode.TransformToOld; the mode goes back if the user cancels.
+        /// </summary>
+        public async Task EnableEncryptedMode()
+        {
+            var mode = _appSettings.ApplicationMode;
+            _appSettings.ApplicationMode = ApplicationMode.TransformToOld;
+            await EnableEncryptedModeAsync(false, false);
+            if (_appSettings.ApplicationMode == ApplicationMode.TransformToOld)
+            {
+                _appSettings.ApplicationMode = mode;
+            }
+        }
 
         public Task DisableEncryptedMode() => UnlockConfiguration(true);
 
