@@ -77,6 +77,11 @@ namespace Dratanor.ConnectionManager.Core
             {
                 appSettings.AppDataFolder = cmdLineArgs.ChangeLocalStoragePath;
             }
+
+            if (!String.IsNullOrEmpty(cmdLineArgs.AutoReauthenticate))
+            {
+                appSettings.AutoReauthenticate = cmdLineArgs.AutoReauthenticate;
+            }
         }
     }
 }
