@@ -41,13 +41,12 @@ namespace Dratanor.ConnectionManager.Core.Services
         private readonly IMvxMessenger _messenger;
         private readonly IErrorProcessingManager _dialogService;
         private readonly ILocalization _errorMessageProvider;
-        private readonly IAppWaitStateManager _appWaitStateManager;
         private readonly ILogger<SecretTreeService> _logger;
 
         public SecretTreeService(ISecretRepositoriesProvider repositoriesProvider, IUserSettingsProvider settingsProvider,
             IMvxNavigationService navigationService, IExternalStorageProvider externalStorageProvider,
             IExportImportLocalStorage importService, IMvxMessenger messenger, IErrorProcessingManager errorProcessingManager,
-            ILocalization localization, IAppWaitStateManager appWaitStateManager, ILoggerFactory loggerFactory) : base(repositoriesProvider)
+            ILocalization localization, ILoggerFactory loggerFactory) : base(repositoriesProvider)
         {
             _settingsProvider = settingsProvider;
             _navigationService = navigationService;
@@ -56,7 +55,6 @@ namespace Dratanor.ConnectionManager.Core.Services
             _messenger = messenger;
             _dialogService = errorProcessingManager;
             _errorMessageProvider = localization;
-            _appWaitStateManager = appWaitStateManager;
             _logger = loggerFactory.CreateLogger<SecretTreeService>();
         }
 
