@@ -106,41 +106,71 @@ namespace Dratanor.ConnectionManager.Core.Services
             return await adapter.UpdateFolder(response.Folder);
         }
 
+        /// <summary>One item is edited in its own dialog, several of one kind in the bulk dialog of that kind.</summary>
         public override async Task<List<SecretRepositoryEntity>> EditItems(List<SecretRepositoryEntity> items)
         {
             var result = new List<SecretRepositoryEntity>();
-            foreach (var item in items)
+            var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(items.First().SecretRepositoryId);
+            var parentFolder = items.Select(x => x.ParentFolderId).Distinct().Count() == 1 && items[0].ParentFolderId != null
+                ? await adapter.GetFolder(items[0].ParentFolderId)
+                : null;
+            var differentParentFolders = items.Select(x => x.ParentFolderId).Distinct().Count() > 1;
+
+            if (items.All(x => x is SecretFolder))
             {
-                var adapter = await secretRepositoriesProvider.CreateRepositoryAdapter(item.SecretRepositoryId);
-                var parentFolder = item.ParentFolderId == null ? null : await adapter.GetFolder(item.ParentFolderId);
-                switch (item)
+                var folders = items.Cast<SecretFolder>().ToList();
+                var response = folders.Count == 1
+                    ? await _navigationService.Navigate<EditFolderDialogViewModel, EditFolderRequest, FolderDialogResponse>(
+                        new EditFolderRequest { Folder = folders[0], ParentFolder = parentFolder })
+                    : await _navigationService.Navigate<BulkEditFoldersDialogViewModel, EditFolderRequest, FolderDialogResponse>(
+                        new EditFolderRequest { Folders = folders, ParentFolder = parentFolder, DifferentParentFolders = differentParentFolders });
+                if (response?.Result != true)
                 {
-                    case SecretFolder folder:
-                        result.Add(await EditFolder(folder));
-                        break;
-                    case RdpSecret rdpSecret:
-                        var rdpResponse = await _navigationService.Navigate<EditRdpSecretDialogViewModel, RdpSecretRequest, RdpSecretResponse>(
-                            new RdpSecretRequest { Secret = rdpSecret, UserSettings = _settingsProvider.UserSettings, ParentFolder = parentFolder });
-                        if (rdpResponse?.Result != true)
-                        {
-                            throw new OperationCanceledException();
-                        }
-
-                        result.Add(await adapter.UpdateSecret(rdpResponse.Secret));
-                        break;
-                    case SshSecret sshSecret:
-                        var sshResponse = await _navigationService.Navigate<EditSshSecretDialogViewModel, SshSecretRequest, SshSecretResponse>(
-                            new SshSecretRequest { Secret = sshSecret, UserSettings = _settingsProvider.UserSettings, ParentFolder = parentFolder });
-                        if (sshResponse?.Result != true)
-                        {
-                            throw new OperationCanceledException();
-                        }
-
-                        result.Add(await adapter.UpdateSecret(sshResponse.Secret));
-                        break;
-                    default:
-                        throw new NotSupportedException();
+                    throw new OperationCanceledException();
                 }
+
+                foreach (var folder in response.Folders ?? new List<SecretFolder> { response.Folder })
+                {
+                    result.Add(await adapter.UpdateFolder(folder));
+                }
+            }
+            else if (items.All(x => x is RdpSecret))
+            {
+                var secrets = items.Cast<RdpSecret>().ToList();
+                var request = new RdpSecretRequest { Secret = secrets[0], Secrets = secrets, UserSettings = _settingsProvider.UserSettings, ParentFolder = parentFolder, DifferentParentFolders = differentParentFolders };
+                var response = secrets.Count == 1
+                    ? await _navigationService.Navigate<EditRdpSecretDialogViewModel, RdpSecretRequest, RdpSecretResponse>(request)
+                    : await _navigationService.Navigate<BulkEditRdpSecretsDialogViewModel, RdpSecretRequest, RdpSecretResponse>(request);
+                if (response?.Result != true)
+                {
+                    throw new OperationCanceledException();
+                }
+
+                foreach (var secret in secrets.Count == 1 ? new List<RdpSecret> { response.Secret } : response.Secrets)
+                {
+                    result.Add(await adapter.UpdateSecret(secret));
+                }
+            }
+            else if (items.All(x => x is SshSecret))
+            {
+                var secrets = items.Cast<SshSecret>().ToList();
+                var request = new SshSecretRequest { Secret = secrets[0], Secrets = secrets, UserSettings = _settingsProvider.UserSettings, ParentFolder = parentFolder, DifferentParentFolders = differentParentFolders };
+                var response = secrets.Count == 1
+                    ? await _navigationService.Navigate<EditSshSecretDialogViewModel, SshSecretRequest, SshSecretResponse>(request)
+                    : await _navigationService.Navigate<BulkEditSshSecretsDialogViewModel, SshSecretRequest, SshSecretResponse>(request);
+                if (response?.Result != true)
+                {
+                    throw new OperationCanceledException();
+                }
+
+                foreach (var secret in secrets.Count == 1 ? new List<SshSecret> { response.Secret } : response.Secrets)
+                {
+                    result.Add(await adapter.UpdateSecret(secret));
+                }
+            }
+            else
+            {
+                throw new NotSupportedException();
             }
 
             return result;
