@@ -15,6 +15,7 @@ using Dratanor.ConnectionManager.LocalStorage.Services;
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecretServer.Services;
+using Dratanor.ConnectionManager.SecretServer.Constants;
 // using FolderRepository = Dratanor.ConnectionManager.Core.DataAccess.Repositories.FolderRepository; (names a type no part holds; unused here)
 
 namespace Dratanor.ConnectionManager.Core.Managers;
@@ -36,7 +37,7 @@ public partial class SessionManager : ISessionManager
 			};
 			SecretData bulkOpenSecret = await _secretServerSecretManager.AccessSecret(launchFromContextSecret).ConfigureAwait(false);
 
-			while (bulkOpenSecret.AccessSecretError != Constants.AccessSecretError.None)
+			while (bulkOpenSecret.AccessSecretError != AccessSecretError.None)
 			{
 				if (!IsAccessRequestRequired(bulkOpenSecret.AccessSecretError))
 				{
@@ -52,7 +53,7 @@ public partial class SessionManager : ISessionManager
 					bulkRequestLock.Release();
 				}
 
-				if (bulkOpenSecret.AccessSecretError != Constants.AccessSecretError.None && !IsAccessRequestRequired(bulkOpenSecret.AccessSecretError))
+				if (bulkOpenSecret.AccessSecretError != AccessSecretError.None && !IsAccessRequestRequired(bulkOpenSecret.AccessSecretError))
 				{
 					throw new SecretAccessDeniedException();
 				}
@@ -62,17 +63,17 @@ public partial class SessionManager : ISessionManager
 
 		if (secret is ProtocolHandlerLauncherSecret protocolHandlerLauncherSecret)
 		{
-			ISecretSession session = await LoadProtocolHandlerLauncherSession(protocolHandlerLauncherSecret).ConfigureAwait(false);
+			ISecretSession session = await CreateSubSession(protocolHandlerLauncherSecret).ConfigureAwait(false);
 			session.SessionId = sessionId;
 			_logger.LogDebug("Session for Secret Server Secret has been created. Secret Server Session {secretServerSessionId} and Session {sessionId} have been bound.", session.SecretServerSessionId, session.SessionId);
-			ISessionViewModel result = await CreateSessionViewModel(session, secret).ConfigureAwait(false);
+			ISessionViewModel result = await OpenSession(session, secret).ConfigureAwait(false);
 			return result;
 		}
 
-		ISecretSession session2 = await GetSecretServerSession(secret, null, null, null).ConfigureAwait(false);
+		ISecretSession session2 = await StartSecretSession(secret, null, null).ConfigureAwait(false);
 		session2.SessionId = sessionId;
 		_logger.LogDebug("Session for Secret Server Secret has been created. Secret Server Session {secretServerSessionId} and Session {sessionId} have been bound.", session2.SecretServerSessionId, session2.SessionId);
-		ISessionViewModel result2 = await CreateSessionViewModel(session2, secret).ConfigureAwait(false);
+		ISessionViewModel result2 = await OpenSession(session2, secret).ConfigureAwait(false);
 		return result2;
 	}
 }

@@ -17,6 +17,7 @@ namespace Dratanor.ConnectionManager.Core.Localization
         public const string StartPageLastPassImportSuccessMsg = nameof(StartPageLastPassImportSuccessMsg);
         public const string StartPageOneSecretImportSuccessMsg = nameof(StartPageOneSecretImportSuccessMsg);
         public const string StartPageRoboFormImportSuccessMsg = nameof(StartPageRoboFormImportSuccessMsg);
+        public const string TabLabelExternalApp = nameof(TabLabelExternalApp);
         public const string TLSVALIDATION_SELFSIGNED_CERT = nameof(TLSVALIDATION_SELFSIGNED_CERT);
         public const string YesNoDialogAreYouSureYouWantToDeleteFolder = nameof(YesNoDialogAreYouSureYouWantToDeleteFolder);
         public const string YesNoDialogAreYouSureYouWantToDeleteItems = nameof(YesNoDialogAreYouSureYouWantToDeleteItems);

@@ -88,6 +88,19 @@ namespace A
         internal static string c2307e5884d02ae647a8821099679054b(int offset) => Strings[offset];
     }
 
+    /// <summary>The same string table as SessionManager.OpenSession reads it.</summary>
+    internal static class EncryptedStrings
+    {
+        private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
+        {
+            // SessionManager.OpenSession: log texts with the Secret Server session id and the session id
+            [15318] = "Opening the view model of Secret Server Session {secretServerSessionId} and Session {sessionId}...",
+            [15544] = "The view model of Secret Server Session {secretServerSessionId} and Session {sessionId} is open.",
+        };
+
+        internal static string Get(int offset) => Strings[offset];
+    }
+
     /// <summary>The same string table as SecretsGridMetadataProvider reads it.</summary>
     internal static class StringDecryptor
     {

@@ -26,7 +26,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             IWaitStateScope? launchInProgress = null;
             try
             {
-                await SemaphoreSlim.WaitAsync();
+                await _sessionLock.WaitAsync();
 
                 if (_sessions.TryGetValue(message.Session.SessionId, out var session))
                 {
@@ -51,12 +51,12 @@ namespace Dratanor.ConnectionManager.Core.Managers
                         _sessions.TryRemove(message.Session.SessionId, out session);
 
                         await session.CloseSession();
-                        await _SecretSessionService.CloseSession(message.Session);
+                        await _secretSessionManager.CloseSession(message.Session);
                         
                         await _appWaitStateManager.DeactivateAppWaitState(launchInProgress);
                         await _navigationService.Close(session as MvxViewModel);
 
-                        _MessageService.Publish(new SessionManagerSessionClosedMessage(
+                        _messenger.Publish(new SessionManagerSessionClosedMessage(
                             this,
                             session.SessionId,
                             session.Group?.Id,
@@ -70,7 +70,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 await _appWaitStateManager.RestoreAppState(launchInProgress);
 
-                SemaphoreSlim.Release();
+                _sessionLock.Release();
             }
         }
 
@@ -124,7 +124,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         /// <returns> A Task object. </returns>
         public async Task WaitForSessionLock()
         {
-            await SemaphoreSlim.WaitAsync();
+            await _sessionLock.WaitAsync();
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                 List<SecretLauncher> launchers = 
                     (secret.IsBulkOpen) && (secret.BulkOpenContext.Group != null)
-                    ? secret.Launchers.Where(l => l.IsEnabled(Policy.SearchByGroupProductGroup)).ToList()
+                    ? secret.Launchers.Where(l => l.Type == Dratanor.ConnectionManager.Common.Constants.SecretType.Ssh).ToList()
                     : secret.Launchers;
 
                 if (launchers.Count == 0)
@@ -108,18 +108,21 @@ namespace Dratanor.ConnectionManager.Core.Managers
             if (selectedLauncher.IsPromptField && 
                 (promptFieldValue == null))
             {
+#if CORE_OTHER_VERSION // loading the prompt details of another version; the launcher holds its prompt values from the launcher list
                 await PrepareLauncherPromptAsync(secret, selectedLauncher);
+#endif
 
-                var promptFieldResponse = await GetLauncherPromptFieldValueAsync(secret, selectedLauncher, promptFieldValue, false, null, null);
+                var promptFieldResponse = await GetPromptFieldValue(secret, selectedLauncher, false, null, promptFieldValue, null);
                 promptFieldValue = promptFieldResponse.Value;
                 siteId = promptFieldResponse.SiteId;
 
                 secret.ComputerName = string.Empty;
             }
 
-            return await GetSecretSessionAsync(secret, selectedLauncher, promptFieldValue, siteId).ConfigureAwait(false);
+            return await OpenSessionInternal(secret, selectedLauncher, promptFieldValue, siteId).ConfigureAwait(false);
         }
 
+#if CORE_OTHER_VERSION // nothing calls it; written against another version (dialog and input services, prompt label on the secret, local secrets with user name and password)
         public async Task<ISecretSession> StartSecretSession(LocalSecret localSecret, SecretServerSecret secretServerSecret, bool LaunchDSV)
         {
             LaunchSecretSSTask = $"Launching local secret {localSecret.Name}";
@@ -173,5 +176,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 throw ex;
             }
         }
+#endif
     }
 }

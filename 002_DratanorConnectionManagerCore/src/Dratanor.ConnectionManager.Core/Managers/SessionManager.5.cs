@@ -14,10 +14,10 @@ namespace Dratanor.ConnectionManager.Core.Managers;
 public partial class SessionManager : ISessionManager
 {
     /// <inheritdoc />
-    public async Task Recreate(string sessionId)
+    public async Task RecreateSession(string sessionId)
     {
         _logger.LogDebug("[Recreate] Session '{SessionId}' called.", sessionId);
-        if (!Sessions.TryGetValue(sessionId, out var session))
+        if (!_sessions.TryGetValue(sessionId, out var session))
         {
             _logger.LogDebug("[Recreate] Session '{SessionId}' not found.", sessionId);
             return;
@@ -36,21 +36,23 @@ public partial class SessionManager : ISessionManager
 
                 if (session is ISecretSessionViewModel secretSessionViewModel)
                 {
-                    await CloseSecretSession(secretSessionViewModel.SecretSession);
+                    await StopSecretSession(secretSessionViewModel.SecretSession);
                     _logger.LogDebug("[Recreate] Session '{SessionId}' is secret session.", sessionId);
                     if (secretSessionViewModel.IsHybridSession)
                     {
                         _logger.LogDebug("[Recreate] Session '{SessionId}' is hybrid session.", sessionId);
                         // we have to create a new secret session then recreate the session
+#if CORE_OTHER_VERSION // hybrid sessions (a local secret with Secret Server credentials) are opened by no built part (IsHybridSession is never set)
                         var newSession = await CreateSecretSessionAsync(
                             session.SourceSecret,
                             sessionId,
                             session.ProxySiteId);
                         await secretSessionViewModel.RecreateSession(newSession);
+#endif
                     }
                     else
                     {
-                        var reconnectedSession = await ResolveSecretSession(
+                        var reconnectedSession = await OpenSessionInternal(
                             ((ISessionViewModel)secretSessionViewModel).Secret as SecretServerSecret,
                             secretSessionViewModel.SecretSession.Launcher,
                             secretSessionViewModel.SecretSession.PromptFieldValue,
@@ -70,7 +72,7 @@ public partial class SessionManager : ISessionManager
             catch
             {
                 await _navigationService.Close(session as MvxViewModel);
-                _Messenger.Publish(new SessionManagerSessionClosedMessage(this, session.SessionId, session.Group?.Id, ""), false);
+                _messenger.Publish(new SessionManagerSessionClosedMessage(this, session.SessionId, session.Group?.Id, ""), false);
             }
         }
         catch (Exception x)

@@ -38,14 +38,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
     {
         public async void WarningSecretServerSessionMessageReceived(WarningSecretServerSessionMessage message)
         {
-            await this._semaphore.WaitAsync();
+            await this._sessionLock.WaitAsync();
             var ss = default(IWaitStateScope);
 
             try
             {
-                if (this.LoadedViewModels.TryGetValue(message.Session.SessionId, out var vm))
+                if (this._sessions.TryGetValue(message.Session.SessionId, out var vm))
                 {
-                    ss = await this._appStateManager.ActivateAppWaitState();
+                    ss = await this._appWaitStateManager.ActivateAppWaitState();
 
                     ////bring the session to the front
                     await this._navigationService.Navigate(new ActiveSessionViewModel { SessionId = vm.SessionId });
@@ -56,13 +56,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             finally
             {
-                await this._appStateManager.RestoreAppState(ss);
+                await this._appWaitStateManager.RestoreAppState(ss);
 
                 ////release
-                this._semaphore.Release();
+                this._sessionLock.Release();
             }
         }
 
+#if CORE_OTHER_VERSION // nothing calls it; ISecretServerDataProvider (launcher details health check) exists nowhere
         private async Task UpdateSecretLauncherDetailsHealthCheck(SecretServerSecret secret,  SecretLauncher newLauncher)
         {
             var repo = this._secretRepositories.GetRepository(secret.SecretRepositoryId) as SecretServerRepository;
@@ -75,16 +76,17 @@ namespace Dratanor.ConnectionManager.Core.Managers
             await secretApiProvider.Connect(repo);
             await secretApiProvider.UpdateSecretLauncherDetails(secret!.Id, newLauncher);
         }
+#endif
 
-        public async Task CloseConnection(string sessionId)
+        public async Task StopSessionRecording(string sessionId)
         {
-            if (this.LoadedViewModels.TryGetValue(sessionId, out var vm) && vm is ISecretSessionViewModel ssVM)
+            if (this._sessions.TryGetValue(sessionId, out var vm) && vm is ISecretSessionViewModel ssVM)
             {
                 try
                 {
 
                     ////stop recording
-                    await this._secretAuditProvider.StopSessionRecording(ssVM.SecretSession).ConfigureAwait(false);
+                    await this._secretSessionManager.StopSessionRecording(ssVM.SecretSession).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -95,11 +97,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task ConnectToSessionPage(string sessionId)
         {
-            if (this.LoadedViewModels.TryGetValue(sessionId, out var vm))
+            if (this._sessions.TryGetValue(sessionId, out var vm))
             {
                 ////update the session status and try an take a screenshot of the current screen for the audit log
                 if (vm is ISecretSessionViewModel ssVM)
-                    await this._secretAuditProvider.UpdateSessionClientConnected(ssVM.SecretSession, ssVM).ConfigureAwait(false);
+                    await this._secretSessionManager.UpdateSessionClientConnected(ssVM.SecretSession, ssVM).ConfigureAwait(false);
 
                 this._messenger.Publish(new SessionManagerSessionConnectedMessage(this, sessionId, vm.Group?.Id));
             }

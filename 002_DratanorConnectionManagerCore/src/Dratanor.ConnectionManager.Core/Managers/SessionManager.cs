@@ -88,11 +88,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _configurationManager = configurationManager;
             _browserManager = browserManager;
             _logger = logProvider.CreateLogger<SessionManager>();
-            _secretServerMessageToken = messenger.SubscribeOnMainThread<EndSecretServerSessionMessage>(OnEndSessionMessage);
-            _secretServerWarningMessageToken = messenger.SubscribeOnMainThread<WarningSecretServerSessionMessage>(OnWarningSessionMessage);
-            _secretServerInactivityMessageToken = messenger.SubscribeOnMainThread<InactivitySecretServerSessionMessage>(OnInactivitySessionMessage);
-            _repositoryLockedMessageToken = messenger.SubscribeOnMainThread<RepositoryLockedMessage>(OnRepositoryLock);
-            _repositoryDeletedMessageToken = messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(OnRepositoryDeleted);
+            _secretServerMessageToken = messenger.SubscribeOnMainThread<EndSecretServerSessionMessage>(OnEndSecretSessionMessageReceived);
+            _secretServerWarningMessageToken = messenger.SubscribeOnMainThread<WarningSecretServerSessionMessage>(WarningSecretServerSessionMessageReceived);
+            _secretServerInactivityMessageToken = messenger.SubscribeOnMainThread<InactivitySecretServerSessionMessage>(OnInactivitySecretServerSessionMessageReceived);
+            _repositoryLockedMessageToken = messenger.SubscribeOnMainThread<RepositoryLockedMessage>(RepositoryLockedMessageHandler);
+            _repositoryDeletedMessageToken = messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(RepositoryRemovedMessageHandler);
             _localStorageUnloadedMessageToken = messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>(OnLocalStorageUnloaded);
         }
 
@@ -110,7 +110,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 switch (session)
                 {
                     case ISecretSessionViewModel sessionViewModel when sessionViewModel.SecretSession.Launcher.Type ==
-                                                                        SecretType.ApplicationExe:
+                                                                        SecretType.ExternalApplication:
                         isRunning = true;
                         break;
                 }

@@ -13,6 +13,7 @@ using Dratanor.ConnectionManager.SecretServer;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Navigation.EventArguments;
 using MvvmCross.ViewModels;
+using A;
 using FailedToConnectSessionException = Dratanor.ConnectionManager.Common.Exceptions.FailedToConnectSessionException;
 
 namespace Dratanor.ConnectionManager.Core.Managers
@@ -49,7 +50,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 				break;
 			}
 
-			case SecretType.ExternalApp:  {
+			case SecretType.ExternalApplication:  {
 				var externalAppViewModel = _viewModelLoader.LoadViewModel(new MvxViewModelInstanceRequest(typeof(SecretServerExternalAppSessionViewModel)), null, null) as SecretServerExternalAppSessionViewModel;
 				var externalAppBulkOpenContext = ((Secret)secret).BulkOpenContext;
 				await _navigationService.Navigate(externalAppViewModel, new CreateSecretServerExternalAppSessionRequest(secret, session, session.SessionId, (externalAppBulkOpenContext == null) ? null : externalAppBulkOpenContext.Group)).ConfigureAwait(continueOnCapturedContext: false);

@@ -17,6 +17,7 @@ namespace Dratanor.ConnectionManager.Core.Managers;
 
 public partial class SessionManager : ISessionManager
 {
+#if CORE_OTHER_VERSION // nothing calls it; hybrid sessions (a local secret with Secret Server credentials) of another version: GetLocalSecretRepository and StartSession exist nowhere
     public async Task<ISecretSession> StartSessionForSecret(Secret secretRepositoryEntity, int? proxySiteId,
         string sessionId)
     {
@@ -62,6 +63,7 @@ public partial class SessionManager : ISessionManager
         session.SessionId = sessionId;
         return session;
     }
+#endif
     
     public async Task CloseActiveSession(ISessionViewModel viewModel)
     {
@@ -78,7 +80,7 @@ public partial class SessionManager : ISessionManager
         }
         catch (Exception exception)
         {
-            _logger.LogError(Localization.Localization.SessionManagerErrorClosingSession,  exception);
+            _logger.LogError("Error closing session.",  exception);
         }
 
         _messenger.Publish(new SessionManagerSessionClosedMessage(this, viewModel.SessionId, viewModel.Group?.Id));
@@ -94,13 +96,13 @@ public partial class SessionManager : ISessionManager
         await CloseSessions(message.RepositoryId).ConfigureAwait(false);
     }
 
-    public async Task<TResult> NavigateForResult<TViewModel, TParameter, TResult>(string sessionId, TParameter parameter)
+    public async Task<TResult> SessionToUserInterraction<TViewModel, TParameter, TResult>(string sessionId, TParameter parameter)
         where TViewModel : IMvxViewModelResult<TResult>
         where TResult : class
     {
         try
         {
-            await _activeProtocolSemaphore.WaitAsync().ConfigureAwait(false);
+            await _sessionLock.WaitAsync().ConfigureAwait(false);
 
             if (_sessions.TryGetValue(sessionId, out var viewModel))
             {
@@ -113,7 +115,7 @@ public partial class SessionManager : ISessionManager
         }
         finally
         {
-            _activeProtocolSemaphore.Release();
+            _sessionLock.Release();
         }
     }
 }

@@ -14,6 +14,7 @@ using DryIoc;
 using MvvmCross.ViewModels;
 // using Dratanor.ConnectionManager.Common.Constants.Exceptions; (no part holds it; a namespace of this name would hide another one the file names)
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
+using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.SecretServer.Exceptions.Session;
 using Microsoft.Extensions.Logging;
 using Dratanor.ConnectionManager.SecretServer.Messages;
@@ -22,6 +23,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     public partial class SessionManager : ISessionManager
     {
+#if CORE_OTHER_VERSION // written against another version of the product (a session opened by its ISecretSession id with Init/Open, secondary protocols and sub-sessions, RDP web proxy errors, live-edited secrets, recent secrets by id); nothing built calls them: sessions open in Added/SessionManager.Open.cs and Core/Managers/SessionManager.cs
         private void MergeSecretData(ISecretSession secretSession, Secret localSecret, Secret liveSecret)
         {
             secretSession.Secret = localSecret;
@@ -245,7 +247,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _repositoryAdapters[repository.Id] = secretAdapter;
             return secretAdapter;
         }
+#endif
 
+#if CORE_OTHER_VERSION // session states, primary/secondary sessions and queued reopening of another version; CloseSession(string) closes through CloseActiveSession (source/Dratanor.ConnectionManager.Core/Managers/SessionManager.cs)
         private async Task CloseSession(ISessionViewModel session)
         {
             if (session.State == SessionState.Closed)
@@ -272,6 +276,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 }
             }
         }
+#endif
 
         private string GenerateSecretSessionId()
         {
@@ -294,8 +299,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
         {
             if (_sessions.TryGetValue(sessionId, out var session))
             {
+                await ConnectToSessionPage(sessionId);
+
                 var localConfirmedSecret = session.Secret;
 
+#if CORE_OTHER_VERSION // reblur sub-sessions of another version (IsReblur, CreateReblurSession, Init, AddSubSession, Open exist nowhere)
                 if (localConfirmedSecret is RdpSecret)
                 {
                     var localConfirmedRdpSecret = (RdpSecret)localConfirmedSecret;
@@ -311,6 +319,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                         await reblurSessionVM.Open();
                     }
                 }
+#endif
             }
         }
 
@@ -318,7 +327,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         {
             if (_sessions.TryGetValue(sessionId, out var session))
             {
-                await session.Open();
+                await _navigationService.Navigate(new ActiveSessionViewModel { SessionId = session.SessionId });
             }
         }
 
@@ -332,6 +341,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _sessionLock.Release();
         }
 
+#if CORE_DUPLICATE // built once: source/Dratanor.ConnectionManager.Core/Managers/SessionManager.cs (NavigateForResult, named as ISessionManager calls it)
         public async Task<TResult> SessionToUserInterraction<TViewModel, TParameter, TResult>(string sessionId, TParameter param) where TViewModel : IMvxViewModelResult<TResult> where TResult : class
         {
             await _sessionLock.WaitAsync();
@@ -345,8 +355,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 _sessionLock.Release();
             }
         }
+#endif
 
 
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.3.cs (inactivity, end) and SessionManager.6.cs (warning), which the constructor subscribes
         private async void OnWarningSessionMessage(WarningSecretServerSessionMessage warningMessage)
         {
             if (_sessions.TryGetValue(warningMessage.SessionId, out var session))
@@ -439,12 +451,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 await CloseSession(session);
             }
         }
+#endif
 
         private Task<ISecretSession> CreateSubSession(ProtocolHandlerLauncherSecret launcherSecret)
         {
             return _secretSessionManager.OpenSession(launcherSecret);
         }
 
+#if CORE_OTHER_VERSION // nothing publishes the message nor subscribes the handler, and no session view model holds SetAccessToken
         public async void OnGetAccessTokenSessionMessage(RetrieveForControlSecretServerSessionMessage message)
         {
             if (_sessions.TryGetValue(message.SessionId, out var session))
@@ -452,15 +466,17 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 await session.SetAccessToken(message);
             }
         }
+#endif
 
         public async Task CloseSession(string sessionId)
         {
-            if (_sessions.TryGetValue(sessionId, out var session))
+            if (_sessions.TryRemove(sessionId, out var session))
             {
-                await CloseSession(session);
+                await CloseActiveSession(session);
             }
         }
 
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.6.cs (CloseConnection, named as ISessionManager calls it)
         public async Task StopSessionRecording(string sessionId)
         {
             if (_sessions.TryGetValue(sessionId, out var session))
@@ -468,12 +484,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 await session.StopFileRecording();
             }
         }
+#endif
 
         public async Task EndSecretServerSession(string sessionId)
         {
             if (_sessions.TryGetValue(sessionId, out var session))
             {
-                await session.EndSecretServerSession();
+                await EndSecretServerSession(session);
             }
         }
 
@@ -484,14 +501,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 try
                 {
-                    await session.EndSecretServerSession();
-                    await session.Close();
+                    await EndSecretServerSession(session);
+                    await session.CloseSession();
                 }
                 catch (Exception e)
                 {
-                    if (e is SecretSessionException exception && exception.ErrorType == SessionErrorType.NotFound)
+                    if (e is SecretServerEntityNotFoundException)
                     {
-                        await session.Close();
+                        await session.CloseSession();
                     }
                 }
             }
@@ -499,6 +516,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _sessions = new ConcurrentDictionary<string, ISessionViewModel>();
         }
 
+#if CORE_OTHER_VERSION // primary/secondary sessions and sub-sessions of another version; CloseSessions is in Added/SessionManager.Close.cs
         public async Task CloseSessions(string repositoryId)
         {
             var sessions = _sessions.Values.Where(s => s.IsPrimary && s.SecretSession != null && s.SecretSession.RepositoryId == repositoryId).ToList();
@@ -533,7 +551,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 }
             }
         }
+#endif
 
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.5.cs (Recreate, named as ISessionManager calls it)
         public async Task RecreateSession(string sessionId)
         {
             if (_sessions.TryGetValue(sessionId, out var session))
@@ -549,7 +569,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 }
             }
         }
+#endif
 
+#if CORE_OTHER_VERSION // nothing calls it; no session view model holds UpdateSession
         private async Task UpdateSession(string cancelToken, ISessionViewModel session, Secret localSecret)
         {
             if (session.Secret != localSecret)
@@ -557,6 +579,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 await session.UpdateSession(localSecret, cancelToken);
             }
         }
+#endif
 
         private bool IsLauncherConnectorRunning(string sessionId)
         {

@@ -120,9 +120,7 @@ public class SshGroupViewModel : TabViewModelBase<CreateSshGroupRequest>, ISecre
     {
       var request = new ConfirmationRequest(
         title: "Warning",
-        text: x.Value,
-        acceptButtonText: null,
-        declineButtonText: null)
+        message: x.Value)
       {
         Tag = Tag,
       };

@@ -18,23 +18,23 @@ namespace Dratanor.ConnectionManager.Core.Managers
 	{
 		private async Task<ISecretSession> OpenSessionInternal(SecretServerSecret secret, SecretLauncher launcher, string promptFieldValue, int? requiredCheckoutMinutes = null)
 		{
-			var repository = _repositoryProvider.GetRepository(secret.SecretRepositoryId) as SecretServerRepository;
+			var repository = _repositoriesProvider.GetRepository(secret.SecretRepositoryId) as SecretServerRepository;
 			if (repository.IsLocked)
 			{
 				throw new InvalidOperationException("This operation cannot be performed while the repository is locked.");
 			}
 
-			return await _sshProxyOpenSessionManager.OpenSession(repository, secret, launcher, promptFieldValue, requiredCheckoutMinutes).ConfigureAwait(continueOnCapturedContext: false);
+			return await _secretSessionManager.OpenSession(repository, secret, launcher, promptFieldValue, requiredCheckoutMinutes).ConfigureAwait(continueOnCapturedContext: false);
 		}
 
 		private async Task CreateRecentSecretPersistModelAddRecentSecret(string sessionId, ISessionViewModel sessionViewmodel, Secret secret)
 		{
-			_sessionsLUT[sessionId] = sessionViewmodel;
+			_sessions[sessionId] = sessionViewmodel;
 			if (sessionViewmodel != null && secret is not ProtocolHandlerLauncherSecret)
 			{
 				var recentSecretPersistModel = _mapper.Map<RecentSecret>(secret);
 				recentSecretPersistModel.ConnectedOn = sessionViewmodel.CreatedOn;
-				var recentSecret = await Task.Run(recentSecretPersistModel.Map).ConfigureAwait(continueOnCapturedContext: false);
+				var recentSecret = await Task.Run(() => _recentSecretProvider.CreateRecentSecret(recentSecretPersistModel)).ConfigureAwait(continueOnCapturedContext: false);
 			}
 		}
 		private async Task<LauncherPromptFieldValueResponse > GetPromptFieldValue(Secret secret, SecretLauncher launcher, bool supportsDefaultSite, int? defaultSite, string defaultComputerValue,string fieldName)
@@ -95,8 +95,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
 			}
 			catch (NotSupportedException)
 			{
-				var msg = new NotificationRequest(title: "GetPromptFieldValueNotSupported", duration: Common.Constants.NotifyDialogDuration.VeryShort);
-				msg.Message = ADC_Messages.GetPromptFieldValueNotSupported;
+				var msg = new NotificationRequest(title: "GetPromptFieldValueNotSupported");
+				msg.Message = "GetPromptFieldValueNotSupported";
 				await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(msg);
 				throw new OperationCanceledException();
 			}

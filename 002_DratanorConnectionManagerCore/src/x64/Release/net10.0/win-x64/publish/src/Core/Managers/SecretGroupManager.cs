@@ -110,7 +110,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         {
             var existingNames = _groups.Select(c => c.Value.Group.Name).ToDictionary(c => c);
             var hasName = name != null;
-            name ??= I18n.NewGroup;
+            name ??= "New Group";
             var newName = hasName ? name : name + "";
             var counter = 2;
             while (existingNames.ContainsKey(newName))
