@@ -12,12 +12,19 @@ namespace Dratanor.ConnectionManager.Core.Managers
     public partial class SessionManager
     {
         /// <summary>
-        /// Opens a session for a secret (the explorer's Connect, recent and favourite connections): a Secret Server
-        /// secret through its launcher session, a local RDP or SSH secret in its session view model, shown as the other
-        /// parts show sessions (LoadViewModel, then Navigate with the request); the session is kept under a new id.
+        /// Opens a session for a secret (the explorer's Connect, recent and favourite connections): a recent secret as
+        /// the secret it stands for, a Secret Server secret through its launcher session, a local RDP or SSH secret in its
+        /// session view model, shown as the other parts show sessions (LoadViewModel, then Navigate with the request);
+        /// the session is kept under a new id and the secret goes to the recent list.
         /// </summary>
         public async Task CreateSession(Secret secret)
         {
+            if (secret is RecentSecret recentSecret)
+            {
+                await CreateSession(recentSecret, null).ConfigureAwait(false);
+                return;
+            }
+
             var sessionId = GenerateSecretSessionId();
             var group = secret.BulkOpenContext?.Group;
             ISessionViewModel session = secret switch
@@ -27,7 +34,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 SshSecret sshSecret => await ShowLocalSession<SshSessionViewModel, CreateSshSessionRequest>(new CreateSshSessionRequest(sshSecret, sessionId, group)).ConfigureAwait(false),
                 _ => throw new NotSupportedException(),
             };
-            _sessions[sessionId] = session;
+            await CreateRecentSecretPersistModelAddRecentSecret(sessionId, session, secret).ConfigureAwait(false);
         }
 
         private async Task<ISessionViewModel> ShowLocalSession<TViewModel, TRequest>(TRequest request)

@@ -23,7 +23,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     public partial class SessionManager : ISessionManager
     {
-#if CORE_OTHER_VERSION // written against another version of the product (a session opened by its ISecretSession id with Init/Open, secondary protocols and sub-sessions, RDP web proxy errors, live-edited secrets, recent secrets by id); nothing built calls them: sessions open in Added/SessionManager.Open.cs and Core/Managers/SessionManager.cs
+#if CORE_OTHER_VERSION // written against another version of the product (a session opened by its ISecretSession id with Init/Open, secondary protocols and sub-sessions, RDP web proxy errors, live-edited secrets); nothing built calls them: sessions open in Added/SessionManager.Open.cs and Core/Managers/SessionManager.cs
         private void MergeSecretData(ISecretSession secretSession, Secret localSecret, Secret liveSecret)
         {
             secretSession.Secret = localSecret;
@@ -229,13 +229,15 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
         }
 
+#endif
+
         private async Task<bool> CreateSession(RecentSecret recentSecret, string cancelToken)
         {
-            var repository = _repositoriesProvider.GetRepository(recentSecret.RepositoryId);
+            var repository = _repositoriesProvider.GetRepository(recentSecret.SecretRepositoryId);
             var secretAdapter = GetSecretRepositoryAdapter(repository.Id);
-            var liveEditedSecret = (SecretServerSecret)await secretAdapter.GetSecret(recentSecret.SecretId);
+            var liveEditedSecret = await secretAdapter.GetSecret(recentSecret.Id);
 
-            await CreateSession(liveEditedSecret, cancelToken);
+            await CreateSession(liveEditedSecret);
             return true;
         }
 
@@ -247,7 +249,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _repositoryAdapters[repository.Id] = secretAdapter;
             return secretAdapter;
         }
-#endif
 
 #if CORE_OTHER_VERSION // session states, primary/secondary sessions and queued reopening of another version; CloseSession(string) closes through CloseActiveSession (source/Dratanor.ConnectionManager.Core/Managers/SessionManager.cs)
         private async Task CloseSession(ISessionViewModel session)
