@@ -12,14 +12,14 @@ namespace A
         private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
         {
             // TextProviderBuilder: namespace, resource root, default and other localization folders
-            [7451] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.Namespace,
-            [7622] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.RootFolderForResources,
+            [7451] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.Namespace,
+            [7622] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.RootFolderForResources,
             [7602] = "en-US",
             [7613] = "de-DE",
             // TextProviderBuilder: files that are not view models
-            [7502] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ValidationMessagesFileName,
-            [7566] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.EnumLocalizationFileName,
-            [7539] = Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ErrorMessagesFileName,
+            [7502] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ValidationMessagesFileName,
+            [7566] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.EnumLocalizationFileName,
+            [7539] = global::Dratanor.ConnectionManager.Core.Localization.LocalizationConstants.ErrorMessagesFileName,
             // TextProviderBuilder: type names with a text file
             [18371] = "ViewModel",
             [18402] = "ViewModelBase",
@@ -86,6 +86,19 @@ namespace A
         };
 
         internal static string c2307e5884d02ae647a8821099679054b(int offset) => Strings[offset];
+    }
+
+    /// <summary>The same string table as SessionManager.OpenSession reads it.</summary>
+    internal static class EncryptedStrings
+    {
+        private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
+        {
+            // SessionManager.OpenSession: log texts with the Secret Server session id and the session id
+            [15318] = "Opening the view model of Secret Server Session {secretServerSessionId} and Session {sessionId}...",
+            [15544] = "The view model of Secret Server Session {secretServerSessionId} and Session {sessionId} is open.",
+        };
+
+        internal static string Get(int offset) => Strings[offset];
     }
 
     /// <summary>The same string table as SecretsGridMetadataProvider reads it.</summary>
