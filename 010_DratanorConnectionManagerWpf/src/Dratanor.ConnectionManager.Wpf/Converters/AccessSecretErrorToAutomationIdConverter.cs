@@ -10,26 +10,26 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
     {
         private static Dictionary<AccessSecretError, string> ButtonIds = new Dictionary<AccessSecretError, string>
         {
-            { AccessSecretError.CheckOutWithComment, "PropertiesPanel.CheckOutEnterCommentButton" },
-            { AccessSecretError.NotCheckedOut, "PropertiesPanel.CheckOutButton" },
-            { AccessSecretError.QuantumLockedNotTimeDependent, "PropertiesPanel.DoubleLockButton" },
-            { AccessSecretError.CheckOutComment, "PropertiesPanel.EnterCommentButton" },
-            { AccessSecretError.PasswordChangePendingApprovalNotAllowed, "PropertiesPanel.RequestApproveButton" },
-            { AccessSecretError.QuantumApprovalPendingDenied, "PropertiesPanel.CancelButton" },
-            { AccessSecretError.RequiresMfaSession, "PropertiesPanel.Challenge" }
+            { AccessSecretError.RequiresCheckoutAndComment, "PropertiesPanel.CheckOutEnterCommentButton" },
+            { AccessSecretError.RequiresCheckout, "PropertiesPanel.CheckOutButton" },
+            { AccessSecretError.SecretAccessDoubleLock, "PropertiesPanel.DoubleLockButton" },
+            { AccessSecretError.ValidateSecretAccessCommentRequired, "PropertiesPanel.EnterCommentButton" },
+            { AccessSecretError.SecretAccessApprovalDenied, "PropertiesPanel.RequestApproveButton" },
+            { AccessSecretError.SecretAccessApprovalPending, "PropertiesPanel.CancelButton" },
+            { AccessSecretError.SecretAccessMfaRequired, "PropertiesPanel.Challenge" }
         };
 
         private static Dictionary<AccessSecretError, string> PrimaryMessageIds = new Dictionary<AccessSecretError, string>
         {
-            { AccessSecretError.NotCheckedOut, "PropertiesPanel.CheckOutMessage" },
-            { AccessSecretError.CheckedOut, "PropertiesPanel.CheckOutTitle" }
+            { AccessSecretError.RequiresCheckout, "PropertiesPanel.CheckOutMessage" },
+            { AccessSecretError.SecretCheckedOut, "PropertiesPanel.CheckOutTitle" }
         };
 
         private static Dictionary<AccessSecretError, string> SecondaryMessageIds = new Dictionary<AccessSecretError, string>
         {
-            { AccessSecretError.CheckedOut, "PropertiesPanel.CheckedOutMessage" },
-            { AccessSecretError.Inactive, "PropertiesPanel.SecretInactiveMessage" },
-            { AccessSecretError.QuantumLockedUnauthorized, "PropertiesPanel.DoubleLockNoAccess" }
+            { AccessSecretError.SecretCheckedOut, "PropertiesPanel.CheckedOutMessage" },
+            { AccessSecretError.SecretInactive, "PropertiesPanel.SecretInactiveMessage" },
+            { AccessSecretError.DoubleLockNoAccess, "PropertiesPanel.DoubleLockNoAccess" }
         };
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -24,33 +24,33 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
 
         private static Dictionary<AccessSecretError, string> ButtonContentKeys = new Dictionary<AccessSecretError, string>
         {
-            { AccessSecretError.CheckOutWithComment, "Property_CheckOutEnterCommentButton" },
-            { AccessSecretError.NotCheckedOut, "Property_CheckOutButton" },
-            { AccessSecretError.QuantumLockedNotTimeDependent, "Property_DoubleLockButton" },
-            { AccessSecretError.CheckOutComment, "Property_EnterCommentButton" },
-            { AccessSecretError.PasswordChangePendingApprovalNotAllowed, "Property_RequestApproveButton" },
-            { AccessSecretError.QuantumApprovalPendingDenied, "Property_CancelButton" },
-            { AccessSecretError.RequiresMfaSession, "Property_Challenge"}
+            { AccessSecretError.RequiresCheckoutAndComment, "Property_CheckOutEnterCommentButton" },
+            { AccessSecretError.RequiresCheckout, "Property_CheckOutButton" },
+            { AccessSecretError.SecretAccessDoubleLock, "Property_DoubleLockButton" },
+            { AccessSecretError.ValidateSecretAccessCommentRequired, "Property_EnterCommentButton" },
+            { AccessSecretError.SecretAccessApprovalDenied, "Property_RequestApproveButton" },
+            { AccessSecretError.SecretAccessApprovalPending, "Property_CancelButton" },
+            { AccessSecretError.SecretAccessMfaRequired, "Property_Challenge"}
         };
 
         private static Dictionary<AccessSecretError, string> PrimaryErrorMessageKeys = new Dictionary<AccessSecretError, string>
         {
-            { AccessSecretError.CheckOutWithComment, "Property_CheckOutEnterCommentMessage" },
-            { AccessSecretError.QuantumLockedNotTimeDependent, "Property_DoubleLockMessage" },
-            { AccessSecretError.CheckOutComment, "Property_EnterCommentMessage" },
-            { AccessSecretError.PasswordChangePendingApprovalNotAllowed, "Property_RequestApproveMessage" },
-            { AccessSecretError.QuantumApprovalPendingDenied, "Property_RequestApproveMessage" },
-            { AccessSecretError.RequiresMfaSession, "Property_SecretAccessMfaRequiredMessage" },
-            { AccessSecretError.CheckedOut, "Property_CheckedOutTitle" },
-            { AccessSecretError.Inactive, "Property_SecretInactiveTitle" }
+            { AccessSecretError.RequiresCheckoutAndComment, "Property_CheckOutEnterCommentMessage" },
+            { AccessSecretError.SecretAccessDoubleLock, "Property_DoubleLockMessage" },
+            { AccessSecretError.ValidateSecretAccessCommentRequired, "Property_EnterCommentMessage" },
+            { AccessSecretError.SecretAccessApprovalDenied, "Property_RequestApproveMessage" },
+            { AccessSecretError.SecretAccessApprovalPending, "Property_RequestApproveMessage" },
+            { AccessSecretError.SecretAccessMfaRequired, "Property_SecretAccessMfaRequiredMessage" },
+            { AccessSecretError.SecretCheckedOut, "Property_CheckedOutTitle" },
+            { AccessSecretError.SecretInactive, "Property_SecretInactiveTitle" }
         };
 
         private static Dictionary<AccessSecretError, string> SecondaryErrorMessageKeys = new Dictionary<AccessSecretError, string>
         {
-            { AccessSecretError.QuantumApprovalPendingDenied, "Property_RequestWasSentMessage"},
-            { AccessSecretError.CheckedOut, "Property_CheckedOutMessage" },
-            { AccessSecretError.Inactive, "Property_SecretInactiveMessage" },
-            { AccessSecretError.QuantumLockedUnauthorized, "Property_QuantumLockAccessDenied" }
+            { AccessSecretError.SecretAccessApprovalPending, "Property_RequestWasSentMessage"},
+            { AccessSecretError.SecretCheckedOut, "Property_CheckedOutMessage" },
+            { AccessSecretError.SecretInactive, "Property_SecretInactiveMessage" },
+            { AccessSecretError.DoubleLockNoAccess, "Property_QuantumLockAccessDenied" }
         };
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -64,7 +64,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
                 case "ButtonContent":
                     return ButtonContentKeys.ContainsKey(castedValue) ? localization.GetText(nameof(ExplorerViewModel), ButtonContentKeys[castedValue]) : string.Empty;
                 case "PrimaryErrorMessage":
-                    if(castedValue == AccessSecretError.NotCheckedOut)
+                    if(castedValue == AccessSecretError.RequiresCheckout)
                     {
                         var converter = new CheckoutTextConverter();
                         return converter.Convert(secret, typeof(string), "checkout", CultureInfo.DefaultThreadCurrentUICulture);

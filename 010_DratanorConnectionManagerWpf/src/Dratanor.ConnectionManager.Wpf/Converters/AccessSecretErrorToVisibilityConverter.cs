@@ -27,16 +27,16 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
 
         private static Dictionary<AccessSecretError, ErrorProperties> VisibleErrors = new Dictionary<AccessSecretError, ErrorProperties>
         {
-            { AccessSecretError.CheckOutWithComment, new ErrorProperties(true, false, true) },
-            { AccessSecretError.NotCheckedOut, new ErrorProperties(true, false, true) },
-            { AccessSecretError.QuantumLockedNotTimeDependent, new ErrorProperties(true, false, true) },
-            { AccessSecretError.CheckOutComment, new ErrorProperties(true, false, true) },
-            { AccessSecretError.PasswordChangePendingApprovalNotAllowed, new ErrorProperties(true, false, true) },
-            { AccessSecretError.QuantumApprovalPendingDenied, new ErrorProperties(true, true, true) },
-            { AccessSecretError.CheckedOut, new ErrorProperties(true, true, false) },
-            { AccessSecretError.RequiresMfaSession, new ErrorProperties(true, false, true) },
-            { AccessSecretError.Inactive, new ErrorProperties(true, true, false) },
-            { AccessSecretError.QuantumLockedUnauthorized, new ErrorProperties(false, true, false) },
+            { AccessSecretError.RequiresCheckoutAndComment, new ErrorProperties(true, false, true) },
+            { AccessSecretError.RequiresCheckout, new ErrorProperties(true, false, true) },
+            { AccessSecretError.SecretAccessDoubleLock, new ErrorProperties(true, false, true) },
+            { AccessSecretError.ValidateSecretAccessCommentRequired, new ErrorProperties(true, false, true) },
+            { AccessSecretError.SecretAccessApprovalDenied, new ErrorProperties(true, false, true) },
+            { AccessSecretError.SecretAccessApprovalPending, new ErrorProperties(true, true, true) },
+            { AccessSecretError.SecretCheckedOut, new ErrorProperties(true, true, false) },
+            { AccessSecretError.SecretAccessMfaRequired, new ErrorProperties(true, false, true) },
+            { AccessSecretError.SecretInactive, new ErrorProperties(true, true, false) },
+            { AccessSecretError.DoubleLockNoAccess, new ErrorProperties(false, true, false) },
         };
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -53,13 +53,13 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
                 case "Any":
                     return VisibleErrors.ContainsKey(castedValue) ? Visibility.Visible : Visibility.Hidden;
                 case "Button":
-                    if (castedValue == AccessSecretError.NotCheckedOut && isCheckedOutByUser)
+                    if (castedValue == AccessSecretError.RequiresCheckout && isCheckedOutByUser)
                     {
                         return Visibility.Collapsed;
                     }
                     return IsErrorVisible(castedValue, (x) => x.HasActionButton);
                 case "PrimaryErrorMessage":
-                    if (castedValue == AccessSecretError.NotCheckedOut && isCheckedOutByUser)
+                    if (castedValue == AccessSecretError.RequiresCheckout && isCheckedOutByUser)
                     {
                         return Visibility.Collapsed;
                     }
@@ -67,7 +67,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
                 case "SecondaryErrorMessage":
                     return IsErrorVisible(castedValue, (x) => x.HasSecondaryMessage);
                 case "CheckoutBorder":
-                    return castedValue == AccessSecretError.CheckedOut && isCheckedOutByUser ? Visibility.Visible : Visibility.Collapsed;
+                    return castedValue == AccessSecretError.SecretCheckedOut && isCheckedOutByUser ? Visibility.Visible : Visibility.Collapsed;
                 default:
                     return Visibility.Hidden;
             }
