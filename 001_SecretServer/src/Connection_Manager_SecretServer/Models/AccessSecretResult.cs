@@ -11,5 +11,6 @@ namespace Dratanor.ConnectionManager.SecretServer.Models
         public string Id { get; set; }
         public DateTime RequestDate { get; set; }
         public bool IsCompleted { get; set; }
+        public bool IsApproved { get; set; }
     }
 }

@@ -18,6 +18,7 @@ internal class AccessSecretResultProfile : Profile
             .ForMember(dest => dest.RequestDate, options => options.MapFrom(source => source.RequestDate))
             .ForMember(dest => dest.IsPending,
                 options => options.MapFrom(source => source.Status == AccessRequestState.Pending))
+            .ForMember(dest => dest.IsApproved, options => options.MapFrom(source => source.Status == AccessRequestState.Approved))
             .ForMember(dest => dest.ErrorMessage, options => options.MapFrom(source => source.StatusDescription))
             .ForAllOtherMembers(m => { m.Ignore(); });
 
@@ -27,6 +28,7 @@ internal class AccessSecretResultProfile : Profile
             .ForMember(dest => dest.RequestDate, options => options.MapFrom(source => source.RequestDate))
             .ForMember(dest => dest.IsPending,
                 options => options.MapFrom(source => source.Status == AccessRequestState.Pending))
+            .ForMember(dest => dest.IsApproved, options => options.MapFrom(source => source.Status == AccessRequestState.Approved))
             .ForMember(dest => dest.IsCanceled,
                 options => options.MapFrom(source => source.Status == AccessRequestState.Canceled))
             .ForMember(dest => dest.ErrorMessage, options => options.MapFrom(source => source.StatusDescription))

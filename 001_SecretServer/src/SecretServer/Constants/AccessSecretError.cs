@@ -17,5 +17,6 @@ namespace Dratanor.ConnectionManager.SecretServer.Constants
         SecretInactive,			// = 12,
         UnknownErrorCode,		// = 13
         SecretCheckoutPending,
+        AccessApproved,
     }
 }

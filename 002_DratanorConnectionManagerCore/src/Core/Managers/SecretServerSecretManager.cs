@@ -19,6 +19,7 @@ namespace Dratanor.ConnectionManager.Core.Managers;
 
 internal partial class SecretServerSecretManager : ISecretServerSecretManager
 {
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SecretServerSecretManager.3.cs (AccessRestrictedSecretData) and .2.cs (CheckoutSecret), which keep the bulk unlock data
     private async Task<SecretData?> GetDoubleLockSecret(SecretServerSecret secret, SecretRepository? repository)
     {
         using var scope = _iocContainer.OpenScope();
@@ -104,6 +105,7 @@ internal partial class SecretServerSecretManager : ISecretServerSecretManager
 
         return secretData;
     }
+#endif
 
     public async Task<SecretData> ChallengeMfaAndAccessSecret(SecretServerSecret secret)
     {
@@ -112,7 +114,7 @@ internal partial class SecretServerSecretManager : ISecretServerSecretManager
         var data = await AccessSecret(secret);
         if (data.AccessSecretError == AccessSecretError.None)
         {
-            secret.ComputerName = GetResolvedComputerName(data);
+            secret.ComputerName = GetComputerName(data);
             secret.Launchers = data.Launchers;
         }
 

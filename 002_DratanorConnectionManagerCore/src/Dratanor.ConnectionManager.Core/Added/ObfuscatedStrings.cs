@@ -83,6 +83,12 @@ namespace A
             [12973] = "/app/#/secrets/",
             [12895] = "edit_secret_error_title",
             [12932] = "edit_secret_url_unavailable_message",
+            // SecretServerSecretManager.ExtendCheckoutSecret: locked vault error, text resource and its keys
+            [13014] = "The Secret Server vault is locked.",
+            [13283] = "SecretServerSecretManager",
+            [13332] = "extend_checkout_caption",
+            [13395] = "extend_checkout_label",
+            [13456] = "extend_checkout_ok",
         };
 
         internal static string c2307e5884d02ae647a8821099679054b(int offset) => Strings[offset];

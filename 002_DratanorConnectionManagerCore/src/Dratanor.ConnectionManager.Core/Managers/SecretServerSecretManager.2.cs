@@ -40,7 +40,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             else
             {
-                var res = await Navigation.Navigate<SecretCheckoutRequiredDialogViewModel, UnlockSecretRequest, UnlockSecretResponse>(new UnlockSecretRequest() { DataProvider = dataProvider, Secret = secret, IsCheckoutRequired = true }).ConfigureAwait(false);
+                var res = await _navigationService.Navigate<SecretCheckoutRequiredDialogViewModel, UnlockSecretRequest, UnlockSecretResponse>(new UnlockSecretRequest() { DataProvider = dataProvider, Secret = secret, IsCheckoutRequired = true }).ConfigureAwait(false);
                 if (!res.Result) throw new OperationCanceledException();
 
                 //If checkout was successfull save this status for bulk unlock
@@ -61,8 +61,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 //Update computer name and files detection status
                 ((Secret)secret).ComputerName = GetComputerName(secretData);
                 ((Secret)secret).Launchers = secretData.Launchers;
+#if CORE_OTHER_VERSION // attachment detection and launcher compatibility check: no part holds them
                 TryDetectAttachmentInVaultFiles();
                 CheckForCompatibleLaunchers(secret, secretData);
+#endif
             }
 
             return secretData;
@@ -97,7 +99,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     User = dataProvider.GetCurrentUser()
                 };
 
-                var result = await Navigation.Navigate<SecretCommentRequiredDialogViewModel, UnlockSecretRequest, UnlockSecretResponse>(parameters).ConfigureAwait(false);
+                var result = await _navigationService.Navigate<SecretCommentRequiredDialogViewModel, UnlockSecretRequest, UnlockSecretResponse>(parameters).ConfigureAwait(false);
                 if (!result.Result) throw new OperationCanceledException();
 
                 secretData = result.SecretData;
@@ -115,8 +117,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 ((Secret)secret).Launchers = secretData.Launchers;
                 ((Secret)secret).ComputerName = GetComputerName(secretData);
+#if CORE_OTHER_VERSION // attachment detection and launcher compatibility check: no part holds them
                 TryDetectAttachmentInVaultFiles();
                 CheckForCompatibleLaunchers(secret, secretData);
+#endif
             }
 
             return secretData;

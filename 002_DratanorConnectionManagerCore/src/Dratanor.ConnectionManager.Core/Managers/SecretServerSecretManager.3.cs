@@ -36,21 +36,32 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             switch (error)
             {
-                case AccessSecretError.OperationIsNotPermitted:
+                case AccessSecretError.AccessDenied:
                     throw new InvalidOperationException();
 
-                case AccessSecretError.SecretCheckinRequired:
+                case AccessSecretError.SecretCheckoutPending:
                     result = await CheckinAndAccessSecret(secret, repository).ConfigureAwait(false);
                     break;
 
-                case AccessSecretError.SecretApprovalRequired:
+                case AccessSecretError.SecretAccessApprovalDenied:
                     result = await RequestApprovalAndAccessSecret(secret, repository).ConfigureAwait(false);
                     break;
 
-                case AccessSecretError.SecretDoubleLockPasswordIsRequired:
+                case AccessSecretError.SecretAccessDoubleLock:
                     result = await AccessRestrictedSecretData(secret, repository, false).ConfigureAwait(false);
                     break;
 
+                // the comment and MFA requirements of the 001 client
+                case AccessSecretError.ValidateSecretAccessCommentRequired:
+                case AccessSecretError.RequiresCheckoutAndComment:
+                    result = await CommentAndAccessSecret(secret, repository, error == AccessSecretError.RequiresCheckoutAndComment).ConfigureAwait(false);
+                    break;
+
+                case AccessSecretError.SecretAccessMfaRequired:
+                    result = await ChallengeMfaAndAccessSecret(secret).ConfigureAwait(false);
+                    break;
+
+#if CORE_OTHER_VERSION // errors the 001 client never reports; their handlers exist in no part
                 case AccessSecretError.InvalidSecretDoubleLockPassword:
                     result = await AccessRestrictedSecretData(secret, repository, true).ConfigureAwait(false);
                     break;
@@ -62,6 +73,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 case AccessSecretError.LicenseError:
                     result = await UnlockLicenseRepositoryAndAccessSecret(secret, repository, true).ConfigureAwait(false);
                     break;
+#endif
 
                 default:
                     throw new NotSupportedException();
@@ -75,7 +87,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         /// </summary>
         private async Task<SecretData> AccessCheckedOutSecret(SecretServerSecret secret)
         {
-            return await UnlockSecretWithBulkData(secret, AccessSecretError.SecretCheckinRequired).ConfigureAwait(false);
+            return await UnlockSecretWithBulkData(secret, AccessSecretError.SecretCheckoutPending).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -144,7 +156,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             if (repository.IsLocked)
             {
-                await _repositoryLockManager.UnlockRepository(repositoryId).ConfigureAwait(false);
+                await _configurationManager.UnlockRepository(repositoryId).ConfigureAwait(false);
                 repository = _secretRepositoriesProvider.GetRepository(repositoryId);
 
                 // wasn't unlocked

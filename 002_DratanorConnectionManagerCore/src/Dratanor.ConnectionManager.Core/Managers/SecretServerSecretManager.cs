@@ -30,7 +30,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
     {
         private async Task<SecretData> GetSecretDataWithCheckoutRefresh(SecretServerSecret secret)
         {
-            SecretData secretData = await GetSecretData(secret);
+            SecretData secretData = await GetSecretState(secret);
             if (secretData.AccessSecretError != AccessSecretError.None || !secretData.IsCheckedOutByMe)
             {
                 return secretData;
@@ -39,11 +39,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
             if (secretData.CheckOutMinutesRemaining <= 0)
             {
                 await CheckinSecret(secret);
-                secretData = await GetSecretData(secret);
+                secretData = await GetSecretState(secret);
                 return secretData;
             }
 
-            TrackCheckOutExpiry(secret, secretData);
+            WatchForCheckoutTimer(secret, secretData);
             return secretData;
         }
     }

@@ -19,7 +19,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     internal partial class SecretServerSecretManager : ISecretServerSecretManager
     {
-#if CORE_DUPLICATE // built once: connectionmanager/_Core/Managers/SecretServerSecretManager.cs
         public async Task CheckinSecret(SecretServerSecret secret)
         {
             var repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
@@ -36,9 +35,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             await ssProvider.CheckinSecret(secret.Id).ConfigureAwait(false);
         }
-#endif
 
-        public async Task ChallengeMFASecret(SecretServerSecret secret)
+        public async Task ChallengeMfaSecret(SecretServerSecret secret)
         {
             var repository = _secretRepositoriesProvider.GetRepository(secret?.SecretRepositoryId) as SecretServerRepository;
             if (repository.IsLocked)
@@ -46,7 +44,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 throw new InvalidOperationException(Strings.SecretServerVaultLockedError);
             }
 
-            using var timeoutState = await AppWaitState.CreateWaitState(_waitStateTimeout);
+            using var timeoutState = await AppWaitState.CreateWaitState(_appWaitStateManager);
 
             using var scope = DryIoc.ResolverContext.OpenScope(_iocContainer);
 
@@ -57,6 +55,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             await ssProvider.ChallengeMfaSecret(secret);
         }
 
+#if CORE_OTHER_VERSION // no caller; written against another version (access request ModifiedDate, statuses InUse/RequiresApproval)
         public async Task<SecretData> RequestSecretData(SecretServerSecret secret)
         {
             var repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
@@ -96,5 +95,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
             return secretData;
         }
+#endif
     }
 }

@@ -7,10 +7,10 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     internal partial class SecretServerSecretManager : Dratanor.ConnectionManager.Core.Managers.ISecretServerSecretManager
     {
-        private async global::System.Threading.Tasks.Task<global::Dratanor.ConnectionManager.SecretServer.Models.SecretServer.SecretCheckOutExtensionResponse> ExtendCheckout(global::Dratanor.ConnectionManager.Common.Models.SecretServerSecret secret)
+        public async global::System.Threading.Tasks.Task<global::Dratanor.ConnectionManager.SecretServer.Models.SecretServer.SecretCheckOutExtensionResponse> ExtendCheckoutSecret(global::Dratanor.ConnectionManager.Common.Models.SecretServerSecret secret)
         {
           global::Dratanor.ConnectionManager.SecretServer.Models.SecretServer.SecretCheckOutExtensionResponse result = default;
-          var repository = _secretRepositoryManager.GetRepository(secret.SecretRepositoryId);
+          var repository = _secretRepositoriesProvider.GetRepository(secret.SecretRepositoryId);
           if (repository.IsLocked)
           {
             throw new global::System.InvalidOperationException(EncryptedStrings.Get(13014));
@@ -20,11 +20,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
           {
             var request = new global::Dratanor.ConnectionManager.Core.Dialogs.Interactions.EnterTextRequest()
             {
-              CaptionText = _textProvider.GetText(EncryptedStrings.Get(13283),
+              CaptionText = _localization.GetText(EncryptedStrings.Get(13283),
                 EncryptedStrings.Get(13332)),
-              LabelText = _textProvider.GetText(EncryptedStrings.Get(13283),
+              LabelText = _localization.GetText(EncryptedStrings.Get(13283),
                 EncryptedStrings.Get(13395)),
-              OkButtonText = _textProvider.GetText(EncryptedStrings.Get(13283),
+              OkButtonText = _localization.GetText(EncryptedStrings.Get(13283),
                 EncryptedStrings.Get(13456))
             };
 
@@ -72,7 +72,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
           global::Dratanor.ConnectionManager.SecretServer.Models.SecretData result = default;
           if (unlockData.HasAccessRequestData)
           {
-            result = await GetSecretDataWithAccessRequest(dataProvider, secret, unlockData).ConfigureAwait(false);
+            result = await RequestBulkSecretAccess(secret, unlockData, dataProvider).ConfigureAwait(false);
           }
           else
           {
@@ -109,17 +109,17 @@ namespace Dratanor.ConnectionManager.Core.Managers
           if (result is
             {
               AccessSecretError:
-              global::Dratanor.ConnectionManager.SecretServer.Constants.AccessSecretError.NeedApproval
+              global::Dratanor.ConnectionManager.SecretServer.Constants.AccessSecretError.SecretAccessApprovalDenied
             })
           {
             var accessRequests = await dataProvider.GetSecretAccessRequests(secret.Id).ConfigureAwait(false);
 
             if (accessRequests.Any(c =>
-              c.AccessStatus is global::Dratanor.ConnectionManager.SecretServer.Constants.AccessStatus.Approved or
-                global::Dratanor.ConnectionManager.SecretServer.Constants.AccessStatus.Pending))
+              c.IsApproved ||
+                c.IsPending))
             {
               result.AccessSecretError =
-                global::Dratanor.ConnectionManager.SecretServer.Constants.AccessSecretError.WaitForApproval;
+                global::Dratanor.ConnectionManager.SecretServer.Constants.AccessSecretError.SecretAccessApprovalPending;
             }
           }
 

@@ -14,7 +14,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
 		Task<SecretData> UnlockSecret(SecretServerSecret secret, AccessSecretError accessSecretError);
 
+#if CORE_DUPLICATE // no caller; the part that cancels an access request is written against another version
 		Task<SecretData> CancelSecretAccessRequest(SecretServerSecret secret);
+#endif
 
 		Task<SecretServerSecret> AccessSecretWizard(SecretServerSecret secret, bool isHybrid = false);
 

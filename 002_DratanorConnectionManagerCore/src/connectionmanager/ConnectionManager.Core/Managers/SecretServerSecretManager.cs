@@ -14,7 +14,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     internal partial class SecretServerSecretManager: ISecretServerSecretManager
     {
-#if CORE_DUPLICATE // built once: connectionmanager/_Core/Managers/SecretServerSecretManager.cs
         public async Task<SecretData> AccessSecret(SecretServerSecret secret)
         {
             var secretRepository = _secretRepositoriesProvider.GetRepository(secret?.SecretRepositoryId);
@@ -36,7 +35,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                 if (secretData.AccessSecretError == AccessSecretError.None)
                 {
-                    if (secretData.IsActive)
+                    if (secretData.IsActive == true)
                     {
                         var restrictedSecret = new RestrictSecret() { SecretId = secret.Id };
                         var restrictedSecretData = await secretServerClient.GetRestrictedSecretData(restrictedSecret).ConfigureAwait(false);
@@ -48,15 +47,15 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     }
 
                     //Extract the computer name
-                    secret.ComputerName = ExtractComputerName(secretData);
+                    secret.ComputerName = GetComputerName(secretData);
                     secret.Launchers = secretData.Launchers;
                 }
-                else if (secretData.AccessSecretError == AccessSecretError.NeedToRequestAccess)
+                else if (secretData.AccessSecretError == AccessSecretError.SecretAccessApprovalDenied)
                 {
                     //check if there was an approved request
                     var requests = await secretServerClient.GetSecretAccessRequests(secret.Id).ConfigureAwait(false);
                     
-                    if (requests.FirstOrDefault(r => r.RequestStatus == AccessSecretRequestStatus.Approved) != null)
+                    if (requests.FirstOrDefault(r => r.IsApproved) != null)
                     {
                         secretData.AccessSecretError = AccessSecretError.AccessApproved;
                     }
@@ -66,17 +65,16 @@ namespace Dratanor.ConnectionManager.Core.Managers
             return secretData;
             
         }
-#endif
 
         public async Task<SecretServerSecret> GetSecret(SecretServerSecret secret, bool isCheckout)
         {
-            SecretRepository secretRepository = await GetConnectedSecretRepository(secret.SecretRepositoryId).ConfigureAwait(false);
+            SecretRepository secretRepository = await GetUnlockedRepository(secret.SecretRepositoryId).ConfigureAwait(false);
 
             SecretData secretData = await AccessSecret(secret).ConfigureAwait(false);
 
-            if (isCheckout && !secretData.IsActive
+            if (isCheckout && secretData.IsActive == false
                 && (secretData.AccessSecretError == AccessSecretError.None
-                    || secretData.AccessSecretError == AccessSecretError.CheckedOut))
+                    || secretData.AccessSecretError == AccessSecretError.SecretCheckedOut))
             {
                 //Ask user to request access
                 var navigationResponse = await _navigationService
@@ -106,7 +104,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                     throw new OperationCanceledException();
                 }
-                else if (secretData.AccessSecretError == AccessSecretError.PendingAccessRequested)
+                else if (secretData.AccessSecretError == AccessSecretError.SecretAccessApprovalPending)
                 {
                     //Ask user to update request
                     var navigationResponse = await _navigationService
@@ -120,7 +118,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
                     throw new OperationCanceledException();
                 }
-                else if (secretData.AccessSecretError == AccessSecretError.CheckedOut)
+                else if (secretData.AccessSecretError == AccessSecretError.SecretCheckedOut)
                 {
                     //Ask user to checkin item
                     var navigationResponse = await _navigationService
@@ -135,11 +133,11 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     throw new OperationCanceledException();
                 }
 
-                secretData = await HandleAccessSecretError(secret, secretData.AccessSecretError, false).ConfigureAwait(false);
+                secretData = await UnlockSecretWithBulkData(secret, secretData.AccessSecretError, false).ConfigureAwait(false);
             }
 
             secret.Launchers = secretData.Launchers;
-            secret.ComputerName = ExtractComputerName(secretData);
+            secret.ComputerName = GetComputerName(secretData);
 
             return secret;
         }

@@ -76,6 +76,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _sessionClosedSubscription = msgSender.SubscribeOnMainThread<SessionManagerSessionClosedMessage>(x => OnSessionClosingOrTerminating());
         }
 
+#if CORE_OTHER_VERSION // written against another version of the Secret Server client (OIDC/MFA web flows, WebPasswords web client, SecretServerSecret.ServerUrl/SecretId/AccessSecretRequest): the 001 data provider parts hold these members
         public async Task<SecretServerSecret> AccessSecretWizard(SecretServerSecret secret, bool isHybrid = false)
         {
             var secretWasRefreshed = false;
@@ -316,12 +317,14 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 secretAccessResponse.SecretId, secretAccessResponse.SecretName, secretAccessResponse.SecretTemplateName, Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), Models.SecretType.Password, secret.AccessSecretRequest, secret.OidcBearer);
             return response;
         }
+#endif
 
         public void StopWatchingCheckoutTimer()
         {
             StopWatchingCheckoutTimerInner();
         }
 
+#if CORE_OTHER_VERSION // written against another version of the Secret Server client (OIDC/MFA web flows, WebPasswords web client, SecretServerSecret.ServerUrl/SecretId/AccessSecretRequest): the 001 data provider parts hold these members
         private string? GetPCloudHelpersAppKey(SecretData secretAccessResponse)
         {
             return secretAccessResponse.Properties?.FirstOrDefault(p => p.DisplayName == "pCloud MobileApp Key")?.Value;
@@ -788,6 +791,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
             return secretData!;
         }
+#endif
 
         #region CSV Parsing
 
@@ -820,7 +824,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 _secretAccess = new Tuple<SecretServerSecret, SecretData>(secret, secretData);
 
                 _logger.LogDebug("Stop Watching Checkout Timer: Watch For Checkout Timer called with id '{0}'", secret.Id);
-                CheckTimerSessionPasswordsAsync();
+                SecretServerSecretCheckoutLoop();
             }
         }
 
@@ -835,6 +839,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _logger.LogDebug("Stop Watching Checkout Timer: DoStopWatchingCheckoutTimer finished with id '{0}'", _secretAccess?.Item1?.Id);
         }
 
+#if CORE_OTHER_VERSION // written against another version of the Secret Server client (OIDC/MFA web flows, WebPasswords web client, SecretServerSecret.ServerUrl/SecretId/AccessSecretRequest): the 001 data provider parts hold these members
         private async Task CheckTimerSessionPasswordsAsync()
         {
             var secret = _secretAccess?.Item1;
@@ -853,6 +858,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                     await AccessSecretInner(secret);
                 });
         }
+#endif
 
         private void OnSessionClosingOrTerminating()
         {

@@ -47,12 +47,12 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
 		async void SessionClosedMessageHandler(SessionManagerSessionClosedMessage message)
 		{
-			if(this.SecretAccessState?.Item1.Id == message.SecretId && message.SecretId != null)
+			if(_secretAccess?.Item1.Id == message.SecretId && message.SecretId != null)
 			{
-				var secretData = await this.GetSecretState(this.SecretAccessState?.Item1);
-				if (secretData.AccessSecretError == AccessSecretError.AccessDenied || secretData.AccessSecretError == AccessSecretError.AccessRequestPending)
+				var secretData = await this.GetSecretState(_secretAccess?.Item1);
+				if (secretData.AccessSecretError == AccessSecretError.AccessDenied || secretData.AccessSecretError == AccessSecretError.SecretAccessApprovalPending)
 				{
-					var timerMessage = new SecretServerMessages.SecretServerSecretCheckoutTimerMessage(this, this.SecretAccessState.Item1.Id)
+					var timerMessage = new SecretServerMessages.SecretServerSecretCheckoutTimerMessage(this, _secretAccess.Item1.Id)
 					{
 						SecretData = secretData,
 						SecretAccessDenied = true
@@ -60,7 +60,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
 					_logger.LogDebug("SecretServerSecretManager:SessionClosedMessageHandler Checkout request exists, no reason to continue checked out status timer. SessionClosedMessage session:{SessionId} error:{AccessSecretError}", message.SessionId, secretData.AccessSecretError);
 					_msgSender.Publish<SecretServerMessages.SecretServerSecretCheckoutTimerMessage>(timerMessage);
-					StopSecretCheckoutLoop();
+					StopWatchingCheckoutTimerInner();
 				}
 			}
 		}
@@ -69,21 +69,21 @@ namespace Dratanor.ConnectionManager.Core.Managers
 		{
 			try
 			{
-				var secret = this.SecretAccessState.Item1;
+				var secret = _secretAccess.Item1;
 
 				_logger.LogDebug("SecretServerSecretTimerLoop:CheckedOut Timer Started - SSsecret:{SecretId}", secret.Id);
 
-				while (!_checkoutTimerCancellationToken.Token.IsCancellationRequested && !AppIsPauseTimers)
+				while (!_cts.Token.IsCancellationRequested && !AppIsPauseTimers)
 				{
 					var message = new SecretServerMessages.SecretServerSecretCheckoutTimerMessage(this, secret.Id);
 					var secretData = await this.GetSecretState(secret);
-					if (secretData.AccessSecretError == AccessSecretError.Success && secretData.IsCheckedOutByMe == true && secretData.CheckOutMinutesRemaining <= 0)
+					if (secretData.AccessSecretError == AccessSecretError.None && secretData.IsCheckedOutByMe == true && secretData.CheckOutMinutesRemaining <= 0)
 					{
 						await this.CheckinSecret(secret).ConfigureAwait(false);
 						secretData = await this.GetSecretState(secret).ConfigureAwait(false);
 					}
 
-					if (secretData.AccessSecretError == AccessSecretError.AccessDenied || secretData.AccessSecretError == AccessSecretError.AccessRequestPending)
+					if (secretData.AccessSecretError == AccessSecretError.AccessDenied || secretData.AccessSecretError == AccessSecretError.SecretAccessApprovalPending)
 					{
 						message = new SecretServerMessages.SecretServerSecretCheckoutTimerMessage(this, secret.Id)
 						{
@@ -104,12 +104,12 @@ namespace Dratanor.ConnectionManager.Core.Managers
 						int? minutesRemaining;
 						switch (secretData.AccessSecretError)
 						{
-							case var _ when secretData.AccessSecretError == AccessSecretError.Success && secretData.IsCheckedOutByMe == true:
-							case AccessSecretError.DoubleLocked:
+							case var _ when secretData.AccessSecretError == AccessSecretError.None && secretData.IsCheckedOutByMe == true:
+							case AccessSecretError.SecretAccessDoubleLock:
 								minutesRemaining = secretData.CheckOutMinutesRemaining;
 								break;
 							case AccessSecretError.AccessDenied:
-							case AccessSecretError.AccessRequestPending:
+							case AccessSecretError.SecretAccessApprovalPending:
 								minutesRemaining = secretData.CheckOutIntervalMinutes;
 								break;
 							default:
@@ -129,16 +129,16 @@ namespace Dratanor.ConnectionManager.Core.Managers
 						_msgSender.Publish(message);
 					}
 
-					await Task.Delay(20000, _checkoutTimerCancellationToken.Token).ConfigureAwait(false);
+					await Task.Delay(20000, _cts.Token).ConfigureAwait(false);
 				}
 			}
 			catch (OperationCanceledException)
 			{
-				_logger.LogDebug("SecretServerSecretTimerLoop:CheckedOut Timer Canceled - SSsecret:{SecretId}", this.SecretAccessState?.Item1?.Id);
+				_logger.LogDebug("SecretServerSecretTimerLoop:CheckedOut Timer Canceled - SSsecret:{SecretId}", _secretAccess?.Item1?.Id);
 			}
 			catch (Exception e)
 			{
-				_logger.LogDebug($"SecretServerSecretTimerLoop:CheckedOut Timer Canceled - SSsecret:{this.SecretAccessState?.Item1?.Id}: {e.Message}");
+				_logger.LogDebug($"SecretServerSecretTimerLoop:CheckedOut Timer Canceled - SSsecret:{_secretAccess?.Item1?.Id}: {e.Message}");
 			}
 		}
 	}
