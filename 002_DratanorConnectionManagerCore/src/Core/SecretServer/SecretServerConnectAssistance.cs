@@ -85,10 +85,12 @@ public class SecretServerConnectAssistance : ISecretServerConnectAssistance
     public async Task<IVaultConnection> CreateConnectionWithCustomerAssistance(
         SecretServerRepository repository, IVaultConnection connection)
     {
+#if CORE_OTHER_VERSION // the auth types Pwd and OfflineRclAuth exist in no version of SecretServerAuthType here
         if (repository.AuthType == SecretServerAuthType.Pwd || repository.AuthType == SecretServerAuthType.OfflineRclAuth)
         {
             repository.AuthType = SecretServerAuthType.Unknown;
         }
+#endif
 
         SecretServerConnectDialogResponse? response;
         {

@@ -94,18 +94,6 @@ namespace Dratanor.ConnectionManager.Core.Managers
             internal const string SecretServerSecretManagerAccessDenied = "The access request for secret {SecretId} was not accepted: {ErrorMessage}";
         }
 
-        private static class Resource
-        {
-            internal static class Strings
-            {
-                internal const string SecretServerAskToRequestAccessMessage = "The secret is not active. Request access to it?";
-                internal const string SecretServerCheckInBeforeAccessDateMessage = "Your access request is approved, but its access period has not started yet.";
-                internal const string SecretServerAskToUpdateRequestMessage = "An access request for the secret is waiting for approval.";
-                internal const string SecretServerItemCheckedOutMessage = "The secret is checked out by another user.";
-                internal const string Request = "Request";
-            }
-        }
-
         /// <summary>The obfuscator's string table as the ExtendCheckout part reads it.</summary>
         private static class EncryptedStrings
         {

@@ -15,5 +15,6 @@ namespace Dratanor.ConnectionManager.Common.Constants
         public const string PhArgLauncherSessionToken = "sessionguid";
         public const string PhArgLauncherType = "launchertype";
         public const string PhArgLauncherApi = "api";
+        public const string PhArgTimestamp = "timestamp";
     }
 }

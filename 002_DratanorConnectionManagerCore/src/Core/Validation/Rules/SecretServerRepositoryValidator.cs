@@ -15,7 +15,7 @@ public class SecretServerRepositoryValidator : AbstractValidator<SecretServerRep
             .Must((repository, s) =>
             {
                 bool result = !string.IsNullOrWhiteSpace(s);
-                if (repository.AuthType == Common.Constants.SecretServerAuthType.ADBased
+                if (repository.AuthType == Common.Constants.SecretServerAuthType.Windows
                 || repository.AuthType == Common.Constants.SecretServerAuthType.OAuth)
                 {
                     result = true;
@@ -27,7 +27,7 @@ public class SecretServerRepositoryValidator : AbstractValidator<SecretServerRep
             .Must((repository, s) =>
             {
                 bool result = !s.IsNullOrEmpty();
-                if (repository.AuthType == Common.Constants.SecretServerAuthType.ADBased
+                if (repository.AuthType == Common.Constants.SecretServerAuthType.Windows
                 || repository.AuthType == Common.Constants.SecretServerAuthType.OAuth)
                 {
                     result = true;
@@ -42,9 +42,9 @@ public class SecretServerRepositoryValidator : AbstractValidator<SecretServerRep
         {
 
             var result = true;
-            if(repository.AuthType == Common.Constants.SecretServerAuthType.BuildIn)
+            if(repository.AuthType == Common.Constants.SecretServerAuthType.Local)
             {
-                if (repository.TwoFactorAuthType == Common.Constants.SecretServerTwoFactorAuthType.Verification)
+                if (repository.TwoFactorAuthType == Common.Constants.SecretServerTwoFactorAuthType.PinCode)
                 {
                     Regex regex = new Regex(RegexValidations.PinCodeExpression);
                     if (!regex.IsMatch(repository.PinCode))

@@ -46,7 +46,7 @@ internal sealed class SharedSecretsProvider : ISharedSecretsProvider
         }
 
         var repositories = _secretRepositoriesProvider
-            .GetRepositories(SecretRepositoryType.SecretServerRepository)
+            .GetRepositories(SecretRepositoryType.SecretServer)
             .ToList();
 
         if (repositories.Count == 0 || !repositories.Any(x => !x.IsLocked))
@@ -117,7 +117,7 @@ internal sealed class SharedSecretsProvider : ISharedSecretsProvider
 
     public async Task ClearCache()
     {
-        var tasks = _secretRepositoriesProvider.GetRepositories(SecretRepositoryType.SecretServerRepository)
+        var tasks = _secretRepositoriesProvider.GetRepositories(SecretRepositoryType.SecretServer)
             .Where(x => !x.IsLocked)
             .Select(InternalRefreshCache);
         await Task.WhenAll(tasks).ConfigureAwait(false);

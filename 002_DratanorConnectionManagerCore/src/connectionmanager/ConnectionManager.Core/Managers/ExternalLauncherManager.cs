@@ -18,9 +18,9 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Base;
 using MvvmCross.Navigation;
 using CMI = Dratanor.ConnectionManager.Core.Managers.ISessionManager;
-using Constants = Dratanor.ConnectionManager.Common.Constants.ExternalLauncherDefines;
 namespace Dratanor.ConnectionManager.Core.Managers
 {
+    using Constants = Dratanor.ConnectionManager.Common.Constants.ExternalLauncherDefines;
     internal class ExternalLauncherManager : IExternalLauncherManager
     {
         public ExternalLauncherManager(

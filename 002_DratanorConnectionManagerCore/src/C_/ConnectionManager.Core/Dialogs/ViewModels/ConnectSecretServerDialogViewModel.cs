@@ -101,23 +101,23 @@ public abstract class ConnectSecretServerDialogViewModel<TRequest> : DialogWithV
 
     private bool CanConnect()
     {
-        return !connecting && (authType != SecretServerAuthType.Username || !string.IsNullOrWhiteSpace(username) &&
+        return !connecting && (authType != SecretServerAuthType.Local || !string.IsNullOrWhiteSpace(username) &&
                                !string.IsNullOrWhiteSpace(new NetworkCredential(string.Empty, securePassword).Password) &&
                                (twoFactorAuthType != SecretServerTwoFactorAuthType.PinCode || !string.IsNullOrEmpty(pinCode)));
     }
 
     protected async Task Connect()
     {
-        if (AuthType == SecretServerAuthType.Username)
+        if (AuthType == SecretServerAuthType.Local)
         {
             BusyStart();
         }
 
-        CancelLoginAction(CancelationReasonEnum.ExitWithErrors);
+        CancelLoginAction(CancelationReasonEnum.NewConnection);
 
         await ConnectImpl();
 
-        if (AuthType == SecretServerAuthType.Username)
+        if (AuthType == SecretServerAuthType.Local)
         {
             BusyEnd();
         }
@@ -255,7 +255,7 @@ public abstract class ConnectSecretServerDialogViewModel<TRequest> : DialogWithV
     
     private async void RefreshExternalLoginAction()
     {
-        CancelLoginAction(CancelationReasonEnum.RefreshLogin);
+        CancelLoginAction(CancelationReasonEnum.Refresh);
 
         await ConnectImpl();
     }
@@ -445,7 +445,7 @@ public abstract class ConnectSecretServerDialogViewModel<TRequest> : DialogWithV
 
     private async void CancelAction()
     {
-        CancelLoginAction(CancelationReasonEnum.Exit);
+        CancelLoginAction(CancelationReasonEnum.Cancel);
         await FinishDialog(new SecretServerConnectDialogResponse { Result = false });
     }
 
@@ -522,7 +522,7 @@ public abstract class ConnectSecretServerDialogViewModel<TRequest> : DialogWithV
         set
         {
             authType = value;
-            if (authType != SecretServerAuthType.Username)
+            if (authType != SecretServerAuthType.Local)
             {
                 IsLaunchAutomatically = false;
             }

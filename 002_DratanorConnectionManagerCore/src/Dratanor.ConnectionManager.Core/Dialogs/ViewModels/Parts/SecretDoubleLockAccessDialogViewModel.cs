@@ -95,9 +95,9 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             {
                 secretData = await secretServerDataProvider.GetRestrictedSecretData(restrictedSecret);
 
-                if (secretData.AccessSecretError == AccessSecretError.WrongDoubleLockPassword ||
-                    secretData.AccessSecretError == AccessSecretError.DoubleLockPasswordNotSpecified ||
-                    secretData.AccessSecretError == AccessSecretError.ValidationError)
+                if (secretData.AccessSecretError == AccessSecretError.SecretAccessDoubleLock ||
+                    secretData.AccessSecretError == AccessSecretError.DoubleLockNoAccess ||
+                    secretData.AccessSecretError == AccessSecretError.UnknownErrorCode)
                 {
                     if (!string.IsNullOrWhiteSpace(secretData.ErrorMessage))
                     {

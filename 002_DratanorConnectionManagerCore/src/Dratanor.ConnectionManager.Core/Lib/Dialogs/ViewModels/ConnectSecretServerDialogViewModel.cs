@@ -55,7 +55,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
             if (((TwoFactorAuthType == SecretServerTwoFactorAuthType.Fido2 || TwoFactorAuthType == SecretServerTwoFactorAuthType.ADPush) && StoreCredentials ||
                 ((TwoFactorAuthType == SecretServerTwoFactorAuthType.None && !string.IsNullOrWhiteSpace(Password) && !string.IsNullOrWhiteSpace(Username)))) &&
-                AuthType == SecretServerAuthType.PD || AuthType == SecretServerAuthType.Windows)
+                AuthType == SecretServerAuthType.Local || AuthType == SecretServerAuthType.Windows)
             {
                 ConnectAction();
             }

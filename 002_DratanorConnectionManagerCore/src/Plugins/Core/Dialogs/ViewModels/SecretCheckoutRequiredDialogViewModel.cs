@@ -87,7 +87,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
                 secretData = await this.secretServerDataProvider.CheckoutSecret(this.secret);
 
                 if (secretData.AccessSecretError == AccessSecretError.AccessDenied ||
-                    secretData.AccessSecretError == AccessSecretError.RestrictedAccess)
+                    secretData.AccessSecretError == AccessSecretError.SecretCheckedOut)
                 {
                     if (!String.IsNullOrWhiteSpace(secretData.ErrorMessage))
                     {

@@ -109,11 +109,11 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels {
                 if (forceRequire != ForceRequireTicketSystemOptions.None) {
                     if (value != null) {
                         TicketSystemFieldName = value.DisplayMessage
-                            + (forceRequire != ForceRequireTicketSystemOptions.ForceComment ? "*" : "");
+                            + (forceRequire != ForceRequireTicketSystemOptions.Comment ? "*" : "");
                     }
 
                     ReasonFieldName = reasonText
-                        + (forceRequire != ForceRequireTicketSystemOptions.ForceTicket ? "*" : "");
+                        + (forceRequire != ForceRequireTicketSystemOptions.Ticket ? "*" : "");
                 }
             }
         }
@@ -259,9 +259,9 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels {
             try {
                 secretData = await secretServerDataProvider.GetRestrictedSecretData(restrictSecret);
 
-                if (secretData.AccessSecretError == AccessSecretError.RequiredAccessApprover ||
-                    secretData.AccessSecretError == AccessSecretError.RequiredPasswordChangeApprover ||
-                    secretData.AccessSecretError == AccessSecretError.RequiredCheckOutApprover) {
+                if (secretData.AccessSecretError == AccessSecretError.SecretAccessApprovalDenied ||
+                    secretData.AccessSecretError == AccessSecretError.SecretAccessApprovalPending ||
+                    secretData.AccessSecretError == AccessSecretError.AccessDenied) {
                     if (!string.IsNullOrWhiteSpace(secretData.ErrorMessage)) {
                         secretServerDataProviderError = secretData.ErrorMessage;
                     }
@@ -288,11 +288,11 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels {
             var validComment = !string.IsNullOrWhiteSpace(Comment);
 
             switch (SelectedTicketSystem?.ForceRequireTicketNumber ?? default(ForceRequireTicketSystemOptions)) {
-                case ForceRequireTicketSystemOptions.ForceTicket:
+                case ForceRequireTicketSystemOptions.Ticket:
                     return validTicket;
-                case ForceRequireTicketSystemOptions.ForceComment:
+                case ForceRequireTicketSystemOptions.Comment:
                     return validComment;
-                case ForceRequireTicketSystemOptions.ForceTicketAndComment:
+                case ForceRequireTicketSystemOptions.Both:
                     return validTicket && validComment;
                 default:
                     return validComment || validTicket;

@@ -100,11 +100,11 @@ public abstract class ModifySecretServerDialogViewModel<TRequest> : ConnectSecre
                 var loginPage = SecretServerRepository.LoginPage;
 
                 AuthTypes =
-                    Type == VaultType.DratanorPlatform
+                    Type == VaultType.Platform
                         ? new List<SecretServerAuthType> { SecretServerAuthType.Browser }
                         : new List<SecretServerAuthType>
                         {
-                            SecretServerAuthType.Browser, SecretServerAuthType.UsernameAndPassword
+                            SecretServerAuthType.Browser, SecretServerAuthType.Local
                         };
 
                 SecretServerRepository.Url = SSUrl;
@@ -135,7 +135,7 @@ public abstract class ModifySecretServerDialogViewModel<TRequest> : ConnectSecre
                 localConnection = null;
             }
 
-            if (Type != VaultType.DratanorPlatform && appSettings.SSUrlVerificationType == 1)
+            if (Type != VaultType.Platform && appSettings.SSUrlVerificationType == 1)
             {
                 Connecting = true;
                 bool isValidUrl;
@@ -188,7 +188,7 @@ public abstract class ModifySecretServerDialogViewModel<TRequest> : ConnectSecre
 
             if (tlsValidateResult.BypassHttpsErrors)
             {
-                if (AuthType == SecretServerAuthType.UsernameAndPassword)
+                if (AuthType == SecretServerAuthType.Local)
                 {
                     return true;
                 }
@@ -199,7 +199,7 @@ public abstract class ModifySecretServerDialogViewModel<TRequest> : ConnectSecre
         catch (HttpRequestException e)
         {
             var posibleSslExMessage = string.Empty;
-            if (Utills.DetectSSLException(e, ref posibleSslExMessage))
+            if (Utills.DetectSSLException(e, out posibleSslExMessage))
             {
                 ssUrlValidationMessage = posibleSslExMessage;
             }
@@ -298,7 +298,7 @@ public abstract class ModifySecretServerDialogViewModel<TRequest> : ConnectSecre
     {
         if (AuthType == SecretServerAuthType.Browser)
         {
-            CancelLoginAction(CancelationReasonEnum.UserAction);
+            CancelLoginAction(CancelationReasonEnum.Cancel);
 
             CurrentStep = CurrentStep == VaultCreatingSteps.SelectLoginType ||
                           (CurrentStep == VaultCreatingSteps.Connecting && AuthTypes.Count == 1)

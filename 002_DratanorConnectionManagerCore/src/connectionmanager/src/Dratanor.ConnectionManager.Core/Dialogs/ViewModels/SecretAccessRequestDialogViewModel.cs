@@ -97,14 +97,14 @@ public class SecretAccessRequestDialogViewModel : DialogWithValidationViewModelB
             selectedTicketSystem = value;
             RaisePropertyChanged(nameof(SelectedTicketSystem));
             var mode = UpdateRequirements();
-            if (mode != SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.None)
+            if (mode != Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.None)
             {
                 if (value != null)
                 {
-                    TicketSystemFieldName = value.DisplayMessage + (mode != SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Comment ? "*" : "");
+                    TicketSystemFieldName = value.DisplayMessage + (mode != Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Comment ? "*" : "");
                 }
 
-                ReasonFieldName = reasonText + (mode != SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Ticket ? "*" : "");
+                ReasonFieldName = reasonText + (mode != Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Ticket ? "*" : "");
             }
         }
     }
@@ -329,11 +329,11 @@ public class SecretAccessRequestDialogViewModel : DialogWithValidationViewModelB
         bool hasTicketNumber = !string.IsNullOrWhiteSpace(TicketSystemField);
         bool hasComment = !string.IsNullOrWhiteSpace(Comment);
 
-        return (SelectedTicketSystem?.ForceRequireTicketNumber ?? SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Comment) switch
+        return (SelectedTicketSystem?.ForceRequireTicketNumber ?? Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Comment) switch
         {
-            SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Ticket => hasTicketNumber,
-            SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Comment => hasComment,
-            SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Both => hasTicketNumber && hasComment,
+            Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Ticket => hasTicketNumber,
+            Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Comment => hasComment,
+            Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions.Both => hasTicketNumber && hasComment,
             _ => hasTicketNumber || hasComment
         };
     }
@@ -400,7 +400,7 @@ public class SecretAccessRequestDialogViewModel : DialogWithValidationViewModelB
             ReasonFieldName = reasonText + (hasComment || !hasTicketNumber ? "*" : "");
         }
 
-        return (SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions)mode;
+        return (Dratanor.ConnectionManager.SecretServer.Models.SecretServer.ForceRequireTicketSystemOptions)mode;
     }
 
     protected override MvxInpcInterceptionResult InterceptRaisePropertyChanged(PropertyChangedEventArgs changedArgs)
