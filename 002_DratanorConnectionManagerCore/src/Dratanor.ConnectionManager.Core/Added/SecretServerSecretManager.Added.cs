@@ -16,9 +16,13 @@ namespace Dratanor.ConnectionManager.Core.Managers
     /// </summary>
     internal partial class SecretServerSecretManager
     {
-        public Task<SecretServerSecret> AccessSecretWizard(SecretServerSecret secret, bool isHybrid = false)
+        public async Task<SecretServerSecret> AccessSecretWizard(SecretServerSecret secret, bool isHybrid = false)
         {
-            return GetSecret(secret, false);
+            secret = await GetSecret(secret, false).ConfigureAwait(false);
+
+            // a secret checked out to the user is checked in when its checkout has run out, else its checkout is watched
+            await GetSecretDataWithCheckoutRefresh(secret).ConfigureAwait(false);
+            return secret;
         }
 
         public Task<SecretData> UnlockSecret(SecretServerSecret secret, AccessSecretError accessSecretError)

@@ -30,7 +30,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
     {
         private async Task<SecretData> GetSecretDataWithCheckoutRefresh(SecretServerSecret secret)
         {
-            SecretData secretData = await GetSecretState(secret);
+            SecretData secretData = await AccessSecret(secret);
             if (secretData.AccessSecretError != AccessSecretError.None || !secretData.IsCheckedOutByMe)
             {
                 return secretData;
@@ -39,7 +39,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             if (secretData.CheckOutMinutesRemaining <= 0)
             {
                 await CheckinSecret(secret);
-                secretData = await GetSecretState(secret);
+                secretData = await AccessSecret(secret);
                 return secretData;
             }
 
