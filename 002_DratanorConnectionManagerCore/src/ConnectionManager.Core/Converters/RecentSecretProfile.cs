@@ -39,15 +39,15 @@ namespace Dratanor.ConnectionManager.Core.Converters
                 if(c.Credentials != null)
                     switch (c.Credentials.CredentialsType)
                     {
-                        case CredentialsType.Hybrid:
+                        case CredentialsType.SecretServer:
                             x.IsHybridSecret = true;
                             var hybridCredentials = c.Credentials as SecretServerCredentials;
                             x.SecretServerTempleteName = hybridCredentials.SecretTemplateName;
                             x.SecretServerRepositoryName = secretRepositoryProvider.GetRepository( hybridCredentials.SecretRepositoryId)?.Name;
                             break;
-                        case CredentialsType.Inherit:
+                        case CredentialsType.Inherited:
                             var hybridSecret = await Mvx.IoCProvider.GetSingleton<ILocalRepositoryContentManager>().GetParentCredentialsInheritedFrom(c);
-                            if (hybridSecret?.Credentials?.CredentialsType == CredentialsType.Hybrid)
+                            if (hybridSecret?.Credentials?.CredentialsType == CredentialsType.SecretServer)
                             {
                                 x.IsHybridSecret = true;
                                 var inHerits = hybridSecret.Credentials as SecretServerCredentials;

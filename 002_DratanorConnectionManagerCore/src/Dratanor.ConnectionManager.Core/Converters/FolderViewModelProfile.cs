@@ -17,15 +17,15 @@ namespace Dratanor.ConnectionManager.Core.Converters
         {
             CreateMap<SecretFolder, FolderViewModel>()
                 .ForMember(viewModel => viewModel.FolderPath, expression => expression.MapFrom(secretFolder => secretFolder.Id))
-                .ForMember(viewModel => viewModel.SecretRepositoryId, expression => expression.MapFrom(secretFolder => secretFolder.SecretRepositoryId))
+                .ForMember(viewModel => viewModel.RepositoryId, expression => expression.MapFrom(secretFolder => secretFolder.SecretRepositoryId))
                 .ForMember(viewModel => viewModel.Name, expression => expression.MapFrom(secretFolder => secretFolder.Name))
                 .ForMember(viewModel => viewModel.Properties, expression => expression.Ignore())
                 .ForMember(viewModel => viewModel.Entity, expression => expression.MapFrom(secretFolder => secretFolder))
                 .ForMember(viewModel => viewModel.IsFavorite, expression => expression.MapFrom(secretFolder => secretFolder.IsFavorite))
                 .AfterMap(async (entity, viewModel) => await AfterMap(entity, viewModel))
-                .ForMember(viewModel => viewModel.FolderFilePath, expression => expression.MapFrom(secretFolder => secretFolder.FolderPath))
+                .ForMember(viewModel => viewModel.FolderPath, expression => expression.MapFrom(secretFolder => secretFolder.FolderPath))
                 .ForMember(viewModel => viewModel.FullPath, expression => expression.MapFrom(secretFolder => secretFolder.FullPath))
-                .ForMember(prop => prop.Category, expression => expression.Ignore());
+                .ForMember(prop => prop.ColumnValues, expression => expression.Ignore());
         }
 
         private async Task AfterMap(SecretFolder entity, FolderViewModel viewModel)

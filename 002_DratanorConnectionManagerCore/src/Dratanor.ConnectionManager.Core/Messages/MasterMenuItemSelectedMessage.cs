@@ -5,7 +5,7 @@ namespace Dratanor.ConnectionManager.Core.Messages
 {
     public sealed class MasterMenuItemSelectedMessage : MvxMessage
     {
-        public MasterMenuItemSelectedMessage(object sender, string repositoryId, Type sidebarNodeModel) : base(sender)
+        public MasterMenuItemSelectedMessage(object sender, string repositoryId, Type sidebarNodeModel = null) : base(sender)
         {
             RepositoryId = repositoryId;
             SidebarNodeModel = sidebarNodeModel;

@@ -4,7 +4,7 @@ namespace Dratanor.ConnectionManager.Core.Messages
 {
     public class RepositoryFolderSelectedMessage : MvxMessage
     {
-        public RepositoryFolderSelectedMessage(object sender, string repositoryId, string folderId,
+        public RepositoryFolderSelectedMessage(object sender, string repositoryId = null, string folderId = null,
             bool forceFolderUpdate = false, bool forceRepositoryUpdate = false) : base(sender)
         {
             RepositoryId = repositoryId;

@@ -45,12 +45,12 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 var selectedRepositories = (await Task.Run(async () =>
                 {
                     List<SecretRepositoryEntity> result = new();
-                    foreach (SecretRepositoryEntity secretRepositoryEntity in Repositories.Select(item => item.SecretRepositoryEntity))
+                    foreach (SecretRepositoryEntity secretRepositoryEntity in selectedItems.Select(item => item.Entity))
                     {
                         result.Add(secretRepositoryEntity);
                     }
 
-                    return Tuple.Create(result, Repositories);
+                    return Tuple.Create(result, selectedItems);
                 }).ConfigureAwait(false));
 
                 foreach (SecretRepositoryEntity item in selectedRepositories.Item1!)
@@ -103,17 +103,17 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         {
             switch (error)
             {
-                case AccessSecretError.TemporaryLocked:
-                case AccessSecretError.CheckedOut:
-                case AccessSecretError.Unlocked:
-                case AccessSecretError.LockedToSuspend:
-                case AccessSecretError.ExceedLimit:
+                case AccessSecretError.RequiresCheckout:
+                case AccessSecretError.SecretCheckedOut:
+                case AccessSecretError.RequiresCheckoutAndComment:
+                case AccessSecretError.ValidateSecretAccessCommentRequired:
+                case AccessSecretError.SecretAccessDoubleLock:
                     UnlockSecretCommand.Execute();
                     break;
-                case AccessSecretError.AwaitingApproval:
+                case AccessSecretError.SecretAccessApprovalPending:
                     CancelSecretAccessRequestCommand.Execute();
                     break;
-                case AccessSecretError.NeedsMFAChallenge:
+                case AccessSecretError.SecretAccessMfaRequired:
                     ChallengeMfaSecretCommand.Execute();
                     break;
             }

@@ -12,6 +12,7 @@ namespace Dratanor.ConnectionManager.Common.Constants
         Standalone,
         Encrypted,
         Insecure,
-        Locked
+        Locked,
+        TransformToOld
     }
 }

@@ -597,7 +597,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         private bool CanCancelSecretAccessRequest()
         {
             var viewModel = selectedItem;
-            return viewModel != null && (viewModel is SecretServerSecretViewModel vm ? vm.AccessSecretError == AccessSecretError.RequestPendingError : false);
+            return viewModel != null && (viewModel is SecretServerSecretViewModel vm ? vm.AccessSecretError == AccessSecretError.SecretAccessApprovalPending : false);
         }
 
         private async void CancelSecretAccessRequestAction()
@@ -652,7 +652,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 #if CORE_DUPLICATE // built once: Libraries/Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
         protected async Task Connect(SecretViewModel secretViewModel)
         {
-            if (secretViewModel is SecretServerSecretViewModel && secretViewModel.AccessSecretError == AccessSecretError.RequestPendingError)
+            if (secretViewModel is SecretServerSecretViewModel && secretViewModel.AccessSecretError == AccessSecretError.SecretAccessApprovalPending)
             {
                 UpdateFormInteraction.Raise();
                 return;

@@ -90,7 +90,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             Credentials creds = null;
             if (request.ParentFolder != null)
             {
-                if (request.ParentFolder.Credentials == null || request.ParentFolder.Credentials.CredentialsType == CredentialsType.KeyChain)
+                if (request.ParentFolder.Credentials == null || request.ParentFolder.Credentials.CredentialsType == CredentialsType.Inherited)
                 {
                     var inheritedFrom = await localSecretManager.GetParentCredentialsInheritedFrom(request.ParentFolder);
 
@@ -151,8 +151,8 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
         {
             switch (CredentialType.Value)
             {
-                case CredentialsType.Local:
-                    if (credentials?.CredentialsType != CredentialsType.Local)
+                case CredentialsType.Embedded:
+                    if (credentials?.CredentialsType != CredentialsType.Embedded)
                     {
                         return embeddedCredentials;
                     }
@@ -168,7 +168,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
                     }
 
                     return credentials;
-                case CredentialsType.KeyChain:
+                case CredentialsType.Inherited:
                     return inheritedCredentials;
                 case CredentialsType.SecretServer:
                     if (credentials?.CredentialsType == CredentialsType.SecretServer
@@ -220,7 +220,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
                 switch (CredentialType.Value)
                 {
-                    case CredentialsType.Local:
+                    case CredentialsType.Embedded:
                         return UserName.HasChanges || Password.HasChanges;
                     case CredentialsType.SecretServer:
                         return SecretId.HasChanges || SecretRepositoryId.HasChanges;
@@ -239,7 +239,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
             switch (CredentialType.Value)
             {
-                case CredentialsType.Local:
+                case CredentialsType.Embedded:
                     //force setting the values because the bindings may not be done
                     UserName.Save(true);
                     Password.Save(true);

@@ -27,7 +27,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             base.Prepare(request);
             SecretServerRepository = new SecretServerRepository
             {
-                AuthType = SecretServerAuthType.UsePassword
+                AuthType = SecretServerAuthType.Local
             };
             SelectAllTemplates = true;
             CurrentStep = VaultCreatingSteps.Credentials;

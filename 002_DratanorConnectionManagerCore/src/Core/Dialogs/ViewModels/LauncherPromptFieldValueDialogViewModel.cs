@@ -8,6 +8,7 @@ using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
+using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Converters;
 using FluentValidation.Results;
 using MvvmCross.Commands;

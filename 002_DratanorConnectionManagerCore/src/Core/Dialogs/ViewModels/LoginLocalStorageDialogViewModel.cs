@@ -1,4 +1,5 @@
 using FluentValidation.Results;
+using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Localization;
@@ -58,7 +59,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             this.localStorage = localStorage;
             log = logProvider.CreateLogger<LoginLocalStorageDialogViewModel>();
 
-            HasCancelButton = appSettings.ApplicationMode != ApplicationMode.CliAutomationMode;
+            HasCancelButton = appSettings.ApplicationMode != ApplicationMode.CLI;
             this.appName = appSettings.AppName;
 
             ClearPasswordBoxInteraction = new MvxInteraction();

@@ -237,17 +237,17 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
         {
             if (credentials == null)
             {
-                SelectedCredential = CredentialsType.Empty;
+                SelectedCredential = CredentialsType.None;
                 return;
             }
 
             switch (credentials.CredentialsType)
             {
-                case CredentialsType.Embeded:
+                case CredentialsType.Embedded:
                     var embededCredentials = credentials as EmbededCredentials;
                     Password = embededCredentials.Password?.GetPlainText();
                     UserName = embededCredentials.UserName;
-                    SelectedCredential = CredentialsType.Embeded;
+                    SelectedCredential = CredentialsType.Embedded;
                     break;
                 case CredentialsType.Inherited:
                     SelectedCredential = CredentialsType.Inherited;
@@ -271,7 +271,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
         {
             return SelectedCredential switch
             {
-                CredentialsType.Embeded => new EmbededCredentials { Password = SecurePassword?.ToSecStr(), UserName = UserName },
+                CredentialsType.Embedded => new EmbededCredentials { Password = SecurePassword?.ToSecStr(), UserName = UserName },
                 CredentialsType.Inherited => new InheritedCredentials(),
                 CredentialsType.SecretServer => new SecretServerCredentials { SecretRepositoryId = SecretRepositoryId, SecretId = SecretId, SecretName = SecretName, SecretServerUrl = SecretRepositoryUrl, SecretTemplateName = SecretTemplateName },
                 _ => null
@@ -303,7 +303,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             {
                 switch (newCredentials.CredentialsType)
                 {
-                    case CredentialsType.Embeded:
+                    case CredentialsType.Embedded:
                         string oldPassword = (oldCredentials as EmbededCredentials).Password?.GetPlainText();
                         string newPassword = new NetworkCredential(string.Empty, SecurePassword).Password;
                         result = (oldPassword == newPassword || (string.IsNullOrWhiteSpace(oldPassword) && string.IsNullOrWhiteSpace(newPassword)))

@@ -18,7 +18,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
 
         public SecretServerSecretViewModel()
         {
-            AccessSecretError = AccessSecretError.NoError;
+            AccessSecretError = AccessSecretError.None;
         }
 
         #region Properties

@@ -211,7 +211,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             {
                 errors = new Dictionary<string, List<string>>
                 {
-                    [nameof(SshSecret.ComputerName)] = new List<string> { localization.GetValidationText($"{nameof(RdpSecret)}_{nameof(RdpSecret.Host)}_IncorrectFormat").Replace("{PropertyName}", "Computer Name") }
+                    [nameof(SshSecret.ComputerName)] = new List<string> { localization.GetValidationText($"{nameof(RdpSecret)}_Host_IncorrectFormat").Replace("{PropertyName}", "Computer Name") }
                 };
             }
             else if (Port.Value != null && !RegexValidations.PortRegExpression.Matches(Port.Value).Any())

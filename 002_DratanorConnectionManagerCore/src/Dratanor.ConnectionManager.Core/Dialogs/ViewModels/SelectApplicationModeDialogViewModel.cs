@@ -37,7 +37,7 @@ public class SelectApplicationModeDialogViewModel : DialogViewModelBase<bool, Se
         this.appSettings = appSettings;
         this.browserManager = browserManager;
 
-        ApplicationMode = ApplicationMode.LocalStorage;
+        ApplicationMode = ApplicationMode.Local;
 
         HasCancelButton = appSettings.ApplicationMode != default(ApplicationMode);
 

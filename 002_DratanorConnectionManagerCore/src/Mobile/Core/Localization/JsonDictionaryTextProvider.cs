@@ -4,6 +4,7 @@ using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Localization;
 using MvvmCross.Plugin.JsonLocalization;
+using Newtonsoft.Json;
 
 namespace Dratanor.ConnectionManager.Core.Localization
 {

@@ -4,6 +4,7 @@ namespace Dratanor.ConnectionManager.Core.Constants
 	{
 		Copy = 0,
 		Cut = 1,
-		Delete = 2
+		Delete = 2,
+		Move = 3
 	}
 }

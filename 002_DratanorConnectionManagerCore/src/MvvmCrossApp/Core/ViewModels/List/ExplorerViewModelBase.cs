@@ -301,7 +301,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
 			var canEditDetails = isDetailsMode &&
 			                     selectedItem.RepositoryId != selectedRepositoryId &&
-								 selectedItem is SecretViewModel { AccessSecretError: AccessSecretError.NoAccessError };
+								 selectedItem is SecretViewModel { AccessSecretError: AccessSecretError.None };
 
 			var canEditMultiSelect = isDetailsMode
 				? selectedItem.RepositoryId == selectedRepositoryId
@@ -310,7 +310,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 										 item.Entity.GetType() == selectedItemType &&
 										 item.RepositoryId == selectedRepositoryId &&
 										 item is FolderViewModel ||
-										 item is SecretViewModel secretViewModel && secretViewModel.AccessSecretError == AccessSecretError.NoAccessError);
+										 item is SecretViewModel secretViewModel && secretViewModel.AccessSecretError == AccessSecretError.None);
 
 			return canEditDetails || canEditMultiSelect;
 		}

@@ -50,7 +50,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 PageSize = chunkSize,
                 Folder = folder,
                 ReturnSecretsOnly = true,
-                SortColumn = SecretFieldIDs.Name,
+                SortColumn = nameof(Secret.Name),
                 SortDirection = System.ComponentModel.ListSortDirection.Ascending
             };
 

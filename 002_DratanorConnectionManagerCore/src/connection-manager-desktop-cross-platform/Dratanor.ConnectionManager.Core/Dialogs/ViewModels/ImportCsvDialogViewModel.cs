@@ -165,7 +165,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             CurrentStep = 1;
             Delimeter = ",";
             hasHeaders = true;
-            SecretType = Common.Constants.SecretType.RemoteDesktop;
+            SecretType = Common.Constants.SecretType.Rdp;
         }
 
         protected override void CloseDialogAction()
@@ -205,7 +205,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
                     switch (type)
                     {
-                        case ConnectionManager.Common.Constants.SecretType.RemoteDesktop:
+                        case ConnectionManager.Common.Constants.SecretType.Rdp:
                             validationResult = validation.Validate(secret as RdpSecret);
                             break;
                         case ConnectionManager.Common.Constants.SecretType.Ssh:
@@ -440,7 +440,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
         private static readonly Dictionary<Common.Constants.SecretType, PropertyDescription[]> SecretsMetadata = new Dictionary<Common.Constants.SecretType, PropertyDescription[]>()
         {
             {
-                Common.Constants.SecretType.RemoteDesktop, new[]
+                Common.Constants.SecretType.Rdp, new[]
                 {
                     new PropertyDescription(typeof(RdpSecret),nameof(RdpSecret.Name), "Secret_Name", isRequired: true),
                     new PropertyDescription(typeof(RdpSecret),nameof(RdpSecret.ComputerName), "Secret_ComputerName", isRequired: true),
@@ -481,7 +481,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
                 }
             },
             {
-                Common.Constants.SecretType.FromCsvFile, new[]
+                Common.Constants.SecretType.Any, new[]
                 {
                     new PropertyDescription(typeof(Secret),"Type", "Secret_ConnectionType", isRequired: true),
                     new PropertyDescription(typeof(SshSecret),nameof(SshSecret.Name), "Secret_Name", isRequired: true),

@@ -3,7 +3,7 @@ using MvvmCross.ViewModels;
 
 namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 {
-  public class BulkValue<TEntity, TField> : Value<TEntity, TField> where TEntity : class
+  public partial class BulkValue<TEntity, TField> : Value<TEntity, TField> where TEntity : class
   {
     readonly List<TEntity> Many;
 
@@ -22,12 +22,12 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
     }
 
 
-    public void Save(bool one = false)
+    public void Save(bool save = false)
     {
-      if (!HasChanges)
+      if (!HasChanges || (CurrentValue == null && (!canBeNull || ignoreEmptyChanges)))
         return;
 
-      if (Many != null && !one)
+      if (Many != null && !save)
       {
         foreach (var item in Many)
           Property.SetValue(item, CurrentValue);
