@@ -75,7 +75,7 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
             var command = currentCommand.Value;
             var currentViewModel = repositoriesIndex[sourceItems.FirstOrDefault().SecretRepositoryId];
             using var waitState = await AppWaitState.CreateWaitState(appWaitStateManager);
-            var updatedItems = (await Task.Run(() => ContentManager.MoveItems(selectedViewModel?.SecretFolder, sourceItems))).ToList();
+            var updatedItems = (await Task.Run(() => PasteItems(command, selectedViewModel, sourceItems))).ToList();
             if (command == ItemCommandType.Cut)
             {
                 await copyPasteManager.Reset();
@@ -123,7 +123,7 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
             if (Repositories.IndexOf(repositoryViewModel) != -1)
             {
                 RepositoryViewModel newViewModel = null;
-                await Task.Run(async () => newViewModel = await repositoryViewModel.UpdateModel());
+                await Task.Run(async () => newViewModel = await repositoryViewModel.DeepCopy());
                 if (Repositories.IndexOf(repositoryViewModel) == -1)
                 {
                     return;

@@ -52,6 +52,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private async void PasteAction()
         {
+#if CORE_OTHER_VERSION // written against another version (licence service, secret clipboard providers, finders); this version's tree pastes with OnPasteActivated
             //changing from false to true needs to be first line of command action 
             IsPasting = true;
 
@@ -124,10 +125,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                         break;
                     }
             }
+#else
+            OnPasteActivated();
+#endif
         }
 
         private async void CutAction()
         {
+#if CORE_OTHER_VERSION // written against another version (licence service, secret clipboard providers, finders); this version's tree cuts through ICopyPasteManager
             if (SelectedFinders.Items.Any(f => f.RepositoryViewModel.IsLocalRepository))
             {
                 //DE435267 Cut functionality not supported in Freeware (Copy-Paste Explorer not working in Freeware)
@@ -149,10 +154,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             {
                 RepositoriesViewModelLocker.Release();
             }
+#else
+            await copyPasteManager.Cut(GetItemsForBulkCommand().Item1);
+#endif
         }
 
         private async void CopyAction()
         {
+#if CORE_OTHER_VERSION // written against another version (licence service, secret clipboard providers, finders); this version's tree copies with CopySecretAction
             if (SelectedFinders.Items.Any(f => f.RepositoryViewModel.IsLocalRepository))
             {
                 //DE435267 Copy functionality not supported in Freeware (Copy-Paste Explorer not working in Freeware)
@@ -174,10 +183,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             {
                 RepositoriesViewModelLocker.Release();
             }
+#else
+            CopySecretAction();
+#endif
         }
 
         private async void CreateSecretAction()
         {
+#if CORE_OTHER_VERSION // written against another version (licence service, secret clipboard providers, finders); this version's tree creates a vault secret with CreateSecret(string)
             var selectedFinder = SelectedFinders.Items.FirstOrDefault();
 
             if (selectedFinder.RepositoryViewModel.IsLocalRepository)
@@ -216,6 +229,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             GridViewModel.GridItems.Add(result);
 
             mvxMessenger.Publish(new LongRunningOperationMessage(ViewModelActivityIndicatorHelper.LongRunningOperationContent));
+#else
+            CreateSecret((string)null);
+#endif
         }
     }
 }

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
 {
-    public sealed class RepositoryViewModel : RepositoryEntityViewModel
+    public sealed partial class RepositoryViewModel : RepositoryEntityViewModel
     {
         private ISecretRepositoryAdapter? _adapter;
 

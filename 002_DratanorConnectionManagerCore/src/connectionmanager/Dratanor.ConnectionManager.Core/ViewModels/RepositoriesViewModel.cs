@@ -302,7 +302,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 		private void ClearLocalCredentials(ClearLocalCredentialsMessage message)
 		{
 			var localRepositoryModel = repositoriesIndex.Values.Where(r => r.IsLocalRepository).FirstOrDefault();
-			localRepositoryModel?.ClearCredentials();
+			localRepositoryModel?.ClearKeyPairs();
 		}
 	}
 }

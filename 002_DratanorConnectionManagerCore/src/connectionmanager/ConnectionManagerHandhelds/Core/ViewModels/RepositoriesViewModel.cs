@@ -74,7 +74,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                     ? await repositoryViewModel.GetFolderFormRepository(message.FolderId)
                     : null;
 
-                await RefreshRepository(folderViewModel ?? repositoryViewModel);
+                await RefreshRepository(folderViewModel ?? (RepositoryEntityViewModel)repositoryViewModel);
             }
             catch (OperationCanceledException){}
             catch (ConnectionCanceledByUserException)
@@ -202,7 +202,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 {
                     SecretRepositoryEntity? updatedEntity = null;
 
-                    await Task.Run(async () => updatedEntity = await repositoriesIndex[selectedNode.RepositoryId!].SetFavorite(isFavorite!, selectedNode.Id));
+                    await Task.Run(async () => updatedEntity = await favoriteSecretsProvider.Favorite(selectedNode.Entity, isFavorite));
 
                     mapper.Map(updatedEntity, selectedNode);
                 }
@@ -212,7 +212,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
                     IEnumerable<SecretRepositoryEntity>? updatedEntities = null;
 
-                    await Task.Run(async () => updatedEntities = await repositoriesIndex[entities.First().RepositoryId!].SetFavorite(isFavorite!, entities.Select(el => el.Id).ToArray()));
+                    await Task.Run(async () => updatedEntities = await favoriteSecretsProvider.Favorite(entities.Select(el => el.Entity), isFavorite));
 
                     var updatedEntitiesList = updatedEntities.ToList();
                     for (var i = 0; i < entities.Count; i++)

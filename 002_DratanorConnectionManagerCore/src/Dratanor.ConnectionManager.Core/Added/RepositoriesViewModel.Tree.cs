@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
+
+namespace Dratanor.ConnectionManager.Core.ViewModels
+{
+    /// <summary>
+    /// Helpers the RepositoriesViewModel parts call and no part holds, written from their callers.
+    /// </summary>
+    public sealed partial class RepositoriesViewModel
+    {
+        // How long ExpandAllAction waits for the bulk open of the folder's connections.
+        private static readonly TimeSpan OpenConnectionsTimeout = TimeSpan.FromMinutes(1);
+
+        // Reloads a repository's folder tree, or one folder's, through the part's Refresh overloads.
+        private Task RefreshRepository(RepositoryEntityViewModel node) => node is FolderViewModel folder
+            ? Refresh(repositoriesIndex[folder.RepositoryId], folder)
+            : Refresh((RepositoryViewModel)node);
+
+        // Favorites the selected node(s); with allowFolderOnly a selected repository is left as it is.
+        private async Task Favorite(bool allowFolderOnly)
+        {
+            if (allowFolderOnly && selectedNode is not FolderViewModel)
+            {
+                return;
+            }
+
+            await FavoriteSelectedNodes(true);
+        }
+
+        private Task ConnectToSecrets(List<Secret> secrets) => sessionManager.BulkOpenSessions(secrets);
+
+        // The tree's commands follow a repository's lock state.
+        private void SubscribeToRepositoryEvents(RepositoryViewModel repositoryView)
+        {
+            repositoryView.PropertyChanged += (sender, args) =>
+            {
+                if (args.PropertyName == nameof(RepositoryViewModel.IsLocked) || args.PropertyName == nameof(RepositoryViewModel.IsUnlocking))
+                {
+                    UpdateCommands();
+                }
+            };
+        }
+
+        // The folders' view models as their repository now holds them.
+        private async Task<List<FolderViewModel>> GetModelForFolders(RepositoryViewModel repository, List<FolderViewModel> folders)
+        {
+            var models = new List<FolderViewModel>();
+            foreach (var folder in folders)
+            {
+                models.Add(await repository.GetFolderFormRepository(folder.Id));
+            }
+
+            return models;
+        }
+    }
+}
