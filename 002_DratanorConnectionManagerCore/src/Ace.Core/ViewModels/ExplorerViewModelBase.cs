@@ -96,7 +96,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
                 var contentManager = ContentManager
                                      ?? (repositoriesProvider.GetRepository(selectedItem.RepositoryId).Type
-                                         != SecretRepositoryType.Database
+                                         != SecretRepositoryType.Local
                                          ? (IRepositoryContentManager)scope.Resolve<ISecretServerRepositoryContentManager>()
                                          : scope.Resolve<ILocalRepositoryContentManager>());
 
@@ -149,7 +149,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         private async void EditSelectedEntity()
         {
             var contentManager = repositoriesProvider.GetRepository(selectedItem.RepositoryId).Type
-                                 != SecretRepositoryType.Database
+                                 != SecretRepositoryType.Local
                 ? (IRepositoryContentManager)scope.Resolve<ISecretServerRepositoryContentManager>()
                 : scope.Resolve<ILocalRepositoryContentManager>();
 

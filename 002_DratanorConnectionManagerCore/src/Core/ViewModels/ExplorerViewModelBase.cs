@@ -29,7 +29,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 if (viewModel != null)
                 {
                     SecretRepositoryEntity updatedEntity = null;
-                    await Task.Run(async () => updatedEntity = ((IRepositoryWithFavoriteItems)Repository).SetFavorite(viewModel.Entity, isFavorite));
+                    await Task.Run(async () => updatedEntity = await favoriteSecretsProvider.Favorite(viewModel.Entity, isFavorite));
                     mapper.Map<SecretRepositoryEntity, RepositoryEntityViewModel>(updatedEntity, viewModel);
                 }
                 else if (needToSelectLoadingItems || (selectedItems?.Count > 0) || (selectedItem != null))
@@ -37,7 +37,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                     var entities = await GetItemsForBulkCommand();
 
                     IEnumerable<SecretRepositoryEntity> updatedEntities = null;
-                    await Task.Run(async () => updatedEntities = ((IRepositoryWithFavoriteItems)Repository).SetFavorite(entities.Item1, isFavorite));
+                    await Task.Run(async () => updatedEntities = await favoriteSecretsProvider.Favorite(entities.Item1, isFavorite));
 
                     var updatedEntitiesList = updatedEntities.ToList();
                     for(int i = 0; i < entities.Item2.Count; i++)
@@ -117,7 +117,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             }
         }
 
-        protected async Task<Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>> GetItemsForBulkCommand()
+        protected async Task<Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>> GetItemsForBulkCommand(Func<Secret, bool> predicate = null)
         {
             List<RepositoryEntityViewModel> items = selectedItems;
 
@@ -142,7 +142,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                     entities.AddRange(result.Entities);
                 } while (result.Entities.Count > 0);
 
-                entities = entities.Where(ce => ce is not Secret secret || predicate(secret)).ToList();
+                entities = entities.Where(ce => ce is not Secret secret || predicate?.Invoke(secret) != false).ToList();
             }
             else if (!selectedItems.IsNullOrEmpty())
                 entities = selectedItems.Select(ci => ci.Entity).ToList();

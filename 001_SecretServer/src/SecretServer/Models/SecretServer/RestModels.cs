@@ -123,6 +123,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Models.SecretServer
     {
         public string ErrorCode { get; set; }
         public string Message { get; set; }
+        public object ModelState { get; set; }
     }
 
     public class AuthenticationFailedResponse

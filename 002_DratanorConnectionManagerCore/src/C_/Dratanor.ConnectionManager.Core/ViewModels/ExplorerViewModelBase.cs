@@ -6,8 +6,10 @@ using Dratanor.ConnectionManager.Common.Providers;
 using Dratanor.ConnectionManager.Common.Utils;
 using Dratanor.ConnectionManager.Core.Interactions;
 using Dratanor.ConnectionManager.Core.Messages;
+using Dratanor.ConnectionManager.Core.Utils;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.SecretCheckoutManager;
+using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Dratanor.ConnectionManager.SecretServer.Service;
 using MvvmCross.Localization;
@@ -37,9 +39,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             CanOpen = singleMode ? selectedItem is SecretViewModel || selectedItem is FolderViewModel : (selectedItems != null && selectedItems.Any(i => i is SecretViewModel));
             CanImport = CanLocalModify && singleMode && selectedItem is FolderViewModel || CanCreate;
             CanCreateSshGroup = singleMode
-                ? !(selectedItem is SecretViewModel con && con.Type == SecretType.Embedded)
+                ? !(selectedItem is SecretViewModel con && con.Type != SecretType.Ssh)
                   && !(selectedItem is RepositoryViewModel)
-                : (selectedItems != null && selectedItems.All(e => e is SecretViewModel con && con.Type != SecretType.Embedded));
+                : (selectedItems != null && selectedItems.All(e => e is SecretViewModel con && con.Type == SecretType.Ssh));
             HasMenu = CanLocalModify
                 ? CanAdd || selectedItem != null || selectedItems != null
                 : CanOpen || CanCreateSecret || UnlockRepositoryCommand.CanExecute();
@@ -277,6 +279,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private async void ItemSelectedAction(RepositoryEntityViewModel item)
         {
+#if CORE_OTHER_VERSION // written against another version (view model loader, tab provider, CoreResources); this version selects through SetSelectedItem
             if (Id == SepId)
                 return;
 
@@ -300,10 +303,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             });
 
             UpdatePossibilities();
+#else
+            SetSelectedItem(item);
+#endif
         }
 
         private async Task AccessSecret(SecretServerSecretViewModel secretViewModel)
         {
+#if CORE_OTHER_VERSION // written against another version (view model loader, tab provider, CoreResources); this version reads the secret with ISecretServerSecretManager.AccessSecret
             if (!secretViewModel.IsCheckOutEnabled)
             {
                 UpdateFormInteraction.Raise();
@@ -328,6 +335,10 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             }
 
             UpdateFormInteraction.Raise();
+#else
+            var secretData = await secretManager.AccessSecret(secretViewModel.Secret as SecretServerSecret);
+            mapper.Map(secretData, secretViewModel);
+#endif
         }
 
         private void SecretServerNetworkErrorAction(SecretServerNetworkErrorMessage message)
@@ -340,10 +351,11 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         }
 
         protected virtual async Task FolderDoubleClickAction() =>
-            await RefreshFolderAsync(selectedItem as FolderViewModel, true);
+            await FolderDoubleClick();
 
         private async void EditItemsAction()
         {
+#if CORE_OTHER_VERSION // written against another version (view model loader, tab provider, CoreResources); this version edits the selected items with EditSecret
             var tuple = await GetItemsForBulkCommand();
             if (tuple != null)
                 await ViewModelLoader.ShowViewModelAsync(new BulkEditCriteria
@@ -356,6 +368,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 });
 
             UpdatePossibilities();
+#else
+            EditSecret();
+#endif
         }
 
         protected virtual GetEntitiesRequest CreateRequest() =>
@@ -480,6 +495,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 return;
             }
 
+#if CORE_OTHER_VERSION // written against another version (notification interaction, CoreResources); this version opens the selected connections with BulkOpenSessions
             var secrets = await GetSecretsForBulkCommand(f => f.AccessSecretError == AccessSecretError.None || IsCheckedoutByCurrentUserSecret(f));
             var hasNoAccessSecrets = selectedItems?.Any(f => !secrets.Select(svm => svm.Id).Contains(f.Id)) == true;
 
@@ -502,12 +518,21 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 });
 
             secrets.ForEach(secret => LaunchSecretAction(mapper.Map<SecretLauncher>(secret)));
+#else
+            var secrets = await GetSecretsInFolderSafely(secret => true);
+            if (secrets.Count > 0)
+                await sessionManager.BulkOpenSessions(secrets);
+#endif
         }
 
         private void LaunchSecretAction(SecretLauncher launcher)
         {
+#if CORE_OTHER_VERSION // written against another version (view model loader, tab provider, CoreResources); this version launches with LaunchSecretWithLauncher
             LaunchSecretRequest request = new LaunchSecretRequest(launcher, selectedItem, RepositoryId, appSettings.FilePath);
             LaunchSecretInteraction.Raise(request);
+#else
+            LaunchSecretWithLauncher(launcher);
+#endif
         }
 
 #if CORE_DUPLICATE // built once: Ace.Core/ViewModels/ExplorerViewModelBase.cs
@@ -551,7 +576,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 if (item is SecretViewModel secret)
                     return secret.Secret;
 
-                return (await LoadEntityAction(item)).Entity as Secret;
+                return item.Entity as Secret;
             });
 
             if (secretsTask != null)
@@ -562,6 +587,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private async void CreateSshGroupAction()
         {
+#if CORE_OTHER_VERSION // written against another version (view model loader, tab provider, CoreResources); this version opens the selected SSH connections as a group
             var tuple = await GetItemsForBulkCommand();
             if (tuple != null)
                 await ViewModelLoader.ShowViewModelAsync(new BulkCreateSshGroupCriteria
@@ -574,6 +600,11 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 });
 
             UpdatePossibilities();
+#else
+            var secrets = await GetSecretsInFolderSafely(secret => secret.Type == SecretType.Ssh);
+            if (secrets.Count > 0)
+                await secretGroupManager.OpenSshGroup(secrets, null);
+#endif
         }
 
 #if CORE_DUPLICATE // built once: _source/Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.cs
@@ -606,7 +637,12 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
             secretManager.StopWatchingCheckoutTimer();
 
+#if CORE_OTHER_VERSION // written against another version (ForegroundOperationAsync, CoreResources)
             await ForegroundOperationAsync(() => SecretManager.CancelAccessSecretAsync(secretVm.Secret.Id), CoreResources.CancelSecretAccessMessage);
+#else
+            using (await AppWaitState.CreateWaitState(appWaitStateManager))
+                mapper.Map(await secretManager.CancelSecretAccessRequest(secretVm.Secret as SecretServerSecret), secretVm);
+#endif
             UpdatePossibilities();
         }
 
@@ -679,16 +715,24 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private void AddFavoriteAction(RepositoryEntityViewModel item)
         {
+#if CORE_OTHER_VERSION // written against another version (view model loader, tab provider, CoreResources); this version favorites with FavoriteAsync
             recentFavoriteService.AddToFavorite(mapper.Map<SecretFolder>(item.Entity));
             UpdatePossibilities();
             ReloadFavorites();
+#else
+            _ = FavoriteAsync(item, true);
+#endif
         }
 
         private void RemoveFavoriteAction(RepositoryEntityViewModel item)
         {
+#if CORE_OTHER_VERSION // written against another version (view model loader, tab provider, CoreResources); this version favorites with FavoriteAsync
             recentFavoriteService.RemoveFromFavorite(mapper.Map<SecretFolder>(item.Entity));
             UpdatePossibilities();
             ReloadFavorites();
+#else
+            _ = FavoriteAsync(item, false);
+#endif
         }
     }
 }

@@ -71,6 +71,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
                 RaisePropertyChanged("IsFavorite");
             }
         }
+        public bool IsFavoriteVisible => this is not RepositoryViewModel;
         public string FolderPath
         {
             get => _folderPath;

@@ -114,7 +114,7 @@ public abstract partial class ExplorerViewModelBase
     {
         sortDirection = request.SortDirection;
         NeedToSelectLoadingItems = false;
-        sortColumn = MetadataProvider.AllColumns.FirstOrDefault(x => x.InternalName == request.SortColumnInternalName)
+        sortColumn = MetadataProvider.AllColumns.FirstOrDefault(x => x.InternalName == request.SortColumn)
             ?.InternalName;
         isLoading = true;
         SelectedItem = null;

@@ -219,6 +219,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
 			this.CheckinCommand = new MvxCommand(async () =>
 					{
+#if CORE_OTHER_VERSION // written against another version (remote passwords view, check-in dialog and timer); this version checks the selected secret in
 						if (SecretViewsMode == SecretViewsMode.RemotePassword)
 						{
 							await CheckinRemotePasswordsAsync();
@@ -248,6 +249,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 								}
 							}
 						}
+#else
+						await CheckinSecretAction(false);
+#endif
 					},
 					CanCheckinSecret);
 
@@ -287,7 +291,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
 			checkoutTimerUpdatedMessage =
 				this.messenger.Subscribe<SecretServerSecretCheckoutTimerMessage>(
-					UpdateSecretServerSecretCheckoutTimer);
+					OnCheckoutTimerMessage);
 		}
 
 		public bool CanEdit()

@@ -30,13 +30,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         public async Task Favorite(RepositoryEntityViewModel viewModel, bool isFavorite)
         {
             var updatedEntity = await Task.Run(async () => await favoriteSecretsProvider.Favorite(viewModel.Entity, isFavorite).ConfigureAwait(false)).ConfigureAwait(false);
-            UpdateContent(new[] { updatedEntity });
+            mapper.Map(updatedEntity, viewModel);
         }
 
         public bool CanPaste() => copyPasteManager.HasData;
 
         private async void PasteAction()
         {
+#if CORE_OTHER_VERSION // written against another version (clipboard store, settings secret models); this version pastes through the content manager and CopyPaste
             var canBeCopied = copyPasteManager.SecretRepositoryEntities.Where(IsNotExcepted).ToList();
             if (!CanBeCopied(canBeCopied)) return;
 
@@ -59,6 +60,13 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
                 Content.AddMultipleItems(updatedEntities);
             }
+#else
+            var (command, items) = await copyPasteManager.GetCurrentCommand();
+            if (command == null)
+                return;
+            await PasteItems(command.Value, items);
+            CopyPaste();
+#endif
         }
 
         public async void CutCopyAction(List<SecretRepositoryEntity> entities, bool isCopying)
@@ -66,7 +74,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             var canBeCopied = entities.Where(IsNotExcepted).ToList();
             if (!CanBeCopied(canBeCopied, true, isCopying)) return;
 
-            await Task.Run(() => copyPasteManager.Store(canBeCopied, isCopying));
+            await (isCopying ? copyPasteManager.Copy(canBeCopied) : copyPasteManager.Cut(canBeCopied));
         }
 
         private async void CutAction() => CutCopyAction(ItemsForBulkCommandCanExecute()?.Select(i => i.Entity).ToList(), false);
@@ -75,20 +83,32 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private async void CreateSecretInCurrentFolderAction()
         {
+#if CORE_OTHER_VERSION // written against another version (clipboard store, settings secret models); this version creates a vault secret through the content manager
             var ss = new SettingsSecretModel() { FolderId = Folder.Id, RepositoryId = Repository.Id };
             var isSecretCreated = await ExecuteAddUpdateSecretRequestAndReloadFolder(Repository, ss, Folder);
+#else
+            await ContentManager.CreateSecret(Repository.Repository, Folder?.SecretFolder);
+#endif
         }
 
         private async void CreateSecretAction()
         {
+#if CORE_OTHER_VERSION // written against another version (clipboard store, settings secret models); this version creates a vault secret through the content manager
             var modelsRequest = new SettingsModelsRequest() { models = repositoryProvider.Repositories.Select(r => new SettingsSecretRepositoryModel() { Repository = r }).ToList() };
             var isSecretCreated = await ExecuteAddUpdateSecretRequestAndReloadFolder(modelsRequest);
+#else
+            await ContentManager.CreateSecret(Repository.Repository, (selectedItem as FolderViewModel ?? Folder)?.SecretFolder);
+#endif
         }
 
         private async void EditSecretAction()
         {
+#if CORE_OTHER_VERSION // written against another version (clipboard store, settings secret models); this version edits with EditSecret
             var selectedItem = SelectedContent.First();
             var isSecretUpdated = await ExecuteAddUpdateSecretRequestAndReloadFolder(Repository, selectedItem.Entity, Folder);
+#else
+            EditSecret();
+#endif
         }
 
         protected virtual void RefreshAction() => messenger.Publish(new ExplorerFolderRefreshedMessage(this, Repository.Id, Folder?.Id));
@@ -99,11 +119,13 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         private async Task ChallengeMfaSecretAction() => await ChallengeMfaSecret(ItemsForBulkCommandCanExecute());
 #endif
 
+#if CORE_OTHER_VERSION // written against another version (SecretCheckoutTimer); the constructor subscribes OnCheckoutTimerMessage
         private async void UpdateSecretServerSecretCheckoutTimer(SecretServerSecretCheckoutTimerMessage message) => await UpdateSecretServerSecretCheckoutTimer(message.SecretId, message.SecretCheckoutTimer);
+#endif
 
         private async void HandleAccessSecretErrorAction(AccessSecretError error) => await ReloadData();
 
-        bool IsNotExcepted(SecretRepositoryEntity item) => !ExceptedItems.Contains(item.Id);
+        bool IsNotExcepted(SecretRepositoryEntity item) => ExceptedItems?.Contains(item.Id) != true;
 
         RepositoryEntityViewModel MapToViewModel(SecretRepositoryEntity item) => item switch
         {
