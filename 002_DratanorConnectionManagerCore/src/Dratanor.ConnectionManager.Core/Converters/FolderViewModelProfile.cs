@@ -13,6 +13,8 @@ namespace Dratanor.ConnectionManager.Core.Converters
 {
     public class FolderViewModelProfile : AutoMapper.Profile
     {
+        public FolderViewModelProfile() : this(null) { } // AutoMapper's AddMaps creates profiles without arguments
+
         public FolderViewModelProfile(DryIoc.IResolverContext iocContainer)
         {
             CreateMap<SecretFolder, FolderViewModel>()
