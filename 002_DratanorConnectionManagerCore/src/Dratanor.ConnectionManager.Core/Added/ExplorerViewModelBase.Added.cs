@@ -57,7 +57,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         protected List<RepositoryEntityViewModel> ItemsForBulkCommandCanExecute() =>
             selectedItem != null && (ignoreSelection || selectedItems.IsNullOrEmpty())
                 ? new List<RepositoryEntityViewModel> { selectedItem }
-                : selectedItems;
+                : selectedItems ?? new List<RepositoryEntityViewModel>();
 
         protected bool CanBeCopied(List<SecretRepositoryEntity> entities, bool store = false, bool isCopying = true) =>
             entities != null && entities.Count > 0;

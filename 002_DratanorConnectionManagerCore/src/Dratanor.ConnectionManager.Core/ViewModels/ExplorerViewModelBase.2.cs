@@ -45,12 +45,12 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 var selectedRepositories = (await Task.Run(async () =>
                 {
                     List<SecretRepositoryEntity> result = new();
-                    foreach (SecretRepositoryEntity secretRepositoryEntity in selectedItems.Select(item => item.Entity))
+                    foreach (SecretRepositoryEntity secretRepositoryEntity in ItemsForBulkCommandCanExecute().Select(item => item.Entity))
                     {
                         result.Add(secretRepositoryEntity);
                     }
 
-                    return Tuple.Create(result, selectedItems);
+                    return Tuple.Create(result, ItemsForBulkCommandCanExecute());
                 }).ConfigureAwait(false));
 
                 foreach (SecretRepositoryEntity item in selectedRepositories.Item1!)

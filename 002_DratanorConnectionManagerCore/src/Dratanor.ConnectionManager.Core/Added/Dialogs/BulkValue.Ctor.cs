@@ -6,8 +6,9 @@ using Dratanor.ConnectionManager.Core.Localization;
 
 namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 {
-  // The bulk edit dialogs' constructor (written from its callers): the value the edited item(s) share, or the
-  // default (with the "multiple values" place holder) where they differ; secure values start empty.
+  // The bulk edit dialogs' constructor (written from its callers): the value the edited items share (the single item's
+  // when there is no list), or the given default (with the "multiple values" place holder) where they differ; secure
+  // values start empty.
   public partial class BulkValue<TEntity, TField>
   {
     readonly bool canBeNull;
@@ -24,7 +25,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
       this.ignoreEmptyChanges = ignoreEmptyChanges;
       Property = typeof(TEntity).GetProperty(propertyName);
 
-      var values = (one != null ? new List<TEntity> { one } : many ?? new List<TEntity>())
+      var values = (many != null && many.Count > 0 ? many : one != null ? new List<TEntity> { one } : new List<TEntity>())
         .Where(item => item != null).Select(item => (TField)Property.GetValue(item)).Distinct().ToList();
       if (!secure && values.Count == 1)
         CurrentValue = StartValue = values[0];
