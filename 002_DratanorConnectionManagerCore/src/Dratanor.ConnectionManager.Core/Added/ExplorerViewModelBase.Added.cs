@@ -8,7 +8,9 @@ using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Constants;
 using Dratanor.ConnectionManager.Core.Utils;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
+using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Models;
+using DryIoc;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels
 {
@@ -90,6 +92,16 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         {
             if (selectedItem is SecretServerSecretViewModel secretViewModel)
                 await AccessSecret(secretViewModel);
+        }
+
+        // Cancels the secret's pending access requests on its vault (as the manager's RequestSecretData part does).
+        async Task CancelPendingAccessRequests(SecretServerSecretViewModel secretViewModel)
+        {
+            using var requestScope = scope.OpenScope();
+            var dataProvider = requestScope.Resolve<ISecretServerDataProvider>();
+            await dataProvider.Connect(repositoriesProvider.GetRepository(secretViewModel.Secret.SecretRepositoryId));
+            foreach (var request in (await dataProvider.GetSecretAccessRequests(secretViewModel.Secret.Id)).Where(r => r.IsPending))
+                await dataProvider.CancelSecretAccessRequest(request.Id);
         }
 
         async Task RefreshSelectedSecret(List<RepositoryEntityViewModel> items)

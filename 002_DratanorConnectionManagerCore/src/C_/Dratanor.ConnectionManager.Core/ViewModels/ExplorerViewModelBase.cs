@@ -641,7 +641,10 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             await ForegroundOperationAsync(() => SecretManager.CancelAccessSecretAsync(secretVm.Secret.Id), CoreResources.CancelSecretAccessMessage);
 #else
             using (await AppWaitState.CreateWaitState(appWaitStateManager))
-                mapper.Map(await secretManager.CancelSecretAccessRequest(secretVm.Secret as SecretServerSecret), secretVm);
+            {
+                await CancelPendingAccessRequests(secretVm);
+                mapper.Map(await secretManager.AccessSecret(secretVm.Secret as SecretServerSecret), secretVm);
+            }
 #endif
             UpdatePossibilities();
         }

@@ -157,7 +157,7 @@ public abstract partial class ExplorerViewModelBase
             {
                 SecretData? secretData = null;
 
-                secretData = await Task.Run(() => secretManager.GetSecret(secretViewModel.Id, true));
+                secretData = await Task.Run(() => secretManager.UnlockSecret(secretViewModel.Secret as SecretServerSecret, secretViewModel.AccessSecretError));
 
                 mapper.Map(secretData, secretViewModel);
             }
