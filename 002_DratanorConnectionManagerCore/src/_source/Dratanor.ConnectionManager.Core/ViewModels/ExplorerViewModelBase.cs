@@ -114,7 +114,7 @@ public abstract partial class ExplorerViewModelBase
     {
         sortDirection = request.SortDirection;
         NeedToSelectLoadingItems = false;
-        sortColumn = MetadataProvider.AllColumns.FirstOrDefault(x => x.InternalName == request.SortColumnInternalName)
+        sortColumn = MetadataProvider.AllColumns.FirstOrDefault(x => x.InternalName == request.SortColumn)
             ?.InternalName;
         isLoading = true;
         SelectedItem = null;
@@ -157,7 +157,7 @@ public abstract partial class ExplorerViewModelBase
             {
                 SecretData? secretData = null;
 
-                secretData = await Task.Run(() => secretManager.GetSecret(secretViewModel.Id, true));
+                secretData = await Task.Run(() => secretManager.UnlockSecret(secretViewModel.Secret as SecretServerSecret, secretViewModel.AccessSecretError));
 
                 mapper.Map(secretData, secretViewModel);
             }
