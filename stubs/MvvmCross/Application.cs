@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross (core, application start): MvxApplication with RegisterCustomAppStart, MvxAppStart
 // (ApplicationStartup, then NavigateToFirstViewModel) and a platform-neutral MvxSetup that creates the IoC
-// provider, registers logging (MvxLogHost.Default), the messenger, view model loader and navigation service, then
+// provider, registers logging (ILoggerFactory, ILogger<T>, MvxLogHost.Default), the messenger, view model loader and navigation service, then
 // runs the application's Initialize and InitializeLastChance. The platform layer derives its setup from MvxSetup.
 using System;
 using System.Threading;
@@ -106,6 +106,7 @@ namespace MvvmCross.Core
             if (logFactory != null)
             {
                 iocProvider.RegisterSingleton<ILoggerFactory>(logFactory);
+                iocProvider.RegisterType(typeof(ILogger<>), typeof(Logger<>));
                 MvxLogHost.Default = logFactory.CreateLogger("Default");
             }
 
