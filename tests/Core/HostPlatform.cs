@@ -48,11 +48,13 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
         public static List<string> Log { get; } = new List<string>();
 
-        public static async Task<HostPlatform> StartAsync(string folder = null)
+        /// <summary>Starts the program on <paramref name="folder"/> (the data folder its settings hold) with the command line <paramref name="args"/>.</summary>
+        public static async Task<HostPlatform> StartAsync(string folder = null, params string[] args)
         {
             var host = new HostPlatform(folder ?? Directory.CreateTempSubdirectory("cm-core-").FullName);
             host.Initialize();
-            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync();
+            // 010's App hands its command line to the start as the hint (GetAppStartHint)
+            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(args);
             return host;
         }
 

@@ -1,4 +1,7 @@
+using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
+using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
 
 namespace Dratanor.ConnectionManager.Tests.Core
@@ -18,7 +21,67 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
             Assert.Same(main, host.Views.Shown[0]);
             Assert.False(main.IsAppInLockedMode);
-            Assert.Equal("false", host.Settings.AutoReauthenticate);
+        }
+
+        [Fact]
+        public async Task FirstStartCreatesEncryptedStorageThatUnlocksOnlyWithItsPassword()
+        {
+            // the folder the user picks in the folder dialog
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-data-").FullName;
+            using (var host = await HostPlatform.StartAsync())
+            {
+                // first start: application mode and data location
+                var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
+                Assert.False(mode.HasCancelButton);
+                mode.ApplicationMode = ApplicationMode.Local;
+                mode.StorageMode = DataFormatType.EncryptedJson;
+                mode.DataFolder = dataFolder;
+                mode.NextCommand.Execute();
+
+                // the encrypted storage with its password
+                var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
+                Assert.False(create.CreateStorageCommand.CanExecute());
+                create.SetPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
+                create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
+                create.CreateStorageCommand.Execute();
+                (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+
+                var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
+                Assert.Single(master.Repositories, r => r.IsLocalRepository);
+                Assert.Equal(ApplicationMode.Encrypted, host.Settings.ApplicationMode);
+                Assert.Equal(dataFolder, host.Settings.AppDataFolder);
+                Assert.True(File.Exists(Path.Combine(dataFolder, host.Settings.LocalStorageFileName)));
+                Assert.Equal("false", host.Settings.AutoReauthenticate);
+            }
+
+            // the program started locked on that folder, unlocked by the user
+            using (var host = await HostPlatform.StartAsync(dataFolder, "--locked"))
+            {
+                var main = await host.Views.WaitFor<MainViewModel>();
+                Assert.True(main.IsAppInLockedMode);
+                Assert.True(main.SharedCommands.UnlockApplicationCommand.CanExecute());
+                main.SharedCommands.UnlockApplicationCommand.Execute();
+
+                var login = await host.Views.WaitFor<LoginLocalStorageDialogViewModel>();
+                login.UpdateSecurePasswordCommand.Execute(StorageHost.Password("wrong"));
+                login.StartCommand.Execute();
+                await Until(() => !string.IsNullOrEmpty(login.ErrorMessage));
+                Assert.True(host.Views.IsOpen(login));
+                Assert.True(main.IsAppInLockedMode);
+
+                login.UpdateSecurePasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
+                login.StartCommand.Execute();
+                await Until(() => !host.Views.IsOpen(login) && !main.IsAppInLockedMode);
+                var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
+                Assert.Single(master.Repositories, r => r.IsLocalRepository);
+            }
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition(), string.Join(" | ", HostPlatform.Log));
         }
     }
 }

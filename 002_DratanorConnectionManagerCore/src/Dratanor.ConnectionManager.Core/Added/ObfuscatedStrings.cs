@@ -51,6 +51,7 @@ namespace A
             [6861] = "Checkout Enabled",
             [6896] = "DoubleLockEnabled",
             [6927] = "Double Lock Enabled",
+            [6960] = "Machine",
             [6975] = "InheritsPermissions",
             [7014] = "Inherits Permissions",
             [7055] = "DaysUntilExpiration",

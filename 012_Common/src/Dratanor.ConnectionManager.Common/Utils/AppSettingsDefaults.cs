@@ -41,6 +41,9 @@ namespace Dratanor.ConnectionManager.Common
             { GeneralConfigKey.WebPasswordsAllowedExtensions, "" },
             { GeneralConfigKey.AppUpdateFeatures, "" },
             { GeneralConfigKey.TrainingDialogWebLauncherHide, "false" },
+            { GeneralConfigKey.AESKey, "" },
+            { GeneralConfigKey.DataTenant, "" },
+            { GeneralConfigKey.RepositoryGuidsToRemove, "" },
         };
 
         public static string GetDefaultValue(GeneralConfigKey key, bool allowNull = true)
