@@ -25,6 +25,6 @@ public class ExplorerBulkCommandCompletedMessage : MvxMessage
 
     public bool HasFolders =>
         (CommandType == ItemCommandType.Delete && !DeletedFolders.IsNullOrEmpty()) ||
-        (CommandType == ItemCommandType.Move && !AddedOrUpdatedFolders.IsNullOrEmpty()) ||
+        (CommandType == ItemCommandType.Copy && !AddedOrUpdatedFolders.IsNullOrEmpty()) ||
         (CommandType == ItemCommandType.Cut && (!DeletedFolders.IsNullOrEmpty() || AddedOrUpdatedFolders.IsNullOrEmpty()));
 }

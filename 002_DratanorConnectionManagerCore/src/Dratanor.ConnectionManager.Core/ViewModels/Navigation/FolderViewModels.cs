@@ -17,7 +17,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
         
         public SecretFolder SecretFolder 
         {
-            get => _secretFolder;
+            get => _secretFolder ?? Entity as SecretFolder;
             set => _secretFolder = value;
         }
         public MvxObservableCollection<FolderViewModel> Folders

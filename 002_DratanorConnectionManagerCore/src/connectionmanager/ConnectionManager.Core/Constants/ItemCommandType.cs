@@ -4,7 +4,6 @@ namespace Dratanor.ConnectionManager.Core.Constants
 	{
 		Copy = 0,
 		Cut = 1,
-		Delete = 2,
-		Move = 3
+		Delete = 2
 	}
 }
