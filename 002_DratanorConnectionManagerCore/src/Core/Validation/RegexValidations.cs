@@ -58,17 +58,13 @@ namespace Dratanor.ConnectionManager.Core.Validation
 
             for (var i = 0; i < 3; i++)
             {
-                if (HostExpressions[i][0].Matches(hostName).Count > 0)
+                // [i][0] is the port expression of the group; a host name is valid when one of the group's host expressions matches
+                for (int end = HostExpressions[i].Length, k = 1; k < end; k++)
                 {
-                    for (int end = HostExpressions[i].Length, k = 1; k < end; k++)
+                    if (HostExpressions[i][k].Matches(hostName).Count > 0)
                     {
-                        if (HostExpressions[i][k].Matches(hostName).Count == 0)
-                        {
-                            return false;
-                        }
+                        return true;
                     }
-
-                    return true;
                 }
             }
 

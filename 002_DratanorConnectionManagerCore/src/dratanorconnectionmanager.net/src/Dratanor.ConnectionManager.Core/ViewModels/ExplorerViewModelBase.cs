@@ -16,6 +16,7 @@ using Dratanor.ConnectionManager.SecretServer.ApiWrappers;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Dratanor.ConnectionManager.SecretServer.Models;
+using Microsoft.Extensions.Logging;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels.EventArguments;
 using System;
@@ -64,7 +65,20 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             var (command, items) = await copyPasteManager.GetCurrentCommand();
             if (command == null)
                 return;
-            await PasteItems(command.Value, items);
+            try
+            {
+                await PasteItems(command.Value, items);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+            catch (Exception ex)
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+                log.LogError("Unhandled exception in PasteAction: {Ex}", ex);
+                return;
+            }
             CopyPaste();
 #endif
         }
