@@ -34,6 +34,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
     internal sealed class HostPlatform : MvxSetup<App>, IDisposable
     {
         private IContainer container;
+        private DryIocMvxIocProvider provider;
 
         private HostPlatform(string folder)
         {
@@ -83,7 +84,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             foreach (var vmType in viewModelTypes)
                 container.Register(typeof(IMvxViewModel), vmType);
 
-            return new DryIocMvxIocProvider(container);
+            return provider = new DryIocMvxIocProvider(container);
         }
 
         protected override ILoggerFactory CreateLogFactory() => LoggerFactory.Create(builder => builder.AddProvider(new ListLoggerProvider()));
@@ -111,6 +112,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
         public void Dispose()
         {
+            // the program ends: Mvx.IoCProvider is no longer this program's
+            provider?.Dispose();
             container?.Dispose();
         }
 

@@ -21,6 +21,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
             Assert.Same(main, host.Views.Shown[0]);
             Assert.False(main.IsAppInLockedMode);
+            // no storage in the data folder yet: the first start asks for the application mode
+            await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
         }
 
         [Fact]
@@ -51,7 +53,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 Assert.Equal(ApplicationMode.Encrypted, host.Settings.ApplicationMode);
                 Assert.Equal(dataFolder, host.Settings.AppDataFolder);
                 Assert.True(File.Exists(Path.Combine(dataFolder, host.Settings.LocalStorageFileName)));
-                Assert.Equal("false", host.Settings.AutoReauthenticate);
+                // the auto-lock option set at start ("true", which the settings read back as "1")
+                Assert.Equal("1", host.Settings.AutoReauthenticate);
             }
 
             // the program started locked on that folder, unlocked by the user
@@ -59,6 +62,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             {
                 var main = await host.Views.WaitFor<MainViewModel>();
                 Assert.True(main.IsAppInLockedMode);
+                await host.Views.WaitFor<ActiveSessionsViewModel>();
                 Assert.True(main.SharedCommands.UnlockApplicationCommand.CanExecute());
                 main.SharedCommands.UnlockApplicationCommand.Execute();
 

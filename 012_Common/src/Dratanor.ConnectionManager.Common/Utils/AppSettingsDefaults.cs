@@ -17,7 +17,7 @@ namespace Dratanor.ConnectionManager.Common
             { GeneralConfigKey.DevModeKey, "0" },
             { GeneralConfigKey.Encrypted, "false" },
             { GeneralConfigKey.DisableLocalVaultFeature, "0" },
-            { GeneralConfigKey.AutoReauthenticate, "false" },
+            { GeneralConfigKey.AutoReauthenticate, "" },
             { GeneralConfigKey.PreferredAuthentications, "publickey,keyboard-interactive,password" },
             { GeneralConfigKey.ShowDisconnectMessage, "True" },
             { GeneralConfigKey.ConnectionTimeout, "60" },
