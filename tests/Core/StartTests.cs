@@ -43,6 +43,14 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 // the encrypted storage with its password
                 var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
                 Assert.False(create.CreateStorageCommand.CanExecute());
+                // a password without one of the symbols @#~$%*& is refused
+                create.SetPasswordCommand.Execute(StorageHost.Password("Start-Pass1"));
+                create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Start-Pass1"));
+                create.CreateStorageCommand.Execute();
+                await Until(() => !string.IsNullOrEmpty(create.ErrorMessage));
+                Assert.True(host.Views.IsOpen(create));
+                Assert.Empty(Directory.GetFiles(dataFolder));
+
                 create.SetPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
                 create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
                 create.CreateStorageCommand.Execute();
