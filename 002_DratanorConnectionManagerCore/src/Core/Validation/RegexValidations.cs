@@ -56,6 +56,18 @@ namespace Dratanor.ConnectionManager.Core.Validation
                 return false;
             }
 
+            // a computer name may end in ":port" (one colon; an IPv6 address has several)
+            var separator = hostName.LastIndexOf(':');
+            if (separator > 0 && hostName.IndexOf(':') == separator)
+            {
+                if (!PortRegExpression.IsMatch(hostName.Substring(separator + 1)))
+                {
+                    return false;
+                }
+
+                hostName = hostName.Substring(0, separator);
+            }
+
             for (var i = 0; i < 3; i++)
             {
                 // [i][0] is the port expression of the group; a host name is valid when one of the group's host expressions matches
