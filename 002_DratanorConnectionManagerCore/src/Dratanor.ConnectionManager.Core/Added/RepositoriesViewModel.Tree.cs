@@ -16,10 +16,23 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         // How long ExpandAllAction waits for the bulk open of the folder's connections.
         private static readonly TimeSpan OpenConnectionsTimeout = TimeSpan.FromMinutes(1);
 
-        // Reloads a repository's folder tree, or one folder's, through the part's Refresh overloads.
-        private Task RefreshRepository(RepositoryEntityViewModel node) => node is FolderViewModel folder
-            ? Refresh(repositoriesIndex[folder.RepositoryId], folder)
-            : Refresh((RepositoryViewModel)node);
+        // Reloads a repository's folder tree, or one folder's, through the part's Refresh overloads; the local store keeps
+        // no folder cache to refresh (its adapter refuses RefreshFoldersCache), its tree is read again.
+        private async Task RefreshRepository(RepositoryEntityViewModel node)
+        {
+            var repository = node as RepositoryViewModel ?? repositoriesIndex[node.RepositoryId];
+            if (repository.IsLocalRepository)
+            {
+                if (node is FolderViewModel localFolder)
+                    await repository.LoadFolderTreeFromRepository(localFolder.Id);
+                else
+                    await repository.LoadFolderTreeFromRepository();
+            }
+            else if (node is FolderViewModel folder)
+                await Refresh(repository, folder);
+            else
+                await Refresh(repository);
+        }
 
         // Favorites the selected node(s); with allowFolderOnly a selected repository is left as it is.
         private async Task Favorite(bool allowFolderOnly)
