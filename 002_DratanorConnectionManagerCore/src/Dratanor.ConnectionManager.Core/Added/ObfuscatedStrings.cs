@@ -51,6 +51,7 @@ namespace A
             [6861] = "Checkout Enabled",
             [6896] = "DoubleLockEnabled",
             [6927] = "Double Lock Enabled",
+            [6960] = "Machine",
             [6975] = "InheritsPermissions",
             [7014] = "Inherits Permissions",
             [7055] = "DaysUntilExpiration",
@@ -83,6 +84,12 @@ namespace A
             [12973] = "/app/#/secrets/",
             [12895] = "edit_secret_error_title",
             [12932] = "edit_secret_url_unavailable_message",
+            // SecretServerSecretManager.ExtendCheckoutSecret: locked vault error, text resource and its keys
+            [13014] = "The Secret Server vault is locked.",
+            [13283] = "SecretServerSecretManager",
+            [13332] = "extend_checkout_caption",
+            [13395] = "extend_checkout_label",
+            [13456] = "extend_checkout_ok",
         };
 
         internal static string c2307e5884d02ae647a8821099679054b(int offset) => Strings[offset];

@@ -17,7 +17,7 @@ namespace Dratanor.ConnectionManager.Common
             { GeneralConfigKey.DevModeKey, "0" },
             { GeneralConfigKey.Encrypted, "false" },
             { GeneralConfigKey.DisableLocalVaultFeature, "0" },
-            { GeneralConfigKey.AutoReauthenticate, "false" },
+            { GeneralConfigKey.AutoReauthenticate, "" },
             { GeneralConfigKey.PreferredAuthentications, "publickey,keyboard-interactive,password" },
             { GeneralConfigKey.ShowDisconnectMessage, "True" },
             { GeneralConfigKey.ConnectionTimeout, "60" },
@@ -41,6 +41,9 @@ namespace Dratanor.ConnectionManager.Common
             { GeneralConfigKey.WebPasswordsAllowedExtensions, "" },
             { GeneralConfigKey.AppUpdateFeatures, "" },
             { GeneralConfigKey.TrainingDialogWebLauncherHide, "false" },
+            { GeneralConfigKey.AESKey, "" },
+            { GeneralConfigKey.DataTenant, "" },
+            { GeneralConfigKey.RepositoryGuidsToRemove, "" },
         };
 
         public static string GetDefaultValue(GeneralConfigKey key, bool allowNull = true)
