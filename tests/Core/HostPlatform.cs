@@ -212,7 +212,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             public override bool UseAltSelectAppModeUi => false;
             public override bool IsAppInLockedMode => ApplicationMode == ApplicationMode.Locked;
             public override int SSUrlVerificationType => 0;
-            public override bool SSHttpsCheckEnabled => GetConfigValue(GeneralConfigKey.DisableSSHttpsCheck) != "true";
+            public override bool SSHttpsCheckEnabled => GetConfigValue(GeneralConfigKey.DisableSSHttpsCheck) != "1";
             public override List<string> AllowedDomains => null;
             public override PasswordDerivedKey LocalStorageKey { get; set; }
             public override PasswordDerivedKey OfflineCacheKey { get; set; }

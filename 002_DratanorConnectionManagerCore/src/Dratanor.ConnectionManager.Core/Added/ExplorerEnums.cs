@@ -58,8 +58,9 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
     public enum VaultCreatingSteps
     {
         InputSS,
+        // the create dialog opens on this step (its Prepare names it Credentials): name and URL, read back as InputSS
+        Credentials = InputSS,
         SelectLoginType,
-        Credentials,
         Connecting,
         SelectTemplates,
         ParametersCreation,

@@ -202,7 +202,7 @@ namespace Dratanor.ConnectionManager.Wpf
             get
             {
                 var sshHttpsCheck = (string)GetConfigValue(GeneralConfigKey.DisableSSHttpsCheck, false, false);
-                if(!string.IsNullOrWhiteSpace(sshHttpsCheck) && sshHttpsCheck == "true")
+                if(!string.IsNullOrWhiteSpace(sshHttpsCheck) && sshHttpsCheck == "1")
                 {
                     return false;
                 }

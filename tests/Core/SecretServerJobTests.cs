@@ -1,0 +1,80 @@
+using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
+using Dratanor.ConnectionManager.Core.ViewModels;
+using Dratanor.ConnectionManager.Tests.SecretServer;
+using Dratanor.ConnectionManager.Tests.Storage;
+using Xunit;
+
+namespace Dratanor.ConnectionManager.Tests.Core
+{
+    /// <summary>The Secret Server job of the program: a server added in the configuration dialog, browsed, searched, edited, removed.</summary>
+    [Collection("Mvx.IoCProvider")]
+    public class SecretServerJobTests
+    {
+        /// <summary>Starts the program on a new encrypted local storage (first start); the stand-in is reached over http.</summary>
+        private static async Task<(HostPlatform Host, MasterViewModel Master)> StartAsync()
+        {
+            var host = await HostPlatform.StartAsync();
+            host.Settings.SetConfigPerUserValue(GeneralConfigKey.DisableSSHttpsCheck, "true");
+            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
+            mode.ApplicationMode = ApplicationMode.Local;
+            mode.StorageMode = DataFormatType.EncryptedJson;
+            mode.DataFolder = host.Settings.AppDataFolder;
+            mode.NextCommand.Execute();
+            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
+            create.SetPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
+            create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
+            create.CreateStorageCommand.Execute();
+            (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+            var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
+            return (host, master);
+        }
+
+        /// <summary>The configuration command opens the create dialog (no server yet); the user walks its steps.</summary>
+        private static async Task<ConfigurationSecretServersDialogViewModel> AddServerAsync(HostPlatform host, MasterViewModel master, string url)
+        {
+            master.ConfigurationsCommand.Execute();
+            var create = await host.Views.WaitFor<CreateSecretServerDialogViewModel>();
+            create.SSName = "Vault";
+            create.SSUrl = url;
+            create.NextCommand.Execute();
+            await Until(() => create.CurrentStep == VaultCreatingSteps.SelectLoginType, () => create.ErrorMessage);
+            Assert.Contains(SecretServerAuthType.Local, create.AuthTypes);
+            create.AuthType = SecretServerAuthType.Local;
+            create.NextCommand.Execute();
+            await Until(() => create.CurrentStep == VaultCreatingSteps.Connecting);
+            create.Username = "jdoe";
+            create.SetPasswordCommand.Execute(StorageHost.Password("Winter-2026!"));
+            create.StoreCredentials = true;
+            create.ConnectCommand.Execute();
+            await Until(() => create.CurrentStep == VaultCreatingSteps.SelectTemplates && create.FinishCommand.CanExecute(), () => create.ErrorMessage);
+            Assert.Equal(3, create.SecretTemplates.Count);
+            create.FinishCommand.Execute();
+            return await host.Views.WaitFor<ConfigurationSecretServersDialogViewModel>();
+        }
+
+        [Fact]
+        public async Task AddsAServerInTheConfigurationDialogAndBrowsesItsFolders()
+        {
+            using var server = new StandInServer();
+            var (host, master) = await StartAsync();
+            using var _ = host;
+
+            var configuration = await AddServerAsync(host, master, server.Url);
+
+            Assert.Equal("Vault", Assert.Single(configuration.SecretServers).Name);
+            configuration.CloseCommand.Execute();
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>();
+            await Until(() => tree.Repositories.Any(r => r.IsSecretServerRepository && r.Folders?.Count == 2), () => string.Join(",", tree.Repositories.Select(r => r.Name + ":" + r.Folders?.Count)));
+            var vault = tree.Repositories.Single(r => r.IsSecretServerRepository);
+            Assert.Equal(new[] { "Infrastructure", "Personal" }, vault.Folders.Select(f => f.Name).OrderBy(n => n));
+        }
+
+        private static async Task Until(Func<bool> condition, Func<string> shown = null)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition(), shown?.Invoke() + " | " + string.Join(" | ", HostPlatform.Log.Where(l => !l.Contains("Settings.dat"))));
+        }
+    }
+}
