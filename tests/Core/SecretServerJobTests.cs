@@ -68,7 +68,24 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => tree.Repositories.Any(r => r.IsSecretServerRepository && r.Folders?.Count == 2), () => string.Join(",", tree.Repositories.Select(r => r.Name + ":" + r.Folders?.Count)));
             var vault = tree.Repositories.Single(r => r.IsSecretServerRepository);
             Assert.Equal(new[] { "Infrastructure", "Personal" }, vault.Folders.Select(f => f.Name).OrderBy(n => n));
+
+            // the explorer shows the server's secrets; its filter searches them
+            tree.SelectNodeCommand.Execute(vault);
+            var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+            await Until(() => explorer.Repository?.Id == vault.Id && explorer.Content.Count > 0, () => Names(explorer));
+            explorer.FilterChangedCommand.Execute("deploy");
+            await Until(() => Names(explorer) == "app01 deploy,app02 deploy", () => Names(explorer));
+
+            // a found secret made a favourite shows in the favourites
+            var secret = explorer.Content.First(c => c.Name == "app01 deploy");
+            explorer.AddFavoriteCommand.Execute(secret);
+            await Until(() => secret.IsFavorite);
+            master.FavoritesCommand.Execute();
+            var favorites = await host.Views.WaitFor<FavoritesViewModel>();
+            await Until(() => Names(favorites) == "app01 deploy", () => Names(favorites));
         }
+
+        private static string Names(ExplorerViewModelBase explorer) => string.Join(",", explorer.Content.Select(c => c.Name).OrderBy(n => n));
 
         private static async Task Until(Func<bool> condition, Func<string> shown = null)
         {

@@ -11,6 +11,9 @@ namespace Dratanor.ConnectionManager.SecretServer.Converters
                 .ForMember(m => m.Id, opt => opt.MapFrom(r => r.id.ToString()))
                 .ForMember(m => m.Name, opt => opt.MapFrom(r => r.name))
                 .ForAllOtherMembers(m => m.Ignore());
+            // the explorer's connection types (SecretRepositoryAdapter.GetEntitiesConnectionTypes): one per template
+            CreateMap<SecretTemplate, Common.Models.SecretServerEntityConnectionType>()
+                .ForMember(m => m.TemplateId, opt => opt.MapFrom(t => t.Id));
         }
     }
 }
