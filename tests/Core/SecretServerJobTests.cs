@@ -1,4 +1,5 @@
 using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Tests.SecretServer;
@@ -83,6 +84,39 @@ namespace Dratanor.ConnectionManager.Tests.Core
             master.FavoritesCommand.Execute();
             var favorites = await host.Views.WaitFor<FavoritesViewModel>();
             await Until(() => Names(favorites) == "app01 deploy", () => Names(favorites));
+        }
+
+        [Fact]
+        public async Task EditsAndRemovesTheServerInTheConfigurationDialog()
+        {
+            using var server = new StandInServer();
+            var (host, master) = await StartAsync();
+            using var _ = host;
+            var configuration = await AddServerAsync(host, master, server.Url);
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>();
+
+            // edit: a new name, connected again with the password
+            configuration.EditCommand.Execute(configuration.SecretServers.Single());
+            var edit = await host.Views.WaitFor<EditSecretServerDialogViewModel>();
+            Assert.Equal("Vault", edit.SSName);
+            edit.SSName = "Vault West";
+            edit.NextCommand.Execute();
+            await Until(() => edit.CurrentStep == VaultCreatingSteps.Connecting, () => edit.ErrorMessage);
+            edit.SetPasswordCommand.Execute(StorageHost.Password("Winter-2026!"));
+            edit.ConnectCommand.Execute();
+            await Until(() => edit.CurrentStep == VaultCreatingSteps.SelectTemplates && edit.FinishCommand.CanExecute(), () => edit.ErrorMessage);
+            edit.FinishCommand.Execute();
+            configuration = await host.Views.WaitFor<ConfigurationSecretServersDialogViewModel>(vm => vm != configuration);
+            Assert.Equal("Vault West", configuration.SecretServers.Single().Name);
+            await Until(() => tree.Repositories.Any(r => r.IsSecretServerRepository && r.Name == "Vault West"), () => string.Join(",", tree.Repositories.Select(r => r.Name)));
+
+            // remove, confirmed
+            configuration.RemoveCommand.Execute(configuration.SecretServers.Single());
+            (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+            await Until(() => configuration.SecretServers.Count == 0 && !tree.Repositories.Any(r => r.IsSecretServerRepository),
+                () => string.Join(",", tree.Repositories.Select(r => r.Name)));
+            Assert.Empty(host.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.SecretServer));
+            configuration.CloseCommand.Execute();
         }
 
         private static string Names(ExplorerViewModelBase explorer) => string.Join(",", explorer.Content.Select(c => c.Name).OrderBy(n => n));

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using AutoMapper;
+using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
 using DryIoc;
 using MvvmCross;
@@ -22,11 +23,11 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
             _repository = repository;
         }
 
-        // A new view model of the same repository, connected and with its folder tree loaded
-        // (the tree swaps it in when the repository is unlocked or its settings change).
+        // A new view model of the same repository as the provider now holds it (its changed settings), connected and with
+        // its folder tree loaded (the tree swaps it in when the repository is unlocked or its settings change).
         public async Task<RepositoryViewModel> DeepCopy()
         {
-            var copy = _mapper.Map<RepositoryViewModel>(Repository);
+            var copy = _mapper.Map<RepositoryViewModel>(_resolverScope.Resolve<ISecretRepositoriesProvider>().GetRepository(Id) ?? Repository);
             await copy.ConnectToRepository();
             await copy.LoadFolderTreeFromRepository();
             return copy;

@@ -282,7 +282,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             var repository = _repositoryProvider.GetRepository(id) as Common.Models.SecretServerRepository;
 
             //repository doesn't exists or has already been unlocked
-            if (repository is not { Type: SecretRepositoryType.SecretServer, IsLocked: true })
+            if (repository is not { Type: SecretRepositoryType.SecretServer }) // the configuration dialog removes connected servers too
             {
                 return;
             }
