@@ -1,7 +1,9 @@
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
+using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
+using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.Tests.SecretServer;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
@@ -84,6 +86,30 @@ namespace Dratanor.ConnectionManager.Tests.Core
             master.FavoritesCommand.Execute();
             var favorites = await host.Views.WaitFor<FavoritesViewModel>();
             await Until(() => Names(favorites) == "app01 deploy", () => Names(favorites));
+        }
+
+        [Fact]
+        public async Task SearchesAgainAfterTheTokenExpiredWithoutAskingTheUser()
+        {
+            using var server = new StandInServer("--tokenLifetime", "2");
+            var (host, master) = await StartAsync();
+            using var _ = host;
+            (await AddServerAsync(host, master, server.Url)).CloseCommand.Execute();
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>();
+            await Until(() => tree.Repositories.Any(r => r.IsSecretServerRepository && r.Folders?.Count == 2));
+            tree.SelectNodeCommand.Execute(tree.Repositories.Single(r => r.IsSecretServerRepository));
+            var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+            await Until(() => explorer.Repository?.IsSecretServerRepository == true && explorer.Content.Count > 0, () => Names(explorer));
+
+            // the server's token runs out: the connection renews it with its refresh token (the password is not stored)
+            var connection = host.Resolve<ISecretServerConnectionManager>().TryGetConnection((SecretServerRepository)explorer.Repository.Repository);
+            var firstToken = connection.TokenCreatedOn;
+            await Task.Delay(2500);
+            explorer.FilterChangedCommand.Execute("root");
+
+            await Until(() => Names(explorer) == "db01 root", () => Names(explorer));
+            Assert.True(connection.TokenCreatedOn > firstToken);
+            Assert.DoesNotContain(host.Views.Shown, vm => vm is ReconnectingSecretServerDialogViewModel || vm is ConnectSecretServerDialogViewModel);
         }
 
         [Fact]
