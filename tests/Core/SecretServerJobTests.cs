@@ -113,6 +113,31 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         [Fact]
+        public async Task AWrongPasswordKeepsTheCreateDialogOpenWithTheServersMessage()
+        {
+            using var server = new StandInServer();
+            var (host, master) = await StartAsync();
+            using var _ = host;
+            master.ConfigurationsCommand.Execute();
+            var create = await host.Views.WaitFor<CreateSecretServerDialogViewModel>();
+            create.SSName = "Vault";
+            create.SSUrl = server.Url;
+            create.NextCommand.Execute();
+            await Until(() => create.CurrentStep == VaultCreatingSteps.SelectLoginType, () => create.ErrorMessage);
+            create.NextCommand.Execute();
+            await Until(() => create.CurrentStep == VaultCreatingSteps.Connecting);
+            create.Username = "jdoe";
+            create.SetPasswordCommand.Execute(StorageHost.Password("wrong"));
+            create.ConnectCommand.Execute();
+
+            await Until(() => create.HasErrors && !create.Connecting, () => create.ErrorMessage);
+            Assert.Contains("Login failed", create.ErrorMessage);
+            Assert.Equal(VaultCreatingSteps.Connecting, create.CurrentStep);
+            Assert.True(host.Views.IsOpen(create));
+            Assert.Empty(host.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.SecretServer));
+        }
+
+        [Fact]
         public async Task EditsAndRemovesTheServerInTheConfigurationDialog()
         {
             using var server = new StandInServer();
