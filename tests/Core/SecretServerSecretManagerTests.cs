@@ -2,15 +2,19 @@ using System.Reflection;
 using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
+using Dratanor.ConnectionManager.Core.Validation;
+using Dratanor.ConnectionManager.Core.Validation.Rules;
 using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Messages;
 using Dratanor.ConnectionManager.Tests.SecretServer;
 using DryIoc;
 using Microsoft.Extensions.Logging.Abstractions;
 using MvvmCross.Commands;
+using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
@@ -20,7 +24,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
 {
     /// <summary>
     /// The user in front of Core's dialogs: the navigation prepares the dialog view model as MvvmCross does and answers it
-    /// (a note for a checkout extension, a comment, confirm or cancel).
+    /// (a note for a checkout extension, a comment, connect, confirm or cancel).
     /// </summary>
     public class DialogUser : DispatchProxy
     {
@@ -44,7 +48,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             if (viewModel is SecretCommentRequiredDialogViewModel comment)
                 comment.Comment = "maintenance window";
 
-            var command = Cancel ? "CancelCommand" : viewModel.GetType().GetProperty("SaveCommand") != null ? "SaveCommand" : "SubmitCommand";
+            var command = Cancel ? "CancelCommand" : new[] { "SaveCommand", "SubmitCommand", "ConnectCommand" }.First(name => viewModel.GetType().GetProperty(name) != null);
             ((IMvxCommand)viewModel.GetType().GetProperty(command).GetValue(viewModel)).Execute(null);
             return Task.FromResult(true);
         }
@@ -62,14 +66,32 @@ namespace Dratanor.ConnectionManager.Tests.Core
         {
             var navigation = DispatchProxy.Create<IMvxNavigationService, DialogUser>();
             host.Container.RegisterDelegate(typeof(IMvxNavigationService), _ => navigation, Reuse.Singleton, ifAlreadyRegistered: IfAlreadyRegistered.Replace);
-            host.Container.RegisterDelegate(_ => Quiet.Of<ILocalization>(), Reuse.Singleton);
-            host.Container.RegisterDelegate(_ => Quiet.Of<IValidation>(), Reuse.Singleton);
+            host.Container.RegisterDelegate(_ => Quiet.Of<IMvxTextProvider>(("GetText", "text")), Reuse.Singleton);
+            host.Container.RegisterDelegate<ILocalization>(r => new LocalizationFacade(r.Resolve<IMvxTextProvider>()), Reuse.Singleton);
+            host.Container.Register<FluentValidation.IValidatorFactory, DryIocValidatorFactory>(Reuse.Singleton);
+            host.Container.Register<IValidation, ValidationFacade>(Reuse.Singleton);
+            host.Container.Register<FluentValidation.IValidator<SecretServerRepository>, SecretServerRepositoryValidator>(Reuse.Singleton);
             host.Container.RegisterDelegate(_ => Quiet.Of<IAppWaitStateManager>(), Reuse.Singleton);
 
             var manager = new SecretServerSecretManager(host.Container, Quiet.Of<ISecretRepositoriesProvider>(("GetRepository", repository)),
                 navigation, Quiet.Of<IConfigurationManager>(("get_IsConfigurationUnlocked", true)), host.Resolve<ILocalization>(),
                 host.Resolve<IMvxMessenger>(), NullLoggerFactory.Instance, host.Resolve<IAppWaitStateManager>());
             return (manager, (DialogUser)(object)navigation);
+        }
+
+        [Fact]
+        public async Task ConnectsWithUserNameAndPasswordThroughTheConnectDialog()
+        {
+            using var server = new StandInServer();
+            var repository = SecretServerHost.Repository(server.Url);
+            var (_, user) = Manager(repository);
+
+            var response = await host.Resolve<IMvxNavigationService>()
+                .Navigate<ConnectSecretServerDialogViewModel, SecretServerDialogRequest, SecretServerConnectDialogResponse>(new SecretServerDialogRequest { Repository = repository })
+                .WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.True(response.Result);
+            Assert.Equal("jdoe", response.Connection.User.Name);
         }
 
         [Fact]
