@@ -169,7 +169,9 @@ namespace DryIoc
                 var selector = factory.Made?.FactoryMethod ?? FactoryMethod.ConstructorWithResolvableArguments;
                 var constructor = selector(implementationType, CanResolve)
                     ?? throw new ContainerException(Error.UnableToSelectConstructor,
-                        $"Unable to select a constructor of {implementationType} with all parameters resolvable");
+                        $"Unable to select a constructor of {implementationType} with all parameters resolvable; unresolved: " +
+                            string.Join(", ", implementationType.GetConstructors().SelectMany(c => c.GetParameters())
+                                .Where(p => !p.HasDefaultValue && !CanResolve(p.ParameterType)).Select(p => p.ParameterType.Name).Distinct()));
 
                 var arguments = constructor.GetParameters()
                     .Select(p => ResolveParameter(p, path))

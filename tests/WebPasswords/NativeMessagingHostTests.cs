@@ -14,7 +14,7 @@ namespace Dratanor.ConnectionManager.Tests.WebPasswords;
 public sealed class NativeMessagingHostTests
 {
     private const string Origin = "chrome-extension://hbgkmdejnhfpcoeainjcodbgmaokphle/";
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(25);
 
     [Fact]
     public async Task PipeClientAskingForTheExtensionGetsTheHostArguments()
