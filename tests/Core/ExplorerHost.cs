@@ -54,11 +54,12 @@ namespace Dratanor.ConnectionManager.Tests.Core
             Container.RegisterCoreServices();
             Container.Register<RepositoriesViewModel>(Reuse.Singleton);
             Container.Register<ExplorerViewModel>(Reuse.Singleton);
+            Container.Register<RecentConnectionsViewModel>(Reuse.Singleton);
             _ = new DryIocMvxIocProvider(Container);
             var texts = new TextProviderBuilder();
             texts.LoadResources("en-US");
             Mvx.IoCProvider.RegisterSingleton<IMvxTextProvider>(texts.TextProvider);
-            foreach (var type in new[] { typeof(RepositoriesViewModel), typeof(ExplorerViewModel) })
+            foreach (var type in new[] { typeof(RepositoriesViewModel), typeof(ExplorerViewModel), typeof(RecentConnectionsViewModel) })
             {
                 RegisterPlatformServices(type);
             }

@@ -1,4 +1,8 @@
+using AutoMapper;
+using Dratanor.ConnectionManager.Common.Interfaces.RecentSecrets;
 using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Models.Security;
+using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Core.Validation;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.Managers;
@@ -209,6 +213,29 @@ namespace Dratanor.ConnectionManager.Tests.Core
             host.Explorer.RefreshCommand.Execute();
             await Task.Delay(200);
             Assert.DoesNotContain("ErrorDialogViewModel", host.Shown);
+        }
+
+        [Fact]
+        public async Task RecentList_ShowsAnOpenedConnection_AHybridOneWithItsVault()
+        {
+            using var host = await ExplorerHost.StartAsync();
+            var secret = host.AddSecret(new RdpSecret
+            {
+                Name = "web",
+                ComputerName = "web.example",
+                Credentials = new SecretServerCredentials { SecretId = "7", SecretName = "admin", SecretRepositoryId = host.Local.Id, SecretTemplateName = "Windows Account" },
+            }, null);
+
+            // a session records its connection as a recent secret, mapped as RecentSecretProfile does
+            host.Container.Resolve<IRecentSecretProvider>().CreateRecentSecret(host.Container.Resolve<IMapper>().Map<RecentSecret>(secret));
+            var recent = host.Container.Resolve<RecentConnectionsViewModel>();
+            recent.ViewAppearing();
+
+            var shown = Assert.Single(recent.Secrets);
+            Assert.Equal("web", shown.Name);
+            Assert.True(shown.Secret.IsHybridSecret);
+            Assert.Equal("Windows Account", shown.Secret.SecretServerTempleteName);
+            Assert.Equal("Local", shown.Secret.SecretServerRepositoryName);
         }
 
         [Theory]
