@@ -7,6 +7,8 @@ using Dratanor.ConnectionManager.Core.Validation;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.Managers;
 using DryIoc;
+using Dratanor.ConnectionManager.SecretServer.Messages;
+using MvvmCross.Plugin.Messenger;
 using Xunit;
 
 namespace Dratanor.ConnectionManager.Tests.Core
@@ -213,6 +215,22 @@ namespace Dratanor.ConnectionManager.Tests.Core
             host.Explorer.RefreshCommand.Execute();
             await Task.Delay(200);
             Assert.DoesNotContain("ErrorDialogViewModel", host.Shown);
+        }
+
+        [Fact]
+        public async Task Tree_RepositoryUnlocked_TheTreeShowsItsFoldersAgain()
+        {
+            using var host = await ExplorerHost.StartAsync();
+            var old = host.Local;
+            host.AddFolder("Servers");
+
+            host.Container.Resolve<IMvxMessenger>().Publish(new RepositoryUnlockedMessage(this, old.Id));
+            await ExplorerHost.UntilAsync(() => !ReferenceEquals(host.Local, old));
+
+            Assert.NotSame(old, host.Local);
+            Assert.Equal(old.Id, host.Local.Id);
+            Assert.Equal("Servers", Assert.Single(host.Local.Folders).Name);
+            Assert.NotNull(host.Local.ContentManager);
         }
 
         [Fact]
