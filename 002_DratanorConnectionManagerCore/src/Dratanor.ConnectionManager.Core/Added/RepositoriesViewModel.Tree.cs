@@ -32,6 +32,10 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 await Refresh(repository, folder);
             else
                 await Refresh(repository);
+
+            // the explorer shows the refreshed node's content again
+            if (node == selectedNode)
+                await SelectNode(node, true);
         }
 
         // Favorites the selected node(s); with allowFolderOnly a selected repository is left as it is.

@@ -11,6 +11,7 @@ using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
+using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.ExternalStorage;
 using Dratanor.ConnectionManager.ExternalStorage.Models;
 using Dratanor.ConnectionManager.LocalStorage;
@@ -260,6 +261,37 @@ namespace Dratanor.ConnectionManager.Core.Services
                     if (rdpResponse?.Result == true)
                     {
                         await ImportFromStorageAsync(rdpResponse.RdpFiles, target, null, null, null);
+                    }
+
+                    break;
+                case ImportFileType.Rdcman:
+                case ImportFileType.RdcProject:
+                    // an RDCMan file picked in the file dialog (as the .rdp import, through external storage)
+                    var rdgResponse = await _navigationService.Navigate<SelectFileDialogViewModel, SelectFileRequest, SelectFileResponse>(
+                        new SelectFileRequest { FileExtensions = new List<string> { "rdg", "*" }, DefaultFileExtenison = "rdg" });
+                    if (rdgResponse?.Result == true)
+                    {
+                        await ImportFromStorageAsync(new RdcManFile { Files = rdgResponse.Files }, target, null, null, null);
+                    }
+
+                    break;
+                case ImportFileType.Json:
+                    // a file the export wrote: read back by the local storage's import, then the same notice
+                    var jsonResponse = await _navigationService.Navigate<SelectFileDialogViewModel, SelectFileRequest, SelectFileResponse>(
+                        new SelectFileRequest { FileExtensions = new List<string> { "json", "*" }, DefaultFileExtenison = "json" });
+                    if (jsonResponse?.Result == true)
+                    {
+                        var result = await _importService.Import(jsonResponse.Files.First(), target);
+                        if (result.Entities.Count > 0)
+                        {
+                            _messenger.Publish(new ImportCompletedMessage(this, result.Entities[0].SecretRepositoryId, target?.Id, result.Entities));
+                        }
+
+                        await _navigationService.Navigate<ImportNotifyDialogViewModel, ImportNotifyDialogRequest>(new ImportNotifyDialogRequest
+                        {
+                            SuccessCount = result.SuccessConvertedRecordsCount,
+                            FailedCount = result.FailedToConvertRecordsCount
+                        });
                     }
 
                     break;
