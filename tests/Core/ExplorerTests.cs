@@ -32,10 +32,17 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 // CSV with the column mapping dialog, then the import notice
                 grid.ImportFromCsvCommand.Execute();
                 var csvDialog = await host.Views.WaitFor<ImportCsvDialogViewModel>();
+                // a file that cannot be read keeps the dialog on its first step with the error
+                csvDialog.File = Path.Combine(dataFolder, "missing.csv");
+                csvDialog.NextCommand.Execute();
+                await Until(() => csvDialog.HasErrors);
+                Assert.Equal(1, csvDialog.CurrentStep);
                 csvDialog.File = csv;
                 csvDialog.SecretType = SecretType.Any;
                 csvDialog.NextCommand.Execute();
                 await Until(() => csvDialog.CurrentStep == 2);
+                // the type, name and host columns are not mapped by their header names: the import waits for the mapping
+                Assert.False(csvDialog.FinishCommand.CanExecute());
                 var columns = new Dictionary<string, string> { ["Type"] = "Kind", ["Name"] = "Title", ["ComputerName"] = "Host", ["Port"] = "Port", ["UserName"] = "Login", ["Password"] = "Secret", ["ColorDepth"] = "Colors" };
                 foreach (var mapping in csvDialog.Mappings.Where(m => columns.ContainsKey(m.SourceProperty)))
                     mapping.TargetProperty = csvDialog.TargetColumns.Single(c => c.Name == columns[mapping.SourceProperty]);
@@ -55,8 +62,9 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 rdpDialog.FinishCommand.Execute();
                 await Notice(host, success: 1, failed: 0);
 
-                // an RDCMan file picked in the file dialog
-                grid.ImportFromRdcManCommand.Execute();
+                // an RDCMan file picked in the file dialog, from the tree's menu
+                Assert.True(repositories.ImportFromRdcManCommand.CanExecute());
+                repositories.ImportFromRdcManCommand.Execute();
                 var fileDialog = await host.Views.WaitFor<SelectFileDialogViewModel>();
                 Assert.Contains("rdg", fileDialog.FileExtensions);
                 fileDialog.SelectFilesCommand.Execute(new List<string> { DataFile("lab.rdg") });
@@ -118,6 +126,26 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var db = Assert.IsType<RdpSecret>(grid.Content.Single(e => e.Name == "db1.lab").Entity);
                 Assert.Equal(("db1.lab", "3390"), (db.ComputerName, db.Port));
             }
+        }
+
+        [Fact]
+        public async Task ImportOfAFileThatIsNoExport_ShowsTheImportErrorAndAddsNothing()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-grid-").FullName;
+            using var host = await FirstStartAsync(dataFolder);
+            var repositories = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+            repositories.SelectNodeCommand.Execute(repositories.Repositories.Single(r => r.IsLocalRepository));
+            var grid = await host.Views.WaitFor<ExplorerViewModel>(vm => vm.Repository?.IsLocalRepository == true);
+
+            grid.ImportFromJsonCommand.Execute();
+            var fileDialog = await host.Views.WaitFor<SelectFileDialogViewModel>();
+            fileDialog.SelectFilesCommand.Execute(new List<string> { DataFile("servers.csv") });
+
+            var error = await host.Views.WaitFor<ErrorDialogViewModel>();
+            Assert.StartsWith("Import failed.", error.Message);
+            Assert.DoesNotContain(host.Views.Shown, vm => vm is ImportNotifyDialogViewModel);
+            Assert.Empty(host.Resolve<ILocalStorage>().GetSecrets());
+            Assert.Empty(grid.Content);
         }
 
         private static string[] Names(ExplorerViewModel grid) => grid.Content.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal).ToArray();
