@@ -110,8 +110,20 @@ namespace Dratanor.ConnectionManager.Tests.Core
             Mvx.IoCProvider.RegisterSingleton<IMvxTextProvider>(textProviderBuilder.TextProvider);
         }
 
+        /// <summary>Waits until the program has done its work: no wait state for a while (the user gets the window back).</summary>
+        public async Task Idle()
+        {
+            var waitState = (AppWaitStateManager)container.Resolve<IAppWaitStateManager>();
+            for (int quiet = 0, i = 0; quiet < 4 && i < 200; i++)
+            {
+                quiet = waitState.IsWaiting ? 0 : quiet + 1;
+                await Task.Delay(50);
+            }
+        }
+
         public void Dispose()
         {
+            Idle().Wait();
             // the program ends: Mvx.IoCProvider is no longer this program's
             provider?.Dispose();
             container?.Dispose();

@@ -58,6 +58,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
                 var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
                 Assert.Single(master.Repositories, r => r.IsLocalRepository);
+                await host.Views.WaitFor<ExplorerViewModel>();
                 Assert.Equal(ApplicationMode.Encrypted, host.Settings.ApplicationMode);
                 Assert.Equal(dataFolder, host.Settings.AppDataFolder);
                 Assert.True(File.Exists(Path.Combine(dataFolder, host.Settings.LocalStorageFileName)));
@@ -86,6 +87,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 await Until(() => !host.Views.IsOpen(login) && !main.IsAppInLockedMode);
                 var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
                 Assert.Single(master.Repositories, r => r.IsLocalRepository);
+                await host.Views.WaitFor<ExplorerViewModel>();
             }
         }
 
