@@ -1,5 +1,6 @@
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Models.Security;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.LocalStorage;
@@ -119,7 +120,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 repositories.SelectNodeCommand.Execute(repositories.Repositories.Single(r => r.IsLocalRepository));
                 var grid = await host.Views.WaitFor<ExplorerViewModel>(vm => vm.Repository?.IsLocalRepository == true);
                 await Until(() => grid.ItemsCount == 36 && grid.Content.Count == 30, () => string.Join(",", Names(grid)));
-                Assert.Contains(grid.Content, e => e.Name == "Alpha");
+                var alpha = Assert.IsType<RdpSecret>(grid.Content.Single(e => e.Name == "Alpha").Entity);
+                Assert.Equal(("alpha.example", ColorDepth.True24, "pw1"), (alpha.ComputerName, alpha.ColorDepth, ((EmbededCredentials)alpha.Credentials).Password.GetPlainText()));
                 grid.TextForFiltering = "lab";
                 await Until(() => grid.ItemsCount == 3, () => string.Join(",", Names(grid)));
                 Assert.Equal(new[] { "db1.lab", "gateway.lab", "web2.lab" }, Names(grid));
