@@ -71,10 +71,10 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => tree.Repositories.Any(r => r.IsSecretServerRepository && r.Folders?.Count == 2), () => string.Join(",", tree.Repositories.Select(r => r.Name + ":" + r.Folders?.Count)));
             var vault = tree.Repositories.Single(r => r.IsSecretServerRepository);
             Assert.Equal(new[] { "Infrastructure", "Personal" }, vault.Folders.Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Linux Servers", "Windows Servers" }, vault.Folders.Single(f => f.Name == "Infrastructure").Folders.Select(f => f.Name).OrderBy(n => n));
 
-            // the explorer shows the server's secrets; its filter searches them
-            tree.SelectNodeCommand.Execute(vault);
-            var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+            // the explorer on the server shows its secrets; its filter searches them
+            var explorer = await SelectAsync(host, tree, vault);
             await Until(() => explorer.Repository?.Id == vault.Id && explorer.Content.Count > 0, () => Names(explorer));
             explorer.FilterChangedCommand.Execute("deploy");
             await Until(() => Names(explorer) == "app01 deploy,app02 deploy", () => Names(explorer));
@@ -97,8 +97,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             (await AddServerAsync(host, master, server.Url)).CloseCommand.Execute();
             var tree = await host.Views.WaitFor<RepositoriesViewModel>();
             await Until(() => tree.Repositories.Any(r => r.IsSecretServerRepository && r.Folders?.Count == 2));
-            tree.SelectNodeCommand.Execute(tree.Repositories.Single(r => r.IsSecretServerRepository));
-            var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+            var explorer = await SelectAsync(host, tree, tree.Repositories.Single(r => r.IsSecretServerRepository));
             await Until(() => explorer.Repository?.IsSecretServerRepository == true && explorer.Content.Count > 0, () => Names(explorer));
 
             // the server's token runs out: the connection renews it with its refresh token (the password is not stored)
@@ -168,6 +167,14 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 () => string.Join(",", tree.Repositories.Select(r => r.Name)));
             Assert.Empty(host.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.SecretServer));
             configuration.CloseCommand.Execute();
+        }
+
+        /// <summary>A node selected in the tree opens the explorer on it.</summary>
+        private static async Task<ExplorerViewModel> SelectAsync(HostPlatform host, RepositoriesViewModel tree, object node)
+        {
+            var shown = host.Views.Shown.OfType<ExplorerViewModel>().ToList();
+            tree.SelectNodeCommand.Execute(node);
+            return await host.Views.WaitFor<ExplorerViewModel>(vm => !shown.Contains(vm));
         }
 
         private static string Names(ExplorerViewModelBase explorer) => string.Join(",", explorer.Content.Select(c => c.Name).OrderBy(n => n));
