@@ -73,8 +73,13 @@ namespace Dratanor.ConnectionManager.Tests.Core
             Assert.Equal(new[] { "Infrastructure", "Personal" }, vault.Folders.Select(f => f.Name).OrderBy(n => n));
             Assert.Equal(new[] { "Linux Servers", "Windows Servers" }, vault.Folders.Single(f => f.Name == "Infrastructure").Folders.Select(f => f.Name).OrderBy(n => n));
 
-            // the explorer on the server shows its secrets; its filter searches them
-            var explorer = await SelectAsync(host, tree, vault);
+            // a folder of the tree shows its secrets in the explorer
+            var linux = vault.Folders.Single(f => f.Name == "Infrastructure").Folders.Single(f => f.Name == "Linux Servers");
+            var explorer = await SelectAsync(host, tree, linux);
+            await Until(() => Names(explorer) == "app01 deploy,app02 deploy,db01 root", () => Names(explorer));
+
+            // the server's root: the filter searches all its secrets
+            explorer = await SelectAsync(host, tree, vault);
             await Until(() => explorer.Repository?.Id == vault.Id && explorer.Content.Count > 0, () => Names(explorer));
             explorer.FilterChangedCommand.Execute("deploy");
             await Until(() => Names(explorer) == "app01 deploy,app02 deploy", () => Names(explorer));
@@ -169,10 +174,19 @@ namespace Dratanor.ConnectionManager.Tests.Core
             configuration.CloseCommand.Execute();
         }
 
-        /// <summary>A node selected in the tree opens the explorer on it.</summary>
+        /// <summary>
+        /// A node selected in the tree opens the explorer on it, in the context tab: 010's AppPresenter closes the explorer
+        /// shown there before (ITabViewModel.Close, which ends its subscriptions); the harness's presenter keeps them open.
+        /// </summary>
         private static async Task<ExplorerViewModel> SelectAsync(HostPlatform host, RepositoriesViewModel tree, object node)
         {
             var shown = host.Views.Shown.OfType<ExplorerViewModel>().ToList();
+            foreach (var previous in shown.Where(host.Views.IsOpen))
+            {
+                previous.Close();
+                await host.Views.Close(previous);
+            }
+
             tree.SelectNodeCommand.Execute(node);
             return await host.Views.WaitFor<ExplorerViewModel>(vm => !shown.Contains(vm));
         }
