@@ -364,7 +364,7 @@ namespace LocalStorageServices
 
         public async Task CreateEncrypted(string appDataFolder, SecureString password, string localRepositoryName)
         {
-            var path = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
+            var path = _localStorageFilePath = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
 
             _logger.LogDebug("create encrypted local storage {appDataFolder} at {path} with local repository named {localRepositoryName}", appDataFolder, path, localRepositoryName);
 
@@ -392,7 +392,7 @@ namespace LocalStorageServices
             DataFormatType = DataFormatType.UnencryptedJson;
 
             _contentStore.DataFormatType = DataFormatType;
-            _contentStore.FileName = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
+            _contentStore.FileName = _localStorageFilePath = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
 
             await Task.Run(() => _localStorage.Create()).ConfigureAwait(false);
 
