@@ -4,7 +4,6 @@ using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.ViewModels;
-using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.Tests.Storage;
 using MvvmCross;
 using Xunit;
@@ -64,6 +63,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 await Until(() => host.Settings.ApplicationMode == ApplicationMode.Encrypted);
                 await Until(() => StoredFormat(storeFile) == "CMES");
                 Assert.Single(repositories.GetRepositories(SecretRepositoryType.Local));
+                await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories.Any(r => r.IsLocalRepository));
             }
 
             // reloaded: the program started locked on that folder unlocks with the new password
@@ -78,6 +78,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
                 Assert.Single(master.Repositories, r => r.IsLocalRepository);
                 Assert.Equal(ApplicationMode.Encrypted, host.Settings.ApplicationMode);
+                await host.Views.WaitFor<ExplorerViewModel>();
             }
         }
 
@@ -140,7 +141,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             using (var host = await HostPlatform.StartAsync(dataFolder))
             {
                 var master = await host.Views.WaitFor<MasterViewModel>();
-                await Until(() => host.Resolve<ILocalStorageFacade>().IsLocalStorageLoaded);
+                await host.Views.WaitFor<ExplorerViewModel>();
                 master.GlobalSettingsCommand.Execute();
                 var settings = await host.Views.WaitFor<GlobalSessionsSettingsDialogViewModel>();
                 Assert.Equal(12, settings.SelectedFontSize);
@@ -205,6 +206,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             create.CreateStorageCommand.Execute();
             (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
             await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
+            await host.Views.WaitFor<ExplorerViewModel>();
         }
 
         private static async Task CreateUnencryptedStorage(HostPlatform host, string dataFolder)
@@ -215,6 +217,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             mode.DataFolder = dataFolder;
             mode.NextCommand.Execute();
             await Until(() => host.Settings.ApplicationMode == ApplicationMode.Insecure);
+            await host.Views.WaitFor<ExplorerViewModel>();
         }
 
         /// <summary>The stored file's format mark (013 writes "CMES" encrypted, "CMUS" unencrypted); null while it is being written.</summary>
