@@ -1,0 +1,126 @@
+using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Interfaces;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
+using Dratanor.ConnectionManager.Core.Managers;
+using Dratanor.ConnectionManager.Core.Proxy;
+using Dratanor.ConnectionManager.Core.ViewModels;
+using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
+using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
+using Dratanor.ConnectionManager.SecureStrings;
+using Dratanor.ConnectionManager.Tests.Storage;
+using Dratanor.ConnectionManager.Tests.Support;
+using MvvmCross;
+using Rebex.Net;
+using Xunit;
+
+namespace Dratanor.ConnectionManager.Tests.Core
+{
+    /// <summary>RDP and SSH sessions opened from the program's explorer, listed, closed; SSH logins against a real sshd.</summary>
+    [Collection("Mvx.IoCProvider")]
+    public sealed class SessionTests : IClassFixture<SshdFixture>
+    {
+        private readonly SshdFixture sshd;
+
+        public SessionTests(SshdFixture sshd)
+        {
+            this.sshd = sshd;
+        }
+
+        [Fact]
+        public async Task OpensLocalRdpAndSshSessionsListsThemAndClosesThem()
+        {
+            using var host = await StartLocalAsync();
+            var (tree, folder) = await FolderAsync(host,
+                new RdpSecret { Name = "web01", ComputerName = "web01.lab.test", Port = "3389", UserName = "administrator", Password = "Rdp-Pa55!".ToSecStr() },
+                SshdSecret("db01"));
+
+            tree.SelectNodeCommand.Execute(folder);
+            tree.ConnectCommand.Execute();
+            var rdp = await host.Views.WaitFor<RdpSessionViewModel>();
+            var ssh = await host.Views.WaitFor<SshSessionViewModel>();
+
+            // the views connect: the RDP control reports its connection, the SSH terminal logs in as SshControl does
+            rdp.ConnectionSuccededCommand.Execute();
+            var login = LoginAsync(ssh.SshSecret);
+            var fingerprint = await host.Views.WaitFor<NotifyDialogViewModel>();
+            fingerprint.ConfirmCommand.Execute();
+            Assert.True((await login).IsConnected, sshd.Log);
+            ssh.ConnectionSuccededCommand.Execute();
+
+            (await host.Views.WaitFor<MasterViewModel>()).ActiveSessionsCommand.Execute();
+            var active = await host.Views.WaitFor<ActiveSessionsViewModel>();
+            await Until(() => active.Sessions.Count == 2);
+            Assert.Equal(new[] { "db01", "web01" }, active.Sessions.Select(s => s.SessionViewModel.Secret.Name).Order());
+            Assert.Equal(sshd.HostKeyFingerprint, host.Resolve<IPublicKeyFingerprintStorageManager>().Get($"{sshd.Host}:{sshd.Port}"));
+
+            rdp.CloseCommand.Execute();
+            await Until(() => active.Sessions.Count == 1 && !host.Views.IsOpen(rdp));
+            Assert.Equal("db01", active.Sessions.Single().SessionViewModel.Secret.Name);
+            Assert.True(host.Views.IsOpen(ssh));
+        }
+
+        private SshSecret SshdSecret(string name, bool withKey = false) => new SshSecret
+        {
+            Name = name,
+            ComputerName = sshd.Host,
+            Port = sshd.Port.ToString(),
+            UserName = sshd.User,
+            Password = withKey ? null : sshd.Password.ToSecStr(),
+            PrivateKeyFile = withKey ? sshd.PrivateKeyPath : null,
+            Passphrase = withKey ? sshd.PrivateKeyPassphrase.ToSecStr() : null,
+        };
+
+        /// <summary>What SshControl does when its session view model is shown: logs in through Core's SshLoginManager over Rebex.</summary>
+        private static Task<Ssh> LoginAsync(SshSecret secret)
+        {
+            var loginManager = Mvx.IoCProvider.Create<ISshLoginManager>();
+            return Task.Run(() => loginManager.SshLogin(secret, (_, _) => { }, new RebexSshProxy(new Ssh())));
+        }
+
+        /// <summary>Starts the program on a new data folder and goes through the first start (an encrypted local storage).</summary>
+        private static async Task<HostPlatform> StartLocalAsync()
+        {
+            var host = await HostPlatform.StartAsync();
+            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
+            mode.ApplicationMode = ApplicationMode.Local;
+            mode.StorageMode = DataFormatType.EncryptedJson;
+            mode.DataFolder = Directory.CreateTempSubdirectory("cm-core-sessions-").FullName;
+            mode.NextCommand.Execute();
+            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
+            create.SetPasswordCommand.Execute(StorageHost.Password("Session#Pass1"));
+            create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Session#Pass1"));
+            create.CreateStorageCommand.Execute();
+            (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+            await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
+            await host.Views.WaitFor<ExplorerViewModel>();
+            return host;
+        }
+
+        /// <summary>A folder of the local storage holding <paramref name="secrets"/>, as the repository tree shows it.</summary>
+        private static async Task<(RepositoriesViewModel Tree, FolderViewModel Folder)> FolderAsync(HostPlatform host, params Secret[] secrets)
+        {
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+            var repository = tree.Repositories.Single(r => r.IsLocalRepository);
+            tree.SelectNodeCommand.Execute(repository);
+            var folder = await repository.Adapter.CreateFolder(new SecretFolder { Name = "Lab", SecretRepositoryId = repository.Id });
+            foreach (var secret in secrets)
+            {
+                secret.ParentFolderId = folder.Id;
+                secret.SecretRepositoryId = repository.Id;
+                await repository.Adapter.CreateSecret(secret);
+            }
+
+            tree.RefreshRepositoryCommand.Execute();
+            await Until(() => repository.Folders.Any(f => f.Name == "Lab"));
+            return (tree, repository.Folders.Single(f => f.Name == "Lab"));
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition(), string.Join(" | ", HostPlatform.Log));
+        }
+    }
+}
