@@ -163,6 +163,7 @@ namespace Rebex.Net
         private string _serverName;
         private int _serverPort;
         private NoneAuthenticationMethod _noneMethod;
+        private bool _hostKeyAccepted;
 
         public Ssh()
         {
@@ -232,6 +233,7 @@ namespace Rebex.Net
                 connectionInfo.Timeout = TimeSpan.FromMilliseconds(Timeout);
             }
             var client = new SshClient(connectionInfo);
+            _hostKeyAccepted = false;
             client.HostKeyReceived += (s, e) =>
             {
                 var args = new SshFingerprintEventArgs(new SshPublicKey(e.HostKeyName, e.KeyLength), new SshFingerprint(e.HostKey));
@@ -244,7 +246,7 @@ namespace Rebex.Net
                 {
                     handler(this, args);
                 }
-                e.CanTrust = args.Accept;
+                e.CanTrust = _hostKeyAccepted = args.Accept;
             };
             _client = client;
             await client.ConnectAsync(CancellationToken.None).ConfigureAwait(false);
@@ -275,8 +277,16 @@ namespace Rebex.Net
             }
         }
 
-        /// <summary>The authentication methods the server offered (read from its answer to the "none" method).</summary>
-        public List<string> GetSupportedAuthenticationMethods() => _noneMethod?.AllowedAuthentications?.ToList() ?? new List<string>();
+        /// <summary>The authentication methods the server offered (read from its answer to the "none" method); a connection whose host key was refused or never came has none.</summary>
+        public List<string> GetSupportedAuthenticationMethods()
+        {
+            if (!_hostKeyAccepted)
+            {
+                throw new InvalidOperationException("Not connected.");
+            }
+
+            return _noneMethod?.AllowedAuthentications?.ToList() ?? new List<string>();
+        }
 
         /// <summary>Listens on a local port and forwards each connection through the server to the target.</summary>
         public SshTunnel StartOutgoingTunnel(string localHostName, int localPort, string targetHostName, int targetPort)

@@ -42,8 +42,9 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
             // the views connect: the RDP control reports its connection, the SSH terminal logs in as SshControl does
             rdp.ConnectionSuccededCommand.Execute();
+            var asked = host.Views.Shown.OfType<NotifyDialogViewModel>().Count();
             var login = LoginAsync(ssh.SshSecret);
-            var fingerprint = await host.Views.WaitFor<NotifyDialogViewModel>();
+            var fingerprint = await WaitForNew<NotifyDialogViewModel>(host, asked);
             fingerprint.ConfirmCommand.Execute();
             Assert.True((await login).IsConnected, sshd.Log);
             ssh.ConnectionSuccededCommand.Execute();
@@ -58,6 +59,58 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => active.Sessions.Count == 1 && !host.Views.IsOpen(rdp));
             Assert.Equal("db01", active.Sessions.Single().SessionViewModel.Secret.Name);
             Assert.True(host.Views.IsOpen(ssh));
+        }
+
+        [Fact]
+        public async Task SshGroupLogsInWithPasswordAndKeyAndSendsACommandToEachMember()
+        {
+            using var host = await StartLocalAsync();
+            var (tree, folder) = await FolderAsync(host, SshdSecret("app01"), SshdSecret("app02", withKey: true),
+                new RdpSecret { Name = "web01", ComputerName = "web01.lab.test" });
+
+            tree.SelectNodeCommand.Execute(folder);
+            tree.CreateSshGroupCommand.Execute();
+            var group = await host.Views.WaitFor<SshGroupViewModel>();
+            await Until(() => host.Views.Shown.OfType<SshSessionViewModel>().Count() == 2);
+            var members = host.Views.Shown.OfType<SshSessionViewModel>().OrderBy(s => s.SshSecret.Name).ToList();
+            var sent = new List<(string Session, string[] Command)>();
+            foreach (var member in members)
+                member.ExecuteCommandInteraction.Requested += (_, e) => { lock (sent) sent.Add((member.SshSecret.Name, e.Value)); };
+
+            // the first login asks to accept the host key; the second finds it recorded and asks nothing
+            var asked = host.Views.Shown.OfType<NotifyDialogViewModel>().Count();
+            var login = LoginAsync(members[0].SshSecret);
+            (await WaitForNew<NotifyDialogViewModel>(host, asked)).ConfirmCommand.Execute();
+            Assert.True((await login).IsConnected, sshd.Log);
+            Assert.True((await LoginAsync(members[1].SshSecret)).IsConnected, sshd.Log);
+            Assert.Equal(asked + 1, host.Views.Shown.OfType<NotifyDialogViewModel>().Count());
+            members.ForEach(m => m.ConnectionSuccededCommand.Execute());
+
+            await Until(() => group.Sessions.Count == 2);
+            Assert.Equal("Lab", group.Text);
+            Assert.Empty(host.Views.Shown.OfType<RdpSessionViewModel>());
+            group.ExecuteCommandsCommand.Execute(new[] { "uptime" });
+            await Until(() => sent.Count == 2);
+            Assert.Equal(new[] { "app01", "app02" }, sent.Select(c => c.Session).Order());
+            Assert.All(sent, c => Assert.Equal(new[] { "uptime" }, c.Command));
+        }
+
+        [Fact]
+        public async Task ARefusedHostKeyOrAWrongPasswordLeavesTheSessionLoggedOut()
+        {
+            using var host = await StartLocalAsync();
+            var asked = host.Views.Shown.OfType<NotifyDialogViewModel>().Count();
+
+            var refused = LoginAsync(SshdSecret("db01"));
+            (await WaitForNew<NotifyDialogViewModel>(host, asked)).CancelCommand.Execute();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => refused);
+            Assert.Null(host.Resolve<IPublicKeyFingerprintStorageManager>().Get($"{sshd.Host}:{sshd.Port}"));
+
+            var wrong = SshdSecret("db01");
+            wrong.Password = "wrong".ToSecStr();
+            var login = LoginAsync(wrong);
+            (await WaitForNew<NotifyDialogViewModel>(host, asked + 1)).ConfirmCommand.Execute();
+            Assert.False((await login).IsConnected);
         }
 
         private SshSecret SshdSecret(string name, bool withKey = false) => new SshSecret
@@ -75,7 +128,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
         private static Task<Ssh> LoginAsync(SshSecret secret)
         {
             var loginManager = Mvx.IoCProvider.Create<ISshLoginManager>();
-            return Task.Run(() => loginManager.SshLogin(secret, (_, _) => { }, new RebexSshProxy(new Ssh())));
+            var timeout = Mvx.IoCProvider.GetSingleton<IAppSettings>().SSHConnectionTimeout * 1000;
+            return Task.Run(() => loginManager.SshLogin(secret, (_, _) => { }, new RebexSshProxy(new Ssh { Timeout = timeout })));
         }
 
         /// <summary>Starts the program on a new data folder and goes through the first start (an encrypted local storage).</summary>
@@ -114,6 +168,13 @@ namespace Dratanor.ConnectionManager.Tests.Core
             tree.RefreshRepositoryCommand.Execute();
             await Until(() => repository.Folders.Any(f => f.Name == "Lab"));
             return (tree, repository.Folders.Single(f => f.Name == "Lab"));
+        }
+
+        /// <summary>Waits for a dialog of type T shown after the first <paramref name="shownBefore"/> of them.</summary>
+        private static async Task<T> WaitForNew<T>(HostPlatform host, int shownBefore) where T : class, MvvmCross.ViewModels.IMvxViewModel
+        {
+            await Until(() => host.Views.Shown.OfType<T>().Count() > shownBefore);
+            return host.Views.Shown.OfType<T>().ElementAt(shownBefore);
         }
 
         private static async Task Until(Func<bool> condition)
