@@ -8,7 +8,11 @@ using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.SecureStrings;
+using Dratanor.ConnectionManager.Common.Interfaces.Repository;
+using Dratanor.ConnectionManager.SecretServer;
+using Dratanor.ConnectionManager.Tests.SecretServer;
 using Dratanor.ConnectionManager.Tests.Storage;
+using DryIoc;
 using Dratanor.ConnectionManager.Tests.Support;
 using MvvmCross;
 using Rebex.Net;
@@ -53,7 +57,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var active = await host.Views.WaitFor<ActiveSessionsViewModel>();
             await Until(() => active.Sessions.Count == 2);
             Assert.Equal(new[] { "db01", "web01" }, active.Sessions.Select(s => s.SessionViewModel.Secret.Name).Order());
-            Assert.Equal(sshd.HostKeyFingerprint, host.Resolve<IPublicKeyFingerprintStorageManager>().Get($"{sshd.Host}:{sshd.Port}"));
+            var stored = File.ReadAllText(Path.Combine(host.Settings.AppDataFolder, host.Settings.PublicKeyFingerprintStorageFileName));
+            Assert.Equal(sshd.HostKeyFingerprint, Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Concurrent.ConcurrentDictionary<string, string>>(stored)[$"{sshd.Host}:{sshd.Port}"]);
 
             rdp.CloseCommand.Execute();
             await Until(() => active.Sessions.Count == 1 && !host.Views.IsOpen(rdp));
@@ -111,6 +116,45 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var login = LoginAsync(wrong);
             (await WaitForNew<NotifyDialogViewModel>(host, asked + 1)).ConfirmCommand.Execute();
             Assert.False((await login).IsConnected);
+        }
+
+        [Fact]
+        public async Task OpensRdpAndSshSessionsOfSecretServerSecretsWithTheirDecryptedArgumentsAndEndsThemOnClose()
+        {
+            using var server = new StandInServer();
+            using var host = await StartLocalAsync();
+            var repository = host.Resolve<ISecretRepositoriesProvider>().CreateRepository(SecretServerHost.Repository(server.Url));
+            var secrets = host.Resolve<ISecretServerSecretManager>();
+            var sessions = host.Resolve<ISessionManager>();
+
+            // the explorer's Connect on the vault's secrets, opened with their launchers
+            await sessions.CreateSession(await secrets.AccessSecretWizard(new SecretServerSecret { Id = "101", Name = "web01 administrator", SecretRepositoryId = repository.Id }));
+            await sessions.CreateSession(await secrets.AccessSecretWizard(new SecretServerSecret { Id = "201", Name = "db01 root", SecretRepositoryId = repository.Id }));
+            var rdp = await host.Views.WaitFor<SecretServerRdpSessionViewModel>();
+            var ssh = await host.Views.WaitFor<SecretServerSshSessionViewModel>();
+            rdp.ConnectionSuccededCommand.Execute();
+            ssh.ConnectionSuccededCommand.Execute();
+
+            Assert.Equal(("web01.corp.example.test", "administrator", "CORP", "Rdp-Pa55!"),
+                (rdp.RdpSecret.ComputerName, rdp.RdpSecret.UserName, rdp.RdpSecret.Domain, rdp.RdpSecret.Password.GetPlainText()));
+            Assert.Equal(("db01.corp.example.test", "root", "22", "Ssh-Pa88!"),
+                (ssh.SshSecret.ComputerName, ssh.SshSecret.UserName, ssh.SshSecret.Port, ssh.SshSecret.Password.GetPlainText()));
+            (await host.Views.WaitFor<MasterViewModel>()).ActiveSessionsCommand.Execute();
+            var active = await host.Views.WaitFor<ActiveSessionsViewModel>();
+            await Until(() => active.Sessions.Count == 2);
+
+            rdp.CloseCommand.Execute();
+            await Until(() => active.Sessions.Count == 1 && !host.Views.IsOpen(rdp));
+            Assert.True((await SessionStatus(host, server, rdp.SecretSession)).IsTerminate);
+            Assert.False((await SessionStatus(host, server, ssh.SecretSession)).IsTerminate);
+        }
+
+        private static async Task<Dratanor.ConnectionManager.SecretServer.Models.SoapService.SessionStatusResultV2> SessionStatus(HostPlatform host, StandInServer server, ISecretSession session)
+        {
+            using var scope = host.Resolve<IResolverContext>().OpenScope();
+            var soap = scope.Resolve<ISoapServiceClient>();
+            soap.Url = new Uri(new Uri(server.Url), "webservices/launcher/4").ToString();
+            return await soap.UpdateSessionStatusResult(session.SecretServerSessionId);
         }
 
         private SshSecret SshdSecret(string name, bool withKey = false) => new SshSecret
