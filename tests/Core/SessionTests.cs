@@ -149,6 +149,36 @@ namespace Dratanor.ConnectionManager.Tests.Core
             Assert.False((await SessionStatus(host, server, ssh.SecretSession)).IsTerminate);
         }
 
+        [Fact]
+        public async Task ClosingTheMainWindowWithOpenSessionsEndsThemOnlyWhenTheUserConfirms()
+        {
+            using var server = new StandInServer();
+            using var host = await StartLocalAsync();
+            var repository = host.Resolve<ISecretRepositoriesProvider>().CreateRepository(SecretServerHost.Repository(server.Url));
+            var opened = await host.Resolve<ISecretServerSecretManager>().AccessSecretWizard(new SecretServerSecret { Id = "201", Name = "db01 root", SecretRepositoryId = repository.Id });
+            await host.Resolve<ISessionManager>().CreateSession(opened);
+            var ssh = await host.Views.WaitFor<SecretServerSshSessionViewModel>();
+            ssh.ConnectionSuccededCommand.Execute();
+            var main = await host.Views.WaitFor<MainViewModel>();
+            var closing = new List<string>();
+            main.CancelCloseWindowInteraction.Requested += (_, _) => closing.Add("cancelled");
+            main.CloseWindowInteraction.Requested += (_, _) => closing.Add("closed");
+            var asked = host.Views.Shown.OfType<NotifyDialogViewModel>().Count();
+
+            var cancel = main.CloseWindowCommand.ExecuteAsync(true);
+            (await WaitForNew<NotifyDialogViewModel>(host, asked)).CancelCommand.Execute();
+            await cancel;
+            Assert.Equal(new[] { "cancelled" }, closing);
+            Assert.False((await SessionStatus(host, server, ssh.SecretSession)).IsTerminate);
+
+            var confirm = main.CloseWindowCommand.ExecuteAsync(true);
+            (await WaitForNew<NotifyDialogViewModel>(host, asked + 1)).ConfirmCommand.Execute();
+            await confirm;
+            Assert.Equal(new[] { "cancelled", "closed" }, closing);
+            Assert.True((await SessionStatus(host, server, ssh.SecretSession)).IsTerminate);
+            Assert.Empty(host.Resolve<ISessionManager>().GetSessions());
+        }
+
         private static async Task<Dratanor.ConnectionManager.SecretServer.Models.SoapService.SessionStatusResultV2> SessionStatus(HostPlatform host, StandInServer server, ISecretSession session)
         {
             using var scope = host.Resolve<IResolverContext>().OpenScope();
