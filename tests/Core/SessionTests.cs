@@ -101,21 +101,33 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         [Fact]
-        public async Task ARefusedHostKeyOrAWrongPasswordLeavesTheSessionLoggedOut()
+        public async Task ARefusedHostKeyOrAWrongPasswordLeavesTheSessionLoggedOutAndTheErrorClosesIt()
         {
             using var host = await StartLocalAsync();
+            var wrong = SshdSecret("db01");
+            wrong.Password = "wrong".ToSecStr();
+            var (tree, folder) = await FolderAsync(host, wrong);
+            tree.SelectNodeCommand.Execute(folder);
+            tree.ConnectCommand.Execute();
+            var ssh = await host.Views.WaitFor<SshSessionViewModel>();
             var asked = host.Views.Shown.OfType<NotifyDialogViewModel>().Count();
 
-            var refused = LoginAsync(SshdSecret("db01"));
+            var refused = LoginAsync(ssh.SshSecret);
             (await WaitForNew<NotifyDialogViewModel>(host, asked)).CancelCommand.Execute();
             await Assert.ThrowsAsync<InvalidOperationException>(() => refused);
             Assert.Null(host.Resolve<IPublicKeyFingerprintStorageManager>().Get($"{sshd.Host}:{sshd.Port}"));
 
-            var wrong = SshdSecret("db01");
-            wrong.Password = "wrong".ToSecStr();
-            var login = LoginAsync(wrong);
+            var login = LoginAsync(ssh.SshSecret);
             (await WaitForNew<NotifyDialogViewModel>(host, asked + 1)).ConfirmCommand.Execute();
             Assert.False((await login).IsConnected);
+
+            // SshControl reports the failed login to its session, the user reads the error, the session closes
+            ssh.ConnectionErrorCommand.Execute("Permission denied");
+            var error = await host.Views.WaitFor<ErrorDialogViewModel>();
+            Assert.Equal("Permission denied", error.Message);
+            error.OkCommand.Execute();
+            await Until(() => !host.Views.IsOpen(ssh));
+            Assert.Empty(host.Resolve<ISessionManager>().GetSessions());
         }
 
         [Fact]
