@@ -1,5 +1,7 @@
+using System.Collections.Concurrent;
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Interfaces;
+using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Managers;
@@ -7,14 +9,16 @@ using Dratanor.ConnectionManager.Core.Proxy;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
-using Dratanor.ConnectionManager.SecureStrings;
-using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.SecretServer;
+using Dratanor.ConnectionManager.SecretServer.Models.SoapService;
+using Dratanor.ConnectionManager.SecureStrings;
 using Dratanor.ConnectionManager.Tests.SecretServer;
 using Dratanor.ConnectionManager.Tests.Storage;
-using DryIoc;
 using Dratanor.ConnectionManager.Tests.Support;
+using DryIoc;
 using MvvmCross;
+using MvvmCross.ViewModels;
+using Newtonsoft.Json;
 using Rebex.Net;
 using Xunit;
 
@@ -58,7 +62,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => active.Sessions.Count == 2);
             Assert.Equal(new[] { "db01", "web01" }, active.Sessions.Select(s => s.SessionViewModel.Secret.Name).Order());
             var stored = File.ReadAllText(Path.Combine(host.Settings.AppDataFolder, host.Settings.PublicKeyFingerprintStorageFileName));
-            Assert.Equal(sshd.HostKeyFingerprint, Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Concurrent.ConcurrentDictionary<string, string>>(stored)[$"{sshd.Host}:{sshd.Port}"]);
+            Assert.Equal(sshd.HostKeyFingerprint, JsonConvert.DeserializeObject<ConcurrentDictionary<string, string>>(stored)[$"{sshd.Host}:{sshd.Port}"]);
 
             rdp.CloseCommand.Execute();
             await Until(() => active.Sessions.Count == 1 && !host.Views.IsOpen(rdp));
@@ -191,7 +195,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             Assert.Empty(host.Resolve<ISessionManager>().GetSessions());
         }
 
-        private static async Task<Dratanor.ConnectionManager.SecretServer.Models.SoapService.SessionStatusResultV2> SessionStatus(HostPlatform host, StandInServer server, ISecretSession session)
+        private static async Task<SessionStatusResultV2> SessionStatus(HostPlatform host, StandInServer server, ISecretSession session)
         {
             using var scope = host.Resolve<IResolverContext>().OpenScope();
             var soap = scope.Resolve<ISoapServiceClient>();
@@ -257,7 +261,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         /// <summary>Waits for a dialog of type T shown after the first <paramref name="shownBefore"/> of them.</summary>
-        private static async Task<T> WaitForNew<T>(HostPlatform host, int shownBefore) where T : class, MvvmCross.ViewModels.IMvxViewModel
+        private static async Task<T> WaitForNew<T>(HostPlatform host, int shownBefore) where T : class, IMvxViewModel
         {
             await Until(() => host.Views.Shown.OfType<T>().Count() > shownBefore);
             return host.Views.Shown.OfType<T>().ElementAt(shownBefore);
