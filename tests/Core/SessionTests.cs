@@ -166,6 +166,26 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         [Fact]
+        public async Task SshGroupOfSecretServerSecretsOpensEachWithItsSshLauncher()
+        {
+            using var server = new StandInServer();
+            using var host = await StartLocalAsync();
+            var repository = host.Resolve<ISecretRepositoriesProvider>().CreateRepository(SecretServerHost.Repository(server.Url));
+            var secrets = new[] { ("202", "app01 deploy"), ("203", "app02 deploy") }
+                .Select(s => new SecretServerSecret { Id = s.Item1, Name = s.Item2, SecretRepositoryId = repository.Id }).ToList();
+
+            await host.Resolve<ISecretGroupManager>().OpenSshGroup(secrets, "Linux");
+            var group = await host.Views.WaitFor<SshGroupViewModel>();
+            await Until(() => host.Views.Shown.OfType<SecretServerSshSessionViewModel>().Count() == 2);
+            var members = host.Views.Shown.OfType<SecretServerSshSessionViewModel>().ToList();
+            members.ForEach(m => m.ConnectionSuccededCommand.Execute());
+
+            await Until(() => group.Sessions.Count == 2);
+            Assert.Equal(new[] { "app01.corp.example.test", "app02.corp.example.test" }, members.Select(m => m.SshSecret.ComputerName).Order());
+            Assert.All(members, m => Assert.Equal(group.Group.Id, m.Group.Id));
+        }
+
+        [Fact]
         public async Task ClosingTheMainWindowWithOpenSessionsEndsThemOnlyWhenTheUserConfirms()
         {
             using var server = new StandInServer();
