@@ -68,6 +68,10 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => active.Sessions.Count == 1 && !host.Views.IsOpen(rdp));
             Assert.Equal("db01", active.Sessions.Single().SessionViewModel.Secret.Name);
             Assert.True(host.Views.IsOpen(ssh));
+
+            // a session picked in the list is brought to the front
+            active.OpenSessionCommand.Execute(active.Sessions.Single());
+            await host.Views.WaitFor<ActiveSessionViewModel>(vm => vm.SessionId == ssh.SessionId);
         }
 
         [Fact]
@@ -142,6 +146,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var repository = host.Resolve<ISecretRepositoriesProvider>().CreateRepository(SecretServerHost.Repository(server.Url));
             var secrets = host.Resolve<ISecretServerSecretManager>();
             var sessions = host.Resolve<ISessionManager>();
+            (await host.Views.WaitFor<MasterViewModel>()).ActiveSessionsCommand.Execute();
+            var active = await host.Views.WaitFor<ActiveSessionsViewModel>();
 
             // the explorer's Connect on the vault's secrets, opened with their launchers
             await sessions.CreateSession(await secrets.AccessSecretWizard(new SecretServerSecret { Id = "101", Name = "web01 administrator", SecretRepositoryId = repository.Id }));
@@ -155,8 +161,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 (rdp.RdpSecret.ComputerName, rdp.RdpSecret.UserName, rdp.RdpSecret.Domain, rdp.RdpSecret.Password.GetPlainText()));
             Assert.Equal(("db01.corp.example.test", "root", "22", "Ssh-Pa88!"),
                 (ssh.SshSecret.ComputerName, ssh.SshSecret.UserName, ssh.SshSecret.Port, ssh.SshSecret.Password.GetPlainText()));
-            (await host.Views.WaitFor<MasterViewModel>()).ActiveSessionsCommand.Execute();
-            var active = await host.Views.WaitFor<ActiveSessionsViewModel>();
+            // the open list takes each session in as it connects
             await Until(() => active.Sessions.Count == 2);
 
             rdp.CloseCommand.Execute();
