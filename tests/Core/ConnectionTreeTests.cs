@@ -1,4 +1,6 @@
 using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Common.Models.Security;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
@@ -57,6 +59,99 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var local = tree.Repositories.Single(r => r.IsLocalRepository);
                 Assert.Equal(new[] { "Production" }, local.Folders.Select(f => f.Name));
             }
+        }
+
+        [Fact]
+        public async Task RdpAndSshConnectionsAreCreatedInAFolderAndEdited()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
+            var keyFile = Path.Combine(AppContext.BaseDirectory, "Data", "Core", "tree_ed25519");
+            using (var host = await FirstStartAsync(dataFolder))
+            {
+                var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+                var folder = await CreateFolderAsync(host, tree, "Servers");
+
+                tree.CreateRdpSecretCommand.Execute();
+                var rdp = await host.Views.WaitFor<CreateRdpSecretDialogViewModel>();
+                rdp.ConnectionName = "Web";
+                rdp.ComputerName = "web01.example.test";
+                rdp.SelectedCredential = CredentialsType.Embedded;
+                rdp.UserName = "admin";
+                rdp.SetPasswordCommand.Execute(StorageHost.Password("Rdp#Pass1"));
+                rdp.SaveCommand.Execute();
+
+                tree.CreateSshSecretCommand.Execute();
+                var ssh = await host.Views.WaitFor<CreateSshSecretDialogViewModel>(vm => vm.GetType() == typeof(CreateSshSecretDialogViewModel));
+                ssh.ConnectionName = "Bastion";
+                ssh.ComputerName = "bastion.example.test";
+                ssh.SelectedCredential = CredentialsType.Embedded;
+                ssh.UserName = "ops";
+                ssh.LocalPort = "15432";
+                ssh.DestinationServer = "db.internal";
+                ssh.DestinationPort = "5432";
+                ssh.AddTunnelCommand.Execute();
+                ssh.PrivateKeyFile = keyFile;
+                ssh.SetPassphraseCommand.Execute(StorageHost.Password("Key#Pass1"));
+                ssh.SaveCommand.Execute();
+
+                var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+                await Until(() => explorer.Content.Count == 2);
+
+                explorer.ItemSelectedCommand.Execute(explorer.Content.Single(i => i.Name == "Web"));
+                explorer.EditSelectedItemCommand.Execute();
+                var editRdp = await host.Views.WaitFor<EditRdpSecretDialogViewModel>();
+                Assert.Equal("web01.example.test", editRdp.ComputerName);
+                editRdp.ComputerName = "web02.example.test";
+                editRdp.SaveCommand.Execute();
+                await Until(() => explorer.Content.Any(i => (i.Entity as RdpSecret)?.ComputerName == "web02.example.test"));
+
+                explorer.ItemSelectedCommand.Execute(explorer.Content.Single(i => i.Name == "Bastion"));
+                explorer.EditSelectedItemCommand.Execute();
+                var editSsh = await host.Views.WaitFor<EditSshSecretDialogViewModel>();
+                Assert.Single(editSsh.Tunnels);
+                editSsh.Port = "2222";
+                editSsh.SaveCommand.Execute();
+                await Until(() => explorer.Content.Any(i => (i.Entity as SshSecret)?.Port == "2222"));
+            }
+
+            using (var host = await ReopenAsync(dataFolder))
+            {
+                var explorer = await OpenFolderAsync(host, "Servers");
+                await Until(() => explorer.Content.Count == 2);
+                var web = Assert.IsType<RdpSecret>(explorer.Content.Single(i => i.Name == "Web").Entity);
+                Assert.Equal("web02.example.test", web.ComputerName);
+                var credentials = Assert.IsType<EmbededCredentials>(web.Credentials);
+                Assert.Equal(("admin", "Rdp#Pass1"), (credentials.UserName, credentials.Password.GetPlainText()));
+                var bastion = Assert.IsType<SshSecret>(explorer.Content.Single(i => i.Name == "Bastion").Entity);
+                Assert.Equal("2222", bastion.Port);
+                Assert.Equal(keyFile, bastion.PrivateKeyFile);
+                var tunnel = Assert.Single(bastion.Tunnels);
+                Assert.Equal(("15432", "db.internal", "5432"), (tunnel.LocalPort, tunnel.DestinationServer, tunnel.DestinationPort));
+            }
+        }
+
+        /// <summary>A folder created with the tree's command under the selected node (the local repository if none).</summary>
+        private static async Task<FolderViewModel> CreateFolderAsync(HostPlatform host, RepositoriesViewModel tree, string name, RepositoryEntityViewModel parent = null)
+        {
+            var local = tree.Repositories.Single(r => r.IsLocalRepository);
+            tree.SelectNodeCommand.Execute(parent ?? local);
+            var shown = host.Views.Shown.Count;
+            tree.CreateFolderCommand.Execute();
+            var create = await host.Views.WaitFor<CreateFolderDialogViewModel>(vm => host.Views.Shown.IndexOf(vm) >= shown);
+            create.Name = name;
+            create.ConfirmCommand.Execute();
+            await Until(() => tree.SelectedNode?.Name == name);
+            return (FolderViewModel)tree.SelectedNode;
+        }
+
+        /// <summary>The explorer showing the folder <paramref name="name"/> selected in the tree.</summary>
+        private static async Task<ExplorerViewModel> OpenFolderAsync(HostPlatform host, string name)
+        {
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+            var local = tree.Repositories.Single(r => r.IsLocalRepository);
+            await Until(() => local.Folders.Any(f => f.Name == name));
+            tree.SelectNodeCommand.Execute(local.Folders.Single(f => f.Name == name));
+            return await host.Views.WaitFor<ExplorerViewModel>(vm => vm.Folder?.Name == name);
         }
 
         /// <summary>The first start on <paramref name="dataFolder"/>: the encrypted local storage with its password.</summary>
