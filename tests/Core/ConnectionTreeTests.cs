@@ -130,6 +130,71 @@ namespace Dratanor.ConnectionManager.Tests.Core
             }
         }
 
+        [Fact]
+        public async Task ConnectionsAreDuplicatedCopiedCutPastedAndMoved()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
+            using (var host = await FirstStartAsync(dataFolder))
+            {
+                var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+                var archive = await CreateFolderAsync(host, tree, "Archive");
+                var servers = await CreateFolderAsync(host, tree, "Servers");
+                await CreateRdpAsync(host, tree, "Web");
+                var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+                await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 1);
+
+                explorer.ItemSelectedCommand.Execute(explorer.Content.Single());
+                Assert.True(explorer.DuplicateCommand.CanExecute());
+                explorer.DuplicateCommand.Execute();
+                await Until(() => explorer.Content.Count == 2);
+
+                // the original copied, the duplicate cut: both pasted into Archive from the tree
+                explorer.ItemSelectedCommand.Execute(explorer.Content.First());
+                explorer.CopyCommand.Execute();
+                tree.SelectNodeCommand.Execute(archive);
+                Assert.True(tree.PasteCommand.CanExecute());
+                tree.PasteCommand.Execute();
+                await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 1);
+
+                tree.SelectNodeCommand.Execute(servers);
+                await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 2);
+                explorer.ItemSelectedCommand.Execute(explorer.Content.Last());
+                explorer.CutCommand.Execute();
+                tree.SelectNodeCommand.Execute(archive);
+                await Until(() => tree.PasteCommand.CanExecute());
+                tree.PasteCommand.Execute();
+                await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 2);
+
+                // Archive dragged onto Servers in the tree
+                tree.MoveToSelectedCommand.Execute(servers);
+                await Until(() => servers.Folders.Any(f => f.Name == "Archive"));
+                Assert.Equal(new[] { "Servers" }, tree.Repositories.Single(r => r.IsLocalRepository).Folders.Select(f => f.Name));
+            }
+
+            using (var host = await ReopenAsync(dataFolder))
+            {
+                var explorer = await OpenFolderAsync(host, "Servers");
+                await Until(() => explorer.Content.Count(i => i.Entity is RdpSecret) == 1);
+                Assert.Single(explorer.Content, i => i.Entity is SecretFolder { Name: "Archive" });
+                var tree = await host.Views.WaitFor<RepositoriesViewModel>();
+                tree.SelectNodeCommand.Execute(tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single().Folders.Single());
+                await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 2);
+                Assert.All(explorer.Content, i => Assert.Equal("web01.example.test", ((RdpSecret)i.Entity).ComputerName));
+            }
+        }
+
+        /// <summary>An RDP connection created with the tree's command in the selected folder.</summary>
+        private static async Task CreateRdpAsync(HostPlatform host, RepositoriesViewModel tree, string name)
+        {
+            var shown = host.Views.Shown.Count;
+            tree.CreateRdpSecretCommand.Execute();
+            var rdp = await host.Views.WaitFor<CreateRdpSecretDialogViewModel>(vm => host.Views.Shown.IndexOf(vm) >= shown);
+            rdp.ConnectionName = name;
+            rdp.ComputerName = "web01.example.test";
+            rdp.SaveCommand.Execute();
+            await Until(() => !host.Views.IsOpen(rdp));
+        }
+
         /// <summary>A folder created with the tree's command under the selected node (the local repository if none).</summary>
         private static async Task<FolderViewModel> CreateFolderAsync(HostPlatform host, RepositoriesViewModel tree, string name, RepositoryEntityViewModel parent = null)
         {

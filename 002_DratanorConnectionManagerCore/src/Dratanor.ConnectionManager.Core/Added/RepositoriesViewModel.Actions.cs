@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Dratanor.ConnectionManager.Common.Constants;
 using Dratanor.ConnectionManager.Common.Messages;
 using Dratanor.ConnectionManager.Common.Models;
+using Dratanor.ConnectionManager.Core.Constants;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Microsoft.Extensions.Logging;
@@ -67,8 +68,13 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 .ToList();
             await RunAction(nameof(MoveToSelectedAction), async () =>
             {
-                await ContentManager.MoveItems(destination?.SecretFolder, items);
-                messenger.Publish(new ExplorerFolderRefreshedMessage(this, SelectedRepository.Id, destination?.Id));
+                // the moved folders leave their old place in the tree and show under the destination, as a cut and paste does
+                var moved = await ContentManager.MoveItems(destination?.SecretFolder, items);
+                await ApplyChangesInFolders(new ExplorerBulkCommandCompletedMessage(this, SelectedRepository.Id, ItemCommandType.Cut)
+                {
+                    DeletedFolders = items.OfType<SecretFolder>().ToList(),
+                    AddedOrUpdatedFolders = moved.OfType<SecretFolder>().ToList()
+                });
             });
         }
 
