@@ -195,6 +195,79 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => !host.Views.IsOpen(rdp));
         }
 
+        [Fact]
+        public async Task FoldersRdpAndSshConnectionsAreEditedInBulk()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
+            using (var host = await FirstStartAsync(dataFolder))
+            {
+                var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+                var sites = await CreateFolderAsync(host, tree, "Sites");
+                await CreateFolderAsync(host, tree, "East", sites);
+                await CreateFolderAsync(host, tree, "West", sites);
+                tree.SelectNodeCommand.Execute(sites);
+                await CreateRdpAsync(host, tree, "Rdp1");
+                await CreateRdpAsync(host, tree, "Rdp2");
+                await CreateSshAsync(host, tree, "Ssh1");
+                await CreateSshAsync(host, tree, "Ssh2");
+                var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+                await Until(() => explorer.Folder?.Name == "Sites" && explorer.Content.Count == 6);
+
+                await EditInBulk<BulkEditFoldersDialogViewModel>(host, explorer, i => i.Entity is SecretFolder, bulk =>
+                {
+                    bulk.EditCredentials = true;
+                    bulk.SelectedCredentialsType = bulk.ConnectionCredentials.Single(c => c.Field == CredentialsType.Embedded);
+                    bulk.UserName.Value = "svc";
+                    bulk.SaveCommand.Execute();
+                });
+                await EditInBulk<BulkEditRdpSecretsDialogViewModel>(host, explorer, i => i.Entity is RdpSecret, bulk =>
+                {
+                    Assert.Equal("web01.example.test", bulk.ComputerName.Value);
+                    bulk.Port.Value = "3390";
+                    bulk.SaveCommand.Execute();
+                });
+                await EditInBulk<BulkEditSshSecretsDialogViewModel>(host, explorer, i => i.Entity is SshSecret, bulk =>
+                {
+                    bulk.Port.Value = "2200";
+                    bulk.SaveCommand.Execute();
+                });
+                await Until(() => explorer.Content.Count(i => (i.Entity as RdpSecret)?.Port == "3390" || (i.Entity as SshSecret)?.Port == "2200") == 4);
+            }
+
+            using (var host = await ReopenAsync(dataFolder))
+            {
+                var explorer = await OpenFolderAsync(host, "Sites");
+                await Until(() => explorer.Content.Count == 6);
+                Assert.All(explorer.Content.Select(i => i.Entity).OfType<SecretFolder>(), f => Assert.Equal("svc", Assert.IsType<EmbededCredentials>(f.Credentials).UserName));
+                Assert.All(explorer.Content.Select(i => i.Entity).OfType<RdpSecret>(), r => Assert.Equal("3390", r.Port));
+                Assert.All(explorer.Content.Select(i => i.Entity).OfType<SshSecret>(), r => Assert.Equal("2200", r.Port));
+            }
+        }
+
+        /// <summary>The explorer's items matching <paramref name="which"/> selected together and edited in the bulk dialog.</summary>
+        private static async Task EditInBulk<TDialog>(HostPlatform host, ExplorerViewModel explorer, Func<RepositoryEntityViewModel, bool> which, Action<TDialog> edit)
+            where TDialog : class, MvvmCross.ViewModels.IMvxViewModel
+        {
+            explorer.SetSelectedItemsCommand.Execute(explorer.Content.Where(which).ToList());
+            Assert.True(explorer.EditSelectedItemCommand.CanExecute());
+            explorer.EditSelectedItemCommand.Execute();
+            var dialog = await host.Views.WaitFor<TDialog>();
+            edit(dialog);
+            await Until(() => !host.Views.IsOpen(dialog));
+        }
+
+        /// <summary>An SSH connection created with the tree's command in the selected folder.</summary>
+        private static async Task CreateSshAsync(HostPlatform host, RepositoriesViewModel tree, string name)
+        {
+            var shown = host.Views.Shown.Count;
+            tree.CreateSshSecretCommand.Execute();
+            var ssh = await host.Views.WaitFor<CreateSshSecretDialogViewModel>(vm => host.Views.Shown.IndexOf(vm) >= shown);
+            ssh.ConnectionName = name;
+            ssh.ComputerName = "bastion.example.test";
+            ssh.SaveCommand.Execute();
+            await Until(() => !host.Views.IsOpen(ssh));
+        }
+
         /// <summary>A folder created with the tree's command under the selected node (the local repository if none).</summary>
         private static async Task<FolderViewModel> CreateFolderAsync(HostPlatform host, RepositoriesViewModel tree, string name, RepositoryEntityViewModel parent = null)
         {
