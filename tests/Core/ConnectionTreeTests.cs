@@ -268,6 +268,56 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => !host.Views.IsOpen(ssh));
         }
 
+        [Fact]
+        public async Task FavouritesAreAddedAndRemoved()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
+            using (var host = await FirstStartAsync(dataFolder))
+            {
+                var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+                var servers = await CreateFolderAsync(host, tree, "Servers");
+                await CreateRdpAsync(host, tree, "Web");
+                await CreateRdpAsync(host, tree, "Mail");
+                var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+                await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 2);
+
+                Assert.True(tree.AddFavoriteCommand.CanExecute());
+                tree.AddFavoriteCommand.Execute();
+                await Until(() => servers.IsFavorite);
+                foreach (var item in explorer.Content.ToList())
+                    explorer.AddFavoriteCommand.Execute(item);
+                await Until(() => explorer.Content.All(i => i.IsFavorite));
+                explorer.RemoveFavoriteCommand.Execute(explorer.Content.Single(i => i.Name == "Mail"));
+                await Until(() => !explorer.Content.Single(i => i.Name == "Mail").IsFavorite);
+
+                var master = await host.Views.WaitFor<MasterViewModel>();
+                master.FavoritesCommand.Execute();
+                var favorites = await host.Views.WaitFor<FavoritesViewModel>();
+                await Until(() => favorites.Content.Count == 2);
+                Assert.Equal(new[] { "Servers", "Web" }, favorites.Content.Select(i => i.Name).OrderBy(n => n));
+            }
+
+            using (var host = await ReopenAsync(dataFolder))
+            {
+                var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+                await Until(() => tree.Repositories.Single(r => r.IsLocalRepository).Folders.Any(f => f.Name == "Servers" && f.IsFavorite));
+                var master = await host.Views.WaitFor<MasterViewModel>();
+                master.FavoritesCommand.Execute();
+                var favorites = await host.Views.WaitFor<FavoritesViewModel>();
+                await Until(() => favorites.Content.Count == 2);
+
+                // the folder taken out of the favourites from the tree
+                tree.SelectNodeCommand.Execute(tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single());
+                Assert.True(tree.RemoveFavoriteCommand.CanExecute());
+                tree.RemoveFavoriteCommand.Execute();
+                await Until(() => !tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single().IsFavorite);
+                var shown = host.Views.Shown.Count;
+                master.FavoritesCommand.Execute();
+                favorites = await host.Views.WaitFor<FavoritesViewModel>(vm => host.Views.Shown.IndexOf(vm) >= shown);
+                await Until(() => favorites.Content.Count == 1 && favorites.Content[0].Name == "Web");
+            }
+        }
+
         /// <summary>A folder created with the tree's command under the selected node (the local repository if none).</summary>
         private static async Task<FolderViewModel> CreateFolderAsync(HostPlatform host, RepositoriesViewModel tree, string name, RepositoryEntityViewModel parent = null)
         {

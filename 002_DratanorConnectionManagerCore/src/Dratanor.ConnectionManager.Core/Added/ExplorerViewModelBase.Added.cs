@@ -25,7 +25,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         CancellationTokenSource cts = new CancellationTokenSource();
         SessionConnectOptionsAndSecretId sessionConnectOptionsAndSecretId;
 
-        protected Task contentCalculatingTask = Task.CompletedTask;
+        // The tab's content, loaded when its view appears (ViewAppearing waits for it); the explorer, which follows the
+        // tree's selected folder, does not wait for it.
+        protected Task contentCalculatingTask => ReloadData();
 
         /// <summary>The checked-out secret's data the connect options show (null data: the access was lost).</summary>
         public SessionConnectOptionsAndSecretId SessionConnectOptionsAndSecretId
