@@ -1,8 +1,10 @@
 using Dratanor.ConnectionManager.Common.Constants;
+using Dratanor.ConnectionManager.Common.Interfaces.RecentSecrets;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Models.Security;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
+using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
@@ -315,6 +317,42 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 master.FavoritesCommand.Execute();
                 favorites = await host.Views.WaitFor<FavoritesViewModel>(vm => host.Views.Shown.IndexOf(vm) >= shown);
                 await Until(() => favorites.Content.Count == 1 && favorites.Content[0].Name == "Web");
+            }
+        }
+
+        [Fact]
+        public async Task StartedSessionGoesToTheRecentList()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
+            using (var host = await FirstStartAsync(dataFolder))
+            {
+                var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+                await CreateFolderAsync(host, tree, "Servers");
+                await CreateRdpAsync(host, tree, "Web");
+                var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+                await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 1);
+
+                explorer.ItemSelectedCommand.Execute(explorer.Content.Single());
+                Assert.True(explorer.ConnectCommand.CanExecute());
+                explorer.ConnectCommand.Execute();
+                await host.Views.WaitFor<RdpSessionViewModel>();
+                // the session manager records the connection once the session is shown
+                await Until(() => host.Resolve<IRecentSecretProvider>().GetRecentSecrets().Any());
+
+                var master = await host.Views.WaitFor<MasterViewModel>();
+                master.RecentCommand.Execute();
+                var recent = await host.Views.WaitFor<RecentConnectionsViewModel>();
+                await Until(() => recent.Secrets?.Count == 1);
+                Assert.Equal(("Web", SecretType.Rdp), (recent.Secrets[0].Name, recent.Secrets[0].Type));
+            }
+
+            using (var host = await ReopenAsync(dataFolder))
+            {
+                await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+                var master = await host.Views.WaitFor<MasterViewModel>();
+                master.RecentCommand.Execute();
+                var recent = await host.Views.WaitFor<RecentConnectionsViewModel>();
+                Assert.Equal("Web", Assert.Single(recent.Secrets).Name);
             }
         }
 
