@@ -356,6 +356,42 @@ namespace Dratanor.ConnectionManager.Tests.Core
             }
         }
 
+        [Fact]
+        public async Task SiblingFolderNameAndKeyPassphraseThatDoesNotFitAreRefused()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
+            using var host = await FirstStartAsync(dataFolder);
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
+            var local = tree.Repositories.Single(r => r.IsLocalRepository);
+            var servers = await CreateFolderAsync(host, tree, "Servers");
+
+            tree.SelectNodeCommand.Execute(local);
+            tree.CreateFolderCommand.Execute();
+            var create = await host.Views.WaitFor<CreateFolderDialogViewModel>(vm => vm.Name == null);
+            create.Name = "Servers";
+            create.ConfirmCommand.Execute();
+            await Until(() => create.HasErrors);
+            Assert.True(host.Views.IsOpen(create));
+            create.CancelCommand.Execute();
+
+            tree.SelectNodeCommand.Execute(servers);
+            tree.CreateSshSecretCommand.Execute();
+            var ssh = await host.Views.WaitFor<CreateSshSecretDialogViewModel>();
+            ssh.ConnectionName = "Bastion";
+            ssh.ComputerName = "bastion.example.test";
+            ssh.PrivateKeyFile = Path.Combine(AppContext.BaseDirectory, "Data", "Core", "tree_ed25519");
+            ssh.SetPassphraseCommand.Execute(StorageHost.Password("not-the-key-passphrase"));
+            ssh.SaveCommand.Execute();
+            await Until(() => ssh.HasErrors);
+            Assert.True(host.Views.IsOpen(ssh));
+            ssh.CancelCommand.Execute();
+
+            var explorer = await host.Views.WaitFor<ExplorerViewModel>();
+            await Until(() => !host.Views.IsOpen(ssh) && explorer.Folder?.Name == "Servers");
+            Assert.Empty(explorer.Content);
+            Assert.Equal(new[] { "Servers" }, local.Folders.Select(f => f.Name));
+        }
+
         /// <summary>A folder created with the tree's command under the selected node (the local repository if none).</summary>
         private static async Task<FolderViewModel> CreateFolderAsync(HostPlatform host, RepositoriesViewModel tree, string name, RepositoryEntityViewModel parent = null)
         {
