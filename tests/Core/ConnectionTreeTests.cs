@@ -126,7 +126,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 Assert.Equal(("admin", "Rdp#Pass1"), (credentials.UserName, credentials.Password.GetPlainText()));
                 var bastion = Assert.IsType<SshSecret>(explorer.Content.Single(i => i.Name == "Bastion").Entity);
                 Assert.Equal("2222", bastion.Port);
-                Assert.Equal(keyFile, bastion.PrivateKeyFile);
+                Assert.Equal((keyFile, "Key#Pass1"), (bastion.PrivateKeyFile, bastion.Passphrase.GetPlainText()));
                 var tunnel = Assert.Single(bastion.Tunnels);
                 Assert.Equal(("15432", "db.internal", "5432"), (tunnel.LocalPort, tunnel.DestinationServer, tunnel.DestinationPort));
             }
