@@ -42,14 +42,14 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 create.ConfirmCommand.Execute();
                 await Until(() => local.Folders.Any(f => f.Name == "Old"));
 
-                tree.SelectNodeCommand.Execute(local.Folders.Single(f => f.Name == "Servers"));
+                tree.SelectNodeCommand.Execute(await Read(() => local.Folders.Single(f => f.Name == "Servers")));
                 tree.EditFolderCommand.Execute();
                 var edit = await host.Views.WaitFor<EditFolderDialogViewModel>();
                 edit.Name = "Production";
                 edit.ConfirmCommand.Execute();
                 await Until(() => local.Folders.Any(f => f.Name == "Production"));
 
-                tree.SelectNodeCommand.Execute(local.Folders.Single(f => f.Name == "Old"));
+                tree.SelectNodeCommand.Execute(await Read(() => local.Folders.Single(f => f.Name == "Old")));
                 tree.DeleteFolderCommand.Execute();
                 (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
                 await Until(() => local.Folders.All(f => f.Name != "Old"));
@@ -59,7 +59,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             {
                 var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
                 var local = tree.Repositories.Single(r => r.IsLocalRepository);
-                Assert.Equal(new[] { "Production" }, local.Folders.Select(f => f.Name));
+                Assert.Equal(new[] { "Production" }, await Read(() => local.Folders.Select(f => f.Name).ToList()));
             }
         }
 
@@ -99,7 +99,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var explorer = await host.Views.WaitFor<ExplorerViewModel>();
                 await Until(() => explorer.Content.Count == 2);
 
-                explorer.ItemSelectedCommand.Execute(explorer.Content.Single(i => i.Name == "Web"));
+                explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Single(i => i.Name == "Web")));
                 explorer.EditSelectedItemCommand.Execute();
                 var editRdp = await host.Views.WaitFor<EditRdpSecretDialogViewModel>();
                 Assert.Equal("web01.example.test", editRdp.ComputerName);
@@ -107,7 +107,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 editRdp.SaveCommand.Execute();
                 await Until(() => explorer.Content.Any(i => (i.Entity as RdpSecret)?.ComputerName == "web02.example.test"));
 
-                explorer.ItemSelectedCommand.Execute(explorer.Content.Single(i => i.Name == "Bastion"));
+                explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Single(i => i.Name == "Bastion")));
                 explorer.EditSelectedItemCommand.Execute();
                 var editSsh = await host.Views.WaitFor<EditSshSecretDialogViewModel>();
                 Assert.Single(editSsh.Tunnels);
@@ -120,11 +120,11 @@ namespace Dratanor.ConnectionManager.Tests.Core
             {
                 var explorer = await OpenFolderAsync(host, "Servers");
                 await Until(() => explorer.Content.Count == 2);
-                var web = Assert.IsType<RdpSecret>(explorer.Content.Single(i => i.Name == "Web").Entity);
+                var web = Assert.IsType<RdpSecret>((await Read(() => explorer.Content.Single(i => i.Name == "Web"))).Entity);
                 Assert.Equal("web02.example.test", web.ComputerName);
                 var credentials = Assert.IsType<EmbededCredentials>(web.Credentials);
                 Assert.Equal(("admin", "Rdp#Pass1"), (credentials.UserName, credentials.Password.GetPlainText()));
-                var bastion = Assert.IsType<SshSecret>(explorer.Content.Single(i => i.Name == "Bastion").Entity);
+                var bastion = Assert.IsType<SshSecret>((await Read(() => explorer.Content.Single(i => i.Name == "Bastion"))).Entity);
                 Assert.Equal("2222", bastion.Port);
                 Assert.Equal((keyFile, "Key#Pass1"), (bastion.PrivateKeyFile, bastion.Passphrase.GetPlainText()));
                 var tunnel = Assert.Single(bastion.Tunnels);
@@ -145,13 +145,13 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var explorer = await host.Views.WaitFor<ExplorerViewModel>();
                 await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 1);
 
-                explorer.ItemSelectedCommand.Execute(explorer.Content.Single());
+                explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Single()));
                 Assert.True(explorer.DuplicateCommand.CanExecute());
                 explorer.DuplicateCommand.Execute();
                 await Until(() => explorer.Content.Count == 2);
 
                 // the original copied, the duplicate cut: both pasted into Archive from the tree
-                explorer.ItemSelectedCommand.Execute(explorer.Content.First());
+                explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.First()));
                 explorer.CopyCommand.Execute();
                 tree.SelectNodeCommand.Execute(archive);
                 Assert.True(tree.PasteCommand.CanExecute());
@@ -160,7 +160,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
                 tree.SelectNodeCommand.Execute(servers);
                 await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 2);
-                explorer.ItemSelectedCommand.Execute(explorer.Content.Last());
+                explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Last()));
                 explorer.CutCommand.Execute();
                 tree.SelectNodeCommand.Execute(archive);
                 await Until(() => tree.PasteCommand.CanExecute());
@@ -170,7 +170,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 // Archive dragged onto Servers in the tree
                 tree.MoveToSelectedCommand.Execute(servers);
                 await Until(() => servers.Folders.Any(f => f.Name == "Archive"));
-                Assert.Equal(new[] { "Servers" }, tree.Repositories.Single(r => r.IsLocalRepository).Folders.Select(f => f.Name));
+                Assert.Equal(new[] { "Servers" }, await Read(() => tree.Repositories.Single(r => r.IsLocalRepository).Folders.Select(f => f.Name).ToList()));
             }
 
             using (var host = await ReopenAsync(dataFolder))
@@ -179,7 +179,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 await Until(() => explorer.Content.Count(i => i.Entity is RdpSecret) == 1);
                 Assert.Single(explorer.Content, i => i.Entity is SecretFolder { Name: "Archive" });
                 var tree = await host.Views.WaitFor<RepositoriesViewModel>();
-                tree.SelectNodeCommand.Execute(tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single().Folders.Single());
+                tree.SelectNodeCommand.Execute(await Read(() => tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single().Folders.Single()));
                 await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 2);
                 Assert.All(explorer.Content, i => Assert.Equal("web01.example.test", ((RdpSecret)i.Entity).ComputerName));
             }
@@ -240,9 +240,10 @@ namespace Dratanor.ConnectionManager.Tests.Core
             {
                 var explorer = await OpenFolderAsync(host, "Sites");
                 await Until(() => explorer.Content.Count == 6);
-                Assert.All(explorer.Content.Select(i => i.Entity).OfType<SecretFolder>(), f => Assert.Equal("svc", Assert.IsType<EmbededCredentials>(f.Credentials).UserName));
-                Assert.All(explorer.Content.Select(i => i.Entity).OfType<RdpSecret>(), r => Assert.Equal("3390", r.Port));
-                Assert.All(explorer.Content.Select(i => i.Entity).OfType<SshSecret>(), r => Assert.Equal("2200", r.Port));
+                var entities = await Read(() => explorer.Content.Select(i => i.Entity).ToList());
+                Assert.All(entities.OfType<SecretFolder>(), f => Assert.Equal("svc", Assert.IsType<EmbededCredentials>(f.Credentials).UserName));
+                Assert.All(entities.OfType<RdpSecret>(), r => Assert.Equal("3390", r.Port));
+                Assert.All(entities.OfType<SshSecret>(), r => Assert.Equal("2200", r.Port));
             }
         }
 
@@ -250,7 +251,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
         private static async Task EditInBulk<TDialog>(HostPlatform host, ExplorerViewModel explorer, Func<RepositoryEntityViewModel, bool> which, Action<TDialog> edit)
             where TDialog : class, MvvmCross.ViewModels.IMvxViewModel
         {
-            explorer.SetSelectedItemsCommand.Execute(explorer.Content.Where(which).ToList());
+            explorer.SetSelectedItemsCommand.Execute(await Read(() => explorer.Content.Where(which).ToList()));
             Assert.True(explorer.EditSelectedItemCommand.CanExecute());
             explorer.EditSelectedItemCommand.Execute();
             var dialog = await host.Views.WaitFor<TDialog>();
@@ -286,17 +287,17 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 Assert.True(tree.AddFavoriteCommand.CanExecute());
                 tree.AddFavoriteCommand.Execute();
                 await Until(() => servers.IsFavorite);
-                foreach (var item in explorer.Content.ToList())
+                foreach (var item in await Read(() => explorer.Content.ToList()))
                     explorer.AddFavoriteCommand.Execute(item);
                 await Until(() => explorer.Content.All(i => i.IsFavorite));
-                explorer.RemoveFavoriteCommand.Execute(explorer.Content.Single(i => i.Name == "Mail"));
+                explorer.RemoveFavoriteCommand.Execute(await Read(() => explorer.Content.Single(i => i.Name == "Mail")));
                 await Until(() => !explorer.Content.Single(i => i.Name == "Mail").IsFavorite);
 
                 var master = await host.Views.WaitFor<MasterViewModel>();
                 master.FavoritesCommand.Execute();
                 var favorites = await host.Views.WaitFor<FavoritesViewModel>();
                 await Until(() => favorites.Content.Count == 2);
-                Assert.Equal(new[] { "Servers", "Web" }, favorites.Content.Select(i => i.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "Servers", "Web" }, await Read(() => favorites.Content.Select(i => i.Name).OrderBy(n => n).ToList()));
             }
 
             using (var host = await ReopenAsync(dataFolder))
@@ -309,7 +310,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 await Until(() => favorites.Content.Count == 2);
 
                 // the folder taken out of the favourites from the tree
-                tree.SelectNodeCommand.Execute(tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single());
+                tree.SelectNodeCommand.Execute(await Read(() => tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single()));
                 Assert.True(tree.RemoveFavoriteCommand.CanExecute());
                 tree.RemoveFavoriteCommand.Execute();
                 await Until(() => !tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single().IsFavorite);
@@ -332,7 +333,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var explorer = await host.Views.WaitFor<ExplorerViewModel>();
                 await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 1);
 
-                explorer.ItemSelectedCommand.Execute(explorer.Content.Single());
+                explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Single()));
                 Assert.True(explorer.ConnectCommand.CanExecute());
                 explorer.ConnectCommand.Execute();
                 await host.Views.WaitFor<RdpSessionViewModel>();
@@ -357,7 +358,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         [Fact]
-        public async Task SiblingFolderNameAndKeyPassphraseThatDoesNotFitAreRefused()
+        public async Task SiblingFolderNameKeyPassphraseThatDoesNotFitAndUnconfirmedDeleteChangeNothing()
         {
             var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
             using var host = await FirstStartAsync(dataFolder);
@@ -386,10 +387,17 @@ namespace Dratanor.ConnectionManager.Tests.Core
             Assert.True(host.Views.IsOpen(ssh));
             ssh.CancelCommand.Execute();
 
+            // the folder's deletion not confirmed
+            tree.DeleteFolderCommand.Execute();
+            var confirm = await host.Views.WaitFor<NotifyDialogViewModel>();
+            confirm.CancelCommand.Execute();
+
             var explorer = await host.Views.WaitFor<ExplorerViewModel>();
-            await Until(() => !host.Views.IsOpen(ssh) && explorer.Folder?.Name == "Servers");
+            await Until(() => !host.Views.IsOpen(confirm) && explorer.Folder?.Name == "Servers");
+            await host.Idle();
             Assert.Empty(explorer.Content);
-            Assert.Equal(new[] { "Servers" }, local.Folders.Select(f => f.Name));
+            Assert.Equal(new[] { "Servers" }, await Read(() => local.Folders.Select(f => f.Name).ToList()));
+            Assert.Same(servers, tree.SelectedNode);
         }
 
         /// <summary>A folder created with the tree's command under the selected node (the local repository if none).</summary>
@@ -412,7 +420,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
             var local = tree.Repositories.Single(r => r.IsLocalRepository);
             await Until(() => local.Folders.Any(f => f.Name == name));
-            tree.SelectNodeCommand.Execute(local.Folders.Single(f => f.Name == name));
+            tree.SelectNodeCommand.Execute(await Read(() => local.Folders.Single(f => f.Name == name)));
             return await host.Views.WaitFor<ExplorerViewModel>(vm => vm.Folder?.Name == name);
         }
 
@@ -448,9 +456,32 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
         private static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 200 && !condition(); i++)
+            for (var i = 0; i < 200 && !Holds(condition); i++)
                 await Task.Delay(50);
-            Assert.True(condition(), string.Join(" | ", HostPlatform.Log));
+            Assert.True(Holds(condition), string.Join(" | ", HostPlatform.Log));
+        }
+
+        /// <summary>
+        /// The program's background work may change a collection while the test reads it (the views read them on the UI
+        /// thread): such a read is made again.
+        /// </summary>
+        private static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+        }
+
+        private static async Task<T> Read<T>(Func<T> read)
+        {
+            var value = default(T);
+            await Until(() => (value = read()) != null);
+            return value;
         }
     }
 }
