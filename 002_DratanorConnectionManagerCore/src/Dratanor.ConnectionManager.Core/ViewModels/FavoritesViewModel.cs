@@ -67,13 +67,6 @@ public class FavoritesViewModel : ExplorerViewModelBase
 
     public override TabModelImage? Image => TabModelImage.Favorites;
 
-    // the favourites are read when the tab opens (ViewAppearing waits for them)
-    public override Task Initialize()
-    {
-        contentCalculatingTask = UpdateContent(true);
-        return base.Initialize();
-    }
-
 
     protected override async Task UpdateContent(bool clear = false)
     {
