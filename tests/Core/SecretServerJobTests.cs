@@ -48,7 +48,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => create.CurrentStep == VaultCreatingSteps.Connecting);
             create.Username = "jdoe";
             create.SetPasswordCommand.Execute(StorageHost.Password("Winter-2026!"));
-            create.StoreCredentials = true;
             create.ConnectCommand.Execute();
             await Until(() => create.CurrentStep == VaultCreatingSteps.SelectTemplates && create.FinishCommand.CanExecute(), () => create.ErrorMessage);
             Assert.Equal(3, create.SecretTemplates.Count);
