@@ -149,13 +149,15 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var configuration = await AddServerAsync(host, master, server.Url);
             var tree = await host.Views.WaitFor<RepositoriesViewModel>();
 
-            // edit: a new name, connected again with the password
+            // edit: a new name, connected again with the credentials (this mode does not store them)
             configuration.EditCommand.Execute(configuration.SecretServers.Single());
             var edit = await host.Views.WaitFor<EditSecretServerDialogViewModel>();
             Assert.Equal("Vault", edit.SSName);
+            Assert.Null(edit.Username);
             edit.SSName = "Vault West";
             edit.NextCommand.Execute();
             await Until(() => edit.CurrentStep == VaultCreatingSteps.Connecting, () => edit.ErrorMessage);
+            edit.Username = "jdoe";
             edit.SetPasswordCommand.Execute(StorageHost.Password("Winter-2026!"));
             edit.ConnectCommand.Execute();
             await Until(() => edit.CurrentStep == VaultCreatingSteps.SelectTemplates && edit.FinishCommand.CanExecute(), () => edit.ErrorMessage);

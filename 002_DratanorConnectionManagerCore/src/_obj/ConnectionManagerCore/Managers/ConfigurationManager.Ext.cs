@@ -295,8 +295,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
             var validationResult = _validation.Validate(repository);
             if (!validationResult.IsValid)
             {
+                // as SaveNewSecretServerRepository: logged only (a server whose credentials are not stored fails the dialog's rules)
                 _logger.LogError(validationResult.Errors.FirstOrDefault()?.ErrorMessage);
-                return;
             }
 
             try
