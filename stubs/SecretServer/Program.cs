@@ -243,12 +243,17 @@ object SecretJson(Secret secret, User user)
     };
 }
 
-// Access rules of a restricted secret: an open check-out by the caller, a comment when one is required.
+// Access rules of a restricted secret: an approved access request when one is required, an open check-out by the caller, a comment when one is required.
 IResult Deny(Secret secret, User user, string comment)
 {
     if (secret == null)
     {
         return BadRequest("API_SecretNotFound", "Secret not found.");
+    }
+
+    if (!store.HasApproval(secret, user))
+    {
+        return BadRequest("SecretAccessApprovalNotApproved", "Access to this secret requires an approved access request.");
     }
 
     store.ExpireCheckOut(secret);
@@ -377,7 +382,8 @@ object StateJson(Secret secret, User user) => new
     checkedOutUserDisplayName = store.Data.Users.FirstOrDefault(u => u.Id == secret.CheckedOutUserId)?.DisplayName,
     checkOutIntervalMinutes = secret.CheckOutIntervalMinutes,
     checkOutMinutesRemaining = store.MinutesRemaining(secret),
-    secretState = secret.CheckOutEnabled && secret.CheckedOutUserId != user.Id
+    secretState = !store.HasApproval(secret, user) ? "RequiresApproval"
+        : secret.CheckOutEnabled && secret.CheckedOutUserId != user.Id
         ? (secret.RequiresComment ? "RequiresCheckoutAndComment" : "RequiresCheckout")
         : secret.RequiresComment ? "RequiresComment" : "None",
     availableActions = new { extendCheckOut = secret.CheckedOutUserId == user.Id },
@@ -464,6 +470,101 @@ app.MapPost("/api/v1/secrets/{id:int}/checkin", async (int id, HttpContext conte
 
         secret.CheckedOutUserId = null;
         return Results.Json(SummaryJson(secret, user));
+    }
+});
+
+// ---- access requests: the requester creates, reads and cancels them; another user approves or denies them
+object AccessRequestJson(AccessRequest request) => new
+{
+    secretAccessRequestId = request.Id,
+    completed = request.Status != "Pending",
+    requestDate = request.RequestDate,
+    status = request.Status,
+    statusDescription = request.ResponseComment ?? request.Status,
+    requestComment = request.Comment,
+    startDate = request.StartDate,
+    expirationDate = request.ExpirationDate
+};
+
+DateTime Date(string value, DateTime fallback) =>
+    DateTime.TryParse(value, null, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out var date) ? date : fallback;
+
+app.MapPost("/api/v1/secrets/requestaccess", async (HttpContext context) =>
+{
+    var user = CurrentUser(context);
+    var body = (await JsonDocument.ParseAsync(context.Request.Body)).RootElement;
+    var secret = store.Secret(Int(Str(body, "secretId"), 0));
+    if (secret == null || !secret.RequiresApproval)
+    {
+        return BadRequest("API_AccessRequestNotRequired", "The secret does not require an access request.");
+    }
+
+    if (string.IsNullOrWhiteSpace(Str(body, "requestComment")) && string.IsNullOrWhiteSpace(Str(body, "ticketNumber")))
+    {
+        return BadRequest("API_CommentRequired", "A comment or ticket number is required.");
+    }
+
+    var start = Date(Str(body, "startDate"), DateTime.UtcNow);
+    var end = Date(Str(body, "expirationDate"), start.AddHours(1));
+    if (end <= start)
+    {
+        return BadRequest("API_InvalidDateRange", "The expiration date must follow the start date.");
+    }
+
+    lock (store.Lock)
+    {
+        var request = new AccessRequest
+        {
+            Id = store.AccessRequests.Count + 1,
+            SecretId = secret.Id,
+            UserId = user.Id,
+            Comment = Str(body, "requestComment"),
+            TicketNumber = Str(body, "ticketNumber"),
+            TicketSystemId = int.TryParse(Str(body, "ticketSystemId"), out var ticketSystemId) ? ticketSystemId : null,
+            RequestDate = DateTime.UtcNow,
+            StartDate = start,
+            ExpirationDate = end
+        };
+        store.AccessRequests.Add(request);
+        return Results.Json(AccessRequestJson(request));
+    }
+});
+
+// The requester sees the own requests of a secret, any other user the requests waiting for a review.
+app.MapGet("/api/v1/secrets/{id:int}/accessrequests", (int id, HttpContext context) =>
+{
+    var user = CurrentUser(context);
+    lock (store.Lock)
+    {
+        return Results.Json(store.AccessRequests.Where(r => r.SecretId == id && (r.UserId == user.Id || r.Status == "Pending"))
+            .Select(AccessRequestJson).ToList());
+    }
+});
+
+app.MapPost("/api/v1/secrets/accessrequests/actions", async (HttpContext context) =>
+{
+    var user = CurrentUser(context);
+    var body = (await JsonDocument.ParseAsync(context.Request.Body)).RootElement;
+    var status = Str(body, "status");
+    lock (store.Lock)
+    {
+        var request = store.AccessRequests.FirstOrDefault(r => r.Id == Int(Str(body, "secretAccessRequestId"), 0));
+        if (request == null)
+        {
+            return BadRequest("API_AccessRequestNotFound", "Access request not found.");
+        }
+
+        var allowed = request.Status == "Pending" && (status == "Canceled" ? request.UserId == user.Id
+            : (status == "Approved" || status == "Denied") && request.UserId != user.Id);
+        if (!allowed)
+        {
+            return BadRequest("API_AccessDenied", "The access request cannot be changed by this user.");
+        }
+
+        request.Status = status;
+        request.ReviewerId = user.Id;
+        request.ResponseComment = Str(body, "responseComment");
+        return Results.Json(AccessRequestJson(request));
     }
 });
 

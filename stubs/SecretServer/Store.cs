@@ -1,5 +1,5 @@
 // Stand-in for a Secret Server vault: the in-memory state (users, folders, secrets, templates, launchers,
-// ticket systems, tokens, check-outs, launched sessions) that the REST and SOAP endpoints read and change.
+// ticket systems, tokens, check-outs, access requests, launched sessions) that the REST and SOAP endpoints read and change.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -81,6 +81,7 @@ public class Secret
     public bool CheckOutEnabled { get; set; }
     public int CheckOutIntervalMinutes { get; set; } = 30;
     public bool RequiresComment { get; set; }
+    public bool RequiresApproval { get; set; }
     public List<int> LauncherIds { get; set; } = new();
     public List<Field> Fields { get; set; } = new();
 
@@ -93,6 +94,23 @@ public class Secret
     public string FieldValue(params string[] slugs) =>
         slugs.Select(s => Fields.FirstOrDefault(f => string.Equals(f.Slug, s, StringComparison.OrdinalIgnoreCase))?.Value)
              .FirstOrDefault(v => v != null) ?? string.Empty;
+}
+
+/// <summary>A request for access to a secret that requires approval; another user approves or denies it.</summary>
+public class AccessRequest
+{
+    public int Id { get; set; }
+    public int SecretId { get; set; }
+    public int UserId { get; set; }
+    public string Comment { get; set; }
+    public string TicketNumber { get; set; }
+    public int? TicketSystemId { get; set; }
+    public DateTime RequestDate { get; set; }
+    public DateTime StartDate { get; set; }
+    public DateTime ExpirationDate { get; set; }
+    public string Status { get; set; } = "Pending";
+    public int? ReviewerId { get; set; }
+    public string ResponseComment { get; set; }
 }
 
 /// <summary>A launched session: the keys the SOAP service hands out and the state it keeps.</summary>
@@ -122,6 +140,7 @@ public class Store
     public ConcurrentDictionary<string, (int UserId, DateTime Expires)> AccessTokens { get; } = new();
     public ConcurrentDictionary<string, int> RefreshTokens { get; } = new();
     public ConcurrentDictionary<Guid, LaunchedSession> Sessions { get; } = new();
+    public List<AccessRequest> AccessRequests { get; } = new();
 
     public Store(SeedData data)
     {
@@ -208,4 +227,15 @@ public class Store
 
     public int MinutesRemaining(Secret secret) =>
         secret.CheckedOutUserId == null ? 0 : (int)Math.Ceiling((secret.CheckOutExpires - DateTime.UtcNow).TotalMinutes);
+
+    /// <summary>Whether the user may view a secret that requires approval: an approved request whose time has come and not run out.</summary>
+    public bool HasApproval(Secret secret, User user)
+    {
+        lock (sync)
+        {
+            var now = DateTime.UtcNow;
+            return !secret.RequiresApproval || AccessRequests.Any(r => r.SecretId == secret.Id && r.UserId == user.Id && r.Status == "Approved"
+                && r.StartDate <= now && now < r.ExpirationDate);
+        }
+    }
 }

@@ -33,5 +33,11 @@ internal class AccessSecretResultProfile : Profile
                 options => options.MapFrom(source => source.Status == AccessRequestState.Canceled))
             .ForMember(dest => dest.ErrorMessage, options => options.MapFrom(source => source.StatusDescription))
             .ForAllOtherMembers(m => { m.Ignore(); });
+
+        // the access request the data provider's RequestSecretAccess sends
+        CreateMap<AccessSecret, SecretAccessCreateArgs>()
+            .ForMember(dest => dest.SecretId, options => options.MapFrom(source => int.Parse(source.SecretId)))
+            .ForMember(dest => dest.RequestComment, options => options.MapFrom(source => source.Comment))
+            .ForMember(dest => dest.TicketSystemId, options => options.MapFrom(source => string.IsNullOrEmpty(source.TicketSystemId) ? (int?)null : int.Parse(source.TicketSystemId)));
     }
 }
