@@ -1,85 +1,52 @@
 using System.Net.Http.Headers;
-using System.Reflection;
 using Dratanor.ConnectionManager.Common.Constants;
-using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Interfaces.Repository;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
-using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
-using Dratanor.ConnectionManager.Core.Validation;
+using Dratanor.ConnectionManager.Core.ViewModels;
+using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.Tests.SecretServer;
-using DryIoc;
-using Microsoft.Extensions.Logging.Abstractions;
-using MvvmCross.Commands;
-using MvvmCross.Localization;
-using MvvmCross.Navigation;
-using MvvmCross.Plugin.Messenger;
-using MvvmCross.ViewModels;
+using Dratanor.ConnectionManager.Tests.Storage;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
-    /// <summary>The user in front of the access request dialog: a reason and a time range, then send; notes are confirmed.</summary>
-    public class AccessRequestUser : DispatchProxy
-    {
-        public List<Type> Shown { get; } = new List<Type>();
-
-        protected override object Invoke(MethodInfo method, object[] args)
-        {
-            if (method.Name == nameof(IMvxNavigationService.Close))
-                return Task.FromResult(true);
-
-            var viewModel = (IMvxViewModel)args[0];
-            Shown.Add(viewModel.GetType());
-            viewModel.Prepare();
-            viewModel.GetType().GetMethod(nameof(IMvxViewModel<object>.Prepare), new[] { args[1].GetType() }).Invoke(viewModel, new[] { args[1] });
-            viewModel.Initialize().Wait();
-
-            if (viewModel is SecretAccessRequestDialogViewModel access)
-            {
-                access.Comment = "payroll run";
-                access.TimeRange = TimeRange.OneHour;
-                access.SubmitCommand.Execute(null);
-            }
-            else
-            {
-                ((IMvxCommand)viewModel.GetType().GetProperty("ConfirmCommand").GetValue(viewModel)).Execute(null);
-            }
-
-            return Task.FromResult(true);
-        }
-    }
-
-    /// <summary>Opening a Secret Server secret that requires approval: the access request, its review by another user, the open.</summary>
+    /// <summary>The access request job: a Secret Server secret that requires approval, requested, approved by another user, opened.</summary>
     [Collection("Mvx.IoCProvider")]
-    public sealed class AccessRequestTests : IDisposable
+    public class AccessRequestTests
     {
-        private readonly SecretServerHost host = new SecretServerHost();
-
-        public void Dispose() => host.Dispose();
-
         [Fact]
         public async Task RequestsAccessWithReasonAndTimeRangeAndOpensTheSecretOnceApproved()
         {
             using var server = new StandInServer();
-            var repository = SecretServerHost.Repository(server.Url);
-            var navigation = DispatchProxy.Create<IMvxNavigationService, AccessRequestUser>();
-            var user = (AccessRequestUser)(object)navigation;
-            host.Container.RegisterDelegate(typeof(IMvxNavigationService), _ => navigation, Reuse.Singleton, ifAlreadyRegistered: IfAlreadyRegistered.Replace);
-            host.Container.RegisterDelegate(_ => Quiet.Of<IMvxTextProvider>(("GetText", "text")), Reuse.Singleton);
-            host.Container.RegisterDelegate<ILocalization>(r => new LocalizationFacade(r.Resolve<IMvxTextProvider>()), Reuse.Singleton);
-            host.Container.Register<FluentValidation.IValidatorFactory, DryIocValidatorFactory>(Reuse.Singleton);
-            host.Container.Register<IValidation, ValidationFacade>(Reuse.Singleton);
-            host.Container.RegisterDelegate(_ => Quiet.Of<IAppWaitStateManager>(), Reuse.Singleton);
-            var manager = new SecretServerSecretManager(host.Container, Quiet.Of<ISecretRepositoriesProvider>(("GetRepository", repository)),
-                navigation, Quiet.Of<IConfigurationManager>(("get_IsConfigurationUnlocked", true)), host.Resolve<ILocalization>(),
-                host.Resolve<IMvxMessenger>(), NullLoggerFactory.Instance, host.Resolve<IAppWaitStateManager>());
-            var secret = new SecretServerSecret { Id = "402", SecretRepositoryId = repository.Id };
+            using var host = await HostPlatform.StartAsync();
+            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
+            mode.ApplicationMode = ApplicationMode.Local;
+            mode.StorageMode = DataFormatType.EncryptedJson;
+            mode.DataFolder = host.Settings.AppDataFolder;
+            mode.NextCommand.Execute();
+            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
+            create.SetPasswordCommand.Execute(StorageHost.Password("Access#Pass1"));
+            create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Access#Pass1"));
+            create.CreateStorageCommand.Execute();
+            var created = await host.Views.WaitFor<NotifyDialogViewModel>();
+            created.ConfirmCommand.Execute();
+            await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
+            var repository = host.Resolve<ISecretRepositoriesProvider>().CreateRepository(SecretServerHost.Repository(server.Url));
+            var secrets = host.Resolve<ISecretServerSecretManager>();
+            var secret = new SecretServerSecret { Id = "402", Name = "pay01 payroll admin", SecretRepositoryId = repository.Id };
 
-            // the request is sent; the secret stays closed while it waits
-            await Assert.ThrowsAsync<OperationCanceledException>(() => manager.AccessSecretWizard(secret).WaitAsync(TimeSpan.FromSeconds(30)));
+            // the explorer's Connect: the secret requires approval, the request dialog asks for the reason and the time range
+            var refused = secrets.AccessSecretWizard(secret);
+            var request = await host.Views.WaitFor<SecretAccessRequestDialogViewModel>();
+            request.Comment = "payroll run";
+            request.TimeRange = TimeRange.OneHour;
+            request.SubmitCommand.Execute();
+            // sent: the request waits for approval, the user is told so and the secret stays closed
+            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm != created)).ConfirmCommand.Execute();
+            await Assert.ThrowsAsync<OperationCanceledException>(() => refused.WaitAsync(TimeSpan.FromSeconds(30)));
 
             // a second user sees the pending request and approves it
             using var http = new HttpClient { BaseAddress = new Uri(server.Url) };
@@ -92,14 +59,16 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var approval = await http.PostAsync("api/v1/secrets/accessrequests/actions", new StringContent(
                 new JObject { ["secretAccessRequestId"] = stored["secretAccessRequestId"], ["status"] = "Approved" }.ToString(), System.Text.Encoding.UTF8, "application/json"));
 
-            var opened = await manager.AccessSecretWizard(secret).WaitAsync(TimeSpan.FromSeconds(30));
+            // approved: the secret opens in its RDP session
+            await host.Resolve<ISessionManager>().CreateSession(await secrets.AccessSecretWizard(secret).WaitAsync(TimeSpan.FromSeconds(30)));
+            var rdp = await host.Views.WaitFor<SecretServerRdpSessionViewModel>();
 
-            Assert.Equal(new[] { typeof(SecretAccessRequestDialogViewModel), typeof(NotifyDialogViewModel) }, user.Shown);
             Assert.Equal("Pending", (string)stored["status"]);
             Assert.Equal("payroll run", (string)stored["requestComment"]);
             Assert.Equal(TimeSpan.FromHours(1), (DateTime)stored["expirationDate"] - (DateTime)stored["startDate"]);
             Assert.True(approval.IsSuccessStatusCode);
-            Assert.NotEmpty(opened.Launchers);
+            Assert.Equal(("pay01.corp.example.test", "payadmin", "Pay-Pa88!"), (rdp.RdpSecret.ComputerName, rdp.RdpSecret.UserName, rdp.RdpSecret.Password.GetPlainText()));
+            Assert.Single(host.Views.Shown.OfType<SecretAccessRequestDialogViewModel>());
         }
     }
 }
