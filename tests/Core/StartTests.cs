@@ -91,6 +91,31 @@ namespace Dratanor.ConnectionManager.Tests.Core
             }
         }
 
+        [Fact]
+        public async Task FirstStartWithUnencryptedStorageShowsAnEmptyTreeAndOffersEncryptedMode()
+        {
+            var dataFolder = Directory.CreateTempSubdirectory("cm-core-data-").FullName;
+            using var host = await HostPlatform.StartAsync();
+            var main = await host.Views.WaitFor<MainViewModel>();
+            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
+            mode.ApplicationMode = ApplicationMode.Local;
+            mode.StorageMode = DataFormatType.UnencryptedJson;
+            mode.DataFolder = dataFolder;
+            mode.NextCommand.Execute();
+
+            // local connections live only in an encrypted storage: the tree loads, without a local repository
+            var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories != null);
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories != null);
+            await host.Views.WaitFor<ExplorerViewModel>();
+            Assert.Empty(master.Repositories);
+            Assert.Empty(tree.Repositories);
+            Assert.False(main.IsAppInLockedMode);
+            Assert.Equal(ApplicationMode.Insecure, host.Settings.ApplicationMode);
+            Assert.True(main.SharedCommands.EnableEncryptedModeCommand.CanExecute());
+            var store = Path.Combine(dataFolder, host.Settings.LocalStorageFileName);
+            Assert.StartsWith("CMUS", File.ReadAllText(store));
+        }
+
         private static async Task Until(Func<bool> condition)
         {
             for (var i = 0; i < 200 && !condition(); i++)
