@@ -150,12 +150,19 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 explorer.DuplicateCommand.Execute();
                 await Until(() => explorer.Content.Count == 2);
 
-                // the original copied, the duplicate cut: both pasted into Archive from the tree
+                // the original copied, the duplicate cut: both pasted into Archive from the grid; the tree's paste
+                // into the local storage needs a Professional licence, which the licence stand-in never grants
                 explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.First()));
                 explorer.CopyCommand.Execute();
                 tree.SelectNodeCommand.Execute(archive);
                 Assert.True(tree.PasteCommand.CanExecute());
                 tree.PasteCommand.Execute();
+                var refused = await host.Views.WaitFor<ErrorDialogViewModel>();
+                Assert.Contains("free version", refused.Message);
+                refused.OkCommand.Execute();
+                await Until(() => explorer.Folder?.Name == "Archive");
+                Assert.Empty(explorer.Content);
+                explorer.PasteCommand.Execute();
                 await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 1);
 
                 tree.SelectNodeCommand.Execute(servers);
@@ -163,8 +170,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Last()));
                 explorer.CutCommand.Execute();
                 tree.SelectNodeCommand.Execute(archive);
-                await Until(() => tree.PasteCommand.CanExecute());
-                tree.PasteCommand.Execute();
+                await Until(() => explorer.Folder?.Name == "Archive" && explorer.PasteCommand.CanExecute());
+                explorer.PasteCommand.Execute();
                 await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 2);
 
                 // Archive dragged onto Servers in the tree

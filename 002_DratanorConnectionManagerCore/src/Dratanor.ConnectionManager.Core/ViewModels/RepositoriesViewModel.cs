@@ -19,7 +19,7 @@ using Dratanor.ConnectionManager.Core.Extensions.Utf8Strings;
 using Dratanor.ConnectionManager.Core.Validators;
 using Dratanor.ConnectionManager.Core.Messages;
 using Dratanor.ConnectionManager.SecretServer.Messages;
-// using Dratanor.Licensing.Common.Constants; (no part holds this namespace/type)
+using Dratanor.Licensing.Common.Constants;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels
 {
@@ -126,6 +126,13 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                     }
             }
 #else
+            //Copy-Paste Explorer not working in Freeware: the local storage's items are pasted, cut and copied in trial and pro versions only
+            if (!licenseService.ValidateLicenseLevel(LicensingGlobalConstants.LicenseLevelProfessional))
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(CMResources.KeyStorePasteNotSupported);
+                return;
+            }
+
             OnPasteActivated();
 #endif
         }
@@ -155,6 +162,13 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 RepositoriesViewModelLocker.Release();
             }
 #else
+            //Copy-Paste Explorer not working in Freeware: the local storage's items are pasted, cut and copied in trial and pro versions only
+            if (!licenseService.ValidateLicenseLevel(LicensingGlobalConstants.LicenseLevelProfessional))
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(CMResources.KeyStoreCutNotSupported);
+                return;
+            }
+
             await copyPasteManager.Cut(GetItemsForBulkCommand().Item1);
 #endif
         }
@@ -184,6 +198,13 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 RepositoriesViewModelLocker.Release();
             }
 #else
+            //Copy-Paste Explorer not working in Freeware: the local storage's items are pasted, cut and copied in trial and pro versions only
+            if (!licenseService.ValidateLicenseLevel(LicensingGlobalConstants.LicenseLevelProfessional))
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(CMResources.KeyStoreCopyNotSupported);
+                return;
+            }
+
             CopySecretAction();
 #endif
         }
