@@ -435,16 +435,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
         private static async Task<HostPlatform> FirstStartAsync(string dataFolder)
         {
             var host = await HostPlatform.StartAsync();
-            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
-            mode.ApplicationMode = ApplicationMode.Local;
-            mode.StorageMode = DataFormatType.EncryptedJson;
-            mode.DataFolder = dataFolder;
-            mode.NextCommand.Execute();
-            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
-            create.SetPasswordCommand.Execute(StorageHost.Password(Password));
-            create.SetConfirmPasswordCommand.Execute(StorageHost.Password(Password));
-            create.CreateStorageCommand.Execute();
-            (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+            await host.CreateEncryptedStorageAsync(dataFolder, Password);
             return host;
         }
 

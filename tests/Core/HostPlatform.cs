@@ -8,6 +8,7 @@ using Dratanor.ConnectionManager.Common.Interfaces.Security;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Models.Encryption;
 using Dratanor.ConnectionManager.Core;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Core.Managers;
 using Dratanor.ConnectionManager.Core.Utils;
@@ -48,6 +49,21 @@ namespace Dratanor.ConnectionManager.Tests.Core
         public BrowserManager Browser { get; } = new BrowserManager();
 
         public static List<string> Log { get; } = new List<string>();
+
+        /// <summary>The first start's dialogs as the user answers them: local mode, the data folder, an encrypted storage with <paramref name="password"/>.</summary>
+        public async Task CreateEncryptedStorageAsync(string dataFolder, string password)
+        {
+            var mode = await Views.WaitFor<SelectApplicationModeDialogViewModel>();
+            mode.ApplicationMode = ApplicationMode.Local;
+            mode.StorageMode = DataFormatType.EncryptedJson;
+            mode.DataFolder = dataFolder;
+            mode.NextCommand.Execute();
+            var create = await Views.WaitFor<CreateStorageDialogViewModel>();
+            create.SetPasswordCommand.Execute(Storage.StorageHost.Password(password));
+            create.SetConfirmPasswordCommand.Execute(Storage.StorageHost.Password(password));
+            create.CreateStorageCommand.Execute();
+            (await Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+        }
 
         /// <summary>Starts the program on <paramref name="folder"/> (the data folder its settings hold) with the command line <paramref name="args"/>.</summary>
         public static async Task<HostPlatform> StartAsync(string folder = null, params string[] args)

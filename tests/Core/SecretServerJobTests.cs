@@ -19,16 +19,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
         {
             var host = await HostPlatform.StartAsync();
             host.Settings.SetConfigPerUserValue(GeneralConfigKey.DisableSSHttpsCheck, "true");
-            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
-            mode.ApplicationMode = ApplicationMode.Local;
-            mode.StorageMode = DataFormatType.EncryptedJson;
-            mode.DataFolder = host.Settings.AppDataFolder;
-            mode.NextCommand.Execute();
-            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
-            create.SetPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
-            create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Start#Pass1"));
-            create.CreateStorageCommand.Execute();
-            (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+            await host.CreateEncryptedStorageAsync(host.Settings.AppDataFolder, "Start#Pass1");
             var master = await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
             return (host, master);
         }

@@ -251,16 +251,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
         private static async Task<HostPlatform> StartLocalAsync()
         {
             var host = await HostPlatform.StartAsync();
-            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
-            mode.ApplicationMode = ApplicationMode.Local;
-            mode.StorageMode = DataFormatType.EncryptedJson;
-            mode.DataFolder = Directory.CreateTempSubdirectory("cm-core-sessions-").FullName;
-            mode.NextCommand.Execute();
-            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
-            create.SetPasswordCommand.Execute(StorageHost.Password("Session#Pass1"));
-            create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Session#Pass1"));
-            create.CreateStorageCommand.Execute();
-            (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+            await host.CreateEncryptedStorageAsync(Directory.CreateTempSubdirectory("cm-core-sessions-").FullName, "Session#Pass1");
             await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
             await host.Views.WaitFor<ExplorerViewModel>();
             return host;

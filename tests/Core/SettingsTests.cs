@@ -216,16 +216,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
         private static async Task CreateEncryptedStorage(HostPlatform host, string dataFolder, string password)
         {
-            var mode = await host.Views.WaitFor<SelectApplicationModeDialogViewModel>();
-            mode.ApplicationMode = ApplicationMode.Local;
-            mode.StorageMode = DataFormatType.EncryptedJson;
-            mode.DataFolder = dataFolder;
-            mode.NextCommand.Execute();
-            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
-            create.SetPasswordCommand.Execute(StorageHost.Password(password));
-            create.SetConfirmPasswordCommand.Execute(StorageHost.Password(password));
-            create.CreateStorageCommand.Execute();
-            (await host.Views.WaitFor<NotifyDialogViewModel>()).ConfirmCommand.Execute();
+            await host.CreateEncryptedStorageAsync(dataFolder, password);
             await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories?.Count > 0);
             await host.Views.WaitFor<ExplorerViewModel>();
         }
