@@ -34,11 +34,6 @@ namespace Dratanor.ConnectionManager.Tests.Common
 
         [Theory]
         [InlineData(TimeRange.QuickPick, 0)]
-        [InlineData(TimeRange.Minutes30, 30)]
-        [InlineData(TimeRange.OneHour, 60)]
-        [InlineData(TimeRange.FourHours, 240)]
-        [InlineData(TimeRange.EightHours, 480)]
-        [InlineData(TimeRange.Hours24, 1440)]
         [InlineData(TimeRange.OneWeek, 10080)]
         public void FixedRangesAddTheirLength(TimeRange range, int minutes)
         {

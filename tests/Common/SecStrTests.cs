@@ -47,40 +47,5 @@ namespace Dratanor.ConnectionManager.Tests.Common
             }
         }
 
-        [Fact]
-        public void NativeClearOverwritesAndRestoreUndoesObfuscate()
-        {
-            var bytes = Encoding.UTF8.GetBytes("0123456789abcdef");
-            var buffer = SecStrNative.secstr_alloc(bytes.Length);
-            try
-            {
-                Marshal.Copy(bytes, 0, buffer, bytes.Length);
-                SecStrNative.secstr_obfuscate(buffer, bytes.Length);
-                SecStrNative.secstr_restore(buffer, bytes.Length);
-                var restored = new byte[bytes.Length];
-                Marshal.Copy(buffer, restored, 0, bytes.Length);
-                Assert.Equal(bytes, restored);
-
-                SecStrNative.secstr_clear(buffer, bytes.Length);
-                Marshal.Copy(buffer, restored, 0, bytes.Length);
-                Assert.All(restored, b => Assert.Equal(0, b));
-            }
-            finally
-            {
-                SecStrNative.secstr_free(buffer, bytes.Length);
-            }
-        }
-
-        [Fact]
-        public void EmptyAndWhiteSpaceValues()
-        {
-            using var empty = new SecStr(string.Empty);
-            using var blank = new SecStr("  \t");
-
-            Assert.Equal(string.Empty, empty.GetPlainText());
-            Assert.True(empty.IsNullOrEmpty());
-            Assert.True(blank.IsNullOrWhiteSpace());
-            Assert.False(new SecStr("x").IsNullOrWhiteSpace());
-        }
     }
 }

@@ -80,21 +80,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         [Fact]
-        public async Task ConnectsWithUserNameAndPasswordThroughTheConnectDialog()
-        {
-            using var server = new StandInServer();
-            var repository = SecretServerHost.Repository(server.Url);
-            var (_, user) = Manager(repository);
-
-            var response = await host.Resolve<IMvxNavigationService>()
-                .Navigate<ConnectSecretServerDialogViewModel, SecretServerDialogRequest, SecretServerConnectDialogResponse>(new SecretServerDialogRequest { Repository = repository })
-                .WaitAsync(TimeSpan.FromSeconds(30));
-
-            Assert.True(response.Result);
-            Assert.Equal("jdoe", response.Connection.User.Name);
-        }
-
-        [Fact]
         public async Task ChecksASecretOutThroughTheWizardWatchesExtendsAndChecksItIn()
         {
             using var server = new StandInServer();

@@ -109,27 +109,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         [Fact]
-        public async Task EncryptedModeIsEnabledOnTheUnencryptedStorageOfTheFirstStart()
-        {
-            var dataFolder = Directory.CreateTempSubdirectory("cm-core-data-").FullName;
-            var storeFile = Path.Combine(dataFolder, "ConnectionManager.dat");
-            using var host = await HostPlatform.StartAsync();
-            var main = await host.Views.WaitFor<MainViewModel>();
-            await CreateUnencryptedStorage(host, dataFolder);
-            await Until(() => StoredFormat(storeFile) == "CMUS");
-
-            main.SharedCommands.EnableEncryptedModeCommand.Execute();
-            (await host.Views.WaitFor<EnableEncryptedModeDialogViewModel>()).OkCommand.Execute();
-            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
-            create.SetPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
-            create.SetConfirmPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
-            create.CreateStorageCommand.Execute();
-            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "encrypted_mode_enabled_message")).ConfirmCommand.Execute();
-            await Until(() => StoredFormat(storeFile) == "CMES");
-            await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories.Any(r => r.IsLocalRepository));
-        }
-
-        [Fact]
         public async Task GlobalSessionSettingsAndSharedLocalDrivesAreSavedAndReadBack()
         {
             var dataFolder = Directory.CreateTempSubdirectory("cm-core-data-").FullName;

@@ -114,6 +114,16 @@ namespace Dratanor.ConnectionManager.Tests.Core
             Assert.True(main.SharedCommands.EnableEncryptedModeCommand.CanExecute());
             var store = Path.Combine(dataFolder, host.Settings.LocalStorageFileName);
             Assert.StartsWith("CMUS", File.ReadAllText(store));
+
+            main.SharedCommands.EnableEncryptedModeCommand.Execute();
+            (await host.Views.WaitFor<EnableEncryptedModeDialogViewModel>()).OkCommand.Execute();
+            var create = await host.Views.WaitFor<CreateStorageDialogViewModel>();
+            create.SetPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
+            create.SetConfirmPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
+            create.CreateStorageCommand.Execute();
+            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "encrypted_mode_enabled_message")).ConfirmCommand.Execute();
+            await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories.Any(r => r.IsLocalRepository));
+            await Until(() => File.ReadAllText(store).StartsWith("CMES"));
         }
 
         private static async Task Until(Func<bool> condition)

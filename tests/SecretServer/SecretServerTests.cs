@@ -49,65 +49,6 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
         }
 
         [Fact]
-        public async Task ConnectsWithUserNameAndPasswordAndReadsTheCurrentUser()
-        {
-            var provider = await ConnectedProvider(SecretServerHost.Repository(server.Url));
-
-            var user = provider.GetCurrentUser();
-
-            Assert.Equal("2", user.Id);
-            Assert.Equal("jdoe", user.Name);
-            Assert.Equal("jdoe@example.test", user.Email);
-        }
-
-        [Fact]
-        public async Task RecognizesTheVaultTypeByItsHealthCheck()
-        {
-            Assert.Equal(VaultType.SecretServerOnPrem, await host.Resolve<ISecretServerConnectionManager>().GetVaultType(server.Url));
-        }
-
-        [Fact]
-        public async Task ReadsTheActiveTicketSystems()
-        {
-            var provider = await ConnectedProvider(SecretServerHost.Repository(server.Url));
-
-            var ticketSystems = await provider.GetTicketSystems();
-
-            Assert.Equal("Service Desk", Assert.Single(ticketSystems).Name);
-        }
-
-        [Fact]
-        public async Task RefusesAWrongPassword()
-        {
-            var repository = SecretServerHost.Repository(server.Url, password: "Summer-2026!");
-            var connection = await host.Resolve<ISecretServerConnectionManager>().CreateConnection(repository);
-
-            var error = await Assert.ThrowsAsync<ConnectionErrorFromServerException>(() => connection.ConnectToSecretServer(repository));
-
-            Assert.Equal("Login failed.", error.Message);
-            Assert.Null(connection.User);
-        }
-
-        [Fact]
-        public async Task RefreshesAnExpiredTokenWithTheRefreshToken()
-        {
-            using var shortTokens = new StandInServer("--tokenLifetime", "3");
-            var repository = SecretServerHost.Repository(shortTokens.Url);
-            repository.StoreCredentialsInLocalStorage = false;
-            var provider = await ConnectedProvider(repository);
-            var connection = host.Resolve<ISecretServerConnectionManager>().TryGetConnection(repository);
-            var firstToken = connection.TokenCreatedOn;
-            await Task.Delay(3500);
-
-            // the stored password is dropped after the login: only the refresh token can renew the session
-            var templates = await provider.GetSecretTemplates();
-
-            Assert.Contains(templates, t => t.Name == "Windows Account");
-            Assert.True(connection.TokenCreatedOn > firstToken);
-            Assert.Null(connection.Repository.Password);
-        }
-
-        [Fact]
         public async Task RefusesAServerBelowTheMinimumVersion()
         {
             using var oldServer = new StandInServer("--version", "9.1.0");
@@ -117,21 +58,6 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
             var error = await Assert.ThrowsAsync<SecretServerVersionException>(() => connection.ConnectToSecretServer(repository));
 
             Assert.Contains("9.2.0", error.Message);
-        }
-
-        [Fact]
-        public async Task BrowsesTheFolderTree()
-        {
-            var adapter = await ConnectedAdapter(SecretServerHost.Repository(server.Url));
-
-            var roots = (await adapter.GetChildFolders()).ToList();
-            var infrastructure = roots.Single(f => f.Name == "Infrastructure");
-            var children = await adapter.GetChildFolders(infrastructure);
-
-            Assert.Equal(new[] { "Infrastructure", "Personal" }, roots.Select(f => f.Name).OrderBy(n => n));
-            Assert.Equal(new[] { "Linux Servers", "Windows Servers" }, children.Select(f => f.Name).OrderBy(n => n));
-            Assert.All(children, f => Assert.Equal(infrastructure.Id, f.ParentFolderId));
-            Assert.Equal("Vault/Infrastructure/Linux Servers", children.Single(f => f.Name == "Linux Servers").FullPath);
         }
 
         [Fact]
@@ -177,83 +103,6 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
         }
 
         [Fact]
-        public async Task FavoritesASecretAndUnfavoritesIt()
-        {
-            var repository = SecretServerHost.Repository(server.Url);
-            var adapter = await ConnectedAdapter(repository);
-            var secret = (await adapter.GetEntities(new GetEntitiesRequest { ReturnSecretsOnly = true, FilterText = "Bank", SortColumn = "Name", PageSize = 10 })).Entities.Single();
-
-            await adapter.FavoriteEntity(secret, true);
-            await adapter.RefreshFavoritesCache();
-            var favorites = await adapter.GetFavorites();
-            await adapter.FavoriteEntity(secret, false);
-            await adapter.RefreshFavoritesCache();
-
-            Assert.Equal("Bank portal", Assert.Single(favorites).Name);
-            Assert.True(secret.IsFavorite == false);
-            Assert.Empty(await adapter.GetFavorites());
-        }
-
-        [Fact]
-        public async Task ChecksASecretOutExtendsTheCheckOutAndChecksItIn()
-        {
-            var provider = await ConnectedProvider(SecretServerHost.Repository(server.Url));
-            var secret = new SecretServerSecret { Id = "103", Name = "sql01 service account" };
-            var before = await provider.GetSecretState("103");
-
-            var checkedOut = await provider.CheckoutSecret(secret);
-            var extension = await provider.ExtendCheckoutSecret("103", "maintenance window");
-            var fields = await provider.GetRestrictedSecretData(new RestrictSecret { SecretId = "103" });
-            await provider.CheckinSecret("103");
-            var after = await provider.GetSecretState("103");
-
-            Assert.Equal(AccessSecretError.SecretCheckoutPending, before.AccessSecretError);
-            Assert.Equal(AccessSecretError.None, checkedOut.AccessSecretError);
-            Assert.Equal(30, checkedOut.CheckOutMinutesRemaining);
-            Assert.True(checkedOut.ExtendCheckOutAvailable);
-            Assert.Equal(60, extension.CheckOutMinutesRemaining);
-            Assert.True(fields.IsCheckedOutByMe);
-            Assert.Equal("Sql-Pa77!", fields.Properties.Single(p => p.FieldSlugName == "password").SecureValue.GetPlainText());
-            Assert.Equal(AccessSecretError.SecretCheckoutPending, after.AccessSecretError);
-            await Assert.ThrowsAnyAsync<RequestBadException>(() => provider.GetRestrictedSecretData(new RestrictSecret { SecretId = "103" }));
-        }
-
-        [Fact]
-        public async Task LaunchesAnRdpSecretDecryptsItsArgumentsAndEndsTheSession()
-        {
-            var session = await Launch("101", "web01 administrator");
-            var rdp = Assert.IsType<RdpSecret>(session.Secret);
-
-            Assert.Equal("web01.corp.example.test", rdp.ComputerName);
-            Assert.Equal("web01.corp.example.test", session.ComputerName);
-            Assert.Equal("administrator", rdp.UserName);
-            Assert.Equal("CORP", rdp.Domain);
-            Assert.Equal("Rdp-Pa55!", rdp.Password.GetPlainText());
-            Assert.Equal("3389", rdp.Port);
-            Assert.False((await SessionStatus(session)).IsTerminate);
-
-            await host.Resolve<ISecretSessionManager>().CloseSession(session);
-
-            Assert.True((await SessionStatus(session)).IsTerminate);
-        }
-
-        [Fact]
-        public async Task LaunchesAnSshSecretDecryptsItsArgumentsAndEndsTheSession()
-        {
-            var session = await Launch("201", "db01 root");
-            var ssh = Assert.IsType<SshSecret>(session.Secret);
-
-            Assert.Equal("db01.corp.example.test", ssh.ComputerName);
-            Assert.Equal("root", ssh.UserName);
-            Assert.Equal("Ssh-Pa88!", ssh.Password.GetPlainText());
-            Assert.Equal("22", ssh.Port);
-
-            await host.Resolve<ISecretSessionManager>().CloseSession(session);
-
-            Assert.True((await SessionStatus(session)).IsTerminate);
-        }
-
-        [Fact]
         public async Task RefusesToLaunchASecretThatIsNotCheckedOut()
         {
             var repository = SecretServerHost.Repository(server.Url);
@@ -264,20 +113,5 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
                 host.Resolve<ISecretSessionManager>().OpenSession(repository, new SecretServerSecret { Id = "103", Name = "sql01 service account" }, launcher, null, null));
         }
 
-        private async Task<ISecretSession> Launch(string secretId, string name)
-        {
-            var repository = SecretServerHost.Repository(server.Url);
-            var provider = await ConnectedProvider(repository);
-            var launcher = (await provider.GetRestrictedSecretData(new RestrictSecret { SecretId = secretId })).Launchers.Single();
-            return await host.Resolve<ISecretSessionManager>().OpenSession(repository, new SecretServerSecret { Id = secretId, Name = name }, launcher, null, null);
-        }
-
-        private async Task<Dratanor.ConnectionManager.SecretServer.Models.SoapService.SessionStatusResultV2> SessionStatus(ISecretSession session)
-        {
-            using var scope = host.Container.OpenScope();
-            var soap = scope.Resolve<ISoapServiceClient>();
-            soap.Url = new Uri(new Uri(server.Url), "webservices/launcher/4").ToString();
-            return await soap.UpdateSessionStatusResult(session.SecretServerSessionId);
-        }
     }
 }

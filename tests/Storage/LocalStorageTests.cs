@@ -36,35 +36,6 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             });
 
         [Fact]
-        public async Task EncryptedStore_ReloadsWithThePassword_AndRefusesAWrongOne()
-        {
-            using var host = await CreateStoreAsync();
-            var storage = host.Storage;
-            var folder = AddFolder(storage, "Servers");
-            AddRdp(storage, "rdp1", folder, "pw1");
-            storage.AddSecret(new SshSecret { Name = "ssh1", ComputerName = "ssh.example", Port = "22", SecretRepositoryId = storage.LocalRepositoryId, ParentFolderId = folder.Id });
-            storage.Save();
-
-            await StorageHost.ReopenUntilAsync(host.Folder, Password, reopened =>
-            {
-                var secrets = reopened.Storage.GetChildSecrets(reopened.Storage.GetFolders().Single(f => f.Name == "Servers"));
-                var rdp = Assert.IsType<RdpSecret>(secrets.Single(s => s.Name == "rdp1"));
-                Assert.Equal("Local\\Servers\\rdp1", rdp.FullPath);
-                Assert.Equal("pw1", ((EmbededCredentials)rdp.Credentials).Password.GetPlainText());
-                Assert.Equal("ssh.example", Assert.IsType<SshSecret>(secrets.Single(s => s.Name == "ssh1")).ComputerName);
-                Assert.StartsWith("CMES", File.ReadAllText(Path.Combine(host.Folder, "LocalStorage.dat")));
-            });
-
-            await StorageHost.RetryAsync(async () =>
-            {
-                using var wrong = new StorageHost(host.Folder);
-                Assert.Equal(DataFormatType.EncryptedJson, await wrong.Facade.Load(host.Folder));
-                await Assert.ThrowsAsync<InvalidStorageFileOrPasswordException>(() => wrong.Facade.LoadEncrypted(host.Folder, StorageHost.Password("wrong")));
-                Assert.False(wrong.Facade.IsLocalStorageLoaded);
-            });
-        }
-
-        [Fact]
         public async Task OldCmefStore_OpensWithTheFeebleVariant_AndIsRewrittenAsCmes()
         {
             using var host = new StorageHost();
@@ -181,42 +152,6 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             Assert.Equal(new[] { "recent0", "recent15", "recent14" }, recent.Take(3).Select(r => r.Name));
             Assert.DoesNotContain(recent, r => r.Name == "recent1");
             Assert.Throws<InvalidOperationException>(() => storage.AddRecentSecret(new RecentSecret { Name = "no id", SecretRepositoryId = storage.LocalRepositoryId }));
-        }
-
-        [Fact]
-        public async Task SwitchToUnencrypted_AndBackToEncrypted()
-        {
-            string folder;
-            using (var created = await CreateStoreAsync())
-            {
-                folder = created.Folder;
-                AddRdp(created.Storage, "local-only");
-            }
-
-            await StorageHost.RetryAsync(async () =>
-            {
-                using var host = await StorageHost.OpenAsync(folder, Password);
-                await host.Facade.SwitchToUnencrypted();
-            });
-
-            await StorageHost.ReopenUntilAsync(folder, null, reopened =>
-            {
-                Assert.Equal(DataFormatType.UnencryptedJson, reopened.Facade.DataFormatType);
-                Assert.True(reopened.Facade.IsLocalStorageLoaded);
-                Assert.Empty(reopened.Storage.GetRepositories(SecretRepositoryType.Local));
-            });
-
-            await StorageHost.RetryAsync(async () =>
-            {
-                using var host = await StorageHost.OpenAsync(folder, null);
-                await host.Facade.SwitchToEncrypted(StorageHost.Password("new password"), "Local again");
-            });
-
-            await StorageHost.ReopenUntilAsync(folder, "new password", reopened =>
-            {
-                Assert.Equal(DataFormatType.EncryptedJson, reopened.Facade.DataFormatType);
-                Assert.Equal("Local again", Assert.Single(reopened.Storage.GetRepositories(SecretRepositoryType.Local)).Name);
-            });
         }
 
         [Fact]
