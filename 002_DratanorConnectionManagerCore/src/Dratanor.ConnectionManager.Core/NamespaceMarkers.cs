@@ -6,11 +6,6 @@ namespace Dratanor.ConnectionManager.Common.Abstractions
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Config
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Configuration
 {
     internal static class NamespaceMarker { }
@@ -36,22 +31,12 @@ namespace Dratanor.ConnectionManager.Common.Delegates
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Diagnostics
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Extensions.EnumExtensions
 {
     internal static class NamespaceMarker { }
 }
 
 namespace Dratanor.ConnectionManager.Common.Helpers
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Interfaces.Launchers
 {
     internal static class NamespaceMarker { }
 }
@@ -96,11 +81,6 @@ namespace Dratanor.ConnectionManager.Common.Models.Configuration
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Models.Events.DialogCompletion
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Models.GroupPolicy
 {
     internal static class NamespaceMarker { }
@@ -111,17 +91,7 @@ namespace Dratanor.ConnectionManager.Common.Models.LocalSettings
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Common.Models.Parameters
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Common.Models.PlatformNodes
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Common.Models.SecretServerEntities
 {
     internal static class NamespaceMarker { }
 }
@@ -326,17 +296,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.Enums
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Dialogs.Extensions
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Dialogs.Interactions.InfoDialogs
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Dialogs.ModelValidationExtensions
 {
     internal static class NamespaceMarker { }
 }
@@ -421,11 +381,6 @@ namespace Dratanor.ConnectionManager.Core.Helpers
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.I18N
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Initialization
 {
     internal static class NamespaceMarker { }
@@ -451,16 +406,6 @@ namespace Dratanor.ConnectionManager.Core.IocCollections.Factories
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Language
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Localization.Service
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Logging
 {
     internal static class NamespaceMarker { }
@@ -482,11 +427,6 @@ namespace Dratanor.ConnectionManager.Core.Managers.Base
 }
 
 namespace Dratanor.ConnectionManager.Core.Managers.EventArgs
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Managers.Events
 {
     internal static class NamespaceMarker { }
 }
@@ -521,11 +461,6 @@ namespace Dratanor.ConnectionManager.Core.Managers.Sequences.Models
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Managers.Shares
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Managers.Storage
 {
     internal static class NamespaceMarker { }
@@ -547,11 +482,6 @@ namespace Dratanor.ConnectionManager.Core.Mappers
 }
 
 namespace Dratanor.ConnectionManager.Core.Messages.TerminalTab
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ModelMappings
 {
     internal static class NamespaceMarker { }
 }
@@ -646,16 +576,6 @@ namespace Dratanor.ConnectionManager.Core.Sections
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.Security
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Services.AppWindowManagement
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.Services.PamProcess
 {
     internal static class NamespaceMarker { }
@@ -682,11 +602,6 @@ namespace Dratanor.ConnectionManager.Core.Session
 }
 
 namespace Dratanor.ConnectionManager.Core.Specifications
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.SyncManagers
 {
     internal static class NamespaceMarker { }
 }
@@ -722,11 +637,6 @@ namespace Dratanor.ConnectionManager.Core.UserControls
 }
 
 namespace Dratanor.ConnectionManager.Core.Utilities
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.Utils.Extensions
 {
     internal static class NamespaceMarker { }
 }
@@ -781,17 +691,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Dashboards
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.Core.ViewModels.ErrorProcessing
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Core.ViewModels.Export
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Core.ViewModels.Folders
 {
     internal static class NamespaceMarker { }
 }
@@ -936,11 +836,6 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Tools
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.FilterFactory.FilterModels
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.LocalStorage.Adapter
 {
     internal static class NamespaceMarker { }
@@ -991,17 +886,7 @@ namespace Dratanor.ConnectionManager.LocalStorage.Services
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.LocalStorage.WindowsAPICodePack.Shell
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.Localization
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.Models
 {
     internal static class NamespaceMarker { }
 }
@@ -1036,11 +921,6 @@ namespace Dratanor.ConnectionManager.SecretServer.Enumerations
     internal static class NamespaceMarker { }
 }
 
-namespace Dratanor.ConnectionManager.SecretServer.Enums
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Dratanor.ConnectionManager.SecretServer.Exceptions.Session
 {
     internal static class NamespaceMarker { }
@@ -1057,11 +937,6 @@ namespace Dratanor.ConnectionManager.SecretServer.Healtcheck
 }
 
 namespace Dratanor.ConnectionManager.SecretServer.Interfaces
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.SecretServer.Interfaces.Http
 {
     internal static class NamespaceMarker { }
 }
@@ -1152,11 +1027,6 @@ namespace Dratanor.ConnectionManager.SecureStrings.Messages
 }
 
 namespace Dratanor.ConnectionManager.SecureStrings.WPM
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Dratanor.ConnectionManager.SshShell
 {
     internal static class NamespaceMarker { }
 }
