@@ -1,6 +1,6 @@
 // Stand-in for AutoUpdaterDotNET (AutoUpdater.NET, a fork with an MvxLog member): the members 010's AppUpdate
 // calls. Start reads the AutoUpdater.NET XML (<item><version/><url/><changelog/></item>) from the given URL,
-// compares its version with the running program's and raises CheckForUpdateEvent; DownloadUpdate downloads
+// compares its version with the running program's and raises CheckForUpdateEvent on the caller's thread; DownloadUpdate downloads
 // the installer into DownloadPath and starts it.
 using System;
 using System.Diagnostics;
@@ -8,6 +8,7 @@ using System.Drawing;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.Extensions.Logging;
@@ -47,6 +48,8 @@ namespace AutoUpdaterDotNET
 
         public static void Start(string appCast)
         {
+            // the event is raised on the caller's thread (the UI thread when called from it)
+            var context = SynchronizationContext.Current;
             Task.Run(async () =>
             {
                 UpdateInfoEventArgs args = null;
@@ -70,7 +73,10 @@ namespace AutoUpdaterDotNET
                     MvxLog?.LogError(ex, "Update check failed");
                 }
 
-                CheckForUpdateEvent?.Invoke(args);
+                if (context != null)
+                    context.Post(_ => CheckForUpdateEvent?.Invoke(args), null);
+                else
+                    CheckForUpdateEvent?.Invoke(args);
             });
         }
 

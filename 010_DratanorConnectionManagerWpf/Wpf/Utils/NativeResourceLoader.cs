@@ -8,19 +8,22 @@ using MvvmCross.Base;
 namespace Dratanor.ConnectionManager.Wpf.Resources
 {
     /// <summary>
-    /// Reads the text resources (the localization JSON files) that the program's assemblies embed: a path such as
-    /// "Localization/en/MainViewModel.json" is looked up as an embedded resource whose name ends with
-    /// "Localization.en.MainViewModel.json", then as a WPF resource of the program.
+    /// Reads the text resources (the localization JSON files, the import mapping): a path such as
+    /// "Resources/Text/en-US/MainViewModel.json" is looked up as a file beside the program (where the assemblies'
+    /// projects copy them), then as an embedded resource whose name ends with
+    /// "Resources.Text.en-US.MainViewModel.json", then as a WPF resource of the program.
     /// </summary>
     public class NativeResourceLoader : IMvxResourceLoader
     {
         public bool ResourceExists(string resourcePath)
         {
-            return Find(resourcePath) != null || OpenWpfResource(resourcePath) != null;
+            return File.Exists(FilePath(resourcePath)) || Find(resourcePath) != null || OpenWpfResource(resourcePath) != null;
         }
 
         public string GetTextResource(string resourcePath)
         {
+            if (File.Exists(FilePath(resourcePath)))
+                return File.ReadAllText(FilePath(resourcePath));
             var found = Find(resourcePath);
             using var stream = found != null
                 ? found.Value.Assembly.GetManifestResourceStream(found.Value.Name)
@@ -30,6 +33,8 @@ namespace Dratanor.ConnectionManager.Wpf.Resources
             using var reader = new StreamReader(stream);
             return reader.ReadToEnd();
         }
+
+        private static string FilePath(string resourcePath) => Path.Combine(AppContext.BaseDirectory, resourcePath);
 
         private static (Assembly Assembly, string Name)? Find(string resourcePath)
         {
