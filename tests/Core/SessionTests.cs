@@ -53,6 +53,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var asked = host.Views.Shown.OfType<NotifyDialogViewModel>().Count();
             var login = LoginAsync(ssh.SshSecret);
             var fingerprint = await WaitForNew<NotifyDialogViewModel>(host, asked);
+            Assert.Contains($"host {sshd.Host} presented an unknown public key with the fingerprint {sshd.HostKeyFingerprint}", fingerprint.Title);
             fingerprint.ConfirmCommand.Execute();
             Assert.True((await login).IsConnected, sshd.Log);
             ssh.ConnectionSuccededCommand.Execute();

@@ -38,9 +38,9 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var backup = await host.Views.WaitFor<BackupLocalConnectionsDialogViewModel>();
                 Assert.Equal(Path.Combine(dataFolder, host.Settings.BackupFileName), backup.BackupFile);
                 backup.NextCommand.Execute();
-                var restart = await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "application_will_be_restarted_message");
+                var restart = await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "The application will be restarted");
                 restart.ConfirmCommand.Execute();
-                (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "application_has_been_restarted_message")).ConfirmCommand.Execute();
+                (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "The application has been restarted")).ConfirmCommand.Execute();
                 await Until(() => host.Settings.ApplicationMode == ApplicationMode.Insecure);
 
                 await Until(() => StoredFormat(storeFile) == "CMUS");
@@ -59,7 +59,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 create.SetPasswordCommand.Execute(StorageHost.Password("Again#Pass2"));
                 create.SetConfirmPasswordCommand.Execute(StorageHost.Password("Again#Pass2"));
                 create.CreateStorageCommand.Execute();
-                (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "encrypted_mode_enabled_message")).ConfirmCommand.Execute();
+                (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title.StartsWith("Encrypted mode is enabled"))).ConfirmCommand.Execute();
                 await Until(() => host.Settings.ApplicationMode == ApplicationMode.Encrypted);
                 await Until(() => StoredFormat(storeFile) == "CMES");
                 Assert.Single(repositories.GetRepositories(SecretRepositoryType.Local));
@@ -124,7 +124,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             create.SetPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
             create.SetConfirmPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
             create.CreateStorageCommand.Execute();
-            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "encrypted_mode_enabled_message")).ConfirmCommand.Execute();
+            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title.StartsWith("Encrypted mode is enabled"))).ConfirmCommand.Execute();
             await Until(() => StoredFormat(storeFile) == "CMES");
             await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories.Any(r => r.IsLocalRepository));
         }
@@ -194,9 +194,9 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
             main.AboutScreenCommand.Execute();
             var about = await host.Views.WaitFor<AboutDialogViewModel>();
-            // no text file of the first commit holds the about dialog's texts: the provider answers their keys
-            Assert.Equal("TextBlock_Title", about.Title);
-            Assert.Equal("TextBlock_Copyright", about.Copyright);
+            // the dialog shows its texts, not their keys
+            Assert.Equal("About Dratanor Connection Manager", about.Title);
+            Assert.DoesNotContain("TextBlock_", about.Copyright);
             about.ExitCommand.Execute(false);
             // the about command runs until the dialog's answer is back
             await Until(() => !host.Views.IsOpen(about) && main.AboutScreenCommand.CanExecute());

@@ -5,6 +5,8 @@ using System.Reflection;
 using A;
 using Dratanor.ConnectionManager.Core.Dialogs.Interactions;
 using Dratanor.ConnectionManager.Core.ViewModels;
+using MvvmCross;
+using MvvmCross.Base;
 using MvvmCross.IoC;
 using MvvmCross.Plugin.JsonLocalization;
 
@@ -52,7 +54,9 @@ public class TextProviderBuilder : MvxTextProviderBuilder
 
     protected override string GetResourceFilePath(string whichLocalizationFolder, string whichFile)
     {
-        if (_otherLocalizationFolders.Contains(whichLocalizationFolder))
+        // a locale without its text file falls back to the default locale's file
+        if (_otherLocalizationFolders.Contains(whichLocalizationFolder)
+            && Mvx.IoCProvider.Resolve<IMvxResourceLoader>().ResourceExists(base.GetResourceFilePath(whichLocalizationFolder, whichFile)))
         {
             return base.GetResourceFilePath(whichLocalizationFolder, whichFile);
         }
