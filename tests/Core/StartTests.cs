@@ -121,7 +121,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             create.SetPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
             create.SetConfirmPasswordCommand.Execute(StorageHost.Password("First#Pass3"));
             create.CreateStorageCommand.Execute();
-            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title == "encrypted_mode_enabled_message")).ConfirmCommand.Execute();
+            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title.StartsWith("Encrypted mode is enabled"))).ConfirmCommand.Execute();
             await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories.Any(r => r.IsLocalRepository));
             await Until(() => File.ReadAllText(store).StartsWith("CMES"));
         }
