@@ -8,6 +8,7 @@ using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
+using static Dratanor.ConnectionManager.Tests.Core.HostPlatform;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
@@ -450,29 +451,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
             login.UpdateSecurePasswordCommand.Execute(StorageHost.Password(Password));
             login.StartCommand.Execute();
             return host;
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !Holds(condition); i++)
-                await Task.Delay(50);
-            Assert.True(Holds(condition), string.Join(" | ", HostPlatform.Log));
-        }
-
-        /// <summary>
-        /// The program's background work may change a collection while the test reads it (the views read them on the UI
-        /// thread): such a read is made again.
-        /// </summary>
-        private static bool Holds(Func<bool> condition)
-        {
-            try
-            {
-                return condition();
-            }
-            catch (InvalidOperationException)
-            {
-                return false;
-            }
         }
 
         private static async Task<T> Read<T>(Func<T> read)

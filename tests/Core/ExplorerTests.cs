@@ -6,6 +6,7 @@ using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
+using static Dratanor.ConnectionManager.Tests.Core.HostPlatform;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
@@ -166,13 +167,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
             var host = await HostPlatform.StartAsync();
             await host.CreateEncryptedStorageAsync(dataFolder, Password);
             return host;
-        }
-
-        private static async Task Until(Func<bool> condition, Func<string> state = null)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition(), state?.Invoke() + " | " + string.Join(" | ", HostPlatform.Log.Where(l => !l.Contains("Settings.dat"))));
         }
     }
 }

@@ -25,6 +25,7 @@ using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Xunit;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
@@ -49,6 +50,30 @@ namespace Dratanor.ConnectionManager.Tests.Core
         public BrowserManager Browser { get; } = new BrowserManager();
 
         public static List<string> Log { get; } = new List<string>();
+
+        /// <summary>
+        /// Waits until <paramref name="condition"/> holds; <paramref name="state"/> tells what was seen instead. The program's
+        /// background work may change a collection while the test reads it (the views read them on the UI thread): such a
+        /// read is made again.
+        /// </summary>
+        public static async Task Until(Func<bool> condition, Func<string> state = null)
+        {
+            for (var i = 0; i < 400 && !Holds(condition); i++)
+                await Task.Delay(50);
+            Assert.True(Holds(condition), state?.Invoke() + " | " + string.Join(" | ", Log.Where(l => !l.Contains("Settings.dat"))));
+        }
+
+        private static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+        }
 
         /// <summary>The first start's dialogs as the user answers them: local mode, the data folder, an encrypted storage with <paramref name="password"/>.</summary>
         public async Task CreateEncryptedStorageAsync(string dataFolder, string password)

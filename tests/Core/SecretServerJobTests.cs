@@ -7,6 +7,7 @@ using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.Tests.SecretServer;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
+using static Dratanor.ConnectionManager.Tests.Core.HostPlatform;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
@@ -184,12 +185,5 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         private static string Names(ExplorerViewModelBase explorer) => string.Join(",", explorer.Content.Select(c => c.Name).OrderBy(n => n));
-
-        private static async Task Until(Func<bool> condition, Func<string> shown = null)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition(), shown?.Invoke() + " | " + string.Join(" | ", HostPlatform.Log.Where(l => !l.Contains("Settings.dat"))));
-        }
     }
 }

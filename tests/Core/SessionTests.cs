@@ -21,6 +21,7 @@ using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Rebex.Net;
 using Xunit;
+using static Dratanor.ConnectionManager.Tests.Core.HostPlatform;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
@@ -282,13 +283,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
         {
             await Until(() => host.Views.Shown.OfType<T>().Count() > shownBefore);
             return host.Views.Shown.OfType<T>().ElementAt(shownBefore);
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition(), string.Join(" | ", HostPlatform.Log));
         }
     }
 }

@@ -7,6 +7,7 @@ using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Tests.Storage;
 using MvvmCross;
 using Xunit;
+using static Dratanor.ConnectionManager.Tests.Core.HostPlatform;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
@@ -223,13 +224,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
             {
                 return null;
             }
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition(), string.Join(" | ", HostPlatform.Log));
         }
     }
 }

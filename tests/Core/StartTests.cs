@@ -3,6 +3,7 @@ using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
+using static Dratanor.ConnectionManager.Tests.Core.HostPlatform;
 
 namespace Dratanor.ConnectionManager.Tests.Core
 {
@@ -124,13 +125,6 @@ namespace Dratanor.ConnectionManager.Tests.Core
             (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm.Title.StartsWith("Encrypted mode is enabled"))).ConfirmCommand.Execute();
             await host.Views.WaitFor<MasterViewModel>(vm => vm.Repositories.Any(r => r.IsLocalRepository));
             await Until(() => File.ReadAllText(store).StartsWith("CMES"));
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition(), string.Join(" | ", HostPlatform.Log));
         }
     }
 }
