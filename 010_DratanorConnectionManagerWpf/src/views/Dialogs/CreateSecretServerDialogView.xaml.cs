@@ -47,6 +47,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
                To(model => model.CurrentStep).
                OneWay();
 
+            set.Bind(this).
+               For(view => view.SetPasswordCommand).
+               To(model => model.SetPasswordCommand).
+               OneWay();
+
             set.Apply();
             if (!externalLauncher.IsCMActiveExternalLauncher())
             {
@@ -136,6 +141,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
 
                 dataContext.NeedToSelectLoadingItems = !tbCheckbox.IsChecked.Value;
             }
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            SetPasswordCommand.Execute(PasswordBox.SecurePassword);
         }
 
         private void btnSetCMasPH_Click(object sender, RoutedEventArgs e)

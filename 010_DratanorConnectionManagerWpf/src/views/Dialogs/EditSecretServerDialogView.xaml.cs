@@ -13,6 +13,7 @@ using Dratanor.ConnectionManager.Wpf.UserControls;
 using Dratanor.ConnectionManager.Wpf.Utills;
 using MvvmCross;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Commands;
 using MvvmCross.Platforms.Wpf.Presenters.Attributes;
 using System.Windows.Interop;
 
@@ -32,6 +33,8 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
         private readonly ILocalization localization;
         private readonly IAppSettings appSettings;
         private IExternalLauncherManager externalLauncher;
+
+        public IMvxCommand SetPasswordCommand { get; set; }
 
         public bool HasErrors
         {
@@ -129,6 +132,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
                 .To(model => model.ErrorMessage)
                 .OneWay();
 
+            set.Bind(this)
+                .For(view => view.SetPasswordCommand)
+                .To(model => model.SetPasswordCommand)
+                .OneWay();
+
             set.Apply();
 
             if (!externalLauncher.IsCMActiveExternalLauncher())
@@ -160,6 +168,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
                     hwndSource.CompositionTarget.RenderMode = RenderMode.SoftwareOnly;
                 }
             }
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            SetPasswordCommand.Execute(PasswordBox.SecurePassword);
         }
 
         private void TbSSUrl_PreviewKeyDown(object sender, KeyEventArgs e)

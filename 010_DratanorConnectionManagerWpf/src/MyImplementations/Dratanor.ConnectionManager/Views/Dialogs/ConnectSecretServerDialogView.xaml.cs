@@ -7,7 +7,10 @@ using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models.Security;
 using Dratanor.ConnectionManager.Core.Localization;
 using Dratanor.ConnectionManager.Wpf.Managers;
+using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using MvvmCross;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Commands;
 using MvvmCross.Platforms.Wpf.Presenters.Attributes;
 
 namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
@@ -21,9 +24,14 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
         private readonly TaskCompletionSource<bool> timerLoadBrowserEnded = new TaskCompletionSource<bool>();
         private readonly TaskCompletionSource<bool> layoutUpdatedTask = new TaskCompletionSource<bool>();
         private readonly TaskCompletionSource<bool> bindingEnded = new TaskCompletionSource<bool>();
+        public IMvxCommand SetPasswordCommand { get; set; }
+
         public ConnectSecretServerDialogView()
         {
             InitializeComponent();
+            this.CreateBindingSet<ConnectSecretServerDialogView, ConnectSecretServerDialogViewModel>()
+                .Bind(this).For(view => view.SetPasswordCommand).To(model => model.SetPasswordCommand).OneWay()
+                .Apply();
             this.SourceInitialized += ConnectSecretServerDialogView_SourceInitialized;
             this.localization = Mvx.IoCProvider.GetSingleton<ILocalization>();            
             this.externalLauncher = Mvx.IoCProvider.GetSingleton<IExternalLauncherManager>();            
@@ -62,6 +70,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
                     this.layoutUpdatedTask.SetResult(true);
                 }
             }
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            SetPasswordCommand.Execute(PasswordBox.SecurePassword);
         }
 
         private void btnSetCMasPH_Click(object sender, RoutedEventArgs e)
