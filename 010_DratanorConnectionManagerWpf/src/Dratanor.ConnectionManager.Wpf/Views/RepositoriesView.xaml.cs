@@ -3,6 +3,7 @@ using Dratanor.ConnectionManager.Core.Interactions;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Wpf.Attributes;
+using Dratanor.ConnectionManager.Wpf.Converters;
 using Dratanor.ConnectionManager.Wpf.Interactions;
 using Dratanor.ConnectionManager.Wpf.Utills;
 using Microsoft.Win32;
@@ -39,6 +40,14 @@ namespace Dratanor.ConnectionManager.Wpf.Views
         public RepositoriesView()
         {
             InitializeComponent();
+            var localFolderContextMenu = (ContextMenu)ReposTree.Resources["LocalFolderContextMenu"];
+            DataContextChanged += (sender, e) => localFolderContextMenu.DataContext = e.NewValue;
+            RepositoryTypeToContextMenuConverter.LocalFolderContextMenu = localFolderContextMenu;
+        }
+
+        private void ReposTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            (DataContext as RepositoriesViewModel)?.SelectNodeCommand.Execute(e.NewValue);
         }
 
         private void ReposTree_Loaded(object sender, RoutedEventArgs e)

@@ -14,7 +14,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
         private static readonly ISecretRepositoriesProvider repositoryProvider = Mvx.IoCProvider.GetSingleton<ISecretRepositoriesProvider>();
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            FolderViewModel folderModel = value as FolderViewModel;
+            RepositoryEntityViewModel folderModel = value as RepositoryEntityViewModel;
             try
             {
                 return repositoryProvider.GetRepository(folderModel.RepositoryId).Type == Common.Constants.SecretRepositoryType.Local ? LocalFolderContextMenu : null;

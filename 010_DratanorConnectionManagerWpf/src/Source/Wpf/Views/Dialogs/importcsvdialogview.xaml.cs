@@ -1,6 +1,7 @@
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Wpf.Extensions;
 using Microsoft.Win32;
+using MvvmCross.Binding.BindingContext;
 using MvvmCross.Converters;
 using MvvmCross.Platforms.Wpf.Presenters.Attributes;
 using System.Windows;
@@ -17,6 +18,25 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
         public ImportCsvDialogView()
         {
             InitializeComponent();
+            var set = this.CreateBindingSet<ImportCsvDialogView, ImportCsvDialogViewModel>();
+            set.Bind(this).For(view => view.CurrentStep).To(model => model.CurrentStep).OneWay();
+            set.Apply();
+        }
+
+        public int CurrentStep
+        {
+            get => step2Panel.IsVisible ? 2 : 1;
+            set
+            {
+                step1Panel.Visibility = value == 1 ? Visibility.Visible : Visibility.Collapsed;
+                step2Panel.Visibility = value == 2 ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
+        private void Delimiter_Checked(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is ImportCsvDialogViewModel viewModel)
+                viewModel.Delimeter = (string)((RadioButton)sender).Tag;
         }
 
         private void Step1Panel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
