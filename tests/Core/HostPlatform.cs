@@ -247,7 +247,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
             public override bool DisableCheckCertificateRevocationList => true;
             public override bool IsSavingCredentialsForLocalSecretsAllowed { get; set; }
             public override int TokenExpirationDelay => 0;
-            public override bool ShowDisconnectMessage => bool.Parse(GetConfigValue(GeneralConfigKey.ShowDisconnectMessage));
+            public override bool ShowDisconnectMessage => GetConfigValue(GeneralConfigKey.ShowDisconnectMessage) != "0";
             public override string PreferredAuthentications => GetConfigValue(GeneralConfigKey.PreferredAuthentications);
             public override string AutoReauthenticate
             {

@@ -114,7 +114,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
             this.browserManager = browserManager;
             this.messenger = messenger;
             this.secretServerConnectAssistance = secretServerConnectAssistance;
-            this.showTokenExpirationWarning = appSettings.AutoReauthenticate?.ToLower() == "true";
+            this.showTokenExpirationWarning = appSettings.AutoReauthenticate == "1";
             this.tokenExpirationWarningDelay = appSettings.TokenExpirationWarningDelay;
             this.appSettings = appSettings;
         }

@@ -11,6 +11,8 @@ using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.SecretServer;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using DryIoc;
+using Dratanor.Licensing;
+using Dratanor.Licensing.Common.Constants;
 
 namespace Dratanor.ConnectionManager.Core.ViewModels
 {
@@ -63,8 +65,18 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 ? new List<RepositoryEntityViewModel> { selectedItem }
                 : selectedItems ?? new List<RepositoryEntityViewModel>();
 
-        protected bool CanBeCopied(List<SecretRepositoryEntity> entities, bool store = false, bool isCopying = true) =>
-            entities != null && entities.Count > 0;
+        // Pasting (store false), cutting and copying (store true) in the local storage need the Professional licence
+        // level, as in the tree.
+        protected bool CanBeCopied(List<SecretRepositoryEntity> entities, bool store = false, bool isCopying = true)
+        {
+            if (Repository?.IsLocalRepository == true && !MvvmCross.Mvx.IoCProvider.Resolve<ILicenseService>().ValidateLicenseLevel(LicensingGlobalConstants.LicenseLevelProfessional))
+            {
+                _ = errorProcessingManager.ShowErrorMessageToUser(!store ? CMResources.KeyStorePasteNotSupported
+                    : isCopying ? CMResources.KeyStoreCopyNotSupported : CMResources.KeyStoreCutNotSupported);
+                return false;
+            }
+            return entities != null && entities.Count > 0;
+        }
 
         // Copies or moves the stored items into the selected folder (or the shown one).
         async Task PasteItems(ItemCommandType command, List<SecretRepositoryEntity> items)

@@ -59,10 +59,11 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             messenger.Publish(new ExplorerFolderRefreshedMessage(this, SelectedRepository.Id, SelectedFolder?.Id));
         }
 
-        private async void MoveToSelectedAction(object target)
+        // The dragged item (or items) moved into the selected node: a folder, or the repository's root.
+        private async void MoveToSelectedAction(object content)
         {
-            var destination = target as FolderViewModel;
-            var items = (selectedItems ?? new List<RepositoryEntityViewModel> { selectedNode })
+            var destination = SelectedFolder;
+            var items = (content as List<RepositoryEntityViewModel> ?? new List<RepositoryEntityViewModel> { content as RepositoryEntityViewModel })
                 .Where(item => item != null && item != destination)
                 .Select(item => item.Entity)
                 .ToList();

@@ -295,6 +295,19 @@ namespace Dratanor.ConnectionManager.Core.Services
                     }
 
                     break;
+                case ImportFileType.Devolutions:
+                case ImportFileType.DevolutionsRemoteDesktopManagerConnectionsFile:
+                    // a Remote Desktop Manager CSV export picked in the file dialog, read by the external storage's CSV reader
+                    var devolutionsResponse = await _navigationService.Navigate<SelectFileDialogViewModel, SelectFileRequest, SelectFileResponse>(
+                        new SelectFileRequest { FileExtensions = new List<string> { "csv", "*" }, DefaultFileExtenison = "csv" });
+                    if (devolutionsResponse?.Result == true)
+                    {
+                        var devolutionsFile = new CsvFile { Files = devolutionsResponse.Files, IsDevolutionCsv = true, HasHeader = true, Delimeter = "," };
+                        await ImportFromStorageAsync(devolutionsFile, target, _externalStorageFactory.FindReportForImport(devolutionsFile),
+                            devolutionsFile.Files.FirstOrDefault(), devolutionsFile);
+                    }
+
+                    break;
                 default:
                     throw new NotSupportedException();
             }

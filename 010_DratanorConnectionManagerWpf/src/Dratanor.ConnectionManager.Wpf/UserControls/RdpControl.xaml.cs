@@ -875,8 +875,8 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
         {
             AppSettings settings = (AppSettings)Mvx.IoCProvider.Resolve<IAppSettings>();
 
-            bool disableClientToServer = settings.GetConfigValue(GeneralConfigKey.DisableClipboardClientToServer, false, false) == "true";
-            bool disableServerToClient = settings.GetConfigValue(GeneralConfigKey.DisableClipboardServerToClient, false, false) == "true";
+            bool disableClientToServer = settings.GetConfigValue(GeneralConfigKey.DisableClipboardClientToServer, false, false) == "1";
+            bool disableServerToClient = settings.GetConfigValue(GeneralConfigKey.DisableClipboardServerToClient, false, false) == "1";
 
             if (!disableClientToServer && !disableServerToClient)
             {

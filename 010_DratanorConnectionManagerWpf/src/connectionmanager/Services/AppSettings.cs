@@ -140,7 +140,7 @@ namespace Dratanor.ConnectionManager.Wpf
 
         public override int TokenExpirationDelay => Wpf.Properties.Settings.Default.TokenExpirationDelay;
 
-        public override bool ShowDisconnectMessage => bool.Parse((string)GetConfigValue(GeneralConfigKey.ShowDisconnectMessage,false,false));
+        public override bool ShowDisconnectMessage => (string)GetConfigValue(GeneralConfigKey.ShowDisconnectMessage,false,false) != "0";
 
         public override string PreferredAuthentications => (string)GetConfigValue(GeneralConfigKey.PreferredAuthentications, false, false) ?? AppSettingsDefaults.GetDefaultValue(GeneralConfigKey.PreferredAuthentications);
 

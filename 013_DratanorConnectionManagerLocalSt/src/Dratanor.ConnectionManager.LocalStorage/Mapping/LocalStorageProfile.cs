@@ -1,4 +1,5 @@
 using AutoMapper;
+using Dratanor.ConnectionManager.Common.Interfaces;
 using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Common.Models.Security;
 using Dratanor.ConnectionManager.LocalStorage.Models;
@@ -26,13 +27,18 @@ namespace LocalStorageServices
             CreateMap<SecretFolder, ExportFolder>();
             CreateMap<ExportFolder, SecretFolder>();
 
+            // what the export does not hold keeps the user's connection settings, as a new connection does
             CreateMap<ExportSecret, RdpSecret>()
+                .ConstructUsing((s, context) => context.Mapper.Map<RdpSecret>(UserSettings.RdpSettings))
                 .ForMember(d => d.Password, opt => opt.MapFrom(s => s.Password != null ? s.Password.ToSecStr() : null));
             CreateMap<ExportSecret, SshSecret>()
+                .ConstructUsing((s, context) => context.Mapper.Map<SshSecret>(UserSettings.SshSettings))
                 .ForMember(d => d.Password, opt => opt.MapFrom(s => s.Password != null ? s.Password.ToSecStr() : null));
 
             CreateMap<SettingsContent, UserSettings>()
                 .ConvertUsing(s => s.UserSettings);
         }
+
+        private static UserSettings UserSettings => MvvmCross.Mvx.IoCProvider.GetSingleton<IUserSettingsProvider>().UserSettings;
     }
 }

@@ -63,7 +63,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             }
 #else
             var (command, items) = await copyPasteManager.GetCurrentCommand();
-            if (command == null)
+            if (command == null || !CanBeCopied(items))
                 return;
             try
             {
