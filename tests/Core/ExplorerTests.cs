@@ -105,6 +105,13 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 store.Save();
                 grid.RefreshCommand.Execute();
                 await Until(() => grid.ItemsCount == 36, () => string.Join(",", Names(grid)));
+
+                // a Remote Desktop Manager CSV export picked in the file dialog
+                grid.ImportFromDevolutionsCommand.Execute();
+                fileDialog = await host.Views.WaitFor<SelectFileDialogViewModel>(vm => vm.FileExtensions.Contains("csv"));
+                fileDialog.SelectFilesCommand.Execute(new List<string> { DataFile("devolutions.csv") });
+                await Notice(host, success: 2, failed: 0);
+                await Until(() => grid.ItemsCount == 38, () => string.Join(",", Names(grid)));
             }
 
             // the stored file, reloaded by the program started again (locked) and unlocked
@@ -119,14 +126,19 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 var repositories = await host.Views.WaitFor<RepositoriesViewModel>(vm => vm.Repositories?.Count > 0);
                 repositories.SelectNodeCommand.Execute(repositories.Repositories.Single(r => r.IsLocalRepository));
                 var grid = await host.Views.WaitFor<ExplorerViewModel>(vm => vm.Repository?.IsLocalRepository == true);
-                await Until(() => grid.ItemsCount == 36 && grid.Content.Count == 30, () => string.Join(",", Names(grid)));
+                await Until(() => grid.ItemsCount == 38 && grid.Content.Count == 30, () => string.Join(",", Names(grid)));
                 var alpha = Assert.IsType<RdpSecret>(grid.Content.Single(e => e.Name == "Alpha").Entity);
                 Assert.Equal(("alpha.example", ColorDepth.True24, "pw1"), (alpha.ComputerName, alpha.ColorDepth, ((EmbededCredentials)alpha.Credentials).Password.GetPlainText()));
                 grid.TextForFiltering = "lab";
                 await Until(() => grid.ItemsCount == 3, () => string.Join(",", Names(grid)));
                 Assert.Equal(new[] { "db1.lab", "gateway.lab", "web2.lab" }, Names(grid));
                 var db = Assert.IsType<RdpSecret>(grid.Content.Single(e => e.Name == "db1.lab").Entity);
-                Assert.Equal(("db1.lab", "3390"), (db.ComputerName, db.Port));
+                // what the export does not hold comes from the user's connection settings
+                Assert.Equal(("db1.lab", "3390", ColorDepth.Deep, DesktopSize.Responsive), (db.ComputerName, db.Port, db.ColorDepth, db.DesktopSize));
+                grid.TextForFiltering = "File server";
+                await Until(() => grid.ItemsCount == 1, () => string.Join(",", Names(grid)));
+                var files = Assert.IsType<RdpSecret>(grid.Content.Single().Entity);
+                Assert.Equal(("files.example.test", "3390"), (files.ComputerName, files.Port));
             }
         }
 
