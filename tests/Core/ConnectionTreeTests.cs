@@ -6,6 +6,7 @@ using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels.Sessions;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
+using Dratanor.ConnectionManager.LocalStorage;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
 
@@ -133,7 +134,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
         }
 
         [Fact]
-        public async Task ConnectionsAreDuplicatedCopiedCutPastedAndMoved()
+        public async Task ConnectionsAreDuplicatedAndMovedTheirCopyAndCutRefused()
         {
             var dataFolder = Directory.CreateTempSubdirectory("cm-core-tree-").FullName;
             using (var host = await FirstStartAsync(dataFolder))
@@ -150,32 +151,28 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 explorer.DuplicateCommand.Execute();
                 await Until(() => explorer.Content.Count == 2);
 
-                // the original copied, the duplicate cut: both pasted into Archive from the grid; the tree's paste
-                // into the local storage needs a Professional licence, which the licence stand-in never grants
+                // the original copied and the duplicate cut in the grid: copy and cut in the local storage need a
+                // Professional licence, which the licence stand-in never grants
                 explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.First()));
                 explorer.CopyCommand.Execute();
-                tree.SelectNodeCommand.Execute(archive);
-                Assert.True(tree.PasteCommand.CanExecute());
-                tree.PasteCommand.Execute();
                 var refused = await host.Views.WaitFor<ErrorDialogViewModel>();
-                Assert.Contains("free version", refused.Message);
+                Assert.Equal("Copy in the local storage is not supported in the free version.", refused.Message);
                 refused.OkCommand.Execute();
-                await Until(() => explorer.Folder?.Name == "Archive");
-                Assert.Empty(explorer.Content);
-                explorer.PasteCommand.Execute();
-                await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 1);
-
-                tree.SelectNodeCommand.Execute(servers);
-                await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 2);
-                explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Last()));
+                var duplicate = await Read(() => explorer.Content.Last());
+                explorer.ItemSelectedCommand.Execute(duplicate);
                 explorer.CutCommand.Execute();
-                tree.SelectNodeCommand.Execute(archive);
-                await Until(() => explorer.Folder?.Name == "Archive" && explorer.PasteCommand.CanExecute());
-                explorer.PasteCommand.Execute();
-                await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 2);
+                refused = await host.Views.WaitFor<ErrorDialogViewModel>(vm => vm != refused);
+                Assert.Equal("Cut in the local storage is not supported in the free version.", refused.Message);
+                refused.OkCommand.Execute();
+                Assert.False(explorer.PasteCommand.CanExecute() || tree.PasteCommand.CanExecute());
 
-                // Archive dragged onto Servers in the tree
-                tree.MoveToSelectedCommand.Execute(servers);
+                // the duplicate dragged from the grid onto Archive in the tree, then Archive dragged onto Servers
+                tree.SelectNodeCommand.Execute(archive);
+                tree.MoveToSelectedCommand.Execute(duplicate);
+                var store = host.Resolve<ILocalStorage>();
+                await Until(() => store.GetSecrets().Count(s => s.ParentFolderId == archive.Id) == 1);
+                tree.SelectNodeCommand.Execute(servers);
+                tree.MoveToSelectedCommand.Execute(archive);
                 await Until(() => servers.Folders.Any(f => f.Name == "Archive"));
                 Assert.Equal(new[] { "Servers" }, await Read(() => tree.Repositories.Single(r => r.IsLocalRepository).Folders.Select(f => f.Name).ToList()));
             }
@@ -187,7 +184,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 Assert.Single(explorer.Content, i => i.Entity is SecretFolder { Name: "Archive" });
                 var tree = await host.Views.WaitFor<RepositoriesViewModel>();
                 tree.SelectNodeCommand.Execute(await Read(() => tree.Repositories.Single(r => r.IsLocalRepository).Folders.Single().Folders.Single()));
-                await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 2);
+                await Until(() => explorer.Folder?.Name == "Archive" && explorer.Content.Count == 1);
                 Assert.All(explorer.Content, i => Assert.Equal("web01.example.test", ((RdpSecret)i.Entity).ComputerName));
             }
         }
