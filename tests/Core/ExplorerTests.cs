@@ -139,7 +139,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 grid.TextForFiltering = "File server";
                 await Until(() => grid.ItemsCount == 1, () => string.Join(",", Names(grid)));
                 var files = Assert.IsType<RdpSecret>(grid.Content.Single().Entity);
-                Assert.Equal(("files.example.test", "3390"), (files.ComputerName, files.Port));
+                Assert.Equal(("files.example.test", "3390", "CORP\\dave", "pw4"), (files.ComputerName, files.Port, ((EmbededCredentials)files.Credentials).UserName, ((EmbededCredentials)files.Credentials).Password.GetPlainText()));
             }
         }
 

@@ -173,16 +173,16 @@ namespace Dratanor.ConnectionManager.ExternalStorage
                         var folderPath = string.IsNullOrWhiteSpace(externalSecret.PropertyValues["Domain"] as string) ? string.Empty : externalSecret.PropertyValues["Domain"] + "\\";
                         if (entity is RdpSecret rdp)
                         {
-                            if (!string.IsNullOrWhiteSpace(externalSecret.PropertyValues["Password"] as string))
+                            if (!string.IsNullOrWhiteSpace(externalSecret.PropertyValues["UserName"] as string))
                             {
-                                (((SecretRepositoryEntity)(entity as RdpSecret)).Credentials as EmbededCredentials).UserName = folderPath + (externalSecret.PropertyValues["Password"] as string);
+                                (((SecretRepositoryEntity)(entity as RdpSecret)).Credentials as EmbededCredentials).UserName = folderPath + (externalSecret.PropertyValues["UserName"] as string);
                             }
                         }
                         else if (entity is SshSecret ssh)
                         {
-                            if (!string.IsNullOrWhiteSpace(externalSecret.PropertyValues["Password"] as string))
+                            if (!string.IsNullOrWhiteSpace(externalSecret.PropertyValues["UserName"] as string))
                             {
-                                (((SecretRepositoryEntity)(entity as SshSecret)).Credentials as EmbededCredentials).UserName = folderPath + (externalSecret.PropertyValues["Password"] as string);
+                                (((SecretRepositoryEntity)(entity as SshSecret)).Credentials as EmbededCredentials).UserName = folderPath + (externalSecret.PropertyValues["UserName"] as string);
                             }
                         }
                     }
