@@ -190,7 +190,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 		/// </summary>
 		public bool IsConfigurationUnlocked => _localStorageFacade.IsLocalStorageLoaded;
 
-#if CORE_OTHER_VERSION // written against another version of the product (CLI/PowerShell/browser modes, ClickOnce, TPM/cloud key storage, ESecretServerError, LogMessages): LoadUserSettings is built once from Dratanor.ConnectionManager.Core/Managers/ConfigurationManager.cs, the other members are joined to the parts that hold them in this product in Added/ConfigurationManager.Flow.cs
+#if CORE_OTHER_VERSION // written against another version of the product (CLI/PowerShell/browser modes, ClickOnce, TPM/cloud key storage, ESecretServerError, LogMessages): LoadUserSettings is built once from Dratanor.ConnectionManager.Core/Managers/ConfigurationManager.cs, the other members are joined to the parts that hold them in this product in Core/Managers/ConfigurationManager.Flow.cs
 		/// <summary>
 		/// Load prefs
 		/// </summary>

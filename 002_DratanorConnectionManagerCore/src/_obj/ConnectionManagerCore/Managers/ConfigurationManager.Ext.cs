@@ -31,7 +31,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _appSettings.TlsValidationBypassStorageFileName
         };
 
-#if CORE_OTHER_VERSION // platform/tenant launch options of another version of the product (IOneTimeLaunchOptionsManager has none of TenantId, PlatformUrl, Credentials …; SecretServerRepository no PlatformId, IsLegacy …): ActivateExternalLauncherConfiguration is built in Added/ConfigurationManager.Flow.cs from GetRepositoryToCreate and SaveNewSecretServerRepository
+#if CORE_OTHER_VERSION // platform/tenant launch options of another version of the product (IOneTimeLaunchOptionsManager has none of TenantId, PlatformUrl, Credentials …; SecretServerRepository no PlatformId, IsLegacy …): ActivateExternalLauncherConfiguration is built in Core/Managers/ConfigurationManager.Flow.cs from GetRepositoryToCreate and SaveNewSecretServerRepository
         private async Task<(bool IsClaimsAdminLegacy, bool HasPassedCustomScript)> GetExternalLauncherConfigurationRetry(string credentials)
         {
             if (!credentials.TryDeserializeJson<UsernamePasswordCredentials>(out var usernameAndPasswordCredentials))
@@ -100,7 +100,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
         }
 
-#if CORE_OTHER_VERSION // platform/tenant launch options of another version of the product (IOneTimeLaunchOptionsManager has none of TenantId, PlatformUrl, Credentials …; SecretServerRepository no PlatformId, IsLegacy …): ActivateExternalLauncherConfiguration is built in Added/ConfigurationManager.Flow.cs from GetRepositoryToCreate and SaveNewSecretServerRepository
+#if CORE_OTHER_VERSION // platform/tenant launch options of another version of the product (IOneTimeLaunchOptionsManager has none of TenantId, PlatformUrl, Credentials …; SecretServerRepository no PlatformId, IsLegacy …): ActivateExternalLauncherConfiguration is built in Core/Managers/ConfigurationManager.Flow.cs from GetRepositoryToCreate and SaveNewSecretServerRepository
         /// <inheritdoc />
         public async Task ActivateExternalLauncherConfiguration()
         {

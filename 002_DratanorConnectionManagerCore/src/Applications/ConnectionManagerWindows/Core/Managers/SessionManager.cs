@@ -23,7 +23,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 {
     public partial class SessionManager : ISessionManager
     {
-#if CORE_OTHER_VERSION // written against another version of the product (a session opened by its ISecretSession id with Init/Open, secondary protocols and sub-sessions, RDP web proxy errors, live-edited secrets); nothing built calls them: sessions open in Added/SessionManager.Open.cs and Core/Managers/SessionManager.cs
+#if CORE_OTHER_VERSION // written against another version of the product (a session opened by its ISecretSession id with Init/Open, secondary protocols and sub-sessions, RDP web proxy errors, live-edited secrets); nothing built calls them: sessions open in Dratanor.ConnectionManager.Core/Managers/SessionManager.Open.cs and Core/Managers/SessionManager.cs
         private void MergeSecretData(ISecretSession secretSession, Secret localSecret, Secret liveSecret)
         {
             secretSession.Secret = localSecret;
@@ -517,7 +517,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _sessions = new ConcurrentDictionary<string, ISessionViewModel>();
         }
 
-#if CORE_OTHER_VERSION // primary/secondary sessions and sub-sessions of another version; CloseSessions is in Added/SessionManager.Close.cs
+#if CORE_OTHER_VERSION // primary/secondary sessions and sub-sessions of another version; CloseSessions is in Dratanor.ConnectionManager.Core/Managers/SessionManager.Close.cs
         public async Task CloseSessions(string repositoryId)
         {
             var sessions = _sessions.Values.Where(s => s.IsPrimary && s.SecretSession != null && s.SecretSession.RepositoryId == repositoryId).ToList();
