@@ -60,7 +60,9 @@ namespace Dratanor.ConnectionManager.Tests.Core
         {
             for (var i = 0; i < 400 && !Holds(condition); i++)
                 await Task.Delay(50);
-            Assert.True(Holds(condition), state?.Invoke() + " | " + string.Join(" | ", Log.Where(l => !l.Contains("Settings.dat"))));
+            if (!Holds(condition))
+                lock (Log)
+                    Assert.Fail(state?.Invoke() + " | " + string.Join(" | ", Log.Where(l => !l.Contains("Settings.dat"))));
         }
 
         private static bool Holds(Func<bool> condition)
