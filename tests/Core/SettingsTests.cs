@@ -154,6 +154,13 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 Assert.Equal(new[] { "D:\\" }, drives.SharedDrives);
                 drives.CancelCommand.Execute();
 
+                // the appearance examples follow the tab name's form, and the view is told of them
+                var changed = new List<string>();
+                settings.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+                settings.DisplayServerNameBeforeSecretName = !settings.DisplayServerNameBeforeSecretName;
+                await Until(() => changed.Contains(nameof(settings.ExampleTabContents)));
+                Assert.Equal(settings.DisplayServerNameBeforeSecretName ? "10.10.100.10 (Win10 RDP)" : "Win10 RDP (10.10.100.10)", settings.ExampleTabContents[1]);
+
                 // a change the user cancels is not saved
                 settings.SelectedFontSize = 20;
                 settings.CancelCommand.Execute();

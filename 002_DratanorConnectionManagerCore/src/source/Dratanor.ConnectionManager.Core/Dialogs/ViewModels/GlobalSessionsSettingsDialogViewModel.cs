@@ -564,6 +564,7 @@ public class GlobalSessionsSettingsDialogViewModel : DialogWithValidationViewMod
         this.exampleTabContents[2] = this.DisplayServerNameBeforeSecretName ? "203.0.113.20 (" + mappedName + "Customer SSH)" : mappedName + "Customer SSH (203.0.113.20)";
         this.exampleTabContents[1] = this.DisplayServerNameBeforeSecretName ? "10.10.100.10 (" + mappedName + "Win10 RDP)" : mappedName + "Win10 RDP (10.10.100.10)";
         this.ExampleTabContent = this.exampleTabContents[0] = this.DisplayServerNameBeforeSecretName ? serverName + " (" + secretName + ")" : secretName + " (" + serverName + ")";
+        RaisePropertyChanged(nameof(this.ExampleTabContents));
     }
 
     private async Task CheckNmhState()
