@@ -591,7 +591,8 @@ app.MapGet("/api/v1/secrets/{id:int}/launchers", (int id) =>
         application = l.Application,
         isCustom = false,
         restrictedHost = false,
-        restrictedHosts = Array.Empty<string>()
+        restrictedHosts = Array.Empty<string>(),
+        promptedField = l.PromptedField == null ? null : new { name = l.PromptedField, promptableField = true }
     }).ToList();
     return Results.Json(Page(records, 0, records.Count == 0 ? 1 : records.Count));
 });
@@ -606,7 +607,8 @@ app.MapGet("/api/v2/secrets/{id:int}/launcher", (int id) =>
         application = l.Application,
         restrictedHost = false,
         approvedList = false,
-        restrictedHosts = Array.Empty<object>()
+        restrictedHosts = Array.Empty<object>(),
+        promptedField = l.PromptedField == null ? null : new { name = l.PromptedField, promptableField = true }
     }));
 });
 
@@ -668,6 +670,7 @@ app.MapPost("/api/v1/secret-launcher-async", async (HttpContext context) =>
     }
 
     var session = Soap.NewSession(secret, launcher, user);
+    session.PromptFieldValue = launcher.PromptedField == null ? null : Str(body, "promptFieldValue");
     store.Sessions[session.Guid] = session;
     const int apiVersion = 4;
     var baseUrl = $"{context.Request.Scheme}://{context.Request.Host}/";

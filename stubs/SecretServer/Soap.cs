@@ -146,7 +146,7 @@ public static class Soap
     private static string LauncherArguments(Store store, LaunchedSession session)
     {
         var secret = store.Secret(session.SecretId);
-        var host = secret.FieldValue("machine", "server", "host");
+        var host = session.PromptFieldValue ?? secret.FieldValue("machine", "server", "host");
         var common = new Dictionary<string, object>
         {
             ["sessionkey"] = session.SessionKey,

@@ -49,6 +49,8 @@ public class Launcher
     public string Application { get; set; }
     public int TypeId { get; set; }
     public bool Recorded { get; set; }
+    /// <summary>The name of the field the user is asked for at launch (the computer to connect to); none when null.</summary>
+    public string PromptedField { get; set; }
 }
 
 public class TicketSystem
@@ -122,6 +124,7 @@ public class LaunchedSession
     public int SecretId { get; set; }
     public int UserId { get; set; }
     public Launcher Launcher { get; set; }
+    public string PromptFieldValue { get; set; }
     public byte[] Key { get; set; }
     public byte[] Iv { get; set; }
     public byte[] SessionAesKey { get; set; }

@@ -170,6 +170,16 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => active.Sessions.Count == 1 && !host.Views.IsOpen(rdp));
             Assert.True((await SessionStatus(host, server, rdp.SecretSession)).IsTerminate);
             Assert.False((await SessionStatus(host, server, ssh.SecretSession)).IsTerminate);
+
+            // a launcher with a prompted field: the computer the user answers is the one the session opens
+            var opening = sessions.CreateSession(await secrets.AccessSecretWizard(new SecretServerSecret { Id = "403", Name = "lab01 local admin", SecretRepositoryId = repository.Id }));
+            var prompt = await host.Views.WaitFor<LauncherPromptFieldValueDialogViewModel>();
+            Assert.Equal("Machine*", prompt.FieldName);
+            prompt.ComputerName = "lab01.corp.example.test";
+            prompt.ConnectCommand.Execute();
+            await opening;
+            var lab = await host.Views.WaitFor<SecretServerRdpSessionViewModel>(vm => vm != rdp);
+            Assert.Equal(("lab01.corp.example.test", "labadmin"), (lab.RdpSecret.ComputerName, lab.RdpSecret.UserName));
         }
 
         [Fact]

@@ -416,7 +416,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
             var url = apiSettings.BuildUrl(ApiUrl, "secret-launcher-async").ToString();
             var launcherRequest = new LauncherRequest(launchSecretArgs.SecretId, launchSecretArgs.ClientInstance,
                 launchSecretArgs.Category, launchSecretArgs.LauncherId, launchSecretArgs.LauncherMethod,
-                launchSecretArgs.SiteId, launchSecretArgs.GatewayId);
+                launchSecretArgs.SiteId, launchSecretArgs.GatewayId) { PromptFieldValue = launchSecretArgs.PromptFieldValue };
 
             return await PerformPostRequestAsync<LaunchedSecretRecord>(url, launcherRequest, jsonSerializerSettings);
         }

@@ -358,6 +358,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Rest.Models
         public string LauncherMethod { get; set; }
         public int? SiteId { get; set; }
         public int? GatewayId { get; set; }
+        public string PromptFieldValue { get; set; }
     }
 }
 
