@@ -4,6 +4,8 @@ using Dratanor.ConnectionManager.Common.Models;
 using Dratanor.ConnectionManager.Core.Dialogs.ViewModels;
 using Dratanor.ConnectionManager.Core.ViewModels;
 using Dratanor.ConnectionManager.SecretServer;
+using Dratanor.ConnectionManager.SecretServer.Constants;
+using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Tests.SecretServer;
 using Dratanor.ConnectionManager.Tests.Storage;
 using Xunit;
@@ -105,6 +107,42 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => Names(explorer) == "db01 root", () => Names(explorer));
             Assert.True(connection.TokenCreatedOn > firstToken);
             Assert.DoesNotContain(host.Views.Shown, vm => vm is ReconnectingSecretServerDialogViewModel || vm is ConnectSecretServerDialogViewModel);
+        }
+
+        [Fact]
+        public async Task ChecksOutExtendsAndChecksInASecretFromTheExplorersRowMenu()
+        {
+            using var server = new StandInServer();
+            var (host, master) = await StartAsync();
+            using var _ = host;
+            (await AddServerAsync(host, master, server.Url)).CloseCommand.Execute();
+            var tree = await host.Views.WaitFor<RepositoriesViewModel>();
+            await Until(() => tree.Repositories.Any(r => r.IsSecretServerRepository && r.Folders?.Count == 2));
+            var windows = tree.Repositories.Single(r => r.IsSecretServerRepository).Folders.Single(f => f.Name == "Infrastructure").Folders.Single(f => f.Name == "Windows Servers");
+            var explorer = await SelectAsync(host, tree, windows);
+            await Until(() => explorer.Content.Any(c => c.Name == "sql01 service account"), () => Names(explorer));
+
+            // a secret that requires check-out: Connect waits until the row menu's Check out has checked it out
+            var row = (SecretServerSecretViewModel)explorer.Content.Single(c => c.Name == "sql01 service account");
+            explorer.ItemSelectedCommand.Execute(row);
+            await Until(() => row.AccessSecretError == AccessSecretError.SecretCheckoutPending, () => row.AccessSecretError.ToString());
+            Assert.False(explorer.ConnectCommand.CanExecute());
+            explorer.UnlockSecretCommand.Execute();
+            (await host.Views.WaitFor<SecretCheckoutRequiredDialogViewModel>()).SubmitCommand.Execute();
+            await Until(() => row.AccessSecretError == AccessSecretError.None && explorer.ConnectCommand.CanExecute(), () => row.AccessSecretError.ToString());
+
+            // Extend check-out asks for a comment; Check in gives the secret back, and Refresh secret shows it must be checked out again
+            explorer.ExtendCheckoutCommand.Execute();
+            var comment = await host.Views.WaitFor<EnterTextDialogViewModel>();
+            comment.Text = "maintenance window";
+            comment.SaveCommand.Execute();
+            await Until(() => row.SecretData?.CheckOutMinutesRemaining == 60, () => row.SecretData?.CheckOutMinutesRemaining.ToString());
+            var checkedIn = false;
+            explorer.SelectItemInteraction.Requested += (_, _) => checkedIn = true;
+            explorer.CheckinCommand.Execute();
+            await Until(() => checkedIn);
+            explorer.RefreshSecretCommand.Execute();
+            await Until(() => row.AccessSecretError == AccessSecretError.SecretCheckoutPending, () => row.AccessSecretError.ToString());
         }
 
         [Fact]
