@@ -1,13 +1,15 @@
 // Stand-in for MvvmCross.Platforms.Wpf (application and setup). As in MvvmCross, the program's MvxApplication
 // registers its setup type (RegisterSetup), and the setup runs when the main MvxWindow is initialized: the window
 // calls ApplicationInitialized, which runs the setup (IoC, logging, navigation, Core app, presenter) and then starts
-// the registered IMvxAppStart with the hint GetAppStartHint gives.
+// the registered IMvxAppStart with the hint GetAppStartHint gives. The setup hands the main thread's Dispatcher to
+// MvxMainThreadDispatcher, so main-thread work (messages, InvokeOnMainThread, collection changes) runs on it.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using MvvmCross.Base;
 using MvvmCross.Core;
 using MvvmCross.IoC;
 using MvvmCross.Platforms.Wpf.Presenters;
@@ -21,9 +23,10 @@ namespace MvvmCross.Platforms.Wpf.Core
     {
         private ContentControl root;
 
-        /// <summary>Takes the content control (the main window) that the presenter shows content views in.</summary>
+        /// <summary>Takes the main thread's dispatcher and the content control (the main window) that the presenter shows content views in.</summary>
         public virtual void PlatformInitialize(Dispatcher uiThreadDispatcher, ContentControl root)
         {
+            MvxMainThreadDispatcher.UseMainThread(uiThreadDispatcher.CheckAccess, action => uiThreadDispatcher.Invoke(action));
             this.root = root;
         }
 

@@ -1,10 +1,11 @@
 // Stand-in for MvvmCross (Messenger plugin): IMvxMessenger and its hub. A published message goes to each live
 // subscriber of its type until that subscriber unsubscribes. A weak subscription lives as long as its token is
-// referenced; the main-thread variant delivers synchronously on the publishing thread and, like a dispatcher,
-// keeps a failing subscriber's exception from the publisher.
+// referenced; the main-thread variant delivers through MvxMainThreadDispatcher, which runs it on the main thread
+// (one delivery at a time where the host has none) and keeps a failing subscriber's exception from the publisher.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MvvmCross.Base;
 
 namespace MvvmCross.Plugin.Messenger
 {
@@ -80,14 +81,14 @@ namespace MvvmCross.Plugin.Messenger
             return Add(deliveryAction, reference, tag, true);
         }
 
-        private MvxSubscriptionToken Add<TMessage>(Action<TMessage> deliveryAction, MvxReference reference, string tag, bool maskExceptions)
+        private MvxSubscriptionToken Add<TMessage>(Action<TMessage> deliveryAction, MvxReference reference, string tag, bool onMainThread)
             where TMessage : MvxMessage
         {
             if (deliveryAction == null)
                 throw new ArgumentNullException(nameof(deliveryAction));
 
             var id = Guid.NewGuid();
-            var subscription = new Subscription(deliveryAction, reference, tag, maskExceptions);
+            var subscription = new Subscription(deliveryAction, reference, tag, onMainThread);
             lock (_sync)
             {
                 if (!_subscriptions.TryGetValue(typeof(TMessage), out var ofType))
@@ -116,8 +117,8 @@ namespace MvvmCross.Plugin.Messenger
                 var action = (Action<TMessage>)subscription.Action;
                 if (action == null)
                     continue;
-                Action deliver = subscription.MaskExceptions
-                    ? () => { try { action(message); } catch (Exception) { } }
+                Action deliver = subscription.OnMainThread
+                    ? () => MvxMainThreadDispatcher.ExecuteOnMainThread(() => action(message))
                     : () => action(message);
                 if (async)
                     System.Threading.Tasks.Task.Run(deliver);
@@ -157,9 +158,9 @@ namespace MvvmCross.Plugin.Messenger
             private readonly Delegate _strong;
             private readonly WeakReference<Delegate> _weak;
 
-            public Subscription(Delegate action, MvxReference reference, string tag, bool maskExceptions)
+            public Subscription(Delegate action, MvxReference reference, string tag, bool onMainThread)
             {
-                MaskExceptions = maskExceptions;
+                OnMainThread = onMainThread;
                 if (reference == MvxReference.Strong)
                     _strong = action;
                 else
@@ -169,7 +170,7 @@ namespace MvvmCross.Plugin.Messenger
 
             public string Tag { get; }
 
-            public bool MaskExceptions { get; }
+            public bool OnMainThread { get; }
 
             public Delegate Action => _strong ?? (_weak.TryGetTarget(out var action) ? action : null);
         }

@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross (core, view models): MvxNotifyPropertyChanged with InterceptRaisePropertyChanged,
 // the view model bases and their lifecycle members, MvxObservableCollection, interactions, view model requests
-// and the view model loader, as the project calls them.
+// and the view model loader, as the project calls them. InvokeOnMainThread and the collection's change events
+// (CollectionChanged, Count, Item[]) run through MvxMainThreadDispatcher, on the program's main thread.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -76,16 +77,10 @@ namespace MvvmCross.ViewModels
             return MvxInpcInterceptionResult.NotIntercepted;
         }
 
-        /// <summary>Runs the action at once on the calling thread; with maskExceptions its exceptions are swallowed.</summary>
+        /// <summary>Runs the action on the main thread and waits for it; with maskExceptions its exceptions are swallowed.</summary>
         protected void InvokeOnMainThread(Action action, bool maskExceptions = true)
         {
-            try
-            {
-                action();
-            }
-            catch (Exception) when (maskExceptions)
-            {
-            }
+            MvxMainThreadDispatcher.ExecuteOnMainThread(action, maskExceptions);
         }
     }
 
@@ -156,6 +151,16 @@ namespace MvvmCross.ViewModels
             foreach (var item in newItems)
                 Items.Add(item);
             RaiseReset();
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            MvxMainThreadDispatcher.ExecuteOnMainThread(() => base.OnCollectionChanged(e), false);
+        }
+
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            MvxMainThreadDispatcher.ExecuteOnMainThread(() => base.OnPropertyChanged(e), false);
         }
 
         private void RaiseReset()

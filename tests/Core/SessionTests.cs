@@ -108,6 +108,10 @@ namespace Dratanor.ConnectionManager.Tests.Core
             await Until(() => sent.Count == 2);
             Assert.Equal(new[] { "app01", "app02" }, sent.Select(c => c.Session).Order());
             Assert.All(sent, c => Assert.Equal(new[] { "uptime" }, c.Command));
+
+            // the user closes both members, one right after the other
+            members.ForEach(m => m.CloseCommand.Execute());
+            await Until(() => group.Sessions.Count == 0 && !host.Resolve<ISessionManager>().GetSessions().Any());
         }
 
         [Fact]
