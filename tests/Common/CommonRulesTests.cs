@@ -34,6 +34,7 @@ namespace Dratanor.ConnectionManager.Tests.Common
 
         [Theory]
         [InlineData(TimeRange.QuickPick, 0)]
+        [InlineData(TimeRange.Custom, 0)]
         [InlineData(TimeRange.OneWeek, 10080)]
         public void FixedRangesAddTheirLength(TimeRange range, int minutes)
         {

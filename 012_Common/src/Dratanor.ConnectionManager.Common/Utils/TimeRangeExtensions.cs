@@ -21,6 +21,7 @@ public static class TimeRangeExtensions
         switch (timeRange)
         {
             case TimeRange.QuickPick:
+            case TimeRange.Custom:
                 expirationOn = currentDate;
                 break;
 
