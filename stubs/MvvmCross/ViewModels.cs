@@ -1,6 +1,7 @@
-// Stand-in for MvvmCross (core, view models): MvxNotifyPropertyChanged with InterceptRaisePropertyChanged,
-// the view model bases and their lifecycle members, MvxObservableCollection, interactions, view model requests
-// and the view model loader, as the project calls them. InvokeOnMainThread and the collection's change events
+// Stand-in for MvvmCross (core, view models): MvxNotifyPropertyChanged with InterceptRaisePropertyChanged (run
+// first on each change; PropertyChanged is raised once whatever it returns), the view model bases and their
+// lifecycle members, MvxObservableCollection, interactions, view model requests and the view model loader, as
+// the project calls them. InvokeOnMainThread and the collection's change events
 // (CollectionChanged, Count, Item[]) run through MvxMainThreadDispatcher, on the program's main thread.
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,7 @@ namespace MvvmCross.Base
 
 namespace MvvmCross.ViewModels
 {
-    /// <summary>What an InterceptRaisePropertyChanged override decides: DoNothing keeps PropertyChanged from being raised.</summary>
+    /// <summary>What an InterceptRaisePropertyChanged override returns; PropertyChanged is raised whatever it is.</summary>
     public enum MvxInpcInterceptionResult
     {
         NotIntercepted,
@@ -67,8 +68,8 @@ namespace MvvmCross.ViewModels
 
         private Task RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
-            if (InterceptRaisePropertyChanged(changedArgs) != MvxInpcInterceptionResult.DoNothing)
-                PropertyChanged?.Invoke(this, changedArgs);
+            InterceptRaisePropertyChanged(changedArgs);
+            PropertyChanged?.Invoke(this, changedArgs);
             return Task.CompletedTask;
         }
 
