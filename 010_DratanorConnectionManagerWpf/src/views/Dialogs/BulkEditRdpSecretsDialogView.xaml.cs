@@ -24,5 +24,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
         {
             SetPasswordCommand.Execute(PasswordBox.SecurePassword);
         }
+
+        // CanEditOptions raises no change of its own: announce it, so the local resources' boxes and Save follow the box.
+        private void EditLocalResources_Click(object sender, RoutedEventArgs e)
+        {
+            ((BulkEditRdpSecretsDialogViewModel)DataContext).RaisePropertyChanged(nameof(BulkEditRdpSecretsDialogViewModel.CanEditOptions));
+        }
     }
 }

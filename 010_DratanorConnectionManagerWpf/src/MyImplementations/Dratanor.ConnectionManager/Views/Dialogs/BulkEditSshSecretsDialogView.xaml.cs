@@ -29,5 +29,16 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
         {
             SetPasswordCommand.Execute(PasswordBox.SecurePassword);
         }
+
+        private void PassphraseBox_PassphraseChanged(object sender, RoutedEventArgs e)
+        {
+            SetPassphraseCommand.Execute(PassphraseBox.SecurePassword);
+        }
+
+        // CanEditPrivateKey raises no change of its own: announce it, so the key file, the passphrase and Save follow the box.
+        private void EditPrivateKey_Click(object sender, RoutedEventArgs e)
+        {
+            ((BulkEditSshSecretsDialogViewModel)DataContext).RaisePropertyChanged(nameof(BulkEditSshSecretsDialogViewModel.CanEditPrivateKey));
+        }
     }
 }
