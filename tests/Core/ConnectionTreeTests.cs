@@ -339,8 +339,8 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 await Until(() => explorer.Folder?.Name == "Servers" && explorer.Content.Count == 1);
 
                 explorer.ItemSelectedCommand.Execute(await Read(() => explorer.Content.Single()));
-                Assert.True(explorer.ConnectCommand.CanExecute());
-                explorer.ConnectCommand.Execute();
+                // the explorer view runs this command on a double-click on any row
+                explorer.FolderDoubleClickCommand.Execute();
                 await host.Views.WaitFor<RdpSessionViewModel>();
                 // the session manager records the connection once the session is shown
                 await Until(() => host.Resolve<IRecentSecretProvider>().GetRecentSecrets().Any());

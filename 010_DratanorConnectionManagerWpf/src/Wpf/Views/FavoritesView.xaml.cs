@@ -417,6 +417,10 @@ namespace Dratanor.ConnectionManager.Wpf.Views
                     }
                 }
             }
+            else if (originalSource is DataGridCell && this.ExplorerGrid.DataContext is FavoritesViewModel favorites)
+            {
+                favorites.FolderDoubleClickCommand.Execute();
+            }
         }
 
         private void ExplorerGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)

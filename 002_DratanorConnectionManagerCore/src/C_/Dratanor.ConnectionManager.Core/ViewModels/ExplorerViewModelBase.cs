@@ -351,7 +351,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         }
 
         protected virtual async Task FolderDoubleClickAction() =>
-            await FolderDoubleClick();
+            await DoubleClick();
 
         private async void EditItemsAction()
         {
