@@ -120,7 +120,7 @@ internal partial class SecretServerClient : SecretServerClientBase<SecretServerC
 
                 if (!string.IsNullOrWhiteSpace(request.SearchTerm))
                 {
-                    filterParams += $"&filter.searchText={request.SearchTerm}";
+                    filterParams += $"&filter.searchText={Uri.EscapeDataString(request.SearchTerm)}";
                 }
 
                 if (request.ShowHiddenFolders.HasValue)
@@ -149,7 +149,7 @@ internal partial class SecretServerClient : SecretServerClientBase<SecretServerC
                 response = null;
             } while (page.HasNext.GetValueOrDefault());
 
-            return request.ParentFolderId != null ? folders.Where(f => f.ParentFolderId == int.Parse(request.ParentFolderId)) : folders;
+            return !string.IsNullOrWhiteSpace(request.ParentFolderId) ? folders.Where(f => f.ParentFolderId == int.Parse(request.ParentFolderId)) : folders;
         }
         catch (Exception ex)
         {

@@ -139,7 +139,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
         public async Task<IEnumerable<FolderSummary>> GetFoldersPage(string parentId, GetEntitiesRequest request)
         {
-            var url = apiSettings.BuildUrl(ApiUrl, $"folders?filter.parentFolderId={parentId}&" + $"filter.searchText={request.FilterText}&" + $"skip={request.Offset}&" + $"take={request.PageSize}&" + $"sortBy=folderName&" + $"includeSubfolders=false").ToString();
+            var url = apiSettings.BuildUrl(ApiUrl, $"folders?filter.parentFolderId={parentId}&" + $"filter.searchText={Uri.EscapeDataString(request.FilterText ?? string.Empty)}&" + $"skip={request.Offset}&" + $"take={request.PageSize}&" + $"sortBy=folderName&" + $"includeSubfolders=false").ToString();
 
             var folders = await GetPagedContentAsync<FolderSearchResult>(url);
 
@@ -222,7 +222,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
 
         private string GetFilter(GetEntitiesRequest request)
         {
-            string filter = string.IsNullOrWhiteSpace(request.FilterText) ? "" : "&filter.searchText=" + request.FilterText;
+            string filter = string.IsNullOrWhiteSpace(request.FilterText) ? "" : "&filter.searchText=" + Uri.EscapeDataString(request.FilterText);
 
             if (request.ReturnOnlySharedSecrets)
                 filter += "&filter.includeRestricted=false";
