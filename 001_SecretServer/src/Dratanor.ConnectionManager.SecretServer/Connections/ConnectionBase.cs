@@ -166,6 +166,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
 
             log.LogDebug("Start reconnecting to secretserver url = {url}", url);
             var silentReconnectSuccessful = false;
+            var reconnectLockTaken = false;
             try
             {
                 // Если у пользователя не хранились пароли в кеше ConnectionManager
@@ -176,6 +177,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
                 }
 
                 await SyncReconnect.WaitAsync();
+                reconnectLockTaken = true;
                 var repository = Repository;
 
                 interactiveConnectWasUsed = false;
@@ -276,7 +278,10 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
             }
             finally
             {
-                SyncReconnect.Release();
+                if (reconnectLockTaken)
+                {
+                    SyncReconnect.Release();
+                }
             }
         }
 
@@ -400,8 +405,8 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
         {
             try
             {
-                await ConnectToSecretServerImpl(repository, cancelTaskCompletionSource: null, useRefreshToken: true).ConfigureAwait(false);
-                return RefreshReconnectOutcome.Success;
+                var connected = await ConnectToSecretServerImpl(repository, cancelTaskCompletionSource: null, useRefreshToken: true).ConfigureAwait(false);
+                return connected ? RefreshReconnectOutcome.Success : RefreshReconnectOutcome.Failed;
             }
             catch (RequestNetworkErrorException exception)
             {
@@ -421,8 +426,10 @@ namespace Dratanor.ConnectionManager.SecretServer.Connections
         {
             try
             {
-                await ConnectToSecretServer(repository);
-                return;
+                if (await ConnectToSecretServer(repository))
+                {
+                    return;
+                }
             }
             catch
             {
