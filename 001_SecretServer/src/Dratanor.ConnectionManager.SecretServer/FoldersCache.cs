@@ -53,7 +53,7 @@ namespace Dratanor.ConnectionManager.SecretServer
             string parentFolderId = folder.ParentFolderId ?? "-1";
             if (this.folderByParentIndex.TryGetValue(parentFolderId, out ConcurrentDictionary<string, SecretFolder> indexForFolder))
             {
-                indexForFolder.TryRemove(folder.Id, out folder);
+                indexForFolder.TryRemove(folder.Id, out _);
             }
 
             var stack = new Stack<string>();
