@@ -144,6 +144,13 @@ namespace Dratanor.ConnectionManager.SecretServer
                     };
                     this.httpClient = new CMHttpClientLight(this.httpClientHandler);
                 }
+                else
+                {
+                    this.httpClient?.Dispose();
+                    this.httpClientHandler?.Dispose();
+                    this.httpClientHandler = null;
+                    this.httpClient = new CMHttpClientLight();
+                }
             }
         }
         #endregion
