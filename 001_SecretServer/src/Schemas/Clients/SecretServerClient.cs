@@ -120,6 +120,11 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
             StreamReader? reader = null;
             try
             {
+                if (!response.IsSuccessStatusCode)
+                {
+                    await ProcessRequestErrorResponse(response, string.Empty).ConfigureAwait(false);
+                }
+
                 var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
                 reader = new StreamReader(stream);
                 var stateResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<SecretDetailStateViewModel>(reader.ReadToEnd());
