@@ -99,7 +99,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
                 {
                     //Some servers return an incorrect response from the api (array with single item)
                     var undocumentedSecretResponse = JsonConvert.DeserializeObject<UndocumentedSecretResponse[]>(contentStr);
-                    var badRequestResponse = new BadRequestResponse() { ErrorCode = undocumentedSecretResponse[0].code, Message = undocumentedSecretResponse[0].message };
+                    var badRequestResponse = new BadRequestResponse() { ErrorCode = undocumentedSecretResponse[0].code.ToString(), Message = undocumentedSecretResponse[0].message };
                     return new Tuple<SecretModel, BadRequestResponse>(null, badRequestResponse);
                 }                
             }
@@ -138,7 +138,7 @@ namespace Dratanor.ConnectionManager.SecretServer.Clients
                 {
                     //Some servers return an incorrect response from the api (array with single item)
                     var undocumentedSecretResponse = JsonConvert.DeserializeObject<UndocumentedSecretResponse[]>(contentStr);
-                    var badRequestResponse = new BadRequestResponse() { ErrorCode = undocumentedSecretResponse[0].code, Message = undocumentedSecretResponse[0].message };
+                    var badRequestResponse = new BadRequestResponse() { ErrorCode = undocumentedSecretResponse[0].code.ToString(), Message = undocumentedSecretResponse[0].message };
                     return new Tuple<SecretModel, BadRequestResponse>(null, badRequestResponse);
                 }
             }
