@@ -520,7 +520,7 @@ namespace Dratanor.ConnectionManager.SecretServer
 
             await sharedCreationCompleted.Task.ConfigureAwait(false);
 
-            if (!sharedCreationCompleted.Task.Result)
+            if (!sharedCreationCompleted.Task.Result && sharedSecretsCache == null)
             {
                 return new List<SecretServerSecret>();
             }
