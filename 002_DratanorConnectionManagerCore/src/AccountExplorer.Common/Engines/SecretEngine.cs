@@ -245,14 +245,12 @@ internal partial class SecretEngine : LocalRepositoryContentManager
         var param = GetParamFromItemToMove(items.FirstOrDefault());
         if (param == null) return;
 
-        var deleted = await param.Item1.DeleteItems(param.Item2);
-
-        var response = deleted.Count switch
+        var response = param.Item2.Count() switch
         {
             > 1 =>
                 await _navigationService.Navigate<YesNoViewModel, YesNoRequest,
                     YesNoActionResult>(new YesNoRequest(_localization.GetString(LocalizationKeys.YesNoDialogAreYouSureYouWantToDeleteItems), null, _localization.GetString(LocalizationKeys.YesNoDialogThisActionCanNotBeUndone))),
-            1 => deleted.First() is Folder
+            1 => param.Item2.First() is Folder
                 ? await _navigationService.Navigate<YesNoViewModel, YesNoRequest, YesNoActionResult>(new YesNoRequest(
                     string.Format(_localization.GetString(LocalizationKeys.YesNoDialogAreYouSureYouWantToDeleteFolder),
                         param.Item2.First().Name), null, _localization.GetString(LocalizationKeys.YesNoDialogThisActionCanNotBeUndone)))
@@ -264,7 +262,7 @@ internal partial class SecretEngine : LocalRepositoryContentManager
 
         if (response == YesNoActionResult.Yes)
         {
-            await param.Item1.DeleteItems(param.Item2);
+            var deleted = await param.Item1.DeleteItems(param.Item2);
             _messenger.Publish(new DeleteItemsMessage(deleted.FirstOrDefault().Repository.RepositoryTag,
                 deleted.Select(x => x.Id).ToArray()));
         }
