@@ -239,6 +239,10 @@ namespace Dratanor.ConnectionManager.Tests.Core
                     bulk.SaveCommand.Execute();
                 });
                 await Until(() => explorer.Content.Count(i => (i.Entity as RdpSecret)?.Port == "3390" || (i.Entity as SshSecret)?.Port == "2200") == 4);
+
+                // RDP and SSH connections selected together are not edited in bulk
+                explorer.SetSelectedItemsCommand.Execute(await Read(() => explorer.Content.Where(i => i.Entity is Secret).ToList()));
+                Assert.False(explorer.EditSelectedItemCommand.CanExecute());
             }
 
             using (var host = await ReopenAsync(dataFolder))

@@ -148,12 +148,23 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private async void EditSelectedEntity()
         {
-            var contentManager = repositoriesProvider.GetRepository(selectedItem.RepositoryId).Type
-                                 != SecretRepositoryType.Local
-                ? (IRepositoryContentManager)scope.Resolve<ISecretServerRepositoryContentManager>()
-                : scope.Resolve<ILocalRepositoryContentManager>();
+            try
+            {
+                var contentManager = repositoriesProvider.GetRepository(selectedItem.RepositoryId).Type
+                                     != SecretRepositoryType.Local
+                    ? (IRepositoryContentManager)scope.Resolve<ISecretServerRepositoryContentManager>()
+                    : scope.Resolve<ILocalRepositoryContentManager>();
 
-            await contentManager.EditItems(new List<SecretRepositoryEntity> { selectedItem.Entity });
+                await contentManager.EditItems(new List<SecretRepositoryEntity> { selectedItem.Entity });
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception ex)
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+                log.LogError("Unhandled exception in EditSelectedEntity: {Ex}", ex);
+            }
         }
     }
 }
