@@ -186,7 +186,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         {
             if (needToSelectLoadingItems)
             {
-                SelectedItems.AddRange(ExceptedItems.Count == 0 ? entitites : entitites.ToList().FindAll(item => !ExceptedItems.Contains(item.Id)));
+                SelectedItems.AddRange(ExceptedItems == null || ExceptedItems.Count == 0 ? entitites : entitites.ToList().FindAll(item => !ExceptedItems.Contains(item.Id)));
                 if (!appSettings.IsMacApp)
                     entitites.ToList().ForEach(e => e.IsMultiSelected = true);
             }
