@@ -19,7 +19,7 @@ namespace Dratanor.ConnectionManager.Core.Converters
                 .ForMember(dest => dest.SecretRepositoryId, opt => opt.MapFrom(src => src.SecretRepositoryId))
                 .ForMember(dest => dest.RecentSecretType, opt => opt.MapFrom(src => src.Type))
                 .ForMember(dest => dest.Name, opt => opt.MapFrom(src => src.Name))
-                .AfterMap(async (c, x) => await AfterMap(c, x))
+                .AfterMap((c, x) => Task.Run(() => AfterMap(c, x)).GetAwaiter().GetResult())
                 .ForAllOtherMembers(opt => opt.Ignore());
         }
 
