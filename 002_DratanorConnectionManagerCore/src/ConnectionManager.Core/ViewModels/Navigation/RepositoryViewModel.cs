@@ -206,14 +206,18 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
             {
                 if (updatedModel.SecretFolder.ParentFolderId == null)
                 {
-                    var removed = Folders.Remove(folderViewModel);
+                    var removed = folderViewModel.SecretFolder.ParentFolderId == null
+                        ? Folders.Remove(folderViewModel)
+                        : _foldersDictionary[folderViewModel.SecretFolder.ParentFolderId].Folders.Remove(folderViewModel);
                     int index = FindSortedPosition(Folders, updatedModel);
                     Folders.Insert(index, updatedModel);
                 }
                 else
                 {
                     var newParent = _foldersDictionary[updatedModel.SecretFolder.ParentFolderId];
-                    var removed = newParent.Folders.Remove(folderViewModel);
+                    var removed = folderViewModel.SecretFolder.ParentFolderId == null
+                        ? Folders.Remove(folderViewModel)
+                        : _foldersDictionary[folderViewModel.SecretFolder.ParentFolderId].Folders.Remove(folderViewModel);
                     int index = FindSortedPosition(newParent.Folders, updatedModel);
                     newParent.Folders.Insert(index, updatedModel);
                 }
