@@ -31,10 +31,9 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         async Task Refresh(RepositoryViewModel repositoryViewModel)
         {
-            var model = mapper.Map<RepositoryViewModel>(secretRepositoriesProvider.GetRepository(repositoryViewModel.Id));
-            await model.ConnectToRepository();
-            await model.RefreshFolderCacheInRepository();
-            await model.LoadFolderTreeFromRepository();
+            await repositoryViewModel.ConnectToRepository();
+            await repositoryViewModel.RefreshFolderCacheInRepository();
+            await repositoryViewModel.LoadFolderTreeFromRepository();
         }
 
         async Task Refresh(RepositoryViewModel repositoryViewModel, FolderViewModel folderViewModel)
@@ -43,6 +42,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
             // just reload the tree from the directory navigated from
             var model = await repositoryViewModel.LoadFolderTreeFromRepository(folderViewModel.Id);
+            repositoryViewModel.UpdateModelByUpdatingFolder(folderViewModel, model);
         }
 
         async Task<IEnumerable<SecretRepositoryEntity>> PasteItems(ItemCommandType command, FolderViewModel? destination, List<SecretRepositoryEntity> sourceItems)

@@ -601,9 +601,19 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
             UpdatePossibilities();
 #else
-            var secrets = await GetSecretsInFolderSafely(secret => secret.Type == SecretType.Ssh);
-            if (secrets.Count > 0)
-                await secretGroupManager.OpenSshGroup(secrets, null);
+            try
+            {
+                var secrets = await GetSecretsInFolderSafely(secret => secret.Type == SecretType.Ssh);
+                if (secrets.Count > 0)
+                    await secretGroupManager.OpenSshGroup(secrets, null);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception ex)
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+            }
 #endif
         }
 

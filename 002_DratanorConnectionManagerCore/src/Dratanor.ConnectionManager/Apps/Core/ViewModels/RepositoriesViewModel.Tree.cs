@@ -24,7 +24,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             if (repository.IsLocalRepository)
             {
                 if (node is FolderViewModel localFolder)
-                    await repository.LoadFolderTreeFromRepository(localFolder.Id);
+                    repository.UpdateModelByUpdatingFolder(localFolder, await repository.LoadFolderTreeFromRepository(localFolder.Id));
                 else
                     await repository.LoadFolderTreeFromRepository();
             }
