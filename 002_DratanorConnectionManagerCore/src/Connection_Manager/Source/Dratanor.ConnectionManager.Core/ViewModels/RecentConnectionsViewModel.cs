@@ -121,7 +121,7 @@ public class RecentConnectionsViewModel : TabViewModelWithoutRequestBase
 
     private void RecentSecretDeletedAction(RecentSecretDeletedMessage message)
     {
-        RecentSecretViewModel secretViewModel = this.secrets.FirstOrDefault(
+        RecentSecretViewModel secretViewModel = this.secrets?.FirstOrDefault(
             s =>
                 s.Secret.SecretRepositoryId == message.RepositoryId &&
                 s.Secret.Id == message.SecretId
