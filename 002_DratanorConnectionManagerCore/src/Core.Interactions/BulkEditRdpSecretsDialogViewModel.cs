@@ -270,7 +270,7 @@ public class BulkEditRdpSecretsDialogViewModel : BulkItemsDialogViewModel<RdpSec
 
         if (this.CredentialsHasChanges)
         {
-            if (this.many != null)
+            if (this.many.Count > 0 || this.one == null)
             {
                 foreach (var secret in this.many)
                     secret.Credentials = this.GetCredentials(secret.Credentials);
