@@ -72,6 +72,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
         private void SetPasswordAction(SecureString securePassword)
         {
+            emptyPassword = securePassword == null || securePassword.Length == 0;
             SecurePassword = securePassword;
         }
 
