@@ -92,7 +92,15 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             {
                 if (request.ParentFolder.Credentials == null || request.ParentFolder.Credentials.CredentialsType == CredentialsType.Inherited)
                 {
-                    var inheritedFrom = await localSecretManager.GetParentCredentialsInheritedFrom(request.ParentFolder);
+                    SecretFolder inheritedFrom = null;
+                    try
+                    {
+                        inheritedFrom = await localSecretManager.GetParentCredentialsInheritedFrom(request.ParentFolder);
+                    }
+                    catch (Exception)
+                    {
+                        // treat as no inherited credentials
+                    }
 
                     if (inheritedFrom?.Credentials != null)
                     {
@@ -118,6 +126,10 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
                 SecretRepositoryIdValue = secret.SecretRepositoryId;
                 ParentFolderCredentialsValue = secret.SecretName;
             }
+            RaisePropertyChanged(nameof(ParentFolderCredentialsPath));
+            RaisePropertyChanged(nameof(ParentFolderCredentialsHeader));
+            RaisePropertyChanged(nameof(ParentFolderCredentialsValue));
+            RaisePropertyChanged(nameof(SecretRepositoryIdValue));
         }
 
         protected void SetCredentials(Credentials one, List<Credentials> many)
