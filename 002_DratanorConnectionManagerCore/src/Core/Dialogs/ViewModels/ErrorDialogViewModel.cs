@@ -31,7 +31,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             IsUnhandledException = request.IsUnhandledException;
 
             if (!IsUnhandledException)
-                Title = Message;
+                Title = request.Message;
 
             Message = request.Message;
             Tag = request.Tag;
