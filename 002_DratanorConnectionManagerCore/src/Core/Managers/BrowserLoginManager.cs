@@ -48,9 +48,12 @@ internal class BrowserLoginManager : IBrowserLoginManager
             _browserOpenTcs ??= new TaskCompletionSource<bool>();
             await Task.WhenAny(_browserOpenTcs.Task, cancelTaskCompletionSource.Task);
 
-            if (_tokenQueue.TryDequeue(out var dictionary))
+            while (_tokenQueue.TryDequeue(out var dictionary))
             {
-                token = dictionary?[new Uri(loginUrl).Host];
+                if (dictionary != null && dictionary.TryGetValue(new Uri(loginUrl).Host, out var hostToken))
+                {
+                    token = hostToken;
+                }
             }
 
             _browserOpenTcs = null;
