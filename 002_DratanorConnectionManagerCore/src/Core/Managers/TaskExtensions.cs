@@ -19,6 +19,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
             token.ThrowIfCancellationRequested();
             await Task.WhenAny(task, token.WhenCanceled());
             token.ThrowIfCancellationRequested();
+
+            await task;
         }
 
         public static Task WhenCanceled(this CancellationToken cancellationToken)
