@@ -19,13 +19,27 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 var request = WebRequest.Create(url);
                 request.Method = "HEAD";
 
-                using (var res = request.GetResponse() as HttpWebResponse)
+                try
                 {
-                    if (res != null)
+                    using (var res = request.GetResponse() as HttpWebResponse)
                     {
-                        statusCode = res.StatusCode;
-                        res.Close();
+                        if (res != null)
+                        {
+                            statusCode = res.StatusCode;
+                            res.Close();
+                        }
                     }
+                }
+                catch (WebException ex)
+                {
+                    var errorResponse = ex.Response as HttpWebResponse;
+                    if (errorResponse == null)
+                    {
+                        throw;
+                    }
+
+                    statusCode = errorResponse.StatusCode;
+                    errorResponse.Close();
                 }
 
                 return statusCode;
