@@ -103,7 +103,7 @@ public class SecretServerConnectAssistance : ISecretServerConnectAssistance
                 SecretServerDialogRequest,SecretServerConnectDialogResponse>(request);
         }
         
-        if (response?.Result == false)
+        if (response == null || response.Result == false)
         {
             throw new ConnectionCanceledByUserException(repository.Name);
         }
