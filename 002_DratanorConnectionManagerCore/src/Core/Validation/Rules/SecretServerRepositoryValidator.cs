@@ -47,7 +47,7 @@ public class SecretServerRepositoryValidator : AbstractValidator<SecretServerRep
                 if (repository.TwoFactorAuthType == Common.Constants.SecretServerTwoFactorAuthType.PinCode)
                 {
                     Regex regex = new Regex(RegexValidations.PinCodeExpression);
-                    if (!regex.IsMatch(repository.PinCode))
+                    if (repository.PinCode == null || !regex.IsMatch(repository.PinCode))
                     {
                         result = false;
                     }
