@@ -95,6 +95,8 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 Interlocked.CompareExchange(ref folderClickFlag, 1, 0) != 1)
             {
                 var viewModel = selectedItem;
+                try
+                {
 
                 var iViewModel = viewModel as SecretViewModel;
                 if (iViewModel == null)
@@ -113,7 +115,11 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
                     await Connect(iViewModel);
                 }
-                Interlocked.CompareExchange(ref folderClickFlag, 0, 1);
+                }
+                finally
+                {
+                    Interlocked.CompareExchange(ref folderClickFlag, 0, 1);
+                }
             }
         }
 
