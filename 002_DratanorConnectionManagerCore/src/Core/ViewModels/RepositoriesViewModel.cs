@@ -202,7 +202,15 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
             //if we dettach from Cloud repository we should refresh local repository for analog attached password
             if (repositoryRef != null)
             {
-                await repositoryRef.UpdateFoldersSecretServerCredentials();
+                try
+                {
+                    await repositoryRef.UpdateFoldersSecretServerCredentials();
+                }
+                catch (Exception ex)
+                {
+                    log.LogError("Unhandled exception in OnRepositoryDeletedMessage: {Ex}", ex);
+                    await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+                }
                 SelectViewModelInTree(repositoryRef);
             }
             else
