@@ -54,14 +54,14 @@ namespace Dratanor.ConnectionManager.Core.Services
             if (rdpSecrets.Count == 1)
             {
                 RdpSecretResponse response = await _navigationService.Navigate<EditRdpSecretDialogViewModel, RdpSecretRequest, RdpSecretResponse>(rdpRequest);
-                if (response.Result)
+                if (response != null && response.Result)
                     updatedSecrets = new List<Secret> { (Secret)response.Secret };
             }
 
             if (rdpSecrets.Count > 1)
             {
                 RdpSecretResponse response = await _navigationService.Navigate<BulkEditRdpSecretsDialogViewModel, RdpSecretRequest, RdpSecretResponse>(rdpRequest).ConfigureAwait(false);
-                if (response.Result)
+                if (response != null && response.Result)
                     updatedSecrets = response.Secrets.Select(secret => (Secret)secret).ToList();
             }
 
@@ -92,7 +92,7 @@ namespace Dratanor.ConnectionManager.Core.Services
             if (sshSecrets.Count > 1)
             {
                 SshSecretResponse response = await _navigationService.Navigate<BulkEditSshSecretsDialogViewModel, SshSecretRequest, SshSecretResponse>(sshRequest).ConfigureAwait(false);
-                if (response.Result)
+                if (response != null && response.Result)
                 {
                     if (updatedSecrets != null)
                         updatedSecrets.AddRange(response.Secrets);
@@ -125,7 +125,7 @@ namespace Dratanor.ConnectionManager.Core.Services
             if (folders.Count == 1)
             {
                 FolderDialogResponse response = await _navigationService.Navigate<EditFolderDialogViewModel, EditFolderRequest, FolderDialogResponse>(folderRequest).ConfigureAwait(false);
-                if (response.Result)
+                if (response != null && response.Result)
                 {
                     SecretFolder folder = response.Folder;
                     using (await AppWaitState.CreateWaitState(_appWaitService))
@@ -138,7 +138,7 @@ namespace Dratanor.ConnectionManager.Core.Services
             if (folders.Count > 1)
             {
                 FolderDialogResponse response = await _navigationService.Navigate<BulkEditFoldersDialogViewModel, EditFolderRequest, FolderDialogResponse>(folderRequest).ConfigureAwait(false);
-                if (response.Result)
+                if (response != null && response.Result)
                 {
                     List<SecretFolder> updatedFolders = response.Folders;
                     using (await AppWaitState.CreateWaitState(_appWaitService))
