@@ -255,7 +255,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
             if (CredentialsHasChanges)
             {
-                if (many != null)
+                if (one == null || many.Any())
                 {
                     foreach (var secret in many)
                     {
