@@ -73,7 +73,7 @@ internal partial class cd89a989e4df7e0f368342ee8f941ea66 : cc1be1dab4fe9d843a7c2
         ISecretRepositoryAdapter adapter = await ccc31e70663a9d3f193f22d02f46d4938.CreateRepositoryAdapter(entities!.First().SecretRepositoryId).ConfigureAwait(continueOnCapturedContext: false);
         await Task.Run(async delegate
         {
-            await adapter.DeleteEntities(folder, entities, finishNotification: false);
+            deletedEntities = await adapter.DeleteEntities(folder, entities, finishNotification: false);
             await adapter.SaveCurrentRepository().ConfigureAwait(continueOnCapturedContext: false);
             cbe001d835d4dc361feed0e84343f58f643(folder.Id, entities.First().SecretRepositoryId, entities, EventOperationTypeUI.Delete);
             await MessageHelper.SendRequest<SecretOperationCompletedMessage, SecretRepositoryEntity>(deletedEntities, MessageTypeEnum.SecretOperationCompletedMessage);
