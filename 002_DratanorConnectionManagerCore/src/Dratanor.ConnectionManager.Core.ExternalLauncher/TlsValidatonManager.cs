@@ -123,12 +123,12 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
             }
             message.Append("\nThe identity of the server cannot be verified and the connection may not be secure.\n");
 
-            if (reviewedCertificate.SslPolicyErrors.Value == SslPolicyErrors.RemoteCertificateNotAvailable)
+            if (reviewedCertificate.SslPolicyErrors.Value.HasFlag(SslPolicyErrors.RemoteCertificateNotAvailable))
             {
                 canBeBypassed = false;
                 message.Append("The server did not provide a certificate.");
             }
-            else if (reviewedCertificate.SslPolicyErrors.Value == SslPolicyErrors.RemoteCertificateNameMismatch)
+            else if (reviewedCertificate.SslPolicyErrors.Value.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch))
             {
                 canBeBypassed = false;
                 var host = uri.GetComponents(UriComponents.Host, UriFormat.Unescaped);
@@ -138,7 +138,7 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
                 message.Append(host);
                 message.Append("'.");
             }
-            else if (reviewedCertificate.SslPolicyErrors.Value == SslPolicyErrors.RemoteCertificateChainErrors)
+            else if (reviewedCertificate.SslPolicyErrors.Value.HasFlag(SslPolicyErrors.RemoteCertificateChainErrors))
             {
                 if (reviewedCertificate.ChainStatuses.Length != 0)
                 {
