@@ -68,7 +68,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
         protected override MvxInpcInterceptionResult InterceptRaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
             UpdateCommands();
-            return MvxInpcInterceptionResult.AllowChange;
+            return MvxInpcInterceptionResult.NotIntercepted;
         }
 
         private async void SaveAction()
