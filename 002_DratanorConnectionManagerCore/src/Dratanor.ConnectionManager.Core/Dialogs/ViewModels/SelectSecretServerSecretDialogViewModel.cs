@@ -291,6 +291,9 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
         private bool CanUnlockRepository()
         {
+            if (SelectedRepository == null)
+                return false;
+
             var repo = repositoriesIndex[SelectedRepository.Id];
             return repo != null && selectedRepository.IsLocked;
         }
@@ -492,12 +495,26 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
             var model = repositoriesIndex[message.RepositoryId];
             RepositoryViewModel updated = null;
 
-            await Task.Run(async () =>
+            try
             {
-                updated = mapper.Map<RepositoryViewModel>(secretRepositoriesProvider.GetRepository(message.RepositoryId));
-                await updated.ConnectToRepository();
-                await updated.LoadFolderTreeFromRepository();
-            });
+                await Task.Run(async () =>
+                {
+                    updated = mapper.Map<RepositoryViewModel>(secretRepositoriesProvider.GetRepository(message.RepositoryId));
+                    await updated.ConnectToRepository();
+                    await updated.LoadFolderTreeFromRepository();
+                });
+            }
+            catch (Exception ex)
+            {
+                if (!(ex is OperationCanceledException || ex is ConnectionCanceledByUserException || ex is ConnectionUnpublishedException))
+                {
+                    await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+                    log.LogError(ex, "Unhandled exception in RepositoryUnlockedAction: ");
+                }
+
+                Interlocked.CompareExchange(ref folderClickFlag, 0, 1);
+                return;
+            }
 
             SelectedRepository = updated;
             await ConnectAndLoadTreeRepository(updated);
