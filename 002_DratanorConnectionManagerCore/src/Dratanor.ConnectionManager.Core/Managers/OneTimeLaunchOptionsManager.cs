@@ -53,6 +53,12 @@ namespace Dratanor.ConnectionManager.Core.Managers
                         return repositoryList;
                     }
 
+                    if (repositoryData is JObject repositoryObject)
+                    {
+                        var repositoryList = new SecretServerRepository[] { repositoryObject.ToObject<SecretServerRepository>() };
+                        return repositoryList;
+                    }
+
                     // check for deserializing to array
                     if (repositoryData is JArray repositoryArray)
                     {
