@@ -122,10 +122,10 @@ namespace Dratanor.ConnectionManager.Core.Utils
             if (currentCachedId == 0 && HasHeader && header == null)
                 await GetHeader();
 
-            if (nextCachedId < cachedRows.Count)
+            if (nextCachedId <= cachedRows.Count)
             {
                 // Cached row has been read, move the index.
-                current = cachedRows[nextCachedId];
+                current = cachedRows[nextCachedId - 1];
                 result = true;
             }
             else if (allDataRead)
@@ -170,9 +170,9 @@ namespace Dratanor.ConnectionManager.Core.Utils
         /// <returns></returns>
         public bool ReadPrevious()
         {
-            if (currentCachedId == 0)
+            if (currentCachedId <= 1)
                 return false;
-            current = this.cachedRows[--currentCachedId];
+            current = this.cachedRows[--currentCachedId - 1];
             return true;
         }
     }
