@@ -196,11 +196,25 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             NeedToSelectLoadingItems = false;
             currentConnectionType = connectionType;
             isLoading = true;
-            using (await AppWaitState.CreateWaitState(appWaitStateManager))
+            try
             {
-                await UpdateContent(true);
+                using (await AppWaitState.CreateWaitState(appWaitStateManager))
+                {
+                    await UpdateContent(true);
+                }
             }
-            isLoading = false;
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception ex)
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+                log.LogError("Unhandled exception in SetCurrentConnectionTypeAction: {Ex}", ex);
+            }
+            finally
+            {
+                isLoading = false;
+            }
         }
 
         protected override async Task UpdateContent(bool clear = false)
