@@ -137,7 +137,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels.Navigation
             set
             {
                 _properties = value;
-                RaisePropertyChanged("Columns");
+                RaisePropertyChanged("Properties");
             }
         }
         
