@@ -40,6 +40,8 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
     
     private async void ExpandAllAction()
     {
+        try
+        {
         using (await AppWaitState.CreateWaitState(appWaitStateManager))
         {
             var items = new List<Secret>();
@@ -69,9 +71,20 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
             if (!confirmed)
                 return;
 
-            await Task.WhenAny(
-                Task.Run(() => ConnectToSecrets(items).ConfigureAwait(false)),
-                Task.Run(() => Task.Delay(OpenConnectionsTimeout)));
+            var connecting = Task.Run(() => ConnectToSecrets(items));
+            if (await Task.WhenAny(
+                connecting,
+                Task.Run(() => Task.Delay(OpenConnectionsTimeout))) == connecting)
+                await connecting;
+        }
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        catch (Exception ex)
+        {
+            await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+            log.LogError("Unhandled exception in ExpandAllAction: {Ex}", ex);
         }
     }
 
@@ -145,11 +158,22 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
     
     public async void CreateSecret(string pluginKey)
     {
+        try
+        {
         var selectedFolder = selectedNode as FolderViewModel;
         var selectedRepository =
             selectedNode is RepositoryViewModel repoViewModel ? repoViewModel : repositoriesIndex[selectedFolder.RepositoryId];
 
         await ContentManager.CreateSecret(selectedRepository.Repository, selectedFolder?.SecretFolder);
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        catch (Exception ex)
+        {
+            await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+            log.LogError("Unhandled exception in CreateSecret: {Ex}", ex);
+        }
     }
     
     private async void CopySecretAction()
