@@ -71,14 +71,14 @@ public class BulkEditFoldersDialogViewModel : BulkItemsDialogViewModel<EditFolde
 
         if (CredentialsHasChanges)
         {
-            if (many != null)
+            if (many != null && many.Count > 0)
             {
                 foreach (var folder in many)
                 {
                     folder.Credentials = GetCredentials(folder.Credentials);
                 }
             }
-            else
+            else if (one != null)
             {
                 one.Credentials = GetCredentials(one.Credentials);
             }
