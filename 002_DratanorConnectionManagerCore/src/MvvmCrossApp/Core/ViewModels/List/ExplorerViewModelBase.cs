@@ -313,8 +313,8 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 									 selectedItems.All(item =>
 										 item.Entity.GetType() == selectedItemType &&
 										 item.RepositoryId == selectedRepositoryId &&
-										 item is FolderViewModel ||
-										 item is SecretViewModel secretViewModel && secretViewModel.AccessSecretError == AccessSecretError.None);
+										 (item is FolderViewModel ||
+										 item is SecretViewModel secretViewModel && secretViewModel.AccessSecretError == AccessSecretError.None));
 
 			return canEditDetails || canEditMultiSelect;
 		}
