@@ -277,9 +277,28 @@ namespace Rebex.Net
             }
         }
 
-        /// <summary>The authentication methods the server offered (read from its answer to the "none" method); a connection whose host key was refused or never came has none.</summary>
+        /// <summary>The authentication methods the server offered (read from its answer to the "none" method, of the login or of a probe before it); a connection whose host key was refused has none.</summary>
         public List<string> GetSupportedAuthenticationMethods()
         {
+            if (_noneMethod == null && _serverName != null)
+            {
+                // not logged in yet: a connection offering only the "none" method checks the host key and reads the server's answer
+                var allowed = Settings.SshParameters.AuthenticationMethods;
+                Settings.SshParameters.AuthenticationMethods = SshAuthenticationMethod.None;
+                try
+                {
+                    LoginAsync(Environment.UserName, null, null).GetAwaiter().GetResult();
+                }
+                catch (Exception)
+                {
+                    // the server refuses "none"; a refused host key is checked below
+                }
+                finally
+                {
+                    Settings.SshParameters.AuthenticationMethods = allowed;
+                }
+            }
+
             if (!_hostKeyAccepted)
             {
                 throw new InvalidOperationException("Not connected.");

@@ -133,7 +133,7 @@ namespace Dratanor.ConnectionManager.Tests.Core
 
             var login = LoginAsync(ssh.SshSecret);
             (await WaitForNew<NotifyDialogViewModel>(host, asked + 1)).ConfirmCommand.Execute();
-            Assert.False((await login).IsConnected);
+            await Assert.ThrowsAnyAsync<Exception>(() => login);
 
             // SshControl reports the failed login to its session, the user reads the error, the session closes
             ssh.ConnectionErrorCommand.Execute("Permission denied");

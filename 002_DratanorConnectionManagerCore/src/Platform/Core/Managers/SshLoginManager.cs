@@ -142,9 +142,9 @@ namespace Dratanor.ConnectionManager.Core.Managers
         {
             try
             {
+                rebexSsh.Settings.SshParameters.AuthenticationMethods = authenticationMethod;
                 if (!rebexSsh.IsConnected)
                 {
-                    rebexSsh.Settings.SshParameters.AuthenticationMethods = authenticationMethod;
                     await TaskExtensions.WaitOrCancel(rebexSsh.ConnectAsync(sshSecret.ComputerName, port), cancellationTokenSource.Token);
                 }
 
@@ -165,13 +165,15 @@ namespace Dratanor.ConnectionManager.Core.Managers
             catch (Exception e)
             {
                 logger.LogError(e, "Logging in");
+                throw;
             }
         }
 
         private async Task SignInKeyboardInteractiveAsync(int port)
         {
             rebexSsh.Settings.SshParameters.AuthenticationMethods = SshAuthenticationMethod.Keyboard;
-            await TaskExtensions.WaitOrCancel(rebexSsh.ConnectAsync(sshSecret.ComputerName, port), cancellationTokenSource.Token);
+            if (!rebexSsh.IsConnected)
+                await TaskExtensions.WaitOrCancel(rebexSsh.ConnectAsync(sshSecret.ComputerName, port), cancellationTokenSource.Token);
 
             rebexSsh.Settings.RaiseEventsFromCurrentThread = true;
             rebexSsh.AuthenticationRequest += sshAuthenticationRequestHandler;
@@ -249,7 +251,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
         {
             try
             {
-                await SignInAsync(defaultPort, SshAuthenticationMethod.Any);
+                if (!rebexSsh.IsConnected)
+                    await TaskExtensions.WaitOrCancel(rebexSsh.ConnectAsync(sshSecret.ComputerName, defaultPort), cancellationTokenSource.Token);
             }
             catch (Exception)
             {
