@@ -66,7 +66,7 @@ public abstract partial class ExplorerViewModelBase
                 if (destination?.Id == Folder?.Id)
                 {
                     var folder = destinationItems
-                        .OrderBy(x => x is SecretFolder)
+                        .OrderByDescending(x => x is SecretFolder)
                         .ThenByDescending(e => e.Name)
                         .FirstOrDefault();
 
@@ -112,17 +112,29 @@ public abstract partial class ExplorerViewModelBase
 
     private async void UpdateSortingModel(UpdateModelSortingRequest request)
     {
-        sortDirection = request.SortDirection;
-        NeedToSelectLoadingItems = false;
-        sortColumn = MetadataProvider.AllColumns.FirstOrDefault(x => x.InternalName == request.SortColumn)
-            ?.InternalName;
-        isLoading = true;
-        SelectedItem = null;
+        try
+        {
+            sortDirection = request.SortDirection;
+            NeedToSelectLoadingItems = false;
+            sortColumn = MetadataProvider.AllColumns.FirstOrDefault(x => x.InternalName == request.SortColumn)
+                ?.InternalName;
+            isLoading = true;
+            SelectedItem = null;
 
-        using (await AppWaitState.CreateWaitState(appWaitStateManager))
-            await UpdateContent(true);
-
-        isLoading = false;
+            using (await AppWaitState.CreateWaitState(appWaitStateManager))
+                await UpdateContent(true);
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        catch (Exception ex)
+        {
+            await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+        }
+        finally
+        {
+            isLoading = false;
+        }
     }
 
     private async void Favorite(RepositoryEntityViewModel item)
