@@ -428,10 +428,12 @@ public abstract class ModifySecretServerDialogViewModel<TRequest> : ConnectSecre
                         templatesFromServer
                         .Where(t => t.Name.ToLowerInvariant().Contains(SearchSecretTemplate.ToLowerInvariant()))
                         .ToList());
+                    SelectedItemsCount = SecretTemplatesFiltered.Count(s => s.IsChecked);
                     return;
                 }
 
                 SecretTemplatesFiltered.ReplaceWith(SecretTemplates.ToList());
+                SelectedItemsCount = SecretTemplatesFiltered.Count(s => s.IsChecked);
             }
         }
     }
