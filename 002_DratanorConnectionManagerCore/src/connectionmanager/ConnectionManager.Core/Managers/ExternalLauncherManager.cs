@@ -58,11 +58,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             _protocolUrlQueue.Enqueue(parameters);
 
             // Start processing only if not already started
-            if (System.Threading.Interlocked.CompareExchange(
-                ref _isRunning, 1, 0) == 0)
-            {
-                _ = Start();
-            }
+            _ = Start();
         }
 
         public Task Start()
@@ -282,7 +278,8 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 string args = File.ReadAllText(file.FullName);
                 var dict = _mvxJson.DeserializeObject<Dictionary<string, string>>(args);
-                _protocolUrlQueue.Enqueue(dict!);
+                if (dict != null)
+                    _protocolUrlQueue.Enqueue(dict);
             }
 
             File.Delete(file.FullName); // Delete the file after processing
