@@ -125,6 +125,8 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
 
         private async void OnImportCompletedMessageHandler(ImportCompletedMessage message)
         {
+            try
+            {
             var repositoryViewModel = repositoriesIndex[message.RepositoryId];
             var folderViewModel = message.FolderId != null ? repositoryViewModel.GetFolderViewModel(message.FolderId) : null;
 
@@ -156,6 +158,17 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
                 ExpandViewModelInTree(repositoryViewModel);
                 SelectViewModelInTree(repositoryViewModel);
                 await SelectNode(repositoryViewModel, false);
+            }
+            }
+            catch (OperationCanceledException)
+            {
+                // Suppressing exception
+            }
+            catch (Exception ex)
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+
+                log.LogError("Unhandled exception in OnImportCompletedMessageHandler: {Ex}", ex);
             }
         }
 
