@@ -49,7 +49,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         private int dataLoadFlag;
 
         private MvxObservableCollection<RepositoryViewModel> repositories;
-        private readonly MvxSubscriptionToken localStorageLoadedMessageToken;
+        private MvxSubscriptionToken localStorageLoadedMessageToken;
         private readonly MvxSubscriptionToken localStorageUnloadedMessageMessageToken;
         private bool isAppInLockedMode;
 
@@ -237,6 +237,14 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
         private void LocalStorageUnloadedAction(LocalStorageUnloadedMessage obj)
         {
             IsAppInLockedMode = true;
+            this.repositoryFolderSelectedMessageToken?.Dispose();
+            this.repositoryCreatedMessageToken?.Dispose();
+            this.repositoryUnlockedMessageToken?.Dispose();
+            this.repositoryLockedMessageToken?.Dispose();
+            this.repositoryConnectionSettingsChangedMessageToken?.Dispose();
+            this.repositoryDeletedMessage?.Dispose();
+            this.localStorageLoadedMessageToken?.Dispose();
+            this.localStorageLoadedMessageToken = messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(this.LocalStorageLoadedAction);
             dataLoadFlag = 0;
             Repositories = new MvxObservableCollection<RepositoryViewModel>(); // remove all repos
         }
