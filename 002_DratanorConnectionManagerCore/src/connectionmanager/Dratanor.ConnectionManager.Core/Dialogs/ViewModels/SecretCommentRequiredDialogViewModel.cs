@@ -236,7 +236,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels {
 
         private string GetErrorStringFromJson(BadRequestResponse response) {
             string errorCode = string.Empty;
-            JObject modelState = JsonConvert.DeserializeObject<JObject>(response.ModelState.ToString());
+            JObject modelState = response?.ModelState == null ? null : JsonConvert.DeserializeObject<JObject>(response.ModelState.ToString());
 
             if (modelState != null) {
                 foreach (var property in modelState.Properties()) {
@@ -246,7 +246,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels {
 
             if (string.IsNullOrWhiteSpace(errorCode)) {
                 errorCode = "Invalid request to the server.";
-                log.LogError("Unhandled exception in GetErrorStringFromJson: {ErrorCode} - {Message}: {ModelState}", response.ErrorCode, response.Message, response.ModelState?.ToString());
+                log.LogError("Unhandled exception in GetErrorStringFromJson: {ErrorCode} - {Message}: {ModelState}", response?.ErrorCode, response?.Message, response?.ModelState?.ToString());
             }
 
             return errorCode;
