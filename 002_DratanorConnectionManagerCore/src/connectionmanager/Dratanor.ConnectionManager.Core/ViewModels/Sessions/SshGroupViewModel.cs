@@ -257,8 +257,14 @@ public class SshGroupViewModel : TabViewModelBase<CreateSshGroupRequest>, ISecre
     {
       // Expected when app is closing.
     }
-
-    _ = Interlocked.CompareExchange(ref _isExecutingCommandsFlag, 0, 1);
+    catch (Exception)
+    {
+      // a session that fails the command ends neither the broadcast nor the app
+    }
+    finally
+    {
+      _ = Interlocked.CompareExchange(ref _isExecutingCommandsFlag, 0, 1);
+    }
   }
 
   internal class UpdateScreenShotsMessage : MvxMessage
