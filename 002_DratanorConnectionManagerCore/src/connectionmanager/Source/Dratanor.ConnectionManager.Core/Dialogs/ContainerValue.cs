@@ -56,7 +56,7 @@ namespace Dratanor.ConnectionManager.Core.Dialogs.ViewModels
 
     public int V
     {
-      get { return CurrentValue; }
+      get { return CurrentValue - (Restricted ? 1 : 0); }
       set { base.V = value + (Restricted ? 1 : 0); }
     }
 
