@@ -291,7 +291,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                 {
                     if (error is AccessSecretError.ChallengeResponseNeeded or AccessSecretError.RiskForceAccessChallengeNeeded)
                     {
-                        await UnlockSecret(secret, error);
+                        secretAccessResponse = await UnlockSecret(secret, error);
                     }
                     else
                     {
@@ -435,7 +435,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
                         if (!result2)
                             throw new WebPasswordsException(WebPasswordsError.SecretServerAccessDenied,
                                 "User could not manually release secret server secret");
-                        return null;
+                        return await AccessSecretInner(secret);
                     case AccessSecretError.AccessRequestNeeded:
                         throw new WebPasswordsException(WebPasswordsError.UserCancelWithoutShowingError,
                             "access request is still needed");
@@ -491,6 +491,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         public async Task<SecretData> CancelSecretAccessRequest(SecretServerSecret secret)
         {
+            await CancelSecretAccessRequestInner(secret, await GetSecretRepository(secret.RepositoryId), false);
             var r = await AccessMultipleSecretsApi(new[] {secret.SecretId}, secret.ServerUrl);
             SecretData? result = null;
             foreach (var (secretId, resultAccess) in r)
