@@ -385,7 +385,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 
         private bool IsManageableSessionViewModel(ISessionViewModel sessionViewModel)
         {
-            return !IsManageableLinuxOnMacSessionViewModel(sessionViewModel);
+            return !_appSettings.IsMacApp || IsManageableLinuxOnMacSessionViewModel(sessionViewModel);
         }
 
 
