@@ -83,6 +83,8 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
     /// </summary>
     async void OpenSshGroupAction()
     {
+        try
+        {
         if (selectedNode.Entity is SecretFolder folder)
         {
             var secrets = await ContentManager.GetSecretsInFolder(folder).ConfigureAwait(false);
@@ -95,6 +97,15 @@ public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
             }
 
             await secretGroupManager.OpenSshGroup(secrets, folder.Name);
+        }
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        catch (Exception ex)
+        {
+            await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+            log.LogError("Unhandled exception in OpenSshGroupAction: {Ex}", ex);
         }
     }
 
