@@ -38,7 +38,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
 
             var rdcMan = (RDCMan)serializer.Deserialize(textReader);
 
-            foreach (Server server in rdcMan?.File?.Servers)
+            foreach (Server server in rdcMan?.File?.Servers ?? Enumerable.Empty<Server>())
             {
                 RdcManConnection connection = mapper.Map<RdcManConnection>(SetServerProperties(server, grp, rdcMan), opt => opt.Items[ConfigKeys.RdcFileVersion] = rdcMan);
                 rdcManConnections.Add(connection);
@@ -56,7 +56,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
 
         private void GetAllGroupsAndSecrets(List<Group> inputGroups, Group parent, RDCMan rdcMan)
         {
-            foreach (Group group in inputGroups)
+            foreach (Group group in inputGroups ?? Enumerable.Empty<Group>())
             {
                 if (group.LogonCredentials == null)
                 {
@@ -72,7 +72,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
                 {
                     group.LocalResources = parent.LocalResources;
                 }
-                List<Server> copyOfServers = group.Servers?.ToList();
+                List<Server> copyOfServers = group.Servers?.ToList() ?? new List<Server>();
                 foreach (var item in copyOfServers)
                 {
                     servers.Add(SetServerProperties(item, group, rdcMan));

@@ -34,7 +34,7 @@ internal sealed class RdcManImporter : IRecordReader<ConnectionSettings2>
 
 
         // Process Servers properties in File class first.
-        foreach (var server in rdcMan.File?.Servers!)
+        foreach (var server in rdcMan.File?.Servers ?? new List<RDCMan.Server>())
         {
             var entityToMap = ResolveServer(server, guaranteedParent, rdcMan);
             var folder =
@@ -58,14 +58,14 @@ internal sealed class RdcManImporter : IRecordReader<ConnectionSettings2>
     private void FlattenGroups(List<RDCMan.Group>? groups, RDCMan.Group? parentGroup,
         RDCMan.RDCMan rootNode)
     {
-        foreach (var group in groups!)
+        foreach (var group in groups ?? new List<RDCMan.Group>())
         {
             {
                 group.LogonCredentials ??= parentGroup?.LogonCredentials;
                 group.RemoteDesktop ??= parentGroup?.RemoteDesktop;
                 group.LocalResources ??= parentGroup?.LocalResources;
 
-                foreach (var server1 in group.Servers?.ToList()!)
+                foreach (var server1 in group.Servers?.ToList() ?? new List<RDCMan.Server>())
                 {
                     _flatServers.Add(ResolveServer(server1, group, rootNode));
                 }
