@@ -45,6 +45,12 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             Assert.False(db.IsLocalClipboardEnabled);
             Assert.True(db.IsLocalPrinterEnabled);
             Assert.True(secrets["web2.lab"].IsLocalClipboardEnabled);
+
+            // a server whose desktop size has no height still imports, as does every other server of the file
+            var noHeight = Path.Combine(Directory.CreateTempSubdirectory("cm-import-").FullName, "noheight.rdg");
+            File.WriteAllText(noHeight, File.ReadAllText(DataFile("lab.rdg")).Replace("1280 x 1024", "1280"));
+            var withoutHeight = await ReadAsync(host, new RdcManFile { Files = new List<string> { noHeight } });
+            Assert.Equal(4, withoutHeight.Entities.Count());
         }
 
         [Fact]

@@ -55,7 +55,7 @@ internal sealed class ServerMappingProfile : Profile
             return string.Empty;
         }
 
-        return currentRDCManConnection.RemoteDesktop.Size.Split('x')[0].TrimEnd(' ');
+        return currentRDCManConnection.RemoteDesktop.Size?.Split('x')[0].TrimEnd(' ') ?? string.Empty;
     }
 
     private string GetHeightFrom(Server currentRDCManConnection)
@@ -65,7 +65,8 @@ internal sealed class ServerMappingProfile : Profile
             return string.Empty;
         }
 
-        return currentRDCManConnection.RemoteDesktop.Size.Split('x')[1].TrimStart(' ');
+        var parts = currentRDCManConnection.RemoteDesktop.Size?.Split('x');
+        return parts != null && parts.Length > 1 ? parts[1].TrimStart(' ') : string.Empty;
     }
 
     private void ValidateMissingValues(Server currentRDCManConnection, ConnectionSettings2 dest,
@@ -92,7 +93,8 @@ internal sealed class ServerMappingProfile : Profile
         {
             var fileLevelRemoteDesktop = rDCMan.File?.RemoteDesktop;
             dest.Width = fileLevelRemoteDesktop?.Size?.Split('x')[0].TrimEnd(' ');
-            dest.Height = fileLevelRemoteDesktop?.Size?.Split('x')[1].TrimStart(' ');
+            var fileSize = fileLevelRemoteDesktop?.Size?.Split('x');
+            dest.Height = fileSize?.Length > 1 ? fileSize[1].TrimStart(' ') : null;
             dest.SameSizeAsClientArea = fileLevelRemoteDesktop?.SameSizeAsClientArea;
             dest.ColorDepth = fileLevelRemoteDesktop?.ColorDepth;
         }

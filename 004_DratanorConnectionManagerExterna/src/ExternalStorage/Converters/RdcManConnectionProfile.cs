@@ -46,7 +46,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
                 return string.Empty;
             }
 
-            return server.RemoteDesktop.Size.Split('x')[0].TrimEnd(' ');
+            return server.RemoteDesktop.Size?.Split('x')[0].TrimEnd(' ') ?? string.Empty;
         }
 
         /// <summary>
@@ -59,7 +59,8 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
                 return string.Empty;
             }
 
-            return server.RemoteDesktop.Size.Split('x')[1].TrimStart(' ');
+            var parts = server.RemoteDesktop.Size?.Split('x');
+            return parts != null && parts.Length > 1 ? parts[1].TrimStart(' ') : string.Empty;
         }
 
         /// <summary>
