@@ -123,7 +123,8 @@ namespace Dratanor.ConnectionManager.ExternalStorage.Converters
 			{
 				rdpSecret.CustomHeight = 0;
 				rdpSecret.CustomWidth = 0;
-				rdpSecret.DesktopSize = defaults.DesktopSize;
+				if( externalSecret.DefaultValues.Exists( s => s.StartsWith( CommonResources.RdpSecret_Desktop_size ) ) )
+					rdpSecret.DesktopSize = defaults.DesktopSize;
 			}
 
 			rdpSecret.UserName = default;
