@@ -72,7 +72,8 @@ namespace Mappings
         public bool TryGetNext(out RdpConnectionRecord entry)
         {
             entry = _entry;
-            return true;
+            _entry = null;
+            return entry != null;
         }
     }
 }
