@@ -16,7 +16,7 @@ namespace Dratanor.ConnectionManager.ExternalStorage
 
             foreach (var property in properties)
             {
-                var pattern = "^((?!#).)?(.*?):(?:.*?):(.*)\r?$";
+                var pattern = @"^(?<key>(?!\#).*?):(?:.*?):(?<val>.*?)\r?$";
 
                 var regOptions = RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace | RegexOptions.Multiline;
 
