@@ -773,12 +773,11 @@ namespace Dratanor.ConnectionManager.SecureStrings
             }
 
             ReadOnlySpan<byte> utf8Bytes;
-            if (reader.HasValueSequence)
+            if (reader.HasValueSequence || reader.ValueIsEscaped)
             {
-                var sequence = reader.ValueSequence;
-                byte[] temp = new byte[sequence.Length];
-                sequence.CopyTo(temp);
-                utf8Bytes = temp;
+                byte[] temp = new byte[reader.HasValueSequence ? reader.ValueSequence.Length : reader.ValueSpan.Length];
+                int written = reader.CopyString(temp);
+                utf8Bytes = temp.AsSpan(0, written);
             }
             else
             {
