@@ -59,6 +59,7 @@ namespace Zendedex.Video.AVBlocks.Common
 
             set
             {
+                EnqueueSeekOp(value, SeekOrigin.Begin);
                 _position = value;
             }
         }
