@@ -42,6 +42,8 @@ namespace Dratanor.ConnectionManager.WebPasswords.Core
                     log.Debug("Main cycle. Before sleeping."); 
                     Thread.Sleep(500);
                 }
+
+                GC.KeepAlive(mutex);
             }
             catch (Exception ex)
             {
