@@ -58,9 +58,16 @@ public sealed class NativeMessagingHostTests
             Assert.Null(await first.ReadLine());
         }
 
-        using var second = await Client.Connect();
-        await second.Send(MessageTypes.GetExtension);
-        Assert.Equal($"[\"{Origin}\"]", await second.ReadLine());
+        using (var second = await Client.Connect())
+        {
+            await second.Send(MessageTypes.GetExtension);
+            Assert.Equal($"[\"{Origin}\"]", await second.ReadLine());
+        }
+
+        // a client that leaves without the close message lets the next one connect too
+        using var third = await Client.Connect();
+        await third.Send(MessageTypes.GetExtension);
+        Assert.Equal($"[\"{Origin}\"]", await third.ReadLine());
     }
 
     [Fact]

@@ -119,6 +119,7 @@ namespace Dratanor.ConnectionManager.WebPasswords.Core
                     if (line == null)
                     {
                         log.Debug("Named Pipes client empty message");
+                        server.Disconnect();
                         await Task.Delay(500, mainServerCancellationTokenSource.Token);
                     }
                     else
