@@ -312,7 +312,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Sessions
 					   ConfirmButtonName = "reconnect_button",
 					   CancelButtonName = "close_button",
 					   Tag = Model.SessionId
-				   }).ConfigureAwait(false);
+				   });
 
 				if (response.ConfirmButtonSelected)
 				{
