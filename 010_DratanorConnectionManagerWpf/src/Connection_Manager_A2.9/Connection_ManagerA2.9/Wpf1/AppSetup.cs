@@ -27,6 +27,7 @@ using System.Windows.Controls;
 using MvvmCross.Localization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
 using MvvmCross.Navigation;
 using Microsoft.Extensions.Logging;
 using Dratanor.ConnectionManager.Core.Localization;
@@ -38,6 +39,31 @@ namespace Dratanor.ConnectionManager.Wpf
     public class AppSetup : MvxWpfSetup<Core.App>
     {
         private static readonly Assembly AppAssembly = typeof(AppSetup).Assembly;
+
+        private sealed class AppSerializationBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                    throw new JsonSerializationException($"Type '{typeName}' is not allowed.");
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.GetGenericArguments().All(IsAllowed))
+                    return false;
+                var name = type.Assembly.GetName().Name ?? string.Empty;
+                return name.StartsWith("Dratanor.ConnectionManager", StringComparison.Ordinal)
+                    || type == typeof(string)
+                    || (type.Namespace == "System" && type.IsValueType)
+                    || type.Namespace == "System.Collections.Generic"
+                    || type.Namespace == "System.Collections.ObjectModel";
+            }
+        }
 
         protected override IMvxWpfViewPresenter CreateViewPresenter(ContentControl root)
         {
@@ -86,7 +112,8 @@ namespace Dratanor.ConnectionManager.Wpf
             {
                 Converters = new List<JsonConverter>() { new StringEnumConverter() },
                 DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                TypeNameHandling = TypeNameHandling.All
+                TypeNameHandling = TypeNameHandling.All,
+                SerializationBinder = new AppSerializationBinder()
             };
 
             var textProviderBuilder = new TextProviderBuilder();
