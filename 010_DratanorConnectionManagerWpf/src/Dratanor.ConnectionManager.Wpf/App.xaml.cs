@@ -184,6 +184,7 @@ namespace Dratanor.ConnectionManager.Wpf
                 if (HasAdminUserConflict())
                 {
                     Shutdown();
+                    return;
                 }
 
                 UpdateTempFolder();
@@ -442,7 +443,7 @@ namespace Dratanor.ConnectionManager.Wpf
                 watcher.EventArrived += (sender, args) =>
                 {
                     var windowsTheme = GetWindowsTheme();
-                    ApplyTheme(windowsTheme);
+                    Dispatcher.BeginInvoke(new Action(() => ApplyTheme(windowsTheme)));
                 };
 
                 watcher.Start();
