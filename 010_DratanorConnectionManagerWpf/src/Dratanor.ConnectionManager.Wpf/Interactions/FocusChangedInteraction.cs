@@ -14,6 +14,7 @@ namespace Dratanor.ConnectionManager.Wpf.Interactions
 			: base(view, modelProperty)
 		{
 			AddHandlerToViewEvent("GotFocus", GotFocus);
+			AddHandlerToViewEvent("LostFocus", LostFocus);
 		}
 
 		private void LostFocus(object sender, RoutedEventArgs e)
