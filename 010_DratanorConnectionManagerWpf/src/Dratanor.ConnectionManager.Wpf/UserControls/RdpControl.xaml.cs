@@ -1124,6 +1124,7 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
 
             this.UpdateLayout(false);
             this.rdpWindowHandle = IntPtr.Zero;
+            this.rdpFullScreenWindowHandle = IntPtr.Zero;
         }
 
         private void RdpClient_OnLoginComplete(object sender, EventArgs e)
