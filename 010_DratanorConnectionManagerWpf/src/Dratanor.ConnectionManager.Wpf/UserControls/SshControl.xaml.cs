@@ -173,7 +173,7 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
 
         private string KeyCodeToUnicode(Keys key)
         {
-            byte[] keyboardState = new byte[255];
+            byte[] keyboardState = new byte[256];
             var keyboardStateStatus = Utills.WinapiUtils.User32.GetKeyboardState(keyboardState);
 
             if (!keyboardStateStatus)
@@ -272,10 +272,16 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
                 sshClient.Focus();
                 OnConnectionSuccess?.Invoke(this, null);
             }
-            catch (TimeoutException)
+            catch (TimeoutException err)
             {
                 log.LogDebug("SSH client disconected due to inactivity timeout");
-                OnConnectionError?.Invoke(this, null);
+                if (needRestoreAppState)
+                {
+                    OnSetWaitState?.Invoke(this, false);
+                    sshClient.UseWaitCursor = false;
+                }
+
+                OnConnectionError?.Invoke(this, err.Message);
             }
             catch (Exception err)
             {
