@@ -165,7 +165,7 @@ namespace Dratanor.ConnectionManager.Wpf.Utills
       uint audioMode = (uint) this.AudioMode;
       this.SetRdpProperty("AudioRedirectionMode", (object) audioMode, (Action) (() => this.rdpClient.AdvancedSettings7.AudioRedirectionMode = audioMode));
       ((IMsRdpClientAdvancedSettings7) this.rdpClient.AdvancedSettings).AudioCaptureRedirectionMode = this.AudioRecording;
-      ((IMsRdpClientSecuredSettings) this.rdpClient.SecuredSettings2).KeyboardHookMode = this.ShortcutsMode == WindowsShortcutsMode.AllLocal ? 2 : (this.ShortcutsMode == WindowsShortcutsMode.AllRemote ? 1 : 0);
+      ((IMsRdpClientSecuredSettings) this.rdpClient.SecuredSettings2).KeyboardHookMode = this.ShortcutsMode == WindowsShortcutsMode.AllLocal ? 0 : (this.ShortcutsMode == WindowsShortcutsMode.AllRemote ? 1 : 2);
       this.SetRdpProperty("ConnectToAdministerServer", (object) this.RunAsAdmin, (Action) (() => this.rdpClient.AdvancedSettings7.ConnectToAdministerServer = this.RunAsAdmin));
       this.SetRdpProperty("ConnectToServerConsole", (object) this.RunAsAdmin, (Action) (() => this.rdpClient.AdvancedSettings7.ConnectToServerConsole = this.RunAsAdmin));
       this.SetRdpProperty("RedirectSmartCards", (object) this.RedirectSmartCards, (Action) (() => this.rdpClient.AdvancedSettings7.RedirectSmartCards = this.RedirectSmartCards));
