@@ -11,7 +11,7 @@ namespace Dratanor.ConnectionManager.Wpf.Managers
     {
         public X509Certificate2 GetUserCertificate()
         {
-            var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly);
             return X509Certificate2UI.SelectFromCollection(store.Certificates,
                     "Select Certificate", "Choose a client certificate to authenticate.",
@@ -22,7 +22,7 @@ namespace Dratanor.ConnectionManager.Wpf.Managers
         public X509Certificate2 GetCertByThumbprint(string thumbprint)
         {
             thumbprint = thumbprint.Replace(" ", "").ToUpperInvariant();
-            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadOnly);
 
