@@ -137,8 +137,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views
             else if (Application.Current.MainWindow.WindowState == WindowState.Minimized)
             {
                 this.isMinimized = true;
-                this.prevHeight = Application.Current.MainWindow.ActualHeight;
-                this.prevWidth = Application.Current.MainWindow.ActualWidth;
+                if (!this.maximizeOnRestore)
+                {
+                    this.prevHeight = Application.Current.MainWindow.ActualHeight;
+                    this.prevWidth = Application.Current.MainWindow.ActualWidth;
+                }
                 this.actualTop = Application.Current.MainWindow.Top;
                 this.actualLeft = Application.Current.MainWindow.Left;
             }
@@ -150,8 +153,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views
             SystemCommands.MinimizeWindow(Application.Current.MainWindow);
 
             this.isMinimized = true;
-            this.prevHeight = Application.Current.MainWindow.ActualHeight;
-            this.prevWidth = Application.Current.MainWindow.ActualWidth;
+            if (!this.maximizeOnRestore)
+            {
+                this.prevHeight = Application.Current.MainWindow.ActualHeight;
+                this.prevWidth = Application.Current.MainWindow.ActualWidth;
+            }
         }
 
         private void ButtonMaximize_Click(Object sender, RoutedEventArgs e)
