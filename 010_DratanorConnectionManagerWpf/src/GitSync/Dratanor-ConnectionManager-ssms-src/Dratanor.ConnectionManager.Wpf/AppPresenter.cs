@@ -95,7 +95,8 @@ namespace Dratanor.ConnectionManager.Wpf
             {
                 window = new MvxWindow
                 {
-                    Identifier = attribute.Identifier ?? element.GetType().Name
+                    Identifier = attribute.Identifier ?? element.GetType().Name,
+                    Content = element
                 };
             }
 
@@ -214,7 +215,7 @@ namespace Dratanor.ConnectionManager.Wpf
                                 tabControl.Items.Remove(targetTab);
 
 
-                                tabControl.SelectedIndex = oldIdx == idxToClose ? 0 : oldIdx;
+                                tabControl.SelectedIndex = oldIdx == idxToClose ? 0 : (idxToClose < oldIdx ? oldIdx - 1 : oldIdx);
 
                                 if (selectionChangeEvent != null)
                                 {
