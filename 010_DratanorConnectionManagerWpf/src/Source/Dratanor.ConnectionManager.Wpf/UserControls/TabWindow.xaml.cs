@@ -166,18 +166,17 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
             {
                 if (headerTabs?.Items?.Count > 0)
                 {
+                    e.Cancel = true;
+                    base.OnClosing(e);
                     bool isResult = await ConfirmCloseWindow();
 
                     if (isResult)
                     {
                         TryCloseTabs();
+                        forceClose = false;
+                        Dispatcher.BeginInvoke(new Action(Close));
                     }
-                    else
-                    {
-                        e.Cancel = true;
-                        base.OnClosing(e);
-                        return;
-                    }
+                    return;
                 }
             }
 
