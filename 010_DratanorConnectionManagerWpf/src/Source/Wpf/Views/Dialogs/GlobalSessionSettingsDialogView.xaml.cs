@@ -82,7 +82,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
         private void CmbProtocolHandlers_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ComboBox combobox = sender as ComboBox;
-            if (combobox != null && cmbProtocolHandlers.IsEnabled)
+            if (combobox != null && combobox.SelectedItem != null && cmbProtocolHandlers.IsEnabled)
             {
                 if (combobox.SelectedItem.ToString().Contains(CMDisplayName))
                 {
