@@ -173,7 +173,7 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
                 var typeResultParameter = parameter as string;
                 if (typeResultParameter != null && typeResultParameter == "index")
                 {
-                    return orderedList.IndexOf(orderedList.FirstOrDefault());
+                    return orderedList.IndexOf(selectedSize);
                 }
                 return orderedList;
             }
