@@ -51,6 +51,8 @@ namespace Dratanor.ConnectionManager.Wpf.Converters
         {
             if (value == null || parameter == null)
                 return DependencyProperty.UnsetValue;
+            if (value is bool && !(bool)value)
+                return Binding.DoNothing;
 
             string useValue = parameter as string;
             if (targetType.Name.Contains("Nullable"))
