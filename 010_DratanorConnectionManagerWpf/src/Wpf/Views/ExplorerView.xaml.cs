@@ -788,7 +788,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views
 								}
 								else
 								{
-									UnselectRangeDataGridRow(curIndex, prevIndex);
+									UnselectRangeDataGridRow(curIndex + 1, prevIndex);
 								}
 							}
 							else
@@ -1408,11 +1408,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views
 		private void ExplorerGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
 		{//when order changed
 			if (ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath !=
-				ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName)
+				ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName)
 			{
 				foreach (var col in ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible))
 				{
-					if (!col.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName))
+					if (!col.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName))
 					{
 						if (col.DisplayIndex + 1 < ExplorerGrid.Columns.Count)
 						{
