@@ -637,7 +637,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views
                                 }
                                 else
                                 {
-                                    this.UnselectRangeDataGridRow(curIndex, this.prevIndex);
+                                    this.UnselectRangeDataGridRow(curIndex + 1, this.prevIndex);
                                 }
                             }
                             else
@@ -1106,11 +1106,11 @@ namespace Dratanor.ConnectionManager.Wpf.Views
         private void ExplorerGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
         {
             if (this.ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath !=
-                this.ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName)
+                this.ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName)
             {
                 foreach (var column in this.ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible))
                 {
-                    if (!column.SortMemberPath.Equals(this.ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName))
+                    if (!column.SortMemberPath.Equals(this.ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName))
                     {
                         if (column.DisplayIndex + 1 < ExplorerGrid.Columns.Count)
                             column.DisplayIndex++;
