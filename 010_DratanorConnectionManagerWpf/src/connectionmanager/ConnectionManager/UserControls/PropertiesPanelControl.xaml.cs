@@ -47,8 +47,8 @@ namespace Dratanor.ConnectionManager.Wpf.UserControls
 
         private void MainGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.mainGrid.ColumnDefinitions[0].MaxWidth = mainGrid.ActualWidth - this.grd_properties.MinWidth - 10;
-            this.mainGrid.ColumnDefinitions[0].MinWidth = mainGrid.ActualWidth - this.grd_properties.MaxWidth - 10;
+            this.mainGrid.ColumnDefinitions[0].MaxWidth = System.Math.Max(0, mainGrid.ActualWidth - this.grd_properties.MinWidth - 10);
+            this.mainGrid.ColumnDefinitions[0].MinWidth = System.Math.Max(0, mainGrid.ActualWidth - this.grd_properties.MaxWidth - 10);
         }
 
         public void HidePropertiesPanel()
