@@ -433,8 +433,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Sessions
             if (canReconnect)
             {
                 var request = new NotificationRequest("ssh_disconnected_title", null, "ssh_disconnected_reason", null, "reconnect_button", "close_button");
-                var response = await sessionManager.SessionToUserInterraction<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(Model.SessionId, request)
-               .ConfigureAwait(false);
+                var response = await sessionManager.SessionToUserInterraction<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(Model.SessionId, request);
 
                 if (response.ConfirmButtonSelected)
                 {
