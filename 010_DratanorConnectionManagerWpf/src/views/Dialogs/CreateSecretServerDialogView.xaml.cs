@@ -139,7 +139,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
                     return;
                 }
 
-                dataContext.NeedToSelectLoadingItems = !tbCheckbox.IsChecked.Value;
+                dataContext.NeedToSelectLoadingItems = tbCheckbox.IsChecked.Value;
             }
         }
 
