@@ -187,6 +187,10 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
                 case Key.Up:
                 case Key.Right:
                 case Key.Down:
+                case Key.Tab:
+                case Key.Enter:
+                case Key.Escape:
+                case Key.System:
                     return;
                 case Key.A:
                 case Key.C:
@@ -197,6 +201,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
                     }
                     break;
                 default:
+                    e.Handled = true;
                     return;
             }
         }
@@ -258,7 +263,7 @@ namespace Dratanor.ConnectionManager.Wpf.Views.Dialogs
             }
             else
             {
-                viewModel.NeedToSelectLoadingItems = !radioButton.IsChecked.Value;
+                viewModel.NeedToSelectLoadingItems = radioButton.IsChecked.Value;
             }
         }
 
