@@ -54,11 +54,11 @@ namespace Zendedex.Video.AVBlocks
             {
                 using (var ms = new MemoryStream())
                 {
-                    var enc = new BmpBitmapEncoder();
-                    enc.Frames.Add(BitmapFrame.Create(frame));
-                    enc.Save(ms);
+                    int stride = frame.PixelWidth * ((frame.Format.BitsPerPixel + 7) / 8);
+                    var pixels = new byte[stride * frame.PixelHeight];
+                    frame.CopyPixels(pixels, stride, 0);
 
-                    var inputMediaBuffer = new MediaBuffer(ms.ToArray());
+                    var inputMediaBuffer = new MediaBuffer(pixels);
                     var mediaSample = new MediaSample {
                         StartTime = frameCount / InputFrameRate,
                         Buffer = inputMediaBuffer
