@@ -157,7 +157,7 @@ namespace Dratanor.ConnectionManager.Common.Network
 
         public string GetAccessToken()
         {
-            return client.DefaultRequestHeaders.Authorization.Parameter;
+            return client.DefaultRequestHeaders.Authorization?.Parameter;
         }
 
         public async Task<HttpResponseMessage> GetAsync(string requestUri)
