@@ -44,7 +44,7 @@ namespace Dratanor.ConnectionManager.Common.Models
                 && PrivateKeyFile == other.PrivateKeyFile
                 && Port == other.Port
                 && FolderPath == other.FolderPath
-                && Tunnels.SequenceEqual(other.Tunnels)
+                && (Tunnels == other.Tunnels || (Tunnels != null && other.Tunnels != null && Tunnels.SequenceEqual(other.Tunnels)))
                 && FullPath == other.FullPath
                 && SshTerminalColors.Equals(TerminalColors, other.TerminalColors)
                 && ProxySiteId == other.ProxySiteId;
