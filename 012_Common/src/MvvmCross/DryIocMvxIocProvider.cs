@@ -133,6 +133,8 @@ public class DryIocMvxIocProvider : MvxSingleton<IMvxIoCProvider>, IMvxIoCProvid
     public void RegisterType(Type tFrom, Type tTo)
     {
         _container.Register(tFrom, tTo, ifAlreadyRegistered: IfAlreadyRegistered.Replace);
+
+        CheckAndInvokeCallbacks(tFrom);
     }
 
     public T Resolve<T>()
