@@ -128,6 +128,8 @@ namespace Dratanor.ConnectionManager.Common
         {
             result = default(T);
             var value = GetConfigValue(key, allowNull: true);
+            if (value is not null && typeof(T) == typeof(bool) && (value == 1.ToString() || value == 0.ToString()))
+                value = (value == 1.ToString()).ToString();
             if (value is not null)
             {
                 var converter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(T));
