@@ -87,6 +87,9 @@ namespace Dratanor.ConnectionManager.Common.Utils
                     if (reduceIndex <= i)
                         diffs[i - reduceIndex]--;
 
+                    if (reduceIndex == 4)
+                        diffs[i - 2] += sDividers[(i - 2) / 2] - 1;
+
                     diffs[i] += sDividers[i / 2];
                 }
             }
