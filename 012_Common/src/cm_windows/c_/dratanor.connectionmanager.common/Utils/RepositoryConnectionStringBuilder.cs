@@ -20,25 +20,25 @@ namespace Dratanor.ConnectionManager.Common.Utils
 
         public string User
         {
-            get => this[USER_KEY] as string;
+            get => TryGetValue(USER_KEY, out var value) ? value as string : null;
             set => this[USER_KEY] = value;
         }
 
         public string Password
         {
-            get => this[PASSWORD_KEY] as string;
+            get => TryGetValue(PASSWORD_KEY, out var value) ? value as string : null;
             set => this[PASSWORD_KEY] = value;
         }
 
         public string Url
         {
-            get => this[URL_KEY] as string;
+            get => TryGetValue(URL_KEY, out var value) ? value as string : null;
             set => this[URL_KEY] = value;
         }
 
         public string File
         {
-            get => this[FILE_KEY] as string;
+            get => TryGetValue(FILE_KEY, out var value) ? value as string : null;
             set => this[FILE_KEY] = value;
         }
     }
