@@ -76,6 +76,8 @@ namespace Dratanor.ConnectionManager.Tests.Storage
             Assert.Throws<InvalidOperationException>(() => storage.MoveFolder(b, inner));
             var movedB = storage.MoveFolder(b, a);
             Assert.Equal("Local\\A\\B", movedB.FullPath);
+            Assert.Equal("Local\\A\\B\\Inner", storage.GetFolder(inner.Id).FullPath);
+            Assert.Equal("Local\\A\\B\\Inner\\web-renamed", storage.GetSecret(copy.Id).FullPath);
             var copiedA = storage.CopyFolder(storage.GetFolder(a.Id), null);
             Assert.NotEqual(a.Id, copiedA.Id);
             Assert.Equal(4, storage.GetSecrets().Count());

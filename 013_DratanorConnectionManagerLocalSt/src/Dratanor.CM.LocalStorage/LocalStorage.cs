@@ -32,6 +32,7 @@ namespace LocalStorageServices
 			catch (Exception ex)
 			{
 				logger.LogError(ex, StringResources.ReadString(6704));
+				throw;
 			}
 			finally
 			{

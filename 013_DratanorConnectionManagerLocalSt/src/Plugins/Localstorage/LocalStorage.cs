@@ -416,7 +416,7 @@ namespace LocalStorageServices
             RemoveFavorite(folder);
 
             // get folder parent folder id
-            string parentId = folder.ParentFolderId ?? folder.SecretRepositoryId;
+            string parentId = folders[folder.Id].ParentFolderId ?? folder.SecretRepositoryId;
 
             // Look for the parent dictionary of the given folder
             if (foldersByParent.TryGetValue(parentId, out ConcurrentDictionary<string, SecretFolder> parent2ChildrenFoldersDictionary))

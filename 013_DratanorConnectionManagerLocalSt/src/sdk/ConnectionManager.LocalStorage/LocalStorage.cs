@@ -342,7 +342,7 @@ namespace LocalStorageServices
             while (stack.Count > 0)
             {
                 folder = stack.Pop();
-                var currentEmptyChild = foldersByParent[GetParentId(folder)].Values.FirstOrDefault(f => f.IsEmpty);
+                var currentEmptyChild = foldersByParent[GetParentId(folder)].Values.FirstOrDefault(f => f.IsEmpty && f.Name == folder.Name);
                 var nonEmptyChildSecrets = childSecretsByParentId[folder.Id].Values.ToList();
                 var allChildFolders = foldersByParent[folder.Id].Values.ToList();
 
