@@ -108,7 +108,7 @@ internal class EncryptedStoragePersistenceAlgorythm : JsonSettingsBase, IEncrypt
         }
 
         log.LogDebug("Save: serializing inner content with TypeNameHandling.All");
-        var innerJson = JsonConvert.SerializeObject(content);
+        var innerJson = JsonConvert.SerializeObject(content, ContentSettings);
         log.LogDebug("Save: inner content serialized, length={Length}", innerJson.Length);
 
         var outerJson = JsonConvert.SerializeObject(new EncryptedContent { Version = "3.3", Content = innerJson });
