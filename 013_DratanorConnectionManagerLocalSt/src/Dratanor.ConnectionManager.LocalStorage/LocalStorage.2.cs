@@ -242,6 +242,7 @@ namespace LocalStorageServices
             if (request.IncludeSubfolders)
             {
                 CollectSubfolders(request.Folder, result);
+                result.RemoveAt(0);
             }
             else
             {
