@@ -117,6 +117,10 @@ namespace LocalStorageServices
             {
                 result.AddRange(GetSecrets2(request, 0, request.PageSize - result.Count, out folderResultsCount));
             }
+            else
+            {
+                QuerySecrets(request, out folderResultsCount);
+            }
 
             return new GetEntitiesResult { TotalCount = totalResultsCount + folderResultsCount, Entities = result };
         }
