@@ -232,7 +232,7 @@ namespace LocalStorageServices
         /// <returns>Return <see cref="IEnumerable{SecretRepositoryEntity}"/>.</returns>
         public IEnumerable<SecretRepositoryEntity> GetFavorites()
         {
-            return favorites.Values.Select(this.ConvertRepositoryEntity);
+            return favorites?.Values.Select(this.ConvertRepositoryEntity) ?? Enumerable.Empty<SecretRepositoryEntity>();
         }
 
         private string BuildFullPath(SecretRepositoryEntity storageEntity)
