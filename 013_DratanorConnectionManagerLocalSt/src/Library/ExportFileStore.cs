@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
 
 namespace LocalStorageServices
 {
@@ -15,8 +16,23 @@ namespace LocalStorageServices
             },
             DateFormatHandling = DateFormatHandling.IsoDateFormat,
             TypeNameHandling = TypeNameHandling.Auto,
+            SerializationBinder = new ExportContentBinder(),
             NullValueHandling = NullValueHandling.Ignore
         };
+
+        private sealed class ExportContentBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if (type.Assembly != typeof(Dratanor.ConnectionManager.LocalStorage.Models.ExportContent).Assembly)
+                {
+                    throw new JsonSerializationException("Type not permitted in export content: " + typeName);
+                }
+
+                return type;
+            }
+        }
 
         public async System.Threading.Tasks.Task<Dratanor.ConnectionManager.LocalStorage.Models.ExportContent> ReadExportAsync(string path)
         {
