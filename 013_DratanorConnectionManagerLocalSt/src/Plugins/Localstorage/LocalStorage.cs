@@ -421,7 +421,7 @@ namespace LocalStorageServices
             // Look for the parent dictionary of the given folder
             if (foldersByParent.TryGetValue(parentId, out ConcurrentDictionary<string, SecretFolder> parent2ChildrenFoldersDictionary))
             {
-                parent2ChildrenFoldersDictionary.TryRemove(folder.Id, out folder);
+                parent2ChildrenFoldersDictionary.TryRemove(folder.Id, out _);
             }
 
             Stack<string> folderStack = new Stack<string>();
