@@ -128,6 +128,7 @@ namespace LocalStorageServices
                 {
                     childSecrets.Values.ToList().ForEach(s =>
                     {
+                        s.FolderPath = currentFolder.FullPath;
                         s.FullPath = s.FolderPath + @"\" + s.Name;
                     });
                 }
@@ -278,7 +279,7 @@ namespace LocalStorageServices
                 var currentFolder = stack.Pop();
                 var children = foldersByParent[GetParentId(currentFolder)];
 
-                var currentEmptyChild = children.Values.FirstOrDefault(f => f.IsEmpty);
+                var currentEmptyChild = children.Values.FirstOrDefault(f => f.IsEmpty && f.Name == currentFolder.Name);
                 if (currentEmptyChild != null)
                 {
                     folderMap[currentFolder.Id] = currentEmptyChild;
@@ -305,6 +306,7 @@ namespace LocalStorageServices
                     currentFolder.FolderPath = GetFolderFullPath(currentFolder);
 
                     AddFolder3(currentFolder);
+                    UpdateFolder(currentFolder);
                 }
 
             }
