@@ -80,7 +80,7 @@ namespace Zendedex.ImageDifference
                 position += bytesPerPixel;
             }
 
-            invoker.Invoke( master, writeable => writeable.AddDirtyRect( new Int32Rect( 0, 0, master.Width, master.Height ) ) );
+            invoker.Invoke( secondary, writeable => writeable.AddDirtyRect( new Int32Rect( 0, 0, secondary.Width, secondary.Height ) ) );
 
             invoker.Invoke( master, writeable => writeable.Unlock() );
             invoker.Invoke( secondary, writeable => writeable.Unlock() );
@@ -244,7 +244,7 @@ namespace Zendedex.ImageDifference
             if ( Math.Abs( imageToScale.Width - width ) < 2 && Math.Abs( imageToScale.Height - height ) < 2 )
             {
                 //Crop Image
-                return CreateWriteableBitmap( CreateCroppedBitmapSource( imageToScale, new Int32Rect( 0, 0, width, height ) ) );
+                return CreateWriteableBitmap( CreateCroppedBitmapSource( imageToScale, new Int32Rect( 0, 0, Math.Min( width, imageToScale.Width ), Math.Min( height, imageToScale.Height ) ) ) );
             }
             //Find the scale
             var scaleX = width * 1.0 / imageToScale.Width;
