@@ -70,6 +70,13 @@ namespace Zendedex.ImageDifference
                     }
                     catch ( Exception ex )
                     {
+                        _sourceAction = null;
+                        _sourceFunc = null;
+                        _sourceHandle = null;
+                        _writeableAction = null;
+                        _writeableFunc = null;
+                        _writeableHandle = null;
+                        _dynamicFunc = null;
                         _result = ex;
                     }
                     _receiveEvent.Set();
