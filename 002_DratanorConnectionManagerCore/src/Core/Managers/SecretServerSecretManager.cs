@@ -19,7 +19,7 @@ namespace Dratanor.ConnectionManager.Core.Managers;
 
 internal partial class SecretServerSecretManager : ISecretServerSecretManager
 {
-#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SecretServerSecretManager.3.cs (AccessRestrictedSecretData) and .2.cs (CheckoutSecret), which keep the bulk unlock data
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SecretServerSecretManager.Unlock.cs (AccessRestrictedSecretData) and .2.cs (CheckoutSecret), which keep the bulk unlock data
     private async Task<SecretData?> GetDoubleLockSecret(SecretServerSecret secret, SecretRepository? repository)
     {
         using var scope = _iocContainer.OpenScope();

@@ -424,7 +424,7 @@ namespace Dratanor.ConnectionManager.Core.ViewModels
             return !InCurrentFolder ? CanImport : CanAdd;
         }
 
-#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.2.cs
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/ViewModels/ExplorerViewModelBase.Commands.cs
         private async void ImportFromFile(ImportFileType type)
         {
             FileDialogResult result = null;

@@ -359,7 +359,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
 #endif
 
 
-#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.3.cs (inactivity, end) and SessionManager.6.cs (warning), which the constructor subscribes
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.SessionEnd.cs (inactivity, end) and SessionManager.SecretServerSession.cs (warning), which the constructor subscribes
         private async void OnWarningSessionMessage(WarningSecretServerSessionMessage warningMessage)
         {
             if (_sessions.TryGetValue(warningMessage.SessionId, out var session))
@@ -477,7 +477,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
             }
         }
 
-#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.6.cs (CloseConnection, named as ISessionManager calls it)
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.SecretServerSession.cs (CloseConnection, named as ISessionManager calls it)
         public async Task StopSessionRecording(string sessionId)
         {
             if (_sessions.TryGetValue(sessionId, out var session))
@@ -554,7 +554,7 @@ namespace Dratanor.ConnectionManager.Core.Managers
         }
 #endif
 
-#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.5.cs (Recreate, named as ISessionManager calls it)
+#if CORE_DUPLICATE // built once: Dratanor.ConnectionManager.Core/Managers/SessionManager.Recreate.cs (Recreate, named as ISessionManager calls it)
         public async Task RecreateSession(string sessionId)
         {
             if (_sessions.TryGetValue(sessionId, out var session))
