@@ -131,7 +131,7 @@ namespace LocalStorageServices
             {
                 UserSettings = userSettings,
                 Repositories = repositories.Values.Select(ConvertRepositoryModel).ToList(),
-                RecentSecrets = GetRecentSecrets2().ToList(),
+                RecentSecrets = GetLatestRecentSecrets().ToList(),
                 OsType = GetCurrentOsType(),
                 CmVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
                 BackupTime = backupTime,
@@ -161,11 +161,11 @@ namespace LocalStorageServices
             favorites.TryRemove(entity.Id, out _);
         }
 
-        private void AddFolder2(SecretFolder entity)
+        private void AddFolderToIndexes(SecretFolder entity)
         {
             EnsureIndexes(entity);
             folders[entity.Id] = entity;
-            AddFolder3(entity);
+            AddFolderToParent(entity);
 
             if (entity.IsFavorite)
             {
@@ -199,10 +199,10 @@ namespace LocalStorageServices
             }
         }
 
-        private void AddSecret3(Secret entity)
+        private void AddSecretToIndexes(Secret entity)
         {
             secrets[entity.Id] = entity;
-            AddSecret2(entity);
+            AddSecretToParent(entity);
 
             if (entity.IsFavorite)
             {
@@ -210,7 +210,7 @@ namespace LocalStorageServices
             }
         }
 
-        private void AddRepository2(SecretRepository entity)
+        private void AddRepositoryToIndexes(SecretRepository entity)
         {
             EnsureIndexes(entity);
             repositories[entity.Id] = entity;
@@ -228,7 +228,7 @@ namespace LocalStorageServices
             }
         }
 
-        private List<SecretFolder> GetFolders2(GetEntitiesRequest request, out int totalInPage, out int total)
+        private List<SecretFolder> GetFoldersPage(GetEntitiesRequest request, out int totalInPage, out int total)
         {
             total = totalInPage = 0;
 
@@ -264,7 +264,7 @@ namespace LocalStorageServices
             return mapper.Map<IEnumerable<SecretFolder>>(foldersPage).ToList();
         }
 
-        private List<Secret> GetSecrets2(GetEntitiesRequest request, int offset, int limit, out int total)
+        private List<Secret> GetSecretsPage(GetEntitiesRequest request, int offset, int limit, out int total)
         {
             total = 0;
             var result = new List<Secret>();

@@ -96,7 +96,7 @@ namespace LocalStorageServices
             return result;
         }
 
-        private GetEntitiesResult GetEntities2(GetEntitiesRequest request)
+        private GetEntitiesResult GetEntitiesScrolledTo(GetEntitiesRequest request)
         {
             var totalResultsCount = 0;
             var folderResultsCount = 0;
@@ -115,7 +115,7 @@ namespace LocalStorageServices
             }
             else if (result.Count < request.PageSize)
             {
-                result.AddRange(GetSecrets2(request, 0, request.PageSize - result.Count, out folderResultsCount));
+                result.AddRange(GetSecretsPage(request, 0, request.PageSize - result.Count, out folderResultsCount));
             }
             else
             {
@@ -130,7 +130,7 @@ namespace LocalStorageServices
             return folder?.Id ?? localRepositoryId;
         }
 
-        private void AddFolder3(SecretFolder folder)
+        private void AddFolderToParent(SecretFolder folder)
         {
             ConcurrentDictionary<string, SecretFolder> foldersByParentId = null;
             var parentId = folder.ParentFolderId ?? localRepositoryId;
@@ -146,7 +146,7 @@ namespace LocalStorageServices
             foldersByParentId[folder.Id] = folder;
         }
 
-        private void AddSecret2(Secret secret)
+        private void AddSecretToParent(Secret secret)
         {
             ConcurrentDictionary<string, Secret> secretsByParentId = null;
             var parentId = secret.ParentFolderId ?? localRepositoryId;
@@ -227,7 +227,7 @@ namespace LocalStorageServices
             }
         }
 
-        private IEnumerable<RecentSecret> GetRecentSecrets2()
+        private IEnumerable<RecentSecret> GetLatestRecentSecrets()
         {
             return recentSecrets.Values.OrderByDescending(x => x.ConnectedOn).Take(RecentSecretLimit);
         }

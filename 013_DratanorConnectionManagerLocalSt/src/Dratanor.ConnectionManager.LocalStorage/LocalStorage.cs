@@ -48,7 +48,7 @@ namespace LocalStorageServices
             }
 
             Secret oldSecret = secrets[secret.Id];
-            CopySecret2(secret, oldSecret);
+            CopySecretProperties(secret, oldSecret);
             this.SaveEntity(oldSecret);
             oldSecret.FullPath = BuildFullPath(oldSecret);
             return this.MapSecret(oldSecret);
@@ -144,7 +144,7 @@ namespace LocalStorageServices
         /// <returns>Return <see cref="IEnumerable{RecentSecret}"/>.</returns>
         public IEnumerable<RecentSecret> GetRecentSecrets()
         {
-            return mapper.Map<IEnumerable<RecentSecret>>(GetRecentSecrets2()).ToList();
+            return mapper.Map<IEnumerable<RecentSecret>>(GetLatestRecentSecrets()).ToList();
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace LocalStorageServices
             userSettings = content.UserSettings;
 
             content.Repositories.ForEach(ProcessRepository);
-            content.RecentSecrets?.ForEach(AddRecentSecret2);
+            content.RecentSecrets?.ForEach(AddRecentSecretToIndex);
 
             if (content.LocalRepository != null)
             {

@@ -300,7 +300,7 @@ namespace LocalStorageServices
 
             secrets[toSave.Id] = toSave;
 
-            AddSecret2(toSave);
+            AddSecretToParent(toSave);
 
             return secret;
         }        
@@ -351,7 +351,7 @@ namespace LocalStorageServices
 
             folders[folderToCreate.Id] = toSave;
 
-            AddFolder3(toSave);
+            AddFolderToParent(toSave);
 
             return folderToCreate;
         }

@@ -49,7 +49,7 @@ namespace LocalStorageServices
         }
 
 
-        private void CopySecret2(Secret source, Secret target)
+        private void CopySecretProperties(Secret source, Secret target)
         {
             if (source.Type != target.Type)
             {
@@ -99,19 +99,19 @@ namespace LocalStorageServices
 
 
         private void ProcessRepository(SecretRepository repository)
-            => AddRepository2(repository);
+            => AddRepositoryToIndexes(repository);
 
 
-        private void AddRecentSecret2(RecentSecret recentSecret)
+        private void AddRecentSecretToIndex(RecentSecret recentSecret)
             => recentSecrets.TryAdd(recentSecret.GetStorageKey(), recentSecret);
 
 
         private void ProcessFolder(SecretFolder folder)
-            => AddFolder2(folder);
+            => AddFolderToIndexes(folder);
 
 
         private void ProcessSecret(Secret secret)
-            => AddSecret3(secret);
+            => AddSecretToIndexes(secret);
 
 
         private SecretRepository ConvertRepositoryModel(SecretRepository repository)

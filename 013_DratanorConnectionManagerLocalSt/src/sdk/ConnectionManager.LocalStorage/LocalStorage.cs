@@ -58,7 +58,7 @@ namespace LocalStorageServices
 
             if (request.ScrollToEntity != null)
             {
-                return GetEntities2(request);
+                return GetEntitiesScrolledTo(request);
             }
 
             var foldersCount = 0;
@@ -67,13 +67,13 @@ namespace LocalStorageServices
             if (!request.ReturnSecretsOnly)
             {
                 var entities = new List<SecretRepositoryEntity>();
-                entities.AddRange(GetFolders2(request, out var skippedFoldersCount, out foldersCount));
+                entities.AddRange(GetFoldersPage(request, out var skippedFoldersCount, out foldersCount));
 
                 if (entities.Count < request.PageSize)
                 {
                     var startIndex = entities.Count > 0 ? 0 : request.Offset - skippedFoldersCount;
                     var pageSize = request.PageSize - entities.Count;
-                    var secrets = GetSecrets2(request, startIndex, pageSize, out secretsCount);
+                    var secrets = GetSecretsPage(request, startIndex, pageSize, out secretsCount);
                     entities.AddRange(secrets);
                 }
 
@@ -85,7 +85,7 @@ namespace LocalStorageServices
             }
             else
             {
-                var secrets = GetSecrets2(request, request.Offset, request.PageSize, out secretsCount);
+                var secrets = GetSecretsPage(request, request.Offset, request.PageSize, out secretsCount);
 
                 return new GetEntitiesResult
                 {
@@ -170,7 +170,7 @@ namespace LocalStorageServices
             secrets[newSecretObj.Id] = newSecretObj;
 
             SaveEntity(newSecretObj);
-            AddSecret2(newSecretObj);
+            AddSecretToParent(newSecretObj);
 
             return MapSecret(newSecretObj);
         }
@@ -305,7 +305,7 @@ namespace LocalStorageServices
                     currentFolder.FullPath = BuildFullPath(currentFolder);
                     currentFolder.FolderPath = GetFolderFullPath(currentFolder);
 
-                    AddFolder3(currentFolder);
+                    AddFolderToParent(currentFolder);
                     UpdateFolder(currentFolder);
                 }
 
