@@ -6,9 +6,9 @@ using Dratanor.ConnectionManager.SecureStrings;
 
 namespace LocalStorageServices;
 
-internal sealed class ExportSecretProfile2 : Profile
+internal sealed class SecretToExportSecretProfile : Profile
 {
-    public ExportSecretProfile2()
+    public SecretToExportSecretProfile()
     {
         CreateMap<Secret, ExportSecret>()
             .Include<SshSecret, ExportSecret>()
