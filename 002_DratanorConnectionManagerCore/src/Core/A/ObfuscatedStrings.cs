@@ -64,7 +64,7 @@ namespace A
             [7651] = "Domain {Host} is not in the allowed domains: {AllowedDomains}",
             [5682] = ", ",
             [7768] = "Url {Url} is not a valid absolute url",
-            // SecretServerUrlApprovalManager (etw-211.cs): log texts and NotifyDialogViewModel text keys
+            // SecretServerUrlApprovalManager (SecretServerUrlApprovalManager.cs): log texts and NotifyDialogViewModel text keys
             [7863] = "Admin trusted Secret Server urls could not be read: {Message}",
             [18621] = "Invalid Secret Server url: ",
             [18676] = "Secret Server url {Url} was reviewed before",
