@@ -64,6 +64,13 @@ public sealed class NativeMessagingHostTests
             Assert.Equal($"[\"{Origin}\"]", await second.ReadLine());
         }
 
+        // a line that is no message lets the client go, and the listener serves the next one
+        using (var broken = await Client.Connect())
+        {
+            await broken.SendLine("not a message");
+            Assert.Null(await broken.ReadLine());
+        }
+
         // a client that leaves without the close message lets the next one connect too
         using var third = await Client.Connect();
         await third.Send(MessageTypes.GetExtension);
@@ -194,9 +201,12 @@ public sealed class NativeMessagingHostTests
             return new Client { pipe = pipe, reader = new StreamReader(pipe), writer = new StreamWriter(pipe) };
         }
 
-        public async Task Send(MessageTypes type, string data = null)
+        public Task Send(MessageTypes type, string data = null) =>
+            SendLine(JsonConvert.SerializeObject(new ConnectionManagerMessage { Type = type, Data = data }, MainProgramJson));
+
+        public async Task SendLine(string line)
         {
-            await writer.WriteLineAsync(JsonConvert.SerializeObject(new ConnectionManagerMessage { Type = type, Data = data }, MainProgramJson));
+            await writer.WriteLineAsync(line);
             await writer.FlushAsync();
         }
 

@@ -114,53 +114,64 @@ namespace Dratanor.ConnectionManager.WebPasswords.Core
                     }
                     log.Debug("Named Pipes client connected");
 
-                    var line = await reader.ReadLineAsync();
+                    try
+                    {
+                        var line = await reader.ReadLineAsync();
 
-                    if (line == null)
-                    {
-                        log.Debug("Named Pipes client empty message");
-                        server.Disconnect();
-                        await Task.Delay(500, mainServerCancellationTokenSource.Token);
-                    }
-                    else
-                    {
-                        var cmMessage = JsonConvert.DeserializeObject<ConnectionManagerMessage>(line);
-                        switch (cmMessage.Type)
+                        if (line == null)
                         {
-                            case MessageTypes.CloseChannel:
-                                log.Debug("Named Pipes CloseChannel message");
+                            log.Debug("Named Pipes client empty message");
+                            server.Disconnect();
+                            await Task.Delay(500, mainServerCancellationTokenSource.Token);
+                        }
+                        else
+                        {
+                            var cmMessage = JsonConvert.DeserializeObject<ConnectionManagerMessage>(line);
+                            switch (cmMessage.Type)
+                            {
+                                case MessageTypes.CloseChannel:
+                                    log.Debug("Named Pipes CloseChannel message");
 
-                                server.Disconnect();
-                                log.Debug("Named Pipes client disconnected");
+                                    server.Disconnect();
+                                    log.Debug("Named Pipes client disconnected");
 
-                                break;
+                                    break;
 
-                            case MessageTypes.DataTransfer:
-                                log.Debug("Named Pipes DataTransfer message begin");
-                                if (responseWaitingCancellationTokenSource == null)
-                                {
-                                    log.Debug("Named Pipes no prev message");
+                                case MessageTypes.DataTransfer:
+                                    log.Debug("Named Pipes DataTransfer message begin");
+                                    if (responseWaitingCancellationTokenSource == null)
+                                    {
+                                        log.Debug("Named Pipes no prev message");
 
-                                }
-                                else
-                                {
-                                    log.Debug("Named Pipes with prev message");
-                                    await ResponseTimeout();
+                                    }
+                                    else
+                                    {
+                                        log.Debug("Named Pipes with prev message");
+                                        await ResponseTimeout();
                                     
-                                }
+                                    }
 
-                                log.Debug("Named Pipes DataTransfer message before sending");
-                                nativeMessagingHostListener.SendMessage(cmMessage.Data);
-                                WaitForResponse();
-                                log.Debug("Named Pipes DataTransfer message before sent");
+                                    log.Debug("Named Pipes DataTransfer message before sending");
+                                    nativeMessagingHostListener.SendMessage(cmMessage.Data);
+                                    WaitForResponse();
+                                    log.Debug("Named Pipes DataTransfer message before sent");
                               
-                                break;
+                                    break;
 
-                            case MessageTypes.GetExtension:
-                                log.Debug("Named Pipes client GetExtenson message");
+                                case MessageTypes.GetExtension:
+                                    log.Debug("Named Pipes client GetExtenson message");
 
-                                await RespondToCM(JsonConvert.SerializeObject(args));
-                                break;
+                                    await RespondToCM(JsonConvert.SerializeObject(args));
+                                    break;
+                            }
+                        }
+                    }
+                    catch (Exception e) when (!mainServerCancellationTokenSource.IsCancellationRequested)
+                    {
+                        log.Error("Named Pipes client message failed", e);
+                        if (server.IsConnected)
+                        {
+                            server.Disconnect();
                         }
                     }
                 }
