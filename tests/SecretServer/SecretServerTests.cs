@@ -8,6 +8,8 @@ using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.SecretServer.Exceptions;
 using Dratanor.ConnectionManager.SecretServer.Models;
 using Dratanor.ConnectionManager.SecureStrings;
+using Dratanor.ConnectionManager.Common.Network;
+using Dratanor.ConnectionManager.Tests.Support;
 using DryIoc;
 using Xunit;
 
@@ -111,6 +113,26 @@ namespace Dratanor.ConnectionManager.Tests.SecretServer
 
             await Assert.ThrowsAnyAsync<RequestBadException>(() =>
                 host.Resolve<ISecretSessionManager>().OpenSession(repository, new SecretServerSecret { Id = "103", Name = "sql01 service account" }, launcher, null, null));
+        }
+
+        [Fact]
+        public async Task BypassedCertificateErrorsStillRefuseACertificateIssuedForAnotherName()
+        {
+            using var endpoint = new TlsEndpoint(TlsEndpoint.SelfSigned("localhost"));
+            using var scope = host.Container.OpenScope();
+            var soap = scope.Resolve<ISoapServiceClient>();
+            soap.Url = endpoint.Url;
+            soap.BypassHttpsErrors = true;
+            using var rest = new CMHttpClient(new Uri(endpoint.Url), bypassHttpsErrors: true);
+
+            // the server's self-signed certificate, whose errors the user chose to bypass
+            await soap.EndSession("session-1");
+            Assert.True((await rest.GetAsync("api/v1/version")).IsSuccessStatusCode);
+
+            // a certificate issued for another name, as a man in the middle shows it
+            endpoint.Certificate = TlsEndpoint.SelfSigned("other.example");
+            await Assert.ThrowsAnyAsync<Exception>(() => soap.EndSession("session-1"));
+            await Assert.ThrowsAsync<HttpRequestException>(() => rest.GetAsync("api/v1/version"));
         }
 
     }

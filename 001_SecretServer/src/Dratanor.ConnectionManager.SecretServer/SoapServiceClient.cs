@@ -139,7 +139,7 @@ namespace Dratanor.ConnectionManager.SecretServer
                     {
                         ServerCertificateCustomValidationCallback = (httpRequestMessage, cert, cetChain, policyErrors) =>
                         {
-                            return true;
+                            return policyErrors == System.Net.Security.SslPolicyErrors.None || policyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors;
                         }
                     };
                     this.httpClient = new CMHttpClientLight(this.httpClientHandler);

@@ -95,7 +95,7 @@ namespace Dratanor.ConnectionManager.Common.Network
             {
                 handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage httpRequestMessage, X509Certificate2 cert, X509Chain cetChain, System.Net.Security.SslPolicyErrors policyErrors) =>
                 {
-                    return true;
+                    return policyErrors == System.Net.Security.SslPolicyErrors.None || policyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors;
                 };
             }
 
