@@ -8,6 +8,8 @@ using Dratanor.ConnectionManager.SecretServer.Constants;
 using Dratanor.ConnectionManager.Core.ViewModels.Navigation;
 using Dratanor.ConnectionManager.Tests.SecretServer;
 using Dratanor.ConnectionManager.Tests.Storage;
+using Dratanor.ConnectionManager.Tests.Support;
+using Dratanor.ConnectionManager.Common.Interfaces.Security;
 using Xunit;
 using static Dratanor.ConnectionManager.Tests.Core.HostPlatform;
 
@@ -203,6 +205,31 @@ namespace Dratanor.ConnectionManager.Tests.Core
                 () => string.Join(",", tree.Repositories.Select(r => r.Name)));
             Assert.Empty(host.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.SecretServer));
             configuration.CloseCommand.Execute();
+        }
+
+        [Fact]
+        public async Task ARememberedCertificateErrorIsBypassedForThatCertificateOnly()
+        {
+            using var endpoint = new TlsEndpoint(TlsEndpoint.SelfSigned("localhost"));
+            using var host = await HostPlatform.StartAsync();
+            var tls = host.Resolve<ITlsValidatonManager>();
+
+            // the server's self-signed certificate: the user goes on and has the decision remembered
+            var accepted = tls.Validate(endpoint.Url);
+            var question = await host.Views.WaitFor<NotifyDialogViewModel>();
+            question.ConfirmCommand.Execute();
+            (await host.Views.WaitFor<NotifyDialogViewModel>(vm => vm != question)).ConfirmCommand.Execute();
+            Assert.True((await accepted).BypassHttpsErrors);
+            var asked = host.Views.Shown.OfType<NotifyDialogViewModel>().Count();
+            Assert.True((await tls.Validate(endpoint.Url)).BypassHttpsErrors);
+            Assert.Equal(asked, host.Views.Shown.OfType<NotifyDialogViewModel>().Count());
+
+            // another self-signed certificate on the same host and port is asked about again
+            endpoint.Certificate = TlsEndpoint.SelfSigned("localhost");
+            var other = tls.Validate(endpoint.Url);
+            await Until(() => host.Views.Shown.OfType<NotifyDialogViewModel>().Count() > asked);
+            host.Views.Shown.OfType<NotifyDialogViewModel>().Last().CancelCommand.Execute();
+            Assert.False((await other).IsSuccess);
         }
 
         /// <summary>

@@ -201,7 +201,7 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
 
         private bool IsErrorBypassed(Uri uri, ServerCertificateInspector certificate)
         {
-            if (_tlsValidationBypassProvider.AreErrorsBypassed(uri, certificate.ChainStatuses))
+            if (_tlsValidationBypassProvider.AreErrorsBypassed(uri, certificate.Thumbprint, certificate.ChainStatuses))
             {
                 _log.LogInformation("TLS certificates errors bypassed for {fqdn}", uri);
                 return true;
@@ -212,7 +212,7 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
 
         private void SaveBypassState(Uri uri, ServerCertificateInspector certificate)
         {
-            _tlsValidationBypassProvider.RememberBypassedErrors(uri, certificate.ChainStatuses);
+            _tlsValidationBypassProvider.RememberBypassedErrors(uri, certificate.Thumbprint, certificate.ChainStatuses);
         }
 
         private string ChainStatusInformation(X509ChainStatus chainStatus, ServerCertificateInspector certificate)

@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 namespace Dratanor.ConnectionManager.Core.ExternalLauncher
 {
     /// <summary>
-    /// Stores TLS validation errors that were explicitly chosen by a user to bypass for a specific host.
+    /// Stores TLS validation errors that were explicitly chosen by a user to bypass for a specific host and certificate.
     /// Storage is encrypted and is loaded into an in-memory cache on first use.
     /// </summary>
     class TlsValidationBypassProvider : ITlsValidationBypassProvider
@@ -37,20 +37,21 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
         private string _storageFilePath => Path.Combine(_appSettings.AppDataFolder, _appSettings.TlsValidationBypassStorageFileName);
 
         /// <summary>
-        /// Determines whether all supplied errors have previously been accepted for the same host and port.
+        /// Determines whether all supplied errors have previously been accepted for the same host, port and certificate.
         /// </summary>
         /// <param name="uri">The destination URI.</param>
+        /// <param name="thumbprint">The thumbprint of the server's certificate.</param>
         /// <param name="errors">The certificate validation errors to inspect.</param>
         /// <returns>
-        /// <see langword="true"/> when every supplied error was previously remembered for the same host and port;
+        /// <see langword="true"/> when every supplied error was previously remembered for the same host, port and certificate;
         /// otherwise, <see langword="false"/>.
         /// </returns>
-        public bool AreErrorsBypassed(Uri uri, X509ChainStatus[] errors)
+        public bool AreErrorsBypassed(Uri uri, string thumbprint, X509ChainStatus[] errors)
         {
             Load();
 
             var errorFlags = errors.Select(x => x.Status).ToList();
-            var key = GetBypassKey(uri);
+            var key = GetBypassKey(uri, thumbprint);
 
             if (_errorsByHost.TryGetValue(key, out var storedFlags))
             {
@@ -61,16 +62,17 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
         }
 
         /// <summary>
-        /// Records the supplied validation errors for later reuse with the same host and port.
+        /// Records the supplied validation errors for later reuse with the same host, port and certificate.
         /// </summary>
         /// <param name="uri">The destination URI.</param>
+        /// <param name="thumbprint">The thumbprint of the server's certificate.</param>
         /// <param name="errors">The certificate validation errors to remember.</param>
-        public void RememberBypassedErrors(Uri uri, X509ChainStatus[] errors)
+        public void RememberBypassedErrors(Uri uri, string thumbprint, X509ChainStatus[] errors)
         {
             Load();
 
             var errorFlags = errors.Select(x => x.Status).ToList();
-            var key = GetBypassKey(uri);
+            var key = GetBypassKey(uri, thumbprint);
 
             if (_errorsByHost.TryGetValue(key, out var storedFlags))
             {
@@ -125,7 +127,7 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
             });
         }
 
-        private string GetBypassKey(Uri uri) => uri.GetComponents(UriComponents.HostAndPort, UriFormat.Unescaped).ToLowerInvariant();
+        private string GetBypassKey(Uri uri, string thumbprint) => uri.GetComponents(UriComponents.HostAndPort, UriFormat.Unescaped).ToLowerInvariant() + "|" + thumbprint;
 
         /// <summary>
         /// Clears the in-memory cache of stored bypass data.

@@ -22,6 +22,9 @@ namespace A
         private string? certificateSubject;
         public string? CertificateSubject { get { return certificateSubject; } set { certificateSubject = value; } }
 
+        private string? thumbprint;
+        public string? Thumbprint { get { return thumbprint; } set { thumbprint = value; } }
+
         private bool isSelfSigned;
         public bool IsSelfSigned { get { return isSelfSigned; } set { isSelfSigned = value; } }
 
@@ -51,6 +54,7 @@ namespace A
             X509Certificate2 fullCertificate = new X509Certificate2(certificate.GetRawCertData());
             SslPolicyErrors = errors;
             ChainStatuses = chain.ChainStatus;
+            Thumbprint = fullCertificate.Thumbprint;
             IsSelfSigned = certificate.Subject == certificate.Issuer;
             CertificateSubject = fullCertificate.GetNameInfo(X509NameType.SimpleName, forIssuer: false);
             return errors == System.Net.Security.SslPolicyErrors.None;

@@ -6,7 +6,7 @@ namespace Dratanor.ConnectionManager.Core.ExternalLauncher
 	{
 		void Load();
 		void Unload();
-		bool AreErrorsBypassed(System.Uri uri, X509ChainStatus[] errors);
-		void RememberBypassedErrors(System.Uri uri, X509ChainStatus[] errors);
+		bool AreErrorsBypassed(System.Uri uri, string thumbprint, X509ChainStatus[] errors);
+		void RememberBypassedErrors(System.Uri uri, string thumbprint, X509ChainStatus[] errors);
 	}
 }
