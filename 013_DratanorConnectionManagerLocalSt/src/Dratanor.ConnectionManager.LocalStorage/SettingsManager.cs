@@ -57,12 +57,13 @@ namespace LocalStorageServices
 
             ApplyMigrations(content, out var needToSave);
 
+            userSettings = content.UserSettings;
+
             if (needToSave)
             {
                 ScheduleSave();
             }
 
-            userSettings = content.UserSettings;
             IsLoaded = true;
         }
 
