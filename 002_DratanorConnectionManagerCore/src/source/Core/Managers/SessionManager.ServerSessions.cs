@@ -80,6 +80,20 @@ namespace Dratanor.ConnectionManager.Core.Managers
             {
                 await Task.Run(async () =>
                 {
+                    foreach (var secret in sessionList)
+                    {
+                        token.ThrowIfCancellationRequested();
+                        var session = _sessions.Values.FirstOrDefault(s => s.Secret?.Id == secret.Id);
+                        if (session != null && _sessions.TryRemove(session.SessionId, out _))
+                        {
+                            await CloseSessionAsync(session).ConfigureAwait(false);
+                        }
+                        else
+                        {
+                            skippedCount++;
+                        }
+                        pendingCount--;
+                    }
                     while (pendingCount != 0)
                     {
                         await Task.Delay(100).ConfigureAwait(false);
